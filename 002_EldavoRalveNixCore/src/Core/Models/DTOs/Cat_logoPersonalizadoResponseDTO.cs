@@ -1,0 +1,9 @@
+using System;
+
+namespace Eldavo.RalveNix.Core.Models.DTOs
+{
+    public class CatálogoPersonalizadoResponseDTO
+    {
+        public Guid Id { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace Eldavo.RalveNix.Core.Models.DTOs
+{
+    public class MinhaMaletaMovimentoCompraDTO : MinhaMaletaMovimentoDTO
+    {
+    }
+}

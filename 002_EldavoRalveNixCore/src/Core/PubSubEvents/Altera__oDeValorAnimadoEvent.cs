@@ -1,0 +1,15 @@
+using Prism.Events;
+
+namespace Eldavo.RalveNix.Core.PubSubEvents
+{
+    public class AlteraçãoDeValorAnimadoEvent : PubSubEvent<AlteraçãoDeValorAnimadoPayload>
+    {
+    }
+
+    public class AlteraçãoDeValorAnimadoPayload
+    {
+        public decimal ValorAnterior { get; set; }
+
+        public decimal ValorAtual { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Eldavo.RalveNix.Core.Controles.Accordion
+{
+    public delegate void ClickEventHandler(object sender, AccordionItemClickEventArgs e);
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Eldavo.RalveNix.Core.Controles.Accordion.Enum
+{
+    public enum TextPosition
+    {
+        Center,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,9 @@
+namespace Eldavo.RalveNix.Core.Controles.Accordion
+{
+    public enum TextPosition
+    {
+        Center,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,18 @@
+using Eldavo.RalveNix.Core.Services;
+using Eldavo.RalveNix.Core.Controles.Theming;
+using Xamarin.CommunityToolkit.Effects;
+using Xamarin.Forms;
+using Xamarin.Forms.PancakeView;
+using Xamarin.Forms.Xaml;
+
+namespace Eldavo.RalveNix.Core.Controles
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ListaProdutosCollectionProdutoGridControle : StackLayout
+    {
+        public ListaProdutosCollectionProdutoGridControle()
+        {
+            InitializeComponent();
+        }
+    }
+}

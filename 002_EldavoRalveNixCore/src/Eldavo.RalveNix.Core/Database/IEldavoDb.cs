@@ -1,0 +1,10 @@
+using SQLite;
+
+namespace Eldavo.RalveNix.Core.Database
+{
+    public interface IEldavoDb
+    {
+        SQLiteAsyncConnection ObterAsyncConnection();
+        SQLiteConnection ObterConnection();
+    }
+}

@@ -1,0 +1,11 @@
+using System.Net.Http;
+
+namespace Eldavo.RalveNix.Core.Factories
+{
+    public interface IHttpClientFactory
+    {
+        HttpClient CriarHttpClient();
+
+        HttpClient CriarHttpClientParaAPIManager();
+    }
+}

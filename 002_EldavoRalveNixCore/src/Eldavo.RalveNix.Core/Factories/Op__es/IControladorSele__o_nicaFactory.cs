@@ -1,0 +1,11 @@
+using Eldavo.RalveNix.Core.ViewModels.Filtros;
+
+namespace Eldavo.RalveNix.Core.Factories.Opções
+{
+    public interface IControladorSeleçãoÚnicaFactory
+    {
+        ControladorSeleçãoÚnica CriarControlador(TipoControladorSeleçãoÚnicaEnum tipoControlador);
+
+        ControladorSeleçãoÚnica CriarControladorDeParcelamento(decimal valorParcelar);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Eldavo.RalveNix.Core.Factories.Opções
+{
+    public enum TipoControladorSeleçãoÚnicaEnum
+    {
+        FormaPagamento,
+        CondiçãoPagamento,
+        ParcelaPagamento
+    }
+}

@@ -1,0 +1,8 @@
+namespace Eldavo.RalveNix.Core.Models.Config
+{
+    public interface IConfigFile
+    {
+        ConfigRoot ConfigRoot { get; set; }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Eldavo.RalveNix.Core.Models.Enums
+{
+    public enum BitmapAlignment
+    {
+        Start,
+        Center,
+        End
+    }
+}

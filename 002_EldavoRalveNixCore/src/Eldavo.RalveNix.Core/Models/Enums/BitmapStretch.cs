@@ -1,0 +1,12 @@
+namespace Eldavo.RalveNix.Core.Models.Enums
+{
+    public enum BitmapStretch
+    {
+        None,
+        Fill,
+        Uniform,
+        UniformToFill,
+        AspectFit = Uniform,
+        AspectFill = UniformToFill
+    }
+}

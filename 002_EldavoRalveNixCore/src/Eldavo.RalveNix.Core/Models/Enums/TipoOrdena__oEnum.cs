@@ -1,0 +1,11 @@
+namespace Eldavo.RalveNix.Core.Models.Enums
+{
+    public enum TipoOrdenaçãoEnum
+    {
+        DataEntradaLinha,
+        PreçoCrescente,
+        PreçoDecrescente,
+        CódigoProdutoDecrescente,
+        CódigoProdutoCrescente
+    }
+}

@@ -1,0 +1,9 @@
+namespace Eldavo.RalveNix.Core.Models.Enums
+{
+    public enum TipoPopUpLojaEnum
+    {                
+        Avaliação,
+        Atualização,
+        Pesquisa
+    }
+}

@@ -1,0 +1,8 @@
+namespace Eldavo.RalveNix.Core.Models.Enums
+{
+    public enum TipoVendaEnum
+    {
+        VendaCompleta,
+        VendaSimplificada
+    }
+}

@@ -1,0 +1,7 @@
+namespace Eldavo.RalveNix.Core.Models
+{
+    public interface IEntidadeComUsuário
+    {
+        string IdUsuário { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Eldavo.RalveNix.Core.Models
+{
+    public enum Sexo
+    {
+        Inválido,
+        Feminino,
+        Masculino,
+        Unissex
+    }
+}

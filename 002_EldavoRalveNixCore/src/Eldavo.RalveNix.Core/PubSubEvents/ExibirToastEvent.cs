@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace Eldavo.RalveNix.Core.PubSubEvents
+{
+
+    public class ExibirToastEvent : PubSubEvent
+    {
+    }
+}

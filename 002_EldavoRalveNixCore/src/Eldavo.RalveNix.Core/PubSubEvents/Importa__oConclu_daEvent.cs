@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace Eldavo.RalveNix.Core.PubSubEvents
+{
+    public class ImportaçãoConcluídaEvent : PubSubEvent
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using Xamarin.Auth;
+
+namespace Eldavo.RalveNix.Core.Seguranca
+{
+    public static class AutenticadorEstado
+    {
+        public static WebAuthenticator Authenticator;
+    }
+}

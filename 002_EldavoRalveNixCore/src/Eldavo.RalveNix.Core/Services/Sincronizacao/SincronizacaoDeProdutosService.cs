@@ -1,0 +1,16 @@
+using Prism;
+using Eldavo.RalveNix.Core.Extensions;
+using Eldavo.RalveNix.Core.Services.Recorrentes;
+using Eldavo.RalveNix.Core.Store.Utils;
+using System.Threading.Tasks;
+
+namespace Eldavo.RalveNix.Core.Services.Sincronizacao
+{
+    public interface ISincronizadorDeProdutos
+    {
+        Task SincronizarProdutos();
+        Task BaixarImagensPrincipais();
+
+        void PararSincronização();
+    }
+}

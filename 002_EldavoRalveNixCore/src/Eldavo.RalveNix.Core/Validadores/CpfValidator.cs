@@ -1,0 +1,7 @@
+namespace Eldavo.RalveNix.Core.Validadores
+{
+    public interface ICpfValidador
+    {
+        bool CpfVálido(string cpf);
+    }
+}

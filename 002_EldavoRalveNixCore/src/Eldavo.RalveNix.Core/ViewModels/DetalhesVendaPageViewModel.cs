@@ -1,0 +1,403 @@
+using AutoMapper;
+using MvvmHelpers;
+using Prism.Common;
+using Prism.Events;
+using Prism.Mvvm;
+using Prism.Navigation;
+using Prism.Services;
+using Quartz;
+using Eldavo.RalveNix.Core.Factories.Opções;
+using Eldavo.RalveNix.Core.Models;
+using Eldavo.RalveNix.Core.Models.Enums;
+using Eldavo.RalveNix.Core.PubSubEvents;
+using Eldavo.RalveNix.Core.Repositórios;
+using Eldavo.RalveNix.Core.RecursosAparelho;
+using Eldavo.RalveNix.Core.Resources;
+using Eldavo.RalveNix.Core.Services;
+using Eldavo.RalveNix.Core.Utils;
+using Eldavo.RalveNix.Core.ViewModels.Filtros;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Xamarin.Essentials;
+using Xamarin.Essentials.Interfaces;
+using Xamarin.Forms;
+
+namespace Eldavo.RalveNix.Core.ViewModels
+{
+    public class DetalhesVendaPageViewModel : BindableBase, IInitializeAsync, INavigatedAware
+    {
+        private readonly IVendasRepositório _vendasRepositório;
+        private readonly IPageDialogService _pageDialogService;
+        private readonly INavigationService _navigationService;
+        private readonly IScheduler _scheduler;
+        private readonly IRecebidosRepositório _recebidosRepositório;
+        private readonly IRecebíveisRepositório _recebíveisRepositório;
+        private readonly IMapper _mapper;
+        private readonly IShare _share;
+        private readonly ILinkDePagamentoService _linkDePagamentoService;
+        private readonly IVendaComLinkPagamentoMuxiRepositório _vendaLinkDePagamentoRepositório;
+        private readonly IEventAggregator _eventAggregator;
+        private readonly IConnectivity _connectivity;
+        private readonly ICarrinhoRepositório _carrinhoRepositório;
+        private readonly IControladorSeleçãoÚnicaFactory _controladorSeleçãoÚnicaFactory;
+        private readonly CompartilhadorVenda _compartilhadorVenda;
+
+        private string _textoToast;
+        public string TextoToast
+        {
+            get => _textoToast;
+            private set
+            {
+                if (string.Equals(_textoToast, value, StringComparison.Ordinal)) return;
+                
+                _textoToast = value;
+                OnPropertyChanged(nameof(TextoToast));
+            }
+        }      
+
+        private Venda _venda;
+        public Venda Venda
+        {
+            get => _venda;
+            set
+            {
+                if (Equals(_venda, value)) return;
+
+                _venda = value;
+                OnPropertyChanged(nameof(Venda));
+            }
+        }
+
+        private ObservableRangeCollection<DetalhesParcelaViewModel> _detalhesParcelas;
+        public ObservableRangeCollection<DetalhesParcelaViewModel> DetalhesParcelas
+        {
+            get => _detalhesParcelas;
+            private set
+            {
+                if (Equals(_detalhesParcelas, value)) return;
+
+                _detalhesParcelas = value;
+                OnPropertyChanged(nameof(DetalhesParcelas));
+            }
+        }      
+
+        private bool _exibirCompartilhamentoDeLinkPagamento;
+        public bool ExibirCompartilhamentoDeLinkPagamento
+        {
+            get => _exibirCompartilhamentoDeLinkPagamento;
+            set
+            {
+                if (_exibirCompartilhamentoDeLinkPagamento == value) return;
+
+                _exibirCompartilhamentoDeLinkPagamento = value;
+                OnPropertyChanged(nameof(ExibirCompartilhamentoDeLinkPagamento));
+            }
+        }
+
+        private CarrinhoViewModel _carrinho;
+        public CarrinhoViewModel Carrinho
+        {
+            get => _carrinho;
+            set
+            {
+                if (Equals(_carrinho, value)) return;
+
+                _carrinho = value;
+                OnPropertyChanged(nameof(Carrinho));
+            }
+        }
+
+        private ControladorSeleçãoÚnica _controladorFormaPagamento;
+        public ControladorSeleçãoÚnica ControladorFormaPagamento
+        {
+            get => _controladorFormaPagamento;
+            set
+            {
+                if (Equals(_controladorFormaPagamento, value)) return;
+
+                _controladorFormaPagamento = value;
+                OnPropertyChanged(nameof(ControladorFormaPagamento));
+            }
+        }
+
+        private ControladorSeleçãoÚnica _controladorCondiçãoPagamento;
+        public ControladorSeleçãoÚnica ControladorCondiçãoPagamento
+        {
+            get => _controladorCondiçãoPagamento;
+            set
+            {
+                if (Equals(_controladorCondiçãoPagamento, value)) return;
+
+                _controladorCondiçãoPagamento = value;
+                OnPropertyChanged(nameof(ControladorCondiçãoPagamento));
+            }
+        }
+
+        private ControladorSeleçãoÚnica _controladorParcelasPagamento;
+        public ControladorSeleçãoÚnica ControladorParcelasPagamento
+        {
+            get => _controladorParcelasPagamento;
+            set
+            {
+                if (Equals(_controladorParcelasPagamento, value)) return;
+
+                _controladorParcelasPagamento = value;
+                OnPropertyChanged(nameof(ControladorParcelasPagamento));
+            }
+        }
+
+        private bool _habilitarEdicaoVenda;
+        public bool HabilitarEdicaoVenda
+        {
+            get => _habilitarEdicaoVenda;
+            set
+            {
+                if (_habilitarEdicaoVenda == value) return;
+
+                _habilitarEdicaoVenda = value;
+                OnPropertyChanged(nameof(HabilitarEdicaoVenda));
+            }
+        }
+
+        public Command CancelarVendaCommand { get; }
+        public Command<byte[]> ExportarVendaCommand { get; }
+        public ICommand ExibirDetalhesParcelaCommand { get; }
+        public ICommand CompartilharLinkDePagamentoCommand { get; }
+        public ICommand NavegarParaPrecoFinalPageCommand { get; }
+
+        public DetalhesVendaPageViewModel(IVendasRepositório vendasRepositório,
+            IPageDialogService pageDialogService,
+            INavigationService navigationService,
+            IScheduler scheduler,
+            IRecebidosRepositório recebidosRepositório,
+            IRecebíveisRepositório recebíveisRepositório,
+            IMapper mapper,
+            IShare share,
+            ILinkDePagamentoService linkDePagamentoService,
+            IVendaComLinkPagamentoMuxiRepositório vendaLinkDePagamentoRepositório,
+            IEventAggregator eventAggregator,
+            IConnectivity connectivity,
+            CompartilhadorVenda compartilhadorVenda,
+            IControladorSeleçãoÚnicaFactory controladorSeleçãoÚnicaFactory,
+            ICarrinhoRepositório carrinhoRepositório)
+        {
+            _vendasRepositório = vendasRepositório;
+            _pageDialogService = pageDialogService;
+            _navigationService = navigationService;
+            _scheduler = scheduler;
+            _compartilhadorVenda = compartilhadorVenda;
+            _recebidosRepositório = recebidosRepositório;
+            _recebíveisRepositório = recebíveisRepositório;
+            _mapper = mapper;
+            _share = share;
+            _vendaLinkDePagamentoRepositório = vendaLinkDePagamentoRepositório;
+            _linkDePagamentoService = linkDePagamentoService;
+            _eventAggregator = eventAggregator;
+            _connectivity = connectivity;
+            _controladorSeleçãoÚnicaFactory = controladorSeleçãoÚnicaFactory;
+
+            NavegarParaPrecoFinalPageCommand = new Command(async () => await NavegarParaDescontoAcrescimoPage());
+            CancelarVendaCommand = new Command(async () => await CancelarVenda());
+            ExibirDetalhesParcelaCommand = new Command<DetalhesParcelaViewModel>(async (DetalhesParcelaViewModel selecionado) => await ExibirDetalhesParcela(selecionado));
+            ExportarVendaCommand = new Command<byte[]>(async (byte[] img) => await ExportarVenda(img));
+            CompartilharLinkDePagamentoCommand = new Command(async () => await CompartilharLinkDePagamento());
+
+            DetalhesParcelas = new ObservableRangeCollection<DetalhesParcelaViewModel>();
+
+            _carrinhoRepositório = carrinhoRepositório;
+        }
+
+        public async Task InitializeAsync(INavigationParameters parameters)
+        {
+            if (!parameters.ContainsKey("IdVendaSelecionada")) return;
+
+            Venda = await _vendasRepositório.ObterVenda(parameters.GetValue<Guid>("IdVendaSelecionada"));
+            List<DetalhesParcelaViewModel> listaDetalhesDasParcelas = new List<DetalhesParcelaViewModel>();
+            Venda.Parcelas.ForEach(parcela => listaDetalhesDasParcelas.Add(new DetalhesParcelaViewModel(parcela, Venda.DataCancelamento.HasValue)));
+            DetalhesParcelas.AddRange(listaDetalhesDasParcelas.OrderBy(x => x.NúmeroParcela));
+            HabilitarEdicaoVenda = Venda.DataVenda > DateTime.Now.AddYears(-1);
+        }
+
+        public void OnNavigatedFrom(INavigationParameters parameters)
+        {
+            _eventAggregator.GetEvent<HabilitarGestoMenuEvent>().Publish(true);
+        }
+
+        public async void OnNavigatedTo(INavigationParameters parameters)
+        {
+            _eventAggregator.GetEvent<HabilitarGestoMenuEvent>().Publish(false);
+
+            Venda = await _vendasRepositório.ObterVenda(Venda.Id);
+            List<DetalhesParcelaViewModel> listaDetalhesDasParcelas = new List<DetalhesParcelaViewModel>();
+            Venda.Parcelas.ForEach(parcela => listaDetalhesDasParcelas.Add(new DetalhesParcelaViewModel(parcela, Venda.DataCancelamento.HasValue)));
+            DetalhesParcelas.ReplaceRange(listaDetalhesDasParcelas.OrderBy(x => x.NúmeroParcela));
+            ExibirCompartilhamentoDeLinkPagamento = await _linkDePagamentoService.UsuárioPodeVisualizarLinkDePagamentoDaVenda(Venda.Id);
+        }
+
+        private async Task ExportarVenda(byte[] imgBytes)
+        {
+            await _compartilhadorVenda.CompartilharDetalhesDaVenda(Venda, imgBytes);
+        }
+
+        private async Task CancelarVenda()
+        {
+            if (Venda.PossuiRecebíveisAtivosComValorParcial())
+            {
+                await ConfirmarCancelamento("Valores recebidos vão ser salvos e o resto excluído, e não poderão ser recuperados.");
+
+            }
+            else if (Venda.PossuiRecebíveisAtivosComValorTotalOuMaior())
+            {
+                await ConfirmarCancelamento("Valores em aberto vão ser excluídos e não poderão ser recuperados.");
+
+            }
+            else
+            {
+                await ConfirmarCancelamento("Valores recebidos vão ser salvos. O cancelamento não poderá ser desfeito.");
+            }
+        }
+
+        private async Task ConfirmarCancelamento(string mensagem)
+        {
+            bool result = await _pageDialogService.DisplayAlertAsync("Confirmar cancelamento?", $"{mensagem}", "Confirmar", "Voltar");
+
+            if (result)
+            {
+                await _vendasRepositório.CancelarVenda(Venda.Id);
+                await SchedulerExtensions.TriggerSincronizadoresVenda(_scheduler);                
+                await NavegarParaTelaAnterior();
+            }
+        }
+
+        private async Task NavegarParaTelaAnterior()
+        {
+            await _navigationService.GoBackAsync(new NavigationParameters() { 
+                { "FitroDataSelecionada", true } 
+            }
+            );
+        }
+
+        private async Task ExibirDetalhesParcela(DetalhesParcelaViewModel parcelaSelecionada)
+        {
+            if (parcelaSelecionada.PertenceÀVendaCancelada) return;
+
+            var parcela = Venda.Parcelas.FirstOrDefault(x => x.NúmeroParcela == parcelaSelecionada.NúmeroParcela);
+
+            if (parcela.EstáPaga)
+            {
+                await NavegarParaPagamentoPage(parcela);
+            }
+            else
+            {
+                await NavegarParaDadosRecebimentoPage(parcela.Id);
+            }
+        }
+
+        private async Task NavegarParaPagamentoPage(VendaParcela parcela)
+        {
+            var recebidos = await _recebidosRepositório.ObterRecebidos(parcela, null);
+            var recebido = recebidos.FirstOrDefault();
+            var recebidoVm = _mapper.Map<RecebidoViewModel>(recebido);
+            
+            await _navigationService.NavigateAsync("DadosPagamentoPage", new NavigationParameters() {
+                { "RecebidoSelecionado", recebidoVm }
+            });
+        }
+        
+        private async Task NavegarParaDadosRecebimentoPage(Guid idRecebível)
+        {
+            await _navigationService.NavigateAsync("DadosRecebimentoPage", new NavigationParameters() {
+                {"RecebívelSelecionado", idRecebível}
+            });
+        }
+
+        private async Task CompartilharLinkDePagamento()
+        {
+            var compraComLinkDePagamentoMuxi = await _vendaLinkDePagamentoRepositório.Obter(Venda);
+
+            if (compraComLinkDePagamentoMuxi != null && !compraComLinkDePagamentoMuxi.LinkDePagamentoExpirado())
+            {
+                await AbrirJanelaDeCompartilhamento(compraComLinkDePagamentoMuxi.LinkDePagamento);
+            }
+            else if (_connectivity.NetworkAccess != NetworkAccess.Internet)
+            {
+                TextoToast = AppResources.VocePrecisaDeInternetLinkPagamento;
+                _eventAggregator.GetEvent<ExibirToastEvent>().Publish();
+            }
+            else
+            {
+                await TentarObterLinkDePagamentoNoParceiro();
+            }
+        }
+
+        private async Task TentarObterLinkDePagamentoNoParceiro()
+        {
+            var compraComLinkDePagamentoMuxi = await _linkDePagamentoService.ObterLinkDePagamentoNoParceiroExterno(Venda);
+            var urlDePagamento = compraComLinkDePagamentoMuxi?.LinkDePagamento;
+
+            if (string.IsNullOrEmpty(urlDePagamento))
+            {
+                TextoToast = AppResources.OcorreuUmErroTenteNovamente;
+                _eventAggregator.GetEvent<ExibirToastEvent>().Publish();
+            }
+            else
+            {
+                await AbrirJanelaDeCompartilhamento(urlDePagamento);
+            }
+        }
+
+        private async Task AbrirJanelaDeCompartilhamento(string urlDePagamento)
+        {
+            await _share.RequestAsync(new ShareTextRequest()
+            {
+                Text = $"{AppResources.SegueOLinkDePagamentoDaSuaCompra}: \n{urlDePagamento}",
+                Title = AppResources.CompartilharLinkDePagamento
+            });
+        }
+
+        private async Task NavegarParaDescontoAcrescimoPage()
+        {
+            ControladorFormaPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(Factories.Opções.TipoControladorSeleçãoÚnicaEnum.FormaPagamento);
+            ControladorCondiçãoPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(Factories.Opções.TipoControladorSeleçãoÚnicaEnum.CondiçãoPagamento);
+            ControladorParcelasPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(Factories.Opções.TipoControladorSeleçãoÚnicaEnum.CondiçãoPagamento);
+
+            var vendasProdutos = _mapper.Map<List<VendaProdutoViewModel>>(Venda.Produtos);
+            Carrinho = new CarrinhoViewModel();
+            Carrinho.Produtos = new ObservableRangeCollection<VendaProdutoViewModel>();
+            Carrinho.Produtos.AddRange(vendasProdutos.ToList());
+
+            Carrinho.IdCliente = Venda.IdCliente;
+            Carrinho.NomeCliente = Venda.NomeCliente;
+            Carrinho.Parcelas = _mapper.Map<List<ParcelamentoViewModel>>(Venda.Parcelas);
+            Carrinho.ValorAcréscimo = Venda.ValorAcréscimo;
+            Carrinho.ValorDescontoEmPorcentagem = Venda.PercentualDesconto;
+            Carrinho.ValorDescontoEmReais = Venda.ValorDesconto;
+
+            if(Venda.CondiçãoDePagamento != CondiçãoDePagamentoEnum.NãoDefinido)
+            {
+                ControladorCondiçãoPagamento.SelecionarOpção(Venda.CondiçãoDePagamento);
+                Carrinho.CondiçãoDePagamentoSelecionada = ControladorCondiçãoPagamento.ItemSelecionado as OpçãoSeleçãoÚnica<CondiçãoDePagamentoEnum>;
+            }
+            
+            if (Venda.FormaDePagamento != FormaDePagamentoEnum.NãoDefinida)
+            {
+                ControladorFormaPagamento.SelecionarOpção(Venda.FormaDePagamento);
+                Carrinho.FormaDePagamentoSelecionada = ControladorFormaPagamento.ItemSelecionado as OpçãoSeleçãoÚnica<FormaDePagamentoEnum>;
+            }
+
+            ControladorParcelasPagamento.SelecionarOpção(Venda.Parcelas.Count);
+            Carrinho.QuantidadeDeParcelasSelecionada = ControladorParcelasPagamento.ItemSelecionado as OpçãoSeleçãoÚnica<int>;
+
+            _carrinhoRepositório.SalvarCarrinho(Carrinho);
+
+            var parameters = new NavigationParameters();
+            parameters.Add("Carrinho", Carrinho);
+            parameters.Add("VendaEdicao", Venda);
+
+            await _navigationService.NavigateAsync("PrecoFinalPage", parameters);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Xamarin.Forms;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    public partial class BuscaProdutosPage : ContentPage
+    {
+        public BuscaProdutosPage()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            
+            campoBusca?.Focus();
+        }
+    }
+}

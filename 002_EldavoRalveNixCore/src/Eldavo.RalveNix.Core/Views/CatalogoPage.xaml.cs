@@ -1,0 +1,20 @@
+using Eldavo.RalveNix.Core.Controles;
+using Eldavo.RalveNix.Core.Filtros;
+using Eldavo.RalveNix.Core.Models.AlteracaoEstoque;
+using Eldavo.RalveNix.Core.ViewModels;
+using Eldavo.RalveNix.Core.ViewModels.Filtros;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static Xamarin.CommunityToolkit.Effects.TouchEffect;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CatalogoPage : ContentPage
+    {
+        public CatalogoPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+#pragma warning disable CS0108
+using Xamarin.Forms;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    /// <summary>
+    /// Página com os dados de recebimento de um recebível.
+    /// </summary>
+    public partial class DadosRecebimentoPage : ContentPage
+    {
+        /// <summary>
+        /// Construtor.
+        /// </summary>
+        public DadosRecebimentoPage()
+        {
+            InitializeComponent();
+            AplicarVínculos();
+        }
+
+        private void AplicarVínculos()
+        {
+            íconeAlertaModificação.SetBinding(VisualElement.IsVisibleProperty, "ApresentarÍconeAlertaModificação", BindingMode.OneWay);
+            SwitchForcaBaixa.SetBinding(Switch.IsToggledProperty, "Recebível.ForçarBaixaTotal", BindingMode.TwoWay);
+        }
+    }
+}
+#pragma warning restore CS0108

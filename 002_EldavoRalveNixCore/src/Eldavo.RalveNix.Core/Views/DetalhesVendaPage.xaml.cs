@@ -1,0 +1,53 @@
+using Prism.DryIoc;
+using Prism.Events;
+using Prism.Ioc;
+using Eldavo.RalveNix.Core.Controles;
+using Eldavo.RalveNix.Core.Infraestrutura;
+using Eldavo.RalveNix.Core.PubSubEvents;
+using Eldavo.RalveNix.Core.ViewModels;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    public partial class DetalhesVendaPage : ContentPage
+    {
+        private readonly IEventAggregator _eventAggregator;
+        private SubscriptionToken _subscriptionToken = null;
+
+        public DetalhesVendaPage(IEventAggregator eventAggregator)
+        {
+            InitializeComponent();
+            _eventAggregator = eventAggregator;
+            _subscriptionToken = _eventAggregator.GetEvent<ExibirToastEvent>().Subscribe(async () => await Mostrar(), true);
+        }
+
+        protected override void OnAppearing()
+        {
+            gesture.Tapped += OnVendaTapped;
+        }
+
+        protected override void OnDisappearing()
+        {
+            gesture.Tapped -= OnVendaTapped;
+            _eventAggregator.GetEvent<ExibirToastEvent>().Unsubscribe(_subscriptionToken);
+        }
+
+        private void OnVendaTapped(object sender, EventArgs e)
+        {
+            try
+            {
+                expLayout.GerarImagem();
+            }
+            catch (Exception ex)
+            {
+                var appCenterLogger = PrismContainerExtension.Current.Resolve<EldavoAppCenterLogger>();
+                appCenterLogger.Report(ex, null);
+            }
+        }
+
+        private async Task Mostrar() => await toastView.Mostrar();
+
+    }
+}

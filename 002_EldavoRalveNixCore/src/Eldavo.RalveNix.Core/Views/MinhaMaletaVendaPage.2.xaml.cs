@@ -1,0 +1,26 @@
+using Prism.Mvvm;
+using Prism.Navigation;
+using Eldavo.RalveNix.Core.Converters;
+using Eldavo.RalveNix.Core.Controles;
+using Eldavo.RalveNix.Core.Helpers.Essentials;
+using Eldavo.RalveNix.Core.Helpers.Extensions;
+using Eldavo.RalveNix.Core.Helpers.Fonts;
+using Eldavo.RalveNix.Core.Interfaces.Services;
+using Eldavo.RalveNix.Core.ViewModels;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static Xamarin.Essentials.Permissions;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MinhaMaletaVendaPage : ContentPage
+    {
+        public MinhaMaletaVendaPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

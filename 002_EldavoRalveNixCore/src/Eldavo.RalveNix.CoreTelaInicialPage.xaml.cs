@@ -1,0 +1,13 @@
+using Eldavo.RalveNix.Core.ViewModels;
+using Xamarin.Forms;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    public partial class TelaInicialPage : ContentPage
+    {
+        public TelaInicialPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

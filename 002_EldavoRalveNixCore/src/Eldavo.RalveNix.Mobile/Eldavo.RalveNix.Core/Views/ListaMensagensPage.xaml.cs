@@ -1,0 +1,14 @@
+using Eldavo.RalveNix.Core.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    public partial class ListaMensagensPage : ContentPage
+    {        
+        public ListaMensagensPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace Eldavo.RalveNix.Core.Controles
+{
+   public class CustomScrollView : ScrollView
+    {
+        public CustomScrollView()
+        {
+
+        }
+    }
+}

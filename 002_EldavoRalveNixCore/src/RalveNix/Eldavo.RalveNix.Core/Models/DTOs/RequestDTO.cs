@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Eldavo.RalveNix.Core.Models.DTOs
+{
+    public class RequestDTO<T>
+    {
+        public IEnumerable<T> Dados { get; set; }
+    }
+}

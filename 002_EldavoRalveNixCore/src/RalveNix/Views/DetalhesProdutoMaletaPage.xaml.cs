@@ -1,0 +1,42 @@
+using Prism.Events;
+using Eldavo.RalveNix.Core.PubSubEvents;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DetalhesProdutoMaletaPage : ContentPage
+    {
+        private readonly IEventAggregator _eventAggregator;
+        private SubscriptionToken _subscriptionToken;
+        public DetalhesProdutoMaletaPage(IEventAggregator eventAggregator)
+        {            
+            _eventAggregator = eventAggregator;            
+            InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _subscriptionToken = _eventAggregator.GetEvent<ExibirToastEvent>().Subscribe(async () => await Mostrar());
+
+        }
+
+        private async Task Mostrar()
+        {
+            await toastView.Mostrar();
+
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _eventAggregator.GetEvent<ExibirToastEvent>().Unsubscribe(_subscriptionToken);
+        }
+
+       
+    }
+}

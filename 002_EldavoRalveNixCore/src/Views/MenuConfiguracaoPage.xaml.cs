@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    public partial class MenuConfiguracaoPage : ContentPage
+    {
+        public MenuConfiguracaoPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
