@@ -1,5 +1,3 @@
-using Eldavo.RalveNix.Core.Extensions;
-
 namespace Eldavo.RalveNix.Core.Validadores
 {
     public interface IFormatoValidador
