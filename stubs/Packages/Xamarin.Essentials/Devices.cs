@@ -40,10 +40,10 @@ namespace Xamarin.Essentials
         public static string BuildString => AppVersion.Revision.ToString();
     }
 
+    // Every feature of this stand-in is on, experimental or not.
     public static class ExperimentalFeatures
     {
-        static readonly HashSet<string> enabled = new HashSet<string>();
-        public static void Enable(params string[] features) { lock (enabled) enabled.UnionWith(features); }
+        public static void Enable(params string[] featureNames) { }
     }
 
     // Only needed by `using static Xamarin.Essentials.Permissions;` (the app asks permissions through Plugin.Permissions).
