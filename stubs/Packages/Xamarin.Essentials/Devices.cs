@@ -51,9 +51,16 @@ namespace Xamarin.Essentials
     {
     }
 
+    // The main thread is Xamarin.Forms' (the screen's): from it the action runs at once, from elsewhere it is queued there.
     public static class MainThread
     {
-        public static void BeginInvokeOnMainThread(Action action) => action();
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (Xamarin.Forms.Device.IsInvokeRequired)
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(action);
+            else
+                action();
+        }
     }
 
     public enum BrowserLaunchMode { SystemPreferred, External }
