@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Controles
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListaDeProdutosFiltrosCollectionControle : ContentView
     {
         private DataTemplate CriarFiltroTipoProdutoTemplate()

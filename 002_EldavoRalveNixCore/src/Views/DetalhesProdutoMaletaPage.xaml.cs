@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetalhesProdutoMaletaPage : ContentPage
     {
 

@@ -12,6 +12,8 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class ContasRecebidasPage : ContentPage
     {
+        private Label TotalContas;
+
         public ContasRecebidasPage()
         {
             InitializeComponent();

@@ -9,11 +9,6 @@ namespace Eldavo.RalveNix.Core.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListaCatálogosPersonalizadosPage : ContentPage
     {
-        public ListaCatálogosPersonalizadosPage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CriarModeloDeCatálogo()
         {
             return new DataTemplate(() =>

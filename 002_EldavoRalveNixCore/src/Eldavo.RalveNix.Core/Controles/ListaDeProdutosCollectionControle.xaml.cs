@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Controles
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListaDeProdutosCollectionControle : ContentView
     {
         private ListaDeProdutosCollectionControle catalogoView;
@@ -33,11 +32,6 @@ namespace Eldavo.RalveNix.Core.Controles
         private EventToCommandBehavior RemainingItemsThresholdReachedBehavior;
         private Label mensagemListaVazia;
         private TapGestureRecognizer gestoAbrirPesquisa;
-
-        public ListaDeProdutosCollectionControle()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {

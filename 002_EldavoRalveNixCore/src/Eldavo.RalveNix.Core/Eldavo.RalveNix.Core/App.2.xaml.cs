@@ -1,74 +1,14 @@
 namespace Eldavo.RalveNix.Core
 {
-    using System.Diagnostics.CodeAnalysis;
-    using Prism;
     using Prism.DryIoc;
-    using Prism.Ioc;
 
-	using Eldavo.RalveNix.Core.Views;
-	using Xamarin.Forms.Xaml;
 	using Xamarin.Forms;
-	using Prism.Modularity;
 	using System.Collections.Generic;
-	using Rg.Plugins.Popup.Services;
-	using DryIoc;
-	using Prism.Events;
-	using Xamarin.CommunityToolkit.Extensions;
-	using System;
-	using Prism.Regions;
-	using Prism.Services;
-	using Rg.Plugins.Popup.Pages;
-	using FFImageLoading;
-	using FFImageLoading.Forms;
 	using Eldavo.RalveNix.Core.Controles;
-	using Eldavo.RalveNix.Core.Servicos;
-	using Eldavo.RalveNix.Core.Utils;
-	using Eldavo.RalveNix.Core.ViewModels;
-	using Eldavo.RalveNix.Core.ViewModels.Componentes;
-	using Eldavo.RalveNix.Core.Views.Login;
 	using Xamarin.Forms.CustomControls.Entries;
 
 	public partial class App : PrismApplication
 	{
-        public App()
-            : base(null)
-        {
-        }
-
-        #region Overrides of PrismApplicationBase
-
-        /// <inheritdoc />
-        protected async override void OnInitialized()
-        {
-            InitializeComponent();
-
-            await NavigationService.NavigateAsync("/LogoPage");
-        }
-
-        /// <inheritdoc />
-        protected override void RegisterTypes(IContainerRegistry containerRegistry)
-        {
-            // registro dos servicos 
-
-			// registrar um contexto para compartilhamento entre ViewModels 
-			containerRegistry.RegisterSingleton<IAppInfo, AppInfoServico>();
-			containerRegistry.RegisterSingleton<IConstantes, ConstantesServico>();
-
-
-			// módulos primeiro para os serviços que podem usar configurações
-			containerRegistry.RegisterModules(new List<IModule> { new CoreModule(containerRegistry) , new ModuloRepositorio() , new ModuloInfraestrutura() });
-
-            //Pages
-            containerRegistry.RegisterViewWithRegion("MessageCenterBar", typeof(Mensagens));
-            containerRegistry.RegisterForNavigation(typeof(LogoPage));
-            containerRegistry.RegisterForNavigation(typeof(BoasVindasPage));
-            containerRegistry.RegisterForNavigation(typeof(LoginPage));
-
-            //PopupPages
-            containerRegistry.RegisterForNavigation(typeof(Eldavo.RalveNix.Core.Views.Popups.LoadingPopupPage));
-		}
-		#endregion
-
 		#region Recursos
 
 		private void InitializeComponent()

@@ -6,11 +6,6 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class CatalogoPersonalizadoPage : ContentPage
     {
-        public CatalogoPersonalizadoPage()
-        {
-            InitializeComponent();
-        }
-
         private ViewCell CriarCelulaDoProduto()
         {
             var celula = new ViewCell();

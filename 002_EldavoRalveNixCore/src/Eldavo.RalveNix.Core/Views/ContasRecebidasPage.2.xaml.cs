@@ -5,11 +5,6 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class ContasRecebidasPage : ContentPage
     {
-        public ContasRecebidasPage()
-        {
-            InitializeComponent();
-        }
-
         private sealed partial class RecebidoCellTemplate
         {
             internal object LoadDataTemplate()

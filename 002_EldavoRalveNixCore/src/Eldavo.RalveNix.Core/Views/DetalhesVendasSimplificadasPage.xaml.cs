@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetalhesVendasSimplificadasPage : ContentPage
     {
         private View CriarItemVendaProduto()

@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-	[XamlFilePath("Views/RegistroVendaPage.xaml")]
 	public partial class RegistroVendaPage : ContentPage
 	{
 		IEventAggregator _eventAggregator;

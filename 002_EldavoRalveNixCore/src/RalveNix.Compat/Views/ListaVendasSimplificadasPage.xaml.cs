@@ -78,14 +78,5 @@ namespace Eldavo.RalveNix.Core.Views
                 return new ViewCell { View = grade };
             });
         }
-
-        private object ObterRecurso(string chave)
-        {
-            if (Resources != null && Resources.TryGetValue(chave, out var valor))
-                return valor;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(chave, out valor))
-                return valor;
-            return null;
-        }
     }
 }

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [XamlFilePath("Views/ListaCatalogosPersonalizadosPage.xaml")]
     public partial class ListaCatálogosPersonalizadosPage : ContentPage
     {
         public ListaCatálogosPersonalizadosPage()

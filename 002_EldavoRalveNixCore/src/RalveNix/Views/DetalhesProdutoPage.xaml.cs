@@ -14,7 +14,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views;
 
-[XamlFilePath("Views/DetalhesProdutoPage.xaml")]
 public partial class DetalhesProdutoPage : ContentPage
 {
     private static DataTemplate CreateIndicatorTemplate()

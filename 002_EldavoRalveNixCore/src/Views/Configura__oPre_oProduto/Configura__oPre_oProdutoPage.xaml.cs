@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [XamlFilePath("Views/ConfiguracaoPrecoProdutoPage.xaml")]
     public partial class ConfiguraçãoPreçoProdutoPage : ContentPage
     {
         private Prism.Events.IEventAggregator _eventAggregator;

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Controles
 {
-    [XamlFilePath("Controles/ListaDeProdutosControle.xaml")]
     public partial class ListaDeProdutosControle : ContentView
     {
         public static readonly BindableProperty FiltrarPorEstoqueCommandProperty = BindableProperty.Create(nameof(FiltrarPorEstoqueCommand), typeof(Command), typeof(ListaDeProdutosControle));

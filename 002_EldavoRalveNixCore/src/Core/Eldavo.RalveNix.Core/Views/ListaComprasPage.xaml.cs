@@ -7,14 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListaComprasPage : ContentPage
     {
-        public ListaComprasPage()
-        {
-            InitializeComponent();
-        }
-
         private View CriarItemCompra()
         {
             var tamanhoFonte = Device.GetNamedSize(NamedSize.Body, typeof(Label));

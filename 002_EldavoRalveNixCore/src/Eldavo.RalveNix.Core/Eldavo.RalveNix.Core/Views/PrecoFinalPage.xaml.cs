@@ -7,11 +7,6 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class PrecoFinalPage : ContentPage
     {
-        public PrecoFinalPage()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             var botãoFechar = new Button { Text = "Fechar", HorizontalOptions = LayoutOptions.End };

@@ -5,14 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MinhaMaletaPage : ContentPage
     {
-        public MinhaMaletaPage()
-        {
-            InitializeComponent();
-        }
-
         protected override void OnAppearing()
         {
             base.OnAppearing();

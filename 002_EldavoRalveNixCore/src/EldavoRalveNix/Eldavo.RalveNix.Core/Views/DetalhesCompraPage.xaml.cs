@@ -11,16 +11,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetalhesCompraPage : ContentPage {
-
-        public DetalhesCompraPage()
-        {
-            InitializeComponent ();
-
-            BindingContextChanged += async (sender, e) => await ((DetalhesCompraViewModel)BindingContext).OnAppearing();
-            Disappearing += async (sender, e) => await ((DetalhesCompraViewModel)BindingContext).OnDisappearing();
-        }
 
         private object ObterRecurso(string chave)
         {

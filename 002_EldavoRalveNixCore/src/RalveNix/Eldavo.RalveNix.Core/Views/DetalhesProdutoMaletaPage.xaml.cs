@@ -2,8 +2,6 @@ using Xamarin.Forms;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/DetalhesProdutoMaletaPage.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilation(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class DetalhesProdutoMaletaPage : global::Xamarin.Forms.ContentPage
     {
         private sealed partial class ItemMaletaDataTemplate

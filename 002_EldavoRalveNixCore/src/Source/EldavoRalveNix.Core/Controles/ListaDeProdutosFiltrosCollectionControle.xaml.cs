@@ -10,11 +10,6 @@ namespace Eldavo.RalveNix.Core.Controles
 {
     public partial class ListaDeProdutosFiltrosCollectionControle : ContentView
     {
-        public ListaDeProdutosFiltrosCollectionControle()
-        {
-            InitializeComponent();
-        }
-        
         public static readonly BindableProperty FiltrarPorStatusCommandProperty = BindableProperty.Create(propertyName: nameof(FiltrarPorStatusCommand), returnType: typeof(ICommand), declaringType: typeof(ListaDeProdutosControle), defaultValue: null, defaultBindingMode: BindingMode.TwoWay);
 
         public static readonly BindableProperty FiltrarPorEstoqueCommandProperty = BindableProperty.Create(

@@ -15,11 +15,6 @@ namespace Eldavo.RalveNix.Core.Controles
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListaDeProdutosControle : ContentView
     {
-        public ListaDeProdutosControle()
-        {
-            InitializeComponent();
-        }
-
         public static readonly BindableProperty FiltrosDeProdutoVisiveisProperty =
             BindableProperty.Create(nameof(FiltrosDeProdutoVisiveis), 
                 typeof(int), typeof(ListaDeProdutosControle), default(int));

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-    [XamlFilePath("Views/CarrinhoCompraPage.xaml")]
     public partial class CarrinhoCompraPage : ContentPage
     {
         private DataTemplate CriarModeloSubproduto()
