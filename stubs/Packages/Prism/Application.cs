@@ -21,6 +21,12 @@ using Prism.Navigation;
 using Prism.Services;
 using Prism.Services.Dialogs;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+[assembly: XmlnsDefinition("http://prismlibrary.com", "Prism.Behaviors")]
+[assembly: XmlnsDefinition("http://prismlibrary.com", "Prism.Ioc")]
+[assembly: XmlnsDefinition("http://prismlibrary.com", "Prism.Mvvm")]
+[assembly: XmlnsDefinition("http://prismlibrary.com", "Prism.Navigation.Xaml")]
 
 namespace Prism
 {
@@ -120,6 +126,17 @@ namespace Prism.Ioc
             ViewModelLocationProvider.Register(typeof(TView).ToString(), typeof(TViewModel));
             return registry.RegisterDialog<TView>(name);
         }
+    }
+}
+
+namespace Prism.Ioc
+{
+    // <ioc:ContainerProvider x:TypeArguments="local:X" x:Key="..." />: the resource is X resolved from the container.
+    public class ContainerProvider<T> : IMarkupExtension<T>
+    {
+        public T ProvideValue(IServiceProvider serviceProvider) => PrismApplicationBase.Current.Container.Resolve<T>();
+
+        object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
     }
 }
 
