@@ -254,6 +254,7 @@ namespace Xamarin.Forms
         {
             base.RefreshOwnResources();
             if (Style == null) ApplyStyles();
+            VisualStateManager.Reapply(this);
         }
 
         Style FindImplicitStyle()

@@ -68,11 +68,20 @@ namespace Xamarin.Forms
             return content;
         }
 
-        // Calls `changed` whenever the source collection changes; returns the action that stops listening.
-        public static Action Watch(IEnumerable source, Action changed)
+        // Follows the source collection: single adds/removes update `views` in place (through make/insert/remove),
+        // anything else calls rebuild. Returns the action that stops listening.
+        public static Action Watch(IEnumerable source, Action rebuild, Func<int, bool> canPatch = null,
+            Action<int, object> insert = null, Action<int> removeAt = null)
         {
             if (!(source is INotifyCollectionChanged ncc)) return () => { };
-            NotifyCollectionChangedEventHandler h = (s, e) => Device.RunOnMain(changed);
+            NotifyCollectionChangedEventHandler h = (s, e) => Device.RunOnMain(() =>
+            {
+                if (insert != null && e.Action == NotifyCollectionChangedAction.Add && e.NewStartingIndex >= 0 && canPatch(e.NewItems.Count))
+                { int i = e.NewStartingIndex; foreach (var item in e.NewItems) insert(i++, item); }
+                else if (removeAt != null && e.Action == NotifyCollectionChangedAction.Remove && e.OldStartingIndex >= 0 && canPatch(-e.OldItems.Count))
+                { for (int k = 0; k < e.OldItems.Count; k++) removeAt(e.OldStartingIndex); }
+                else rebuild();
+            });
             ncc.CollectionChanged += h;
             return () => ncc.CollectionChanged -= h;
         }
@@ -135,25 +144,29 @@ namespace Xamarin.Forms
         void SourceChanged()
         {
             _unwatch?.Invoke();
-            _unwatch = ItemsSource == null ? null : Templates.Watch(ItemsSource, Rebuild);
+            _unwatch = ItemsSource == null ? null : Templates.Watch(ItemsSource, Rebuild, d => !Grouped && Items.Count + d > 0, Insert, RemoveAt);
             Rebuild();
         }
 
+        internal virtual bool Grouped => false;
         protected abstract TVisual CreateDefault(object item);
+
+        TVisual Make(object item)
+        {
+            var v = ItemTemplate == null ? CreateDefault(item) : Templates.Create(ItemTemplate, item, this) as TVisual ?? CreateDefault(item);
+            v.BindingContext = item;
+            return v;
+        }
+
+        void Insert(int i, object item) { var v = Make(item); Items.Insert(i, v); AddChild(v as Element); }
+        void RemoveAt(int i) { var v = Items[i]; Items.RemoveAt(i); RemoveChild(v as Element); }
 
         internal virtual void Rebuild()
         {
             foreach (var old in Items.ToList()) { RemoveChild(old as Element); }
             Items.Clear();
             if (ItemsSource == null) return;
-            foreach (var item in ItemsSource.Cast<object>().ToList())
-            {
-                var v = ItemTemplate == null ? CreateDefault(item) : Templates.Create(ItemTemplate, item, this) as TVisual ?? CreateDefault(item);
-                if (v == null) continue;
-                v.BindingContext = item;
-                Items.Add(v);
-                AddChild(v as Element);
-            }
+            foreach (var item in ItemsSource.Cast<object>().ToList()) Insert(Items.Count, item);
         }
     }
 
@@ -206,6 +219,8 @@ namespace Xamarin.Forms
         public event EventHandler Refreshing;
         public event EventHandler<ScrolledEventArgs> Scrolled;
         public event EventHandler<ScrollToRequestedEventArgs> ScrollToRequested;
+
+        internal override bool Grouped => IsGroupingEnabled;
 
         void HeaderFooterChanged(object o, object n) { RemoveChild(o as Element); AddChild(n as Element); }
 
@@ -363,9 +378,20 @@ namespace Xamarin.Forms
         void SourceChanged()
         {
             _unwatch?.Invoke();
-            _unwatch = ItemsSource == null ? null : Templates.Watch(ItemsSource, Rebuild);
+            _unwatch = ItemsSource == null ? null : Templates.Watch(ItemsSource, Rebuild, d => _itemViews.Count > 0 && _itemViews.Count + d > 0, Insert, RemoveAt);
             Rebuild();
         }
+
+        View Make(object item)
+        {
+            var v = ItemTemplate == null ? new Label { Text = item?.ToString() } : Templates.Create(ItemTemplate, item, this) as View;
+            if (v == null) throw new InvalidOperationException("The ItemTemplate of a CollectionView must create a View");
+            v.BindingContext = item;
+            return v;
+        }
+
+        void Insert(int i, object item) { var v = Make(item); _itemViews.Insert(i, v); AddChild(v); AfterRebuild(); }
+        void RemoveAt(int i) { var v = _itemViews[i]; _itemViews.RemoveAt(i); RemoveChild(v); }
 
         internal virtual void Rebuild()
         {
@@ -373,14 +399,7 @@ namespace Xamarin.Forms
             _itemViews.Clear();
             RemoveChild(EmptyViewShown); EmptyViewShown = null;
             var items = ItemsSource?.Cast<object>().ToList() ?? new List<object>();
-            foreach (var item in items)
-            {
-                var v = ItemTemplate == null ? new Label { Text = item?.ToString() } : Templates.Create(ItemTemplate, item, this) as View;
-                if (v == null) throw new InvalidOperationException("The ItemTemplate of a CollectionView must create a View");
-                v.BindingContext = item;
-                _itemViews.Add(v);
-                AddChild(v);
-            }
+            foreach (var item in items) { var v = Make(item); _itemViews.Add(v); AddChild(v); }
             if (items.Count == 0 && (EmptyView != null || EmptyViewTemplate != null))
             {
                 EmptyViewShown = EmptyView as View
@@ -588,14 +607,23 @@ namespace Xamarin.Forms
         // The layout's children become one view per item (made from the template, with the item as BindingContext).
         sealed class LayoutController
         {
-            readonly Layout<View> _layout; Action _unwatch;
+            readonly Layout<View> _layout; Action _unwatch; int _count;
             public LayoutController(Layout<View> layout) { _layout = layout; }
+
+            View Make(object item)
+            {
+                var template = (DataTemplate)GetItemTemplateSelector(_layout) ?? GetItemTemplate(_layout);
+                var v = template == null ? new Label { Text = item?.ToString() } : Templates.Create(template, item, _layout) as View;
+                if (v != null) v.BindingContext = item;
+                return v;
+            }
 
             public void SourceChanged()
             {
                 _unwatch?.Invoke();
                 var src = GetItemsSource(_layout);
-                _unwatch = src == null ? null : Templates.Watch(src, Rebuild);
+                _unwatch = src == null ? null : Templates.Watch(src, Rebuild, d => _count > 0 && _count + d > 0,
+                    (i, item) => { var v = Make(item); if (v != null) { _layout.Children.Insert(i, v); _count++; } }, i => { _layout.Children.RemoveAt(i); _count--; });
                 Rebuild();
             }
 
@@ -603,16 +631,11 @@ namespace Xamarin.Forms
             {
                 var src = GetItemsSource(_layout);
                 _layout.Children.Clear();
+                _count = 0;
                 if (src == null) return;
-                var template = (DataTemplate)GetItemTemplateSelector(_layout) ?? GetItemTemplate(_layout);
                 var items = src.Cast<object>().ToList();
-                foreach (var item in items)
-                {
-                    var v = template == null ? new Label { Text = item?.ToString() } : Templates.Create(template, item, _layout) as View;
-                    if (v == null) continue;
-                    v.BindingContext = item;
-                    _layout.Children.Add(v);
-                }
+                _count = 0;
+                foreach (var item in items) { var v = Make(item); if (v != null) { _layout.Children.Add(v); _count++; } }
                 if (items.Count == 0 && GetEmptyView(_layout) is object ev) _layout.Children.Add(ev as View ?? new Label { Text = ev.ToString() });
             }
         }

@@ -48,9 +48,12 @@ namespace Xamarin.Forms
         // Blocks until work is queued or the timeout passes; true when work is waiting.
         public static bool WaitForPending(TimeSpan timeout)
         {
-            if (!Queue.IsEmpty) return true;
-            Signal.Wait(timeout);
-            while (Signal.CurrentCount > 0) Signal.Wait(0);
+            var end = DateTime.UtcNow + timeout;
+            while (Queue.IsEmpty)
+            {
+                var left = end - DateTime.UtcNow;
+                if (left <= TimeSpan.Zero || !Signal.Wait(left)) break;
+            }
             return !Queue.IsEmpty;
         }
 

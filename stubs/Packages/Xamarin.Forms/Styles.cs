@@ -45,8 +45,7 @@ namespace Xamarin.Forms
         BindableObject Resolve(BindableObject target)
         {
             if (TargetName == null) return target;
-            return (target as Element)?.FindByName(TargetName) as BindableObject
-                ?? throw new ArgumentException($"Cannot resolve '{TargetName}' as Setter Target for '{target}'.");
+            return (target as Element)?.FindByName(TargetName) as BindableObject; // not in a name scope yet: applied again once parented
         }
 
         internal void Apply(BindableObject target, bool fromStyle = false)
@@ -289,6 +288,15 @@ namespace Xamarin.Forms
         {
             Selected.Remove(element);
             if (selected) Selected.Add(element, CommonStates.Selected);
+            UpdateState(element);
+        }
+
+        // After a parent change, setters with TargetName may now find their target.
+        internal static void Reapply(VisualElement element)
+        {
+            var groups = GetVisualStateGroups(element);
+            if (groups == null || !groups.Any(g => g.States.Any(st => st.Setters.Any(x => x.TargetName != null)))) return;
+            foreach (var g in groups) g.Leave(element);
             UpdateState(element);
         }
 
