@@ -131,18 +131,20 @@ namespace Xamarin.Forms.Xaml
                 }
                 throw Fail(e, $"No {(factory != null ? "method " + factory : "constructor")} found for {type.Name} taking {args.Length} argument(s)");
             }
-            if (type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(type);
-            // constructors whose parameters are given as attributes, e.g. Style(Type targetType) with TargetType="Label"
-            foreach (var c in type.GetConstructors().OrderByDescending(c => c.GetParameters().Length))
+            // constructors whose parameters are given as attributes, e.g. Style(Type targetType) with TargetType="Label",
+            // ListView(ListViewCachingStrategy) with CachingStrategy="…": used when a parameter has no public setter.
+            foreach (var c in type.GetConstructors().Where(c => c.GetParameters().Length > 0).OrderByDescending(c => c.GetParameters().Length))
             {
                 var ps = c.GetParameters();
                 var attrs = ps.Select(p => e.Attributes().FirstOrDefault(a => a.Name.Namespace == XNamespace.None
-                    && string.Equals(a.Name.LocalName, p.Name, StringComparison.OrdinalIgnoreCase))).ToArray();
-                if (attrs.Any(a => a == null)) continue;
+                    && (string.Equals(a.Name.LocalName, p.Name, StringComparison.OrdinalIgnoreCase)
+                        || FindProperty(type, a.Name.LocalName) is PropertyInfo pi && pi.GetSetMethod() == null && pi.PropertyType == p.ParameterType))).ToArray();
+                if (attrs.Any(a => a == null) || attrs.All(a => FindProperty(type, a.Name.LocalName)?.GetSetMethod() != null)) continue;
                 var args = ps.Select((p, i) => ConvertTo(Value(attrs[i].Value, e, null, null, null), p.ParameterType, e)).ToArray();
                 foreach (var a in attrs) consumed.Add(a.Name.LocalName);
                 return c.Invoke(args);
             }
+            if (type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(type);
             throw Fail(e, $"{type.Name} has no parameterless constructor");
         }
 
@@ -595,7 +597,11 @@ namespace Xamarin.Forms.Xaml
                         return;
                     }
                     var current = p.GetValue(obj);
-                    if (current != null && value != null && !p.PropertyType.IsInstanceOfType(value)) { Add(current, value, e); return; }
+                    if (current != null && !(current is string) && !current.GetType().IsValueType && value != null && !p.PropertyType.IsInstanceOfType(value))
+                    {
+                        Add(current, value, e);
+                        return;
+                    }
                 }
             }
             if (owner != null)
