@@ -326,7 +326,7 @@ namespace Xamarin.Forms
 
     public partial class LinearItemsLayout : ItemsLayout
     {
-        public LinearItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+        public LinearItemsLayout([Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { }
         public double ItemSpacing { get; set; }
     }
 
@@ -334,8 +334,8 @@ namespace Xamarin.Forms
 
     public partial class GridItemsLayout : ItemsLayout
     {
-        public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
-        public GridItemsLayout(int span, ItemsLayoutOrientation orientation) : base(orientation) { Span = span; }
+        public GridItemsLayout([Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { }
+        public GridItemsLayout([Parameter("Span")] int span, [Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { Span = span; }
         public int Span { get; set; } = 1;
         public double VerticalItemSpacing { get; set; }
         public double HorizontalItemSpacing { get; set; }

@@ -262,6 +262,14 @@ namespace Xamarin.Forms
         public string Name { get; }
     }
 
+    // Names the property a constructor parameter stands for (XAML passes TargetType / Orientation through it).
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public sealed class ParameterAttribute : Attribute
+    {
+        public ParameterAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Struct)]
     public sealed class TypeConverterAttribute : Attribute
     {
@@ -341,6 +349,7 @@ namespace Xamarin.Forms
             if (t == typeof(ImageSource)) return s => ImageSource.FromString(s);
             if (t == typeof(double)) return s => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : new FontSizeConverter().ConvertFromInvariantString(s);
             if (t == typeof(Type)) return s => Type.GetType(s, true);
+            if (t == typeof(IList<string>)) return s => s.Split(',').Select(x => x.Trim()).ToList();
             return null;
         }
     }

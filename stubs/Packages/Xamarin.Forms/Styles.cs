@@ -12,7 +12,7 @@ namespace Xamarin.Forms
     [ContentProperty("Setters")]
     public sealed partial class Style
     {
-        public Style(Type targetType) { TargetType = targetType; }
+        public Style([Parameter("TargetType")] Type targetType) { TargetType = targetType; }
         public Type TargetType { get; }
         public Style BasedOn { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
@@ -158,7 +158,7 @@ namespace Xamarin.Forms
     public sealed partial class Trigger : TriggerBase
     {
         readonly PropertyCondition _condition = new PropertyCondition();
-        public Trigger(Type targetType) : base(targetType) { }
+        public Trigger([Parameter("TargetType")] Type targetType) : base(targetType) { }
         public BindableProperty Property { get => _condition.Property; set => _condition.Property = value; }
         public object Value { get => _condition.Value; set => _condition.Value = value; }
         internal override IEnumerable<Condition> GetConditions() { yield return _condition; }
@@ -168,7 +168,7 @@ namespace Xamarin.Forms
     public sealed partial class DataTrigger : TriggerBase
     {
         readonly BindingCondition _condition = new BindingCondition();
-        public DataTrigger(Type targetType) : base(targetType) { }
+        public DataTrigger([Parameter("TargetType")] Type targetType) : base(targetType) { }
         public BindingBase Binding { get => _condition.Binding; set => _condition.Binding = value; }
         public object Value { get => _condition.Value; set => _condition.Value = value; }
         internal override IEnumerable<Condition> GetConditions() { yield return _condition; }
@@ -177,7 +177,7 @@ namespace Xamarin.Forms
     [ContentProperty("Setters")]
     public sealed partial class MultiTrigger : TriggerBase
     {
-        public MultiTrigger(Type targetType) : base(targetType) { }
+        public MultiTrigger([Parameter("TargetType")] Type targetType) : base(targetType) { }
         public IList<Condition> Conditions { get; } = new List<Condition>();
         internal override IEnumerable<Condition> GetConditions() => Conditions;
     }
