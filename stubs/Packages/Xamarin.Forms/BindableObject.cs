@@ -93,7 +93,6 @@ namespace Xamarin.Forms
         public object StyleValue; public bool HasStyle;  // from a Style setter
         public readonly List<KeyValuePair<object, object>> Overrides = new List<KeyValuePair<object, object>>(); // triggers, visual states
         public BindingBase Binding;
-        public string DynamicKey;
     }
 
     public abstract partial class BindableObject : INotifyPropertyChanged
@@ -309,7 +308,7 @@ namespace Xamarin.Forms
 
         internal override BindingBase Clone() => new Binding(Path, Mode, Converter, ConverterParameter, StringFormat, Source) { FallbackValue = FallbackValue, TargetNullValue = TargetNullValue };
 
-        object Root => Source is Xaml_Reference r ? r.Resolve(_target) : Source ?? _context;
+        object Root => Source ?? _context;
 
         internal override void Apply(BindableObject target, BindableProperty property, object context)
         {
@@ -419,22 +418,6 @@ namespace Xamarin.Forms
             _updatingSource = true;
             try { PathValue.Set(lastObj, lastPart, v); }
             finally { _updatingSource = false; }
-        }
-    }
-
-    // A {x:Reference name} or a Reference kept as Source until the target is in a name scope.
-    internal sealed class Xaml_Reference
-    {
-        public string Name;
-        public object Resolve(BindableObject target)
-        {
-            for (var e = target as Element; e != null; e = e.Parent)
-            {
-                var ns = Internals.NameScope.GetNameScope(e);
-                var found = ns?.FindByName(Name);
-                if (found != null) return found;
-            }
-            return null;
         }
     }
 

@@ -16,11 +16,10 @@ namespace Xamarin.Forms
     [ContentProperty("Text")]
     public partial class Label : View
     {
-        public static readonly BindableProperty TextProperty = BP.Of<Label, string>(nameof(Text), null, changed: (b, o, n) => { if (n != null) ((Label)b).FormattedText = null; });
+        public static readonly BindableProperty TextProperty = BP.Of<Label, string>(nameof(Text));
         public static readonly BindableProperty FormattedTextProperty = BP.Of<Label, FormattedString>(nameof(FormattedText), null, changed: (b, o, n) =>
         {
-            var l = (Label)b; l.RemoveChild(o as Element);
-            if (n != null) { l.AddChild((Element)n); l.Text = null; }
+            var l = (Label)b; l.RemoveChild(o as Element); l.AddChild(n as Element); // shown instead of Text when set
         });
         public static readonly BindableProperty TextColorProperty = BP.Of<Label, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BP.Of<Label, double>(nameof(FontSize), 14d);

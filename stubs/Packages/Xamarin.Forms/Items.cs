@@ -500,7 +500,6 @@ namespace Xamarin.Forms
             return l;
         }
 
-        bool _quiet;
         List<object> _lastMulti = new List<object>();
 
         void ListReplaced(IList<object> o, IList<object> n)
@@ -512,7 +511,6 @@ namespace Xamarin.Forms
 
         void ListItemsChanged(object s, NotifyCollectionChangedEventArgs e)
         {
-            if (_quiet) return;
             var now = SelectedItems?.ToList() ?? new List<object>();
             var prev = _lastMulti; _lastMulti = now;
             if (SelectionMode == SelectionMode.Multiple) Raise(prev, now);

@@ -53,7 +53,6 @@ namespace Xamarin.Forms
             var t = Resolve(target);
             if (Property == null || t == null) return;
             if (Value is BindingBase b) { t.SetBinding(Property, b); return; }
-            if (Value is DynamicResourceValue dr && t is Element el) { el.SetDynamicResource(Property, dr.Key); return; }
             t.SetLayer(Property, Value, fromStyle ? 1 : 2, this);
         }
 
@@ -66,9 +65,6 @@ namespace Xamarin.Forms
             else t.SetLayer(Property, null, 3, this);
         }
     }
-
-    // A Setter value that names a dynamic resource (set by the XAML loader for {DynamicResource} in setters).
-    internal sealed class DynamicResourceValue { public string Key; }
 
     public abstract partial class TriggerAction
     {
