@@ -59,18 +59,19 @@ namespace Xamarin.Forms
         internal void AddChild(Element child)
         {
             if (child == null || InternalChildren.Contains(child)) return;
+            if (child.Parent != null && child.Parent != this) child.Parent.InternalChildren.Remove(child);
             InternalChildren.Add(child);
             child.Parent = this;
             OnChildAdded(child);
         }
 
-        internal void RemoveChild(Element child)
+        internal void RemoveChild(Element child, bool keepParent = false)
         {
             if (child == null) return;
             int i = InternalChildren.IndexOf(child);
             if (i < 0) return;
             InternalChildren.RemoveAt(i);
-            if (child.Parent == this) child.Parent = null;
+            if (child.Parent == this && !keepParent) child.Parent = null;
             OnChildRemoved(child, i);
         }
 
@@ -145,12 +146,13 @@ namespace Xamarin.Forms
     // A collection whose items become logical children of the owner.
     internal class ChildList<T> : ObservableCollection<T>
     {
-        readonly Element _owner;
-        internal ChildList(Element owner) { _owner = owner; }
+        readonly Element _owner; readonly bool _keepParent;
+        // keepParent: removed items keep their Parent (as Xamarin.Forms does for a page's toolbar items).
+        internal ChildList(Element owner, bool keepParent = false) { _owner = owner; _keepParent = keepParent; }
         protected override void InsertItem(int index, T item) { base.InsertItem(index, item); _owner.AddChild(item as Element); }
-        protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); _owner.RemoveChild(item as Element); }
-        protected override void SetItem(int index, T item) { var old = this[index]; base.SetItem(index, item); _owner.RemoveChild(old as Element); _owner.AddChild(item as Element); }
-        protected override void ClearItems() { var items = this.ToList(); base.ClearItems(); foreach (var i in items) _owner.RemoveChild(i as Element); }
+        protected override void RemoveItem(int index) { var item = this[index]; base.RemoveItem(index); _owner.RemoveChild(item as Element, _keepParent); }
+        protected override void SetItem(int index, T item) { var old = this[index]; base.SetItem(index, item); _owner.RemoveChild(old as Element, _keepParent); _owner.AddChild(item as Element); }
+        protected override void ClearItems() { var items = this.ToList(); base.ClearItems(); foreach (var i in items) _owner.RemoveChild(i as Element, _keepParent); }
     }
 
     public abstract partial class NavigableElement : Element

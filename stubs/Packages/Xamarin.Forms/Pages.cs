@@ -22,7 +22,7 @@ namespace Xamarin.Forms
 
         bool _hasAppeared;
 
-        public Page() { ToolbarItems = new ChildList<ToolbarItem>(this); }
+        public Page() { ToolbarItems = new ChildList<ToolbarItem>(this, true); }
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
