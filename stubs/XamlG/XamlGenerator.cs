@@ -23,6 +23,8 @@ namespace XamlG
             "{0}({1}): type '{2}' of x:Name '{3}' not found; no field generated", "XamlG", DiagnosticSeverity.Warning, true);
         static readonly DiagnosticDescriptor Duplicate = new DiagnosticDescriptor("XAMLG02", "Duplicate x:Class",
             "{0}: x:Class '{1}' already generated from {2}; file ignored", "XamlG", DiagnosticSeverity.Warning, true);
+        static readonly DiagnosticDescriptor NoRoot = new DiagnosticDescriptor("XAMLG04", "XAML root not an Element",
+            "{0}: root type '{1}' not found or not a Xamarin.Forms.Element; no x:Name field generated", "XamlG", DiagnosticSeverity.Warning, true);
         static readonly DiagnosticDescriptor Invalid = new DiagnosticDescriptor("XAMLG03", "Invalid XAML",
             "{0}: {1}", "XamlG", DiagnosticSeverity.Warning, true);
 
@@ -122,7 +124,7 @@ namespace XamlG
             bool isElement = false; // FindByName needs an Element root
             for (var t = baseType; t != null && !isElement; t = t.BaseType) isElement = t.ToDisplayString() == "Xamarin.Forms.Element";
             if (!isElement)
-                spc.ReportDiagnostic(Diagnostic.Create(Unresolved, Location.None, file.Path, 1, file.Root.Name.LocalName, "(root)"));
+                spc.ReportDiagnostic(Diagnostic.Create(NoRoot, Location.None, file.Path, file.Root.Name.LocalName));
 
             var assigned = new List<KeyValuePair<string, string>>();
             var seen = new HashSet<string>();
