@@ -584,6 +584,7 @@ namespace Xamarin.Forms.Xaml
                 else bo.SetValue(bp, ConvertTo(value, bp.ReturnType, e, name));
                 return;
             }
+            if (value is DynamicResource unbound) value = LookupResource(unbound.Key, e);
             if (own)
             {
                 var p = FindProperty(type, name);
