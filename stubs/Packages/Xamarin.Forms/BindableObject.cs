@@ -252,6 +252,11 @@ namespace Xamarin.Forms
             binding.Apply(this, targetProperty, targetProperty == BindingContextProperty ? InheritedContext : BindingContext);
         }
 
+        // Forms has this as an extension method; as a member it also serves the app's unqualified calls inside pages.
+        public void SetBinding(BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
+            IValueConverter converter = null, string stringFormat = null)
+            => SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
+
         public void RemoveBinding(BindableProperty property)
         {
             var s = Slot(property, false);
@@ -263,13 +268,6 @@ namespace Xamarin.Forms
         internal BindingBase GetBinding(BindableProperty p) => Slot(p, false)?.Binding;
 
         public void UnapplyBindings() { foreach (var kv in _slots.ToList()) kv.Value.Binding?.Unapply(this, kv.Key); }
-    }
-
-    public static partial class BindableObjectExtensions
-    {
-        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
-            IValueConverter converter = null, string stringFormat = null)
-            => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
     }
 
     public abstract partial class BindingBase
