@@ -91,6 +91,12 @@ namespace Xamarin.Forms
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
     }
 
+    internal static class Owned
+    {
+        // For properties whose value is an element of its own (image sources): it becomes a child, so it inherits the BindingContext.
+        public static readonly BindableProperty.BindingPropertyChangedDelegate Child = (b, o, n) => { var e = (Element)b; e.RemoveChild(o as Element); e.AddChild(n as Element); };
+    }
+
     // Disables its owner while the bound command cannot execute (as Xamarin.Forms does for Button, MenuItem, SearchBar…).
     internal sealed class CommandGuard
     {
@@ -126,7 +132,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BorderColorProperty = BP.Of<Button, Color>(nameof(BorderColor), Color.Default);
         public static readonly BindableProperty BorderWidthProperty = BP.Of<Button, double>(nameof(BorderWidth), -1d);
         public static readonly BindableProperty PaddingProperty = BP.Of<Button, Thickness>(nameof(Padding));
-        public static readonly BindableProperty ImageSourceProperty = BP.Of<Button, ImageSource>(nameof(ImageSource));
+        public static readonly BindableProperty ImageSourceProperty = BP.Of<Button, ImageSource>(nameof(ImageSource), null, changed: Owned.Child);
 
         readonly CommandGuard _guard;
         public Button() { _guard = new CommandGuard(this, () => CommandParameter); }
@@ -161,7 +167,7 @@ namespace Xamarin.Forms
 
     public partial class ImageButton : View
     {
-        public static readonly BindableProperty SourceProperty = BP.Of<ImageButton, ImageSource>(nameof(Source));
+        public static readonly BindableProperty SourceProperty = BP.Of<ImageButton, ImageSource>(nameof(Source), null, changed: Owned.Child);
         public static readonly BindableProperty AspectProperty = BP.Of<ImageButton, Aspect>(nameof(Aspect));
         public static readonly BindableProperty BorderColorProperty = BP.Of<ImageButton, Color>(nameof(BorderColor), Color.Default);
         public static readonly BindableProperty BorderWidthProperty = BP.Of<ImageButton, double>(nameof(BorderWidth), -1d);
@@ -349,7 +355,7 @@ namespace Xamarin.Forms
 
     public partial class Image : View
     {
-        public static readonly BindableProperty SourceProperty = BP.Of<Image, ImageSource>(nameof(Source));
+        public static readonly BindableProperty SourceProperty = BP.Of<Image, ImageSource>(nameof(Source), null, changed: Owned.Child);
         public static readonly BindableProperty AspectProperty = BP.Of<Image, Aspect>(nameof(Aspect));
         public static readonly BindableProperty IsAnimationPlayingProperty = BP.Of<Image, bool>(nameof(IsAnimationPlaying));
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
@@ -491,7 +497,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BP.Of<MenuItem, string>(nameof(Text));
         public static readonly BindableProperty CommandProperty = BP.Of<MenuItem, ICommand>(nameof(Command), null, changed: (b, o, n) => ((MenuItem)b)._guard.Set((ICommand)n));
         public static readonly BindableProperty CommandParameterProperty = BP.Of<MenuItem, object>(nameof(CommandParameter));
-        public static readonly BindableProperty IconImageSourceProperty = BP.Of<MenuItem, ImageSource>(nameof(IconImageSource));
+        public static readonly BindableProperty IconImageSourceProperty = BP.Of<MenuItem, ImageSource>(nameof(IconImageSource), null, changed: Owned.Child);
         public static readonly BindableProperty IsDestructiveProperty = BP.Of<MenuItem, bool>(nameof(IsDestructive));
         public static readonly BindableProperty IsEnabledProperty = BP.Of<MenuItem, bool>(nameof(IsEnabled), true);
         readonly CommandGuard _guard;

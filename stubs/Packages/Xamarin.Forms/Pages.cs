@@ -15,10 +15,10 @@ namespace Xamarin.Forms
     public partial class Page : VisualElement
     {
         public static readonly BindableProperty TitleProperty = BP.Of<Page, string>(nameof(Title));
-        public static readonly BindableProperty IconImageSourceProperty = BP.Of<Page, ImageSource>(nameof(IconImageSource));
+        public static readonly BindableProperty IconImageSourceProperty = BP.Of<Page, ImageSource>(nameof(IconImageSource), null, changed: Owned.Child);
         public static readonly BindableProperty IsBusyProperty = BP.Of<Page, bool>(nameof(IsBusy));
         public static readonly BindableProperty PaddingProperty = BP.Of<Page, Thickness>(nameof(Padding));
-        public static readonly BindableProperty BackgroundImageSourceProperty = BP.Of<Page, ImageSource>(nameof(BackgroundImageSource));
+        public static readonly BindableProperty BackgroundImageSourceProperty = BP.Of<Page, ImageSource>(nameof(BackgroundImageSource), null, changed: Owned.Child);
 
         bool _hasAppeared;
 
@@ -348,7 +348,7 @@ namespace Xamarin.Forms
 
         // Called by the host (the Android head's activity / the console screen).
         public void SendStart() => OnStart();
-        public void SendSleep() => OnSleep();
+        public void SendSleep() { OnSleep(); SavePropertiesAsync(); }
         public void SendResume() => OnResume();
 
         internal static string DataFolder
