@@ -91,6 +91,7 @@ namespace Xamarin.Forms
         public bool HasEffective;
         public object Value; public bool IsSet;          // manual or from binding
         public object StyleValue; public bool HasStyle;  // from a Style setter
+        public object Created; public bool HasCreated;   // default made by the property's defaultValueCreator
         public readonly List<KeyValuePair<object, object>> Overrides = new List<KeyValuePair<object, object>>(); // triggers, visual states
         public BindingBase Binding;
     }
@@ -127,9 +128,9 @@ namespace Xamarin.Forms
         {
             if (p.DefaultValueCreator != null)
             {
-                s.Value = p.DefaultValueCreator(this);
-                s.IsSet = true; s.HasEffective = true; s.Effective = s.Value;
-                return s.Value;
+                s.Created = p.DefaultValueCreator(this);
+                s.HasCreated = true; s.HasEffective = true; s.Effective = s.Created;
+                return s.Created;
             }
             return p.DefaultValue;
         }
@@ -188,8 +189,9 @@ namespace Xamarin.Forms
 
         void Recompute(BindableProperty p, PropSlot s, bool fromBinding = false)
         {
-            object nv = s.Overrides.Count > 0 ? s.Overrides[s.Overrides.Count - 1].Value : s.IsSet ? s.Value : s.HasStyle ? s.StyleValue : p.DefaultValue;
-            object old = s.HasEffective ? s.Effective : p.DefaultValue;
+            object def = s.HasCreated ? s.Created : p.DefaultValue;
+            object nv = s.Overrides.Count > 0 ? s.Overrides[s.Overrides.Count - 1].Value : s.IsSet ? s.Value : s.HasStyle ? s.StyleValue : def;
+            object old = s.HasEffective ? s.Effective : def;
             bool same = Equals(old, nv);
             if (same && s.HasEffective) return;
             if (same) { s.Effective = nv; s.HasEffective = true; return; }

@@ -262,7 +262,8 @@ namespace Xamarin.Forms
             {
                 if (o is IList<VisualStateGroup> old) foreach (var g in old) g.Leave((VisualElement)b);
                 UpdateState((VisualElement)b);
-            });
+            },
+            defaultValueCreator: b => new VisualStateGroupList { Owner = b as VisualElement });
 
         static readonly ConditionalWeakTable<VisualElement, string> Selected = new ConditionalWeakTable<VisualElement, string>();
 
@@ -271,14 +272,14 @@ namespace Xamarin.Forms
 
         public static bool GoToState(VisualElement visualElement, string name)
         {
-            var groups = GetVisualStateGroups(visualElement);
+            var groups = Existing(visualElement);
             if (groups == null) return false;
             foreach (var g in groups)
                 if (g.States.Any(s => s.Name == name)) { g.GoTo(visualElement, name); return true; }
             return false;
         }
 
-        public static bool HasVisualStateGroups(this VisualElement element) => GetVisualStateGroups(element) != null;
+        public static bool HasVisualStateGroups(this VisualElement element) => element.IsSet(VisualStateGroupsProperty);
 
         internal static void SetSelected(VisualElement element, bool selected)
         {
@@ -288,17 +289,21 @@ namespace Xamarin.Forms
         }
 
         // After a parent change, setters with TargetName may now find their target.
+        // The element's groups if it has any, without making the default list.
+        static IList<VisualStateGroup> Existing(VisualElement e) { var s = e.Slot(VisualStateGroupsProperty, false); return s != null && s.HasEffective ? s.Effective as IList<VisualStateGroup> : null; }
+
         internal static void Reapply(VisualElement element)
         {
-            var groups = GetVisualStateGroups(element);
-            if (groups == null || !groups.Any(g => g.States.Any(st => st.Setters.Any(x => x.TargetName != null)))) return;
+            var groups = Existing(element);
+            if (groups == null || groups.Count == 0) return;
             foreach (var g in groups) g.Leave(element);
             UpdateState(element);
         }
 
         internal static void UpdateState(VisualElement element)
         {
-            if (GetVisualStateGroups(element) == null) return;
+            var groups = Existing(element);
+            if (groups == null || groups.Count == 0) return;
             if (!element.IsEnabled) GoToState(element, CommonStates.Disabled);
             else if (Selected.TryGetValue(element, out _) && GoToState(element, CommonStates.Selected)) { }
             else if (element.IsFocused && GoToState(element, CommonStates.Focused)) { }
@@ -310,6 +315,8 @@ namespace Xamarin.Forms
     {
         public VisualStateGroupList() { }
         public VisualStateGroupList(bool isDefault) { }
+        internal VisualElement Owner; // set for the list an element makes for itself (XAML fills it in place)
+        protected override void InsertItem(int index, VisualStateGroup item) { base.InsertItem(index, item); if (Owner != null) VisualStateManager.UpdateState(Owner); }
     }
 
     [ContentProperty("States")]
