@@ -2,10 +2,8 @@
 // the services they are given, and XamlParseException.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Xml;
 using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Xaml
@@ -36,26 +34,15 @@ namespace Xamarin.Forms.Xaml
         object FindByName(string name);
     }
 
-    public interface IRootObjectProvider
-    {
-        object RootObject { get; }
-    }
-
     public interface IXamlTypeResolver
     {
         Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null);
-        bool TryResolve(string qualifiedTypeName, out Type type);
     }
 
     public class XamlParseException : Exception
     {
         public XamlParseException(string message) : base(message) { }
         public XamlParseException(string message, Exception innerException) : base(message, innerException) { }
-        public XamlParseException(string message, IXmlLineInfo xmlInfo, Exception innerException = null)
-            : base(FormatMessage(message, xmlInfo), innerException) { XmlInfo = xmlInfo; }
-        public IXmlLineInfo XmlInfo { get; }
-        static string FormatMessage(string message, IXmlLineInfo info) =>
-            info == null || !info.HasLineInfo() ? message : $"Position {info.LineNumber}:{info.LinePosition}. {message}";
     }
 
     // A name not (yet) registered: the loader retries the assignment once the whole tree exists.
@@ -184,19 +171,7 @@ namespace Xamarin.Forms.Xaml
         public object Default { get; set; }
         public object Android { get; set; }
         public object iOS { get; set; }
-        public object UWP { get; set; }
-        public object macOS { get; set; }
-        public object GTK { get; set; }
-        public object Tizen { get; set; }
-        public object WPF { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
-
-        public object ProvideValue(IServiceProvider serviceProvider)
-        {
-            var value = Android ?? Default;
-            return Converter != null ? Converter.Convert(value, typeof(object), ConverterParameter, CultureInfo.CurrentUICulture) : value;
-        }
+        public object ProvideValue(IServiceProvider serviceProvider) => Android ?? Default;
     }
 
     public sealed class OnIdiomExtension : IMarkupExtension
@@ -204,17 +179,7 @@ namespace Xamarin.Forms.Xaml
         public object Default { get; set; }
         public object Phone { get; set; }
         public object Tablet { get; set; }
-        public object Desktop { get; set; }
-        public object TV { get; set; }
-        public object Watch { get; set; }
-        public IValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
-
-        public object ProvideValue(IServiceProvider serviceProvider)
-        {
-            var value = Phone ?? Default;
-            return Converter != null ? Converter.Convert(value, typeof(object), ConverterParameter, CultureInfo.CurrentUICulture) : value;
-        }
+        public object ProvideValue(IServiceProvider serviceProvider) => Phone ?? Default;
     }
 }
 

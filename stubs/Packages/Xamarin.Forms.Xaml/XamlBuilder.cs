@@ -419,11 +419,8 @@ namespace Xamarin.Forms.Xaml
             sp.Add(typeof(IProvideValueTarget), target);
             sp.Add(typeof(IReferenceProvider), target);
             sp.Add(typeof(IXamlTypeResolver), new TypeResolver(this, e));
-            sp.Add(typeof(IRootObjectProvider), new RootProvider { RootObject = _root });
             return sp;
         }
-
-        sealed class RootProvider : IRootObjectProvider { public object RootObject { get; set; } }
 
         sealed class TypeResolver : IXamlTypeResolver
         {
@@ -431,8 +428,7 @@ namespace Xamarin.Forms.Xaml
             readonly XElement _e;
             public TypeResolver(XamlBuilder b, XElement e) { _b = b; _e = e; }
             public Type Resolve(string qualifiedTypeName, IServiceProvider serviceProvider = null) =>
-                TryResolve(qualifiedTypeName, out Type t) ? t : throw new XamlParseException($"Type {qualifiedTypeName} not found");
-            public bool TryResolve(string qualifiedTypeName, out Type type) => (type = _b.ResolveTypeName(qualifiedTypeName, _e)) != null;
+                _b.ResolveTypeName(qualifiedTypeName, _e) ?? throw new XamlParseException($"Type {qualifiedTypeName} not found");
         }
 
         // {Name positional, Key=Value, Key={Nested …}, Key='quoted, text'}

@@ -18,6 +18,5 @@ namespace Xamarin.Forms
         }
         public string XmlNamespace { get; }
         public string ClrNamespace { get; }
-        public string AssemblyName { get; set; }
     }
 }
