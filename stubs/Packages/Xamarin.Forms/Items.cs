@@ -326,7 +326,7 @@ namespace Xamarin.Forms
 
     public partial class LinearItemsLayout : ItemsLayout
     {
-        public LinearItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
+        public LinearItemsLayout([Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { }
         public double ItemSpacing { get; set; }
     }
 
@@ -334,8 +334,8 @@ namespace Xamarin.Forms
 
     public partial class GridItemsLayout : ItemsLayout
     {
-        public GridItemsLayout(ItemsLayoutOrientation orientation) : base(orientation) { }
-        public GridItemsLayout(int span, ItemsLayoutOrientation orientation) : base(orientation) { Span = span; }
+        public GridItemsLayout([Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { }
+        public GridItemsLayout([Parameter("Span")] int span, [Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { Span = span; }
         public int Span { get; set; } = 1;
         public double VerticalItemSpacing { get; set; }
         public double HorizontalItemSpacing { get; set; }
@@ -500,7 +500,6 @@ namespace Xamarin.Forms
             return l;
         }
 
-        bool _quiet;
         List<object> _lastMulti = new List<object>();
 
         void ListReplaced(IList<object> o, IList<object> n)
@@ -512,7 +511,6 @@ namespace Xamarin.Forms
 
         void ListItemsChanged(object s, NotifyCollectionChangedEventArgs e)
         {
-            if (_quiet) return;
             var now = SelectedItems?.ToList() ?? new List<object>();
             var prev = _lastMulti; _lastMulti = now;
             if (SelectionMode == SelectionMode.Multiple) Raise(prev, now);
