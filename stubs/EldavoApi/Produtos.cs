@@ -177,8 +177,9 @@ namespace EldavoApi
                 {
                     var familia = dados.Lista("familias").FirstOrDefault(x => x.Valor<int>("codigoFamilia") == p.Valor<int>("codigoFamilia"));
                     var grupo = dados.Lista("grupos").FirstOrDefault(x => x.Valor<int>("codigoGrupo") == p.Valor<int>("codigoGrupo"));
+                    var campanha = dados.Lista("campanhas").FirstOrDefault(x => x.Valor<int>("codigoCampanha") == p.Valor<int>("codigoCampanha"));
                     var texto = SemAcentos(string.Join(" ", p.Valor<string>("titulo"), p.Valor<string>("descricao"), p.Valor<string>("descricaoCorComercial"),
-                        p.Valor<long>("codigoProduto"), p.Valor<long>("produtoId"), familia.Valor<string>("descricao"), grupo.Valor<string>("descricao")));
+                        p.Valor<long>("codigoProduto"), p.Valor<long>("produtoId"), familia.Valor<string>("descricao"), grupo.Valor<string>("descricao"), campanha.Valor<string>("descricao")));
                     return palavras.All(texto.Contains);
                 });
             return ps;

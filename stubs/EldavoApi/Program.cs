@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -63,7 +64,9 @@ namespace EldavoApi
             return string.IsNullOrWhiteSpace(texto) ? null : JsonNode.Parse(texto);
         }
 
-        public static IResult Json(JsonNode no) => Results.Text(no?.ToJsonString() ?? "null", "application/json");
+        public static IResult Json(JsonNode no) => Results.Text(no?.ToJsonString(Saida) ?? "null", "application/json; charset=utf-8");
+
+        static readonly JsonSerializerOptions Saida = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         public static IResult Resposta(JsonNode dados) => Json(new JsonObject { ["success"] = true, ["data"] = dados });
 
