@@ -13,6 +13,18 @@ namespace EldavoApi
         public Dados(string caminho)
         {
             Raiz = JsonNode.Parse(File.ReadAllText(caminho)).AsObject();
+            Percorrer(Raiz);
+        }
+
+        // JsonNode builds its children on first use: build them all now, so that requests only read them.
+        static void Percorrer(JsonNode no)
+        {
+            if (no is JsonObject o)
+                foreach (var filho in o)
+                    Percorrer(filho.Value);
+            else if (no is JsonArray a)
+                foreach (var filho in a)
+                    Percorrer(filho);
         }
 
         public JsonObject Raiz { get; }

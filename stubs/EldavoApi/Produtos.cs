@@ -31,7 +31,9 @@ namespace EldavoApi
             api.MapGet("/eldavo/api/Produtos/familias", (HttpContext c) =>
             {
                 // A family "has a price configuration" when the consultant has synchronised an active one for it.
-                var configuracoes = dados.Linhas(ServidorEldavo.Usuario(c), "configuracoesPreco").Values.ToList();
+                List<JsonObject> configuracoes;
+                lock (dados.Trava)
+                    configuracoes = dados.Linhas(ServidorEldavo.Usuario(c), "configuracoesPreco").Values.ToList();
                 return Lista(dados.Lista("familias").Select(f =>
                 {
                     var familia = f.Copia();

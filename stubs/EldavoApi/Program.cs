@@ -8,22 +8,32 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace EldavoApi
 {
     public static class ServidorEldavo
     {
-        public static void Main(string[] args) => Criar(args).Run();
+        public static void Main(string[] args)
+        {
+            var app = Criar(args);
+            app.Start();
+            Console.WriteLine("Servidor Eldavo (stand-in) em " + string.Join(", ", app.Urls));
+            app.WaitForShutdown();
+        }
 
         // args as for `dotnet run` (e.g. "--urls", "http://127.0.0.1:0"); dadosPath: another dados.json.
         public static WebApplication Criar(string[] args, string dadosPath = null)
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.ClearProviders();
+            if (string.IsNullOrEmpty(builder.Configuration["urls"]))
+                builder.WebHost.UseUrls("http://127.0.0.1:5080");
             var dados = new Dados(dadosPath ?? Path.Combine(AppContext.BaseDirectory, "dados.json"));
             var emissor = new EmissorDeTokens(dados, builder.Configuration["ValidadeTokenMinutos"]);
             builder.Services.AddSingleton(dados);
