@@ -216,8 +216,8 @@ namespace Xamarin.Forms
             if (bindable == null) return;
             bindable.InheritedContext = value;
             var s = bindable.Slot(BindingContextProperty, false);
-            if (bindable.BindingContextSetExplicitly && (s == null || s.Binding == null)) return;
-            if (s != null && s.Binding != null) { bindable.BindingContextChangedCore(); return; } // a bound BindingContext re-evaluates against the parent's context
+            if (s?.Binding != null) { s.Binding.ContextChanged(bindable, BindingContextProperty, value); return; } // a bound BindingContext follows the parent's context
+            if (bindable.BindingContextSetExplicitly) return;
             bindable.SetLayerInherited(value);
         }
 
@@ -238,8 +238,6 @@ namespace Xamarin.Forms
             var ctx = BindingContext;
             foreach (var kv in _slots.ToList())
                 if (kv.Value.Binding != null && kv.Key != BindingContextProperty) kv.Value.Binding.ContextChanged(this, kv.Key, ctx);
-            var bcSlot = Slot(BindingContextProperty, false);
-            if (bcSlot?.Binding != null) bcSlot.Binding.ContextChanged(this, BindingContextProperty, InheritedContext);
             OnBindingContextChanged();
         }
 

@@ -44,8 +44,7 @@ namespace Xamarin.Forms
                 if (_parent == value) return;
                 OnPropertyChanging();
                 _parent = value;
-                if (value != null && !BindingContextSetExplicitly) SetInheritedBindingContext(this, value.BindingContext);
-                else if (value != null) InheritedContext = value.BindingContext;
+                if (value != null) SetInheritedBindingContext(this, value.BindingContext);
                 RefreshResources();
                 OnParentSet();
                 OnPropertyChanged();
