@@ -321,7 +321,7 @@ namespace Xamarin.Forms
         public IList<IGestureRecognizer> GestureRecognizers { get; }
     }
 
-    public class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
+    public partial class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
     {
         readonly Dictionary<string, object> _inner = new Dictionary<string, object>();
         readonly ObservableCollection<ResourceDictionary> _merged = new ObservableCollection<ResourceDictionary>();
@@ -395,7 +395,7 @@ namespace Xamarin.Forms.Internals
         void UnregisterName(string name);
     }
 
-    public class NameScope : INameScope
+    public partial class NameScope : INameScope
     {
         public static readonly BindableProperty NameScopeProperty = BindableProperty.CreateAttached("NameScope", typeof(INameScope), typeof(NameScope), null);
         readonly Dictionary<string, object> _names = new Dictionary<string, object>();

@@ -58,13 +58,6 @@ namespace Xamarin.Forms
     }
 }
 
-namespace Xamarin.Forms.PlatformConfiguration
-{
-    public interface IConfigPlatform { }
-    public sealed class iOS : IConfigPlatform { }
-    public sealed class Android : IConfigPlatform { }
-}
-
 namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 {
     public enum SeparatorStyle { Default, FullWidth }

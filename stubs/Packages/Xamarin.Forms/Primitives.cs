@@ -28,7 +28,7 @@ namespace Xamarin.Forms
     public enum LayoutAlignment { Start, Center, End, Fill }
     public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
 
-    public struct Color
+    public partial struct Color
     {
         readonly bool _set;
         public Color(double r, double g, double b, double a) { R = Clamp(r); G = Clamp(g); B = Clamp(b); A = Clamp(a); _set = true; }
@@ -85,7 +85,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public struct Thickness
+    public partial struct Thickness
     {
         public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize) { }
         public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
@@ -117,7 +117,7 @@ namespace Xamarin.Forms
         internal static double[] Nums(string s) => s.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
     }
 
-    public struct LayoutOptions
+    public partial struct LayoutOptions
     {
         public LayoutOptions(LayoutAlignment alignment, bool expands) { Alignment = alignment; Expands = expands; }
         public LayoutAlignment Alignment { get; set; }
@@ -139,7 +139,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public struct GridLength
+    public partial struct GridLength
     {
         public GridLength(double value) : this(value, GridUnitType.Absolute) { }
         public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
@@ -162,14 +162,14 @@ namespace Xamarin.Forms
         }
     }
 
-    public struct Point
+    public partial struct Point
     {
         public Point(double x, double y) { X = x; Y = y; }
         public double X { get; set; }
         public double Y { get; set; }
     }
 
-    public struct Size
+    public partial struct Size
     {
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
@@ -177,7 +177,7 @@ namespace Xamarin.Forms
         public static readonly Size Zero = default(Size);
     }
 
-    public struct SizeRequest
+    public partial struct SizeRequest
     {
         public SizeRequest(Size request, Size minimum) { Request = request; Minimum = minimum; }
         public SizeRequest(Size request) : this(request, request) { }
@@ -185,7 +185,7 @@ namespace Xamarin.Forms
         public Size Minimum { get; set; }
     }
 
-    public struct Rectangle
+    public partial struct Rectangle
     {
         public Rectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
         public Rectangle(Point loc, Size sz) : this(loc.X, loc.Y, sz.Width, sz.Height) { }
@@ -202,7 +202,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public struct CornerRadius
+    public partial struct CornerRadius
     {
         public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius) { }
         public CornerRadius(double topLeft, double topRight, double bottomLeft, double bottomRight) { TopLeft = topLeft; TopRight = topRight; BottomLeft = bottomLeft; BottomRight = bottomRight; }
@@ -219,7 +219,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public struct Font
+    public partial struct Font
     {
         public string FontFamily { get; private set; }
         public double FontSize { get; private set; }
@@ -268,14 +268,6 @@ namespace Xamarin.Forms
     {
         public ParameterAttribute(string name) { Name = name; }
         public string Name { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Struct)]
-    public sealed class TypeConverterAttribute : Attribute
-    {
-        public TypeConverterAttribute(Type type) { ConverterTypeName = type.AssemblyQualifiedName; }
-        public TypeConverterAttribute(string typeName) { ConverterTypeName = typeName; }
-        public string ConverterTypeName { get; }
     }
 
     public abstract partial class TypeConverter
