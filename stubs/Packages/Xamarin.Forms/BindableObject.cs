@@ -351,10 +351,10 @@ namespace Xamarin.Forms
         }
 
         // Walks the path; returns false when some part cannot be resolved.
-        bool Walk(object root, bool subscribe, out object value, out object lastObj, out string lastPart)
+        bool Walk(object root, bool subscribe, out object value)
         {
             var parts = Parts(Path);
-            value = root; lastObj = null; lastPart = null;
+            value = root;
             for (int i = 0; i < parts.Count; i++)
             {
                 if (value == null) return false;
@@ -368,7 +368,6 @@ namespace Xamarin.Forms
                     };
                     npc.PropertyChanged += h; _subs.Add((npc, h));
                 }
-                lastObj = value; lastPart = parts[i];
                 if (!PathValue.Get(value, parts[i], out value)) return false;
             }
             return true;
@@ -382,7 +381,7 @@ namespace Xamarin.Forms
             _initialDone = true;
             Unsubscribe();
             object root = Root;
-            bool ok = Walk(root, mode != BindingMode.OneTime, out object value, out _, out _);
+            bool ok = Walk(root, mode != BindingMode.OneTime, out object value);
             if (mode == BindingMode.OneWayToSource) { if (contextChange && root != null) TargetChanged(_target, _prop); return; }
             if (_updatingSource) return;
             object result;
@@ -405,16 +404,20 @@ namespace Xamarin.Forms
         {
             var mode = RealMode(property);
             if (_target == null || (mode != BindingMode.TwoWay && mode != BindingMode.OneWayToSource)) return;
-            if (!Walk(Root, false, out _, out object lastObj, out string lastPart) && lastObj == null) return;
-            if (lastObj == null) return;
+            var parts = Parts(Path);
+            object obj = Root;
+            if (parts.Count == 0 || obj == null) return;
+            for (int i = 0; i < parts.Count - 1; i++)
+                if (!PathValue.Get(obj, parts[i], out obj) || obj == null) return;
+            string last = parts[parts.Count - 1];
             object v = target.GetValue(property);
-            Type destType = PathValue.TypeOf(lastObj, lastPart);
+            Type destType = PathValue.TypeOf(obj, last);
             if (destType == null) return;
             if (Converter != null) v = Converter.ConvertBack(v, destType, ConverterParameter, CultureInfo.CurrentUICulture);
             v = ValueConv.To(v, destType, out bool ok);
             if (!ok) return;
             _updatingSource = true;
-            try { PathValue.Set(lastObj, lastPart, v); }
+            try { PathValue.Set(obj, last, v); }
             finally { _updatingSource = false; }
         }
     }

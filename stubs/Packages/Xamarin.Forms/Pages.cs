@@ -467,7 +467,7 @@ namespace Xamarin.Forms.Internals
         public static IReadOnlyList<object> Pending { get { lock (_pending) return _pending.ToList(); } }
         public static object Current { get { lock (_pending) return _pending.LastOrDefault(); } }
         public static event EventHandler Changed;
-        internal static void Show(object args) { lock (_pending) _pending.Add(args); Changed?.Invoke(args, EventArgs.Empty); }
+        internal static void Show(object args) => Device.RunOnMain(() => { lock (_pending) _pending.Add(args); Changed?.Invoke(args, EventArgs.Empty); });
         internal static void Close(object args) { bool removed; lock (_pending) removed = _pending.Remove(args); if (removed) Changed?.Invoke(args, EventArgs.Empty); }
     }
 }
