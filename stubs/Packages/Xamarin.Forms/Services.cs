@@ -45,6 +45,12 @@ namespace Xamarin.Forms
             return n;
         }
 
+        // Runs queued work until nothing more arrives for `quiet` (lets awaited background work post its continuations).
+        public static void RunUntilIdle(TimeSpan quiet)
+        {
+            do RunPending(); while (WaitForPending(quiet));
+        }
+
         // Blocks until work is queued or the timeout passes; true when work is waiting.
         public static bool WaitForPending(TimeSpan timeout)
         {
