@@ -241,16 +241,15 @@ namespace DryIoc
                 throw new ContainerException($"{type} has no public constructor.");
             if (!Rules.ResolvableConstructor && ctors.Count > 1)
                 throw new ContainerException($"{type} has more than one public constructor.");
-            foreach (var ctor in ctors)
-            {
-                var parameters = ctor.GetParameters();
-                if (ctors.Count > 1 && !parameters.All(p => CanResolve(p, args, new HashSet<Type> { type })))
-                    continue;
-                var values = parameters.Select(p => ResolveParameter(p, args)).ToArray();
-                try { return ctor.Invoke(values); }
-                catch (TargetInvocationException e) { throw new ContainerException($"Constructor of {type} threw: {e.InnerException.Message}", e.InnerException); }
-            }
-            throw new ContainerException($"Unable to find a constructor of {type} whose arguments all resolve.");
+            // With several constructors: the longest whose arguments are all registered services, else the longest
+            // whose arguments can all be built (so NavigationPage gets its empty constructor, not one with a blank Page).
+            var ctor = ctors.Count == 1 ? ctors[0]
+                : ctors.FirstOrDefault(c => c.GetParameters().All(p => CanResolve(p, args, null)))
+                ?? ctors.FirstOrDefault(c => c.GetParameters().All(p => CanResolve(p, args, new HashSet<Type> { type })))
+                ?? throw new ContainerException($"Unable to find a constructor of {type} whose arguments all resolve.");
+            var values = ctor.GetParameters().Select(p => ResolveParameter(p, args)).ToArray();
+            try { return ctor.Invoke(values); }
+            catch (TargetInvocationException e) { throw new ContainerException($"Constructor of {type} threw: {e.InnerException.Message}", e.InnerException); }
         }
 
         object ResolveParameter(ParameterInfo p, object[] args)
@@ -266,14 +265,15 @@ namespace DryIoc
         bool CanResolve(ParameterInfo p, object[] args, HashSet<Type> visiting) =>
             p.HasDefaultValue || (args != null && args.Any(a => a != null && p.ParameterType.IsInstanceOfType(a))) || CanResolve(p.ParameterType, visiting);
 
+        // visiting == null: registered services only; else also concrete types the rules let the container build.
         bool CanResolve(Type type, HashSet<Type> visiting)
         {
             var factory = FindFactory(type, null);
             if (factory != null)
-                return factory.Delegate != null || factory.Reuse == DryIoc.Reuse.Singleton && factory.Created || CanConstruct(factory.Implementation, visiting);
+                return factory.Delegate != null || factory.Reuse == DryIoc.Reuse.Singleton && factory.Created || CanConstruct(factory.Implementation, visiting ?? new HashSet<Type>());
             if (Rules.FuncAndLazy && type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(Func<>) || type.GetGenericTypeDefinition() == typeof(Lazy<>)))
                 return true;
-            return Rules.ConcreteTypes && IsConcrete(type) && CanConstruct(type, visiting);
+            return visiting != null && Rules.ConcreteTypes && IsConcrete(type) && CanConstruct(type, visiting);
         }
 
         bool CanConstruct(Type type, HashSet<Type> visiting)

@@ -24,16 +24,19 @@ namespace Prism.Common
         {
             if (view is T v)
                 action(v);
-            if (view is BindableObject b && b.BindingContext is T vm && !ReferenceEquals(vm, view))
+            if (view is BindableObject b && b.BindingContext is T vm && !ReferenceEquals(vm, view) && !Inherited(b))
                 action(vm);
         }
+
+        // A container page without a view model of its own shows its parent's; that one is not its view model.
+        static bool Inherited(BindableObject b) => b is Element e && e.Parent != null && ReferenceEquals(e.Parent.BindingContext, b.BindingContext);
 
         public static async Task OnInitializedAsync(Page page, INavigationParameters parameters)
         {
             InvokeViewAndViewModelAction<IInitialize>(page, v => v.Initialize(parameters));
             if (page is IInitializeAsync pi)
                 await pi.InitializeAsync(parameters);
-            if (page.BindingContext is IInitializeAsync vi && !ReferenceEquals(vi, page))
+            if (page.BindingContext is IInitializeAsync vi && !ReferenceEquals(vi, page) && !Inherited(page))
                 await vi.InitializeAsync(parameters);
         }
 
