@@ -1,6 +1,7 @@
 // Stand-in for PanCardView (not served here): CardsView/CarouselView build one item view per item from ItemTemplate
 // (the item is its BindingContext) and show the selected one as CurrentView, the only item view in Children;
 // IndicatorsControl and TabsControl follow the carousel and select on tap, as the real controls do. Nothing is drawn.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -61,10 +62,10 @@ namespace PanCardView
                     _itemViews.Add(view);
                 }
             ItemsCount = _items.Count;
+            // With no items the selected index is kept (the items may come later); otherwise it is brought into range.
             int index = current != null ? _items.IndexOf(current) : -1;
             if (index < 0) index = SelectedIndex;
-            if (index >= _items.Count) index = _items.Count - 1;
-            if (index < 0 && _items.Count > 0) index = 0;
+            if (_items.Count > 0) index = Math.Max(0, Math.Min(index, _items.Count - 1));
             if (index != SelectedIndex) SelectedIndex = index; else OnSelectedIndexChanged();
         }
 
