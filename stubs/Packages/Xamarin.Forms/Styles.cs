@@ -12,7 +12,7 @@ namespace Xamarin.Forms
     [ContentProperty("Setters")]
     public sealed partial class Style
     {
-        public Style(Type targetType) { TargetType = targetType; }
+        public Style([Parameter("TargetType")] Type targetType) { TargetType = targetType; }
         public Type TargetType { get; }
         public Style BasedOn { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
@@ -45,8 +45,7 @@ namespace Xamarin.Forms
         BindableObject Resolve(BindableObject target)
         {
             if (TargetName == null) return target;
-            return (target as Element)?.FindByName(TargetName) as BindableObject
-                ?? throw new ArgumentException($"Cannot resolve '{TargetName}' as Setter Target for '{target}'.");
+            return (target as Element)?.FindByName(TargetName) as BindableObject; // not in a name scope yet: applied again once parented
         }
 
         internal void Apply(BindableObject target, bool fromStyle = false)
@@ -159,7 +158,7 @@ namespace Xamarin.Forms
     public sealed partial class Trigger : TriggerBase
     {
         readonly PropertyCondition _condition = new PropertyCondition();
-        public Trigger(Type targetType) : base(targetType) { }
+        public Trigger([Parameter("TargetType")] Type targetType) : base(targetType) { }
         public BindableProperty Property { get => _condition.Property; set => _condition.Property = value; }
         public object Value { get => _condition.Value; set => _condition.Value = value; }
         internal override IEnumerable<Condition> GetConditions() { yield return _condition; }
@@ -169,7 +168,7 @@ namespace Xamarin.Forms
     public sealed partial class DataTrigger : TriggerBase
     {
         readonly BindingCondition _condition = new BindingCondition();
-        public DataTrigger(Type targetType) : base(targetType) { }
+        public DataTrigger([Parameter("TargetType")] Type targetType) : base(targetType) { }
         public BindingBase Binding { get => _condition.Binding; set => _condition.Binding = value; }
         public object Value { get => _condition.Value; set => _condition.Value = value; }
         internal override IEnumerable<Condition> GetConditions() { yield return _condition; }
@@ -178,7 +177,7 @@ namespace Xamarin.Forms
     [ContentProperty("Setters")]
     public sealed partial class MultiTrigger : TriggerBase
     {
-        public MultiTrigger(Type targetType) : base(targetType) { }
+        public MultiTrigger([Parameter("TargetType")] Type targetType) : base(targetType) { }
         public IList<Condition> Conditions { get; } = new List<Condition>();
         internal override IEnumerable<Condition> GetConditions() => Conditions;
     }
@@ -289,6 +288,15 @@ namespace Xamarin.Forms
         {
             Selected.Remove(element);
             if (selected) Selected.Add(element, CommonStates.Selected);
+            UpdateState(element);
+        }
+
+        // After a parent change, setters with TargetName may now find their target.
+        internal static void Reapply(VisualElement element)
+        {
+            var groups = GetVisualStateGroups(element);
+            if (groups == null || !groups.Any(g => g.States.Any(st => st.Setters.Any(x => x.TargetName != null)))) return;
+            foreach (var g in groups) g.Leave(element);
             UpdateState(element);
         }
 
