@@ -256,7 +256,13 @@ namespace Prism.Logging
 
     public interface ICrashesService
     {
-        void Report(Exception ex, IDictionary<string, string> properties = null);
+        void Report(Exception ex, IDictionary<string, string> properties);
+    }
+
+    public static class ICrashesServiceExtensions
+    {
+        public static void Report(this ICrashesService service, Exception ex, params (string Key, string Value)[] properties) =>
+            service.Report(ex, properties.Length == 0 ? null : properties.ToDictionary(p => p.Key, p => p.Value));
     }
 
     public interface ILogger : IAnalyticsService, ICrashesService
@@ -274,7 +280,7 @@ namespace Prism.Logging.AppCenter
 
         public virtual void TrackEvent(string name, IDictionary<string, string> properties) => Write("[event] " + name, properties);
 
-        public virtual void Report(Exception ex, IDictionary<string, string> properties = null) => Write("[erro] " + ex, properties);
+        public virtual void Report(Exception ex, IDictionary<string, string> properties) => Write("[erro] " + ex, properties);
 
         static void Write(string text, IDictionary<string, string> properties) =>
             System.Diagnostics.Trace.WriteLine(text + (properties == null ? "" : " " + string.Join(", ", properties.Select(p => p.Key + "=" + p.Value))));

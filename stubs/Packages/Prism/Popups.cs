@@ -111,7 +111,10 @@ namespace Prism.Plugin.Popups
             PageUtilities.DestroyPage(e.Page);
         }
     }
+}
 
+namespace Prism.Services.Dialogs
+{
     public class PopupDialogService : DialogService
     {
         public PopupDialogService(IContainerProvider container) : base(container) { }
