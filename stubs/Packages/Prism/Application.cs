@@ -238,7 +238,9 @@ namespace Prism.Services.Dialogs
                     if (!aware.CanCloseDialog())
                         return;
                     aware.RequestClose -= requestClose;
-                    await CloseDialogPageAsync(page);
+                    PageNavigationService.ServiceNavigating++;
+                    try { await CloseDialogPageAsync(page); }
+                    finally { PageNavigationService.ServiceNavigating--; }
                     aware.OnDialogClosed();
                     callback?.Invoke(new DialogResult { Parameters = p ?? new DialogParameters() });
                 };

@@ -28,8 +28,8 @@ namespace Prism.Common
                 action(vm);
         }
 
-        // A container page without a view model of its own shows its parent's; that one is not its view model.
-        static bool Inherited(BindableObject b) => b is Element e && e.Parent != null && ReferenceEquals(e.Parent.BindingContext, b.BindingContext);
+        // A page without a view model of its own shows its parent's binding context; that one is not its view model.
+        static bool Inherited(BindableObject b) => !b.BindingContextSetExplicitly;
 
         public static async Task OnInitializedAsync(Page page, INavigationParameters parameters)
         {
@@ -125,7 +125,7 @@ namespace Prism.Navigation
     public class PageNavigationService : INavigationService, IPageAware
     {
         // While a service pushes or pops, the pages' own Popped events are not device "back" presses.
-        protected static int ServiceNavigating;
+        internal static int ServiceNavigating;
 
         protected IContainerProvider Container { get; }
 
