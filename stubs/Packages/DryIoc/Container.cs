@@ -32,7 +32,7 @@ namespace DryIoc
 
     public sealed class Rules
     {
-        internal bool ConcreteTypes, FuncAndLazy, TrackDisposableTransients, LastRegisteredWins, ResolvableConstructor;
+        internal bool ConcreteTypes, FuncAndLazy, LastRegisteredWins, ResolvableConstructor;
         internal IReuse ConcreteTypesReuse = Reuse.Transient;
 
         public static readonly Rules Default = new Rules();
@@ -48,7 +48,7 @@ namespace DryIoc
             Copy(r => { r.ConcreteTypes = true; r.ConcreteTypesReuse = reuse ?? Reuse.Transient; });
         public Rules With(Made made) => Copy(r => r.ResolvableConstructor = made?.Method == FactoryMethod.ConstructorWithResolvableArguments);
         public Rules WithFuncAndLazyWithoutRegistration() => Copy(r => r.FuncAndLazy = true);
-        public Rules WithTrackingDisposableTransients() => Copy(r => r.TrackDisposableTransients = true);
+        public Rules WithTrackingDisposableTransients() => Copy(r => { });
         public Rules WithoutFastExpressionCompiler() => Copy(r => { });
         public Rules WithFactorySelector(FactorySelectorRule selector) => Copy(r => r.LastRegisteredWins = selector == FactorySelectorRule.LastRegistered);
 
@@ -60,7 +60,7 @@ namespace DryIoc
         public static FactorySelectorRule SelectLastRegisteredFactory() => FactorySelectorRule.LastRegistered;
     }
 
-    public interface IResolverContext : IDisposable
+    public interface IResolverContext
     {
         object Resolve(Type serviceType, object serviceKey = null, object[] args = null);
         bool IsRegistered(Type serviceType, object serviceKey = null);
@@ -95,9 +95,8 @@ namespace DryIoc
 
         readonly Dictionary<(Type, object), List<Factory>> _registry = new Dictionary<(Type, object), List<Factory>>();
         readonly Dictionary<(Type, object), Factory> _closedGenerics = new Dictionary<(Type, object), Factory>();
-        readonly List<IDisposable> _disposables = new List<IDisposable>();
         readonly object _lock = new object();
-        [ThreadStatic] static List<Type> _resolving;
+        [ThreadStatic] static List<(Type, object)> _resolving;
 
         public Container(Rules rules = null) { Rules = rules ?? Rules.Default; }
 
@@ -178,10 +177,10 @@ namespace DryIoc
 
         public object Resolve(Type serviceType, object serviceKey = null, object[] args = null)
         {
-            var stack = _resolving ??= new List<Type>();
-            if (stack.Contains(serviceType))
-                throw new ContainerException($"Recursive dependency detected when resolving {string.Join(" <- ", ImTools.ArrayTools.Append(stack.ToArray(), serviceType))}.");
-            stack.Add(serviceType);
+            var stack = _resolving ??= new List<(Type, object)>();
+            if (stack.Contains((serviceType, serviceKey)))
+                throw new ContainerException($"Recursive dependency detected when resolving {string.Join(" <- ", ImTools.ArrayTools.Append(stack.Select(t => t.Item1).ToArray(), serviceType))}.");
+            stack.Add((serviceType, serviceKey));
             try { return ResolveCore(serviceType, serviceKey, args); }
             finally { stack.RemoveAt(stack.Count - 1); }
         }
@@ -206,12 +205,12 @@ namespace DryIoc
                     throw new ContainerException($"Unable to resolve {serviceType}{(serviceKey == null ? "" : " with key " + serviceKey)}: it is not registered.");
             }
             if (factory.Reuse != DryIoc.Reuse.Singleton)
-                return Track(Create(factory, args));
+                return Create(factory, args);
             lock (factory)
             {
                 if (!factory.Created)
                 {
-                    factory.Singleton = Track(Create(factory, args));
+                    factory.Singleton = Create(factory, args);
                     factory.Created = true;
                 }
                 return factory.Singleton;
@@ -220,13 +219,6 @@ namespace DryIoc
 
         Func<T> MakeFunc<T>() => () => (T)Resolve(typeof(T));
         Lazy<T> MakeLazy<T>() => new Lazy<T>(() => (T)Resolve(typeof(T)));
-
-        object Track(object instance)
-        {
-            if (instance is IDisposable d && Rules.TrackDisposableTransients)
-                lock (_disposables) _disposables.Add(d);
-            return instance;
-        }
 
         static bool IsConcrete(Type t) =>
             t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && t != typeof(string) && !typeof(Delegate).IsAssignableFrom(t) && !t.IsArray;
@@ -289,29 +281,10 @@ namespace DryIoc
             }
             finally { visiting.Remove(type); }
         }
-
-        public void Dispose()
-        {
-            List<object> singletons;
-            lock (_lock)
-                singletons = _registry.Values.SelectMany(l => l).Concat(_closedGenerics.Values).Where(f => f.Created).Select(f => f.Singleton).Distinct().ToList();
-            foreach (var d in singletons.OfType<IDisposable>())
-                d.Dispose();
-            lock (_disposables)
-            {
-                foreach (var d in _disposables)
-                    d.Dispose();
-                _disposables.Clear();
-            }
-        }
     }
 
     public static class Registrator
     {
-        public static void Register<TService, TImplementation>(this IRegistrator registrator, IReuse reuse = null, object serviceKey = null, IfAlreadyRegistered? ifAlreadyRegistered = null)
-            where TImplementation : TService =>
-            registrator.Register(typeof(TService), typeof(TImplementation), reuse, serviceKey, ifAlreadyRegistered);
-
         public static void RegisterDelegate<TService>(this IRegistrator registrator, Func<IResolverContext, TService> factoryDelegate, IReuse reuse = null, IfAlreadyRegistered? ifAlreadyRegistered = null, object serviceKey = null) =>
             registrator.RegisterFactory(typeof(TService), r => factoryDelegate(r), reuse, serviceKey, ifAlreadyRegistered);
 
@@ -337,11 +310,6 @@ namespace DryIoc
         public static bool ImplementsServiceType(this Type type, Type serviceType) =>
             serviceType != typeof(object) && (serviceType.IsAssignableFrom(type) ||
             serviceType.IsGenericTypeDefinition && type.GetInterfaces().Append(type.BaseType).Any(i => i != null && i.IsGenericType && i.GetGenericTypeDefinition() == serviceType));
-    }
-
-    public static class Resolver
-    {
-        public static T Resolve<T>(this IResolverContext resolver, object serviceKey = null) => (T)resolver.Resolve(typeof(T), serviceKey);
     }
 }
 

@@ -40,7 +40,7 @@ namespace Prism.Mvvm
     }
 
     // Which view model a view gets: an explicit registration for the view type, else the naming convention
-    // (…Views.X → …ViewModels.XViewModel, else XViewModel beside the view), built by the factory the application sets.
+    // (…Views.X → …ViewModels.XViewModel; outside a Views namespace, XViewModel beside it), built by the factory the application sets.
     public static class ViewModelLocationProvider
     {
         static readonly Dictionary<string, Type> _registered = new Dictionary<string, Type>();
@@ -58,11 +58,8 @@ namespace Prism.Mvvm
             lock (_registered)
                 if (_registered.TryGetValue(viewType.ToString(), out var registered))
                     return registered;
-            var name = viewType.FullName;
-            var suffix = name.EndsWith("View") ? "Model" : "ViewModel";
-            var asm = viewType.Assembly;
-            return (name.Contains(".Views.") ? asm.GetType(name.Replace(".Views.", ".ViewModels.") + suffix) : null)
-                ?? asm.GetType(name + suffix);
+            var name = viewType.FullName.Replace(".Views.", ".ViewModels.");
+            return viewType.Assembly.GetType(name + (name.EndsWith("View") ? "Model" : "ViewModel"));
         }
 
         public static void AutoWireViewModelChanged(object view, Action<object, object> setDataContext)
