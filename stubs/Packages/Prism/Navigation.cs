@@ -152,6 +152,7 @@ namespace Prism.Navigation
             }
             catch (Exception e)
             {
+                _deferred.Clear();
                 return new NavigationResult { Exception = e };
             }
             finally { ServiceNavigating--; }
@@ -254,13 +255,18 @@ namespace Prism.Navigation
                 return;
             }
             var page = CreatePage(segment);
-            await ProcessNavigationAsync(page, true, segments, parameters, useModalNavigation, animated);
+            var intoNavigationPage = current is NavigationPage && !(page is NavigationPage || page is MasterDetailPage);
+            await ProcessNavigationAsync(page, true, segments, parameters, intoNavigationPage ? false : useModalNavigation, animated);
             Func<Task> show;
             Page detailToDestroy = null;
             switch (current)
             {
-                case NavigationPage np when !(page is NavigationPage || page is MasterDetailPage):
-                    show = () => np.PushAsync(page, animated);
+                case NavigationPage np when intoNavigationPage:
+                    show = async () =>
+                    {
+                        await np.PushAsync(page, animated);
+                        await PushDeferredAsync(page);
+                    };
                     break;
                 case MasterDetailPage md:
                     detailToDestroy = md.Detail;
@@ -279,10 +285,34 @@ namespace Prism.Navigation
             PageUtilities.DestroyPage(detailToDestroy);
         }
 
-        protected virtual Task DoPushAsync(Page current, Page page, bool? useModalNavigation, bool animated)
+        protected virtual async Task DoPushAsync(Page current, Page page, bool? useModalNavigation, bool animated)
         {
             var modal = page is NavigationPage || page is MasterDetailPage || (useModalNavigation ?? !(current.Parent is NavigationPage));
-            return modal ? current.Navigation.PushModalAsync(page, animated) : current.Navigation.PushAsync(page, animated);
+            if (modal)
+                await current.Navigation.PushModalAsync(page, animated);
+            else if (current.Parent == null)
+                Deferred(current).Add(page);
+            else
+            {
+                await current.Navigation.PushAsync(page, animated);
+                await PushDeferredAsync(page);
+            }
+        }
+
+        // Like Forms' navigation of a page not shown yet: pushes onto it wait until it is in its NavigationPage.
+        readonly Dictionary<Page, List<Page>> _deferred = new Dictionary<Page, List<Page>>();
+
+        List<Page> Deferred(Page page) => _deferred.TryGetValue(page, out var list) ? list : _deferred[page] = new List<Page>();
+
+        async Task PushDeferredAsync(Page placed)
+        {
+            if (!_deferred.Remove(placed, out var pages))
+                return;
+            foreach (var page in pages)
+            {
+                await placed.Navigation.PushAsync(page, false);
+                await PushDeferredAsync(page);
+            }
         }
 
         // "../X": X is pushed from the current page, then the current page (one more per extra "../") leaves the stack.
