@@ -65,9 +65,7 @@ namespace Rg.Plugins.Popup.Contracts
 {
     public interface IPopupNavigation
     {
-        event EventHandler<PopupNavigationEventArgs> Pushing;
         event EventHandler<PopupNavigationEventArgs> Pushed;
-        event EventHandler<PopupNavigationEventArgs> Popping;
         event EventHandler<PopupNavigationEventArgs> Popped;
         IReadOnlyList<PopupPage> PopupStack { get; }
         Task PushAsync(PopupPage page, bool animate = true);
@@ -89,9 +87,7 @@ namespace Rg.Plugins.Popup.Services
     {
         readonly List<PopupPage> _stack = new List<PopupPage>();
 
-        public event EventHandler<PopupNavigationEventArgs> Pushing;
         public event EventHandler<PopupNavigationEventArgs> Pushed;
-        public event EventHandler<PopupNavigationEventArgs> Popping;
         public event EventHandler<PopupNavigationEventArgs> Popped;
 
         public IReadOnlyList<PopupPage> PopupStack => _stack.AsReadOnly();
@@ -100,7 +96,6 @@ namespace Rg.Plugins.Popup.Services
         {
             if (page == null) throw new ArgumentNullException(nameof(page));
             if (_stack.Contains(page)) throw new InvalidOperationException("The page has been pushed already. Pop or remove the page before to push it again");
-            Pushing?.Invoke(this, new PopupNavigationEventArgs(page, animate));
             _stack.Add(page);
             // Like the Android platform: the popup hangs off the main page (resources, lifecycle) and appears at once.
             page.Parent = Application.Current?.MainPage;
@@ -125,7 +120,6 @@ namespace Rg.Plugins.Popup.Services
         {
             if (page == null) throw new ArgumentNullException(nameof(page));
             if (!_stack.Contains(page)) throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
-            Popping?.Invoke(this, new PopupNavigationEventArgs(page, animate));
             _stack.Remove(page);
             page.SendDisappearing();
             page.Parent = null;

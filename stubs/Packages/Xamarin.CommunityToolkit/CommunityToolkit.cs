@@ -23,13 +23,6 @@ namespace Xamarin.CommunityToolkit.Effects
             BindableProperty.CreateAttached("AnimationDuration", typeof(int), typeof(TouchEffect), 0);
 
         public static ICommand GetCommand(BindableObject bindable) => (ICommand)bindable.GetValue(CommandProperty);
-        public static void SetCommand(BindableObject bindable, ICommand value) => bindable.SetValue(CommandProperty, value);
-        public static double GetPressedScale(BindableObject bindable) => (double)bindable.GetValue(PressedScaleProperty);
-        public static void SetPressedScale(BindableObject bindable, double value) => bindable.SetValue(PressedScaleProperty, value);
-        public static double GetPressedOpacity(BindableObject bindable) => (double)bindable.GetValue(PressedOpacityProperty);
-        public static void SetPressedOpacity(BindableObject bindable, double value) => bindable.SetValue(PressedOpacityProperty, value);
-        public static int GetAnimationDuration(BindableObject bindable) => (int)bindable.GetValue(AnimationDurationProperty);
-        public static void SetAnimationDuration(BindableObject bindable, int value) => bindable.SetValue(AnimationDurationProperty, value);
 
         // The touch is the view's own tap: one tap gesture per view, running whatever command is set now.
         static readonly BindableProperty GestureProperty =
