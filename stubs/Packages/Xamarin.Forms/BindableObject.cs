@@ -91,9 +91,9 @@ namespace Xamarin.Forms
         public bool HasEffective;
         public object Value; public bool IsSet;          // manual or from binding
         public object StyleValue; public bool HasStyle;  // from a Style setter
+        public object Created; public bool HasCreated;   // default made by the property's defaultValueCreator
         public readonly List<KeyValuePair<object, object>> Overrides = new List<KeyValuePair<object, object>>(); // triggers, visual states
         public BindingBase Binding;
-        public string DynamicKey;
     }
 
     public abstract partial class BindableObject : INotifyPropertyChanged
@@ -128,9 +128,9 @@ namespace Xamarin.Forms
         {
             if (p.DefaultValueCreator != null)
             {
-                s.Value = p.DefaultValueCreator(this);
-                s.IsSet = true; s.HasEffective = true; s.Effective = s.Value;
-                return s.Value;
+                s.Created = p.DefaultValueCreator(this);
+                s.HasCreated = true; s.HasEffective = true; s.Effective = s.Created;
+                return s.Created;
             }
             return p.DefaultValue;
         }
@@ -189,8 +189,9 @@ namespace Xamarin.Forms
 
         void Recompute(BindableProperty p, PropSlot s, bool fromBinding = false)
         {
-            object nv = s.Overrides.Count > 0 ? s.Overrides[s.Overrides.Count - 1].Value : s.IsSet ? s.Value : s.HasStyle ? s.StyleValue : p.DefaultValue;
-            object old = s.HasEffective ? s.Effective : p.DefaultValue;
+            object def = s.HasCreated ? s.Created : p.DefaultValue;
+            object nv = s.Overrides.Count > 0 ? s.Overrides[s.Overrides.Count - 1].Value : s.IsSet ? s.Value : s.HasStyle ? s.StyleValue : def;
+            object old = s.HasEffective ? s.Effective : def;
             bool same = Equals(old, nv);
             if (same && s.HasEffective) return;
             if (same) { s.Effective = nv; s.HasEffective = true; return; }
@@ -253,6 +254,11 @@ namespace Xamarin.Forms
             binding.Apply(this, targetProperty, targetProperty == BindingContextProperty ? InheritedContext : BindingContext);
         }
 
+        // Forms has this as an extension method; as a member it also serves the app's unqualified calls inside pages.
+        public void SetBinding(BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
+            IValueConverter converter = null, string stringFormat = null)
+            => SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
+
         public void RemoveBinding(BindableProperty property)
         {
             var s = Slot(property, false);
@@ -264,13 +270,6 @@ namespace Xamarin.Forms
         internal BindingBase GetBinding(BindableProperty p) => Slot(p, false)?.Binding;
 
         public void UnapplyBindings() { foreach (var kv in _slots.ToList()) kv.Value.Binding?.Unapply(this, kv.Key); }
-    }
-
-    public static partial class BindableObjectExtensions
-    {
-        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
-            IValueConverter converter = null, string stringFormat = null)
-            => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
     }
 
     public abstract partial class BindingBase
@@ -309,7 +308,7 @@ namespace Xamarin.Forms
 
         internal override BindingBase Clone() => new Binding(Path, Mode, Converter, ConverterParameter, StringFormat, Source) { FallbackValue = FallbackValue, TargetNullValue = TargetNullValue };
 
-        object Root => Source is Xaml_Reference r ? r.Resolve(_target) : Source ?? _context;
+        object Root => Source ?? _context;
 
         internal override void Apply(BindableObject target, BindableProperty property, object context)
         {
@@ -419,22 +418,6 @@ namespace Xamarin.Forms
             _updatingSource = true;
             try { PathValue.Set(lastObj, lastPart, v); }
             finally { _updatingSource = false; }
-        }
-    }
-
-    // A {x:Reference name} or a Reference kept as Source until the target is in a name scope.
-    internal sealed class Xaml_Reference
-    {
-        public string Name;
-        public object Resolve(BindableObject target)
-        {
-            for (var e = target as Element; e != null; e = e.Parent)
-            {
-                var ns = Internals.NameScope.GetNameScope(e);
-                var found = ns?.FindByName(Name);
-                if (found != null) return found;
-            }
-            return null;
         }
     }
 

@@ -53,7 +53,6 @@ namespace Xamarin.Forms
             var t = Resolve(target);
             if (Property == null || t == null) return;
             if (Value is BindingBase b) { t.SetBinding(Property, b); return; }
-            if (Value is DynamicResourceValue dr && t is Element el) { el.SetDynamicResource(Property, dr.Key); return; }
             t.SetLayer(Property, Value, fromStyle ? 1 : 2, this);
         }
 
@@ -66,9 +65,6 @@ namespace Xamarin.Forms
             else t.SetLayer(Property, null, 3, this);
         }
     }
-
-    // A Setter value that names a dynamic resource (set by the XAML loader for {DynamicResource} in setters).
-    internal sealed class DynamicResourceValue { public string Key; }
 
     public abstract partial class TriggerAction
     {
@@ -266,7 +262,8 @@ namespace Xamarin.Forms
             {
                 if (o is IList<VisualStateGroup> old) foreach (var g in old) g.Leave((VisualElement)b);
                 UpdateState((VisualElement)b);
-            });
+            },
+            defaultValueCreator: b => new VisualStateGroupList { Owner = b as VisualElement });
 
         static readonly ConditionalWeakTable<VisualElement, string> Selected = new ConditionalWeakTable<VisualElement, string>();
 
@@ -275,14 +272,14 @@ namespace Xamarin.Forms
 
         public static bool GoToState(VisualElement visualElement, string name)
         {
-            var groups = GetVisualStateGroups(visualElement);
+            var groups = Existing(visualElement);
             if (groups == null) return false;
             foreach (var g in groups)
                 if (g.States.Any(s => s.Name == name)) { g.GoTo(visualElement, name); return true; }
             return false;
         }
 
-        public static bool HasVisualStateGroups(this VisualElement element) => GetVisualStateGroups(element) != null;
+        public static bool HasVisualStateGroups(this VisualElement element) => element.IsSet(VisualStateGroupsProperty);
 
         internal static void SetSelected(VisualElement element, bool selected)
         {
@@ -292,17 +289,21 @@ namespace Xamarin.Forms
         }
 
         // After a parent change, setters with TargetName may now find their target.
+        // The element's groups if it has any, without making the default list.
+        static IList<VisualStateGroup> Existing(VisualElement e) { var s = e.Slot(VisualStateGroupsProperty, false); return s != null && s.HasEffective ? s.Effective as IList<VisualStateGroup> : null; }
+
         internal static void Reapply(VisualElement element)
         {
-            var groups = GetVisualStateGroups(element);
-            if (groups == null || !groups.Any(g => g.States.Any(st => st.Setters.Any(x => x.TargetName != null)))) return;
+            var groups = Existing(element);
+            if (groups == null || groups.Count == 0) return;
             foreach (var g in groups) g.Leave(element);
             UpdateState(element);
         }
 
         internal static void UpdateState(VisualElement element)
         {
-            if (GetVisualStateGroups(element) == null) return;
+            var groups = Existing(element);
+            if (groups == null || groups.Count == 0) return;
             if (!element.IsEnabled) GoToState(element, CommonStates.Disabled);
             else if (Selected.TryGetValue(element, out _) && GoToState(element, CommonStates.Selected)) { }
             else if (element.IsFocused && GoToState(element, CommonStates.Focused)) { }
@@ -314,6 +315,8 @@ namespace Xamarin.Forms
     {
         public VisualStateGroupList() { }
         public VisualStateGroupList(bool isDefault) { }
+        internal VisualElement Owner; // set for the list an element makes for itself (XAML fills it in place)
+        protected override void InsertItem(int index, VisualStateGroup item) { base.InsertItem(index, item); if (Owner != null) VisualStateManager.UpdateState(Owner); }
     }
 
     [ContentProperty("States")]
