@@ -57,9 +57,7 @@ namespace PanCardView
                 foreach (var item in ItemsSource)
                 {
                     _items.Add(item);
-                    var view = ItemTemplate?.CreateContent() as View;
-                    if (view != null) view.BindingContext = item;
-                    _itemViews.Add(view);
+                    _itemViews.Add(CreateItemView(item));
                 }
             ItemsCount = _items.Count;
             // With no items the selected index is kept (the items may come later); otherwise it is brought into range.
@@ -67,6 +65,16 @@ namespace PanCardView
             if (index < 0) index = SelectedIndex;
             if (_items.Count > 0) index = Math.Max(0, Math.Min(index, _items.Count - 1));
             if (index != SelectedIndex) SelectedIndex = index; else OnSelectedIndexChanged();
+        }
+
+        // From the template (a selector picks one per item) with the item as BindingContext; without a template the items are the views.
+        View CreateItemView(object item)
+        {
+            var template = ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate;
+            if (template == null) return item as View;
+            var view = template.CreateContent() as View;
+            if (view != null) view.BindingContext = item;
+            return view;
         }
 
         void OnSelectedIndexChanged()
