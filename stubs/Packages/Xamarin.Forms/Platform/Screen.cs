@@ -1,0 +1,520 @@
+// Stand-in for Xamarin.Forms' Android platform and renderers (not served here): the console screen. It shows the
+// current page as text (alerts, popups and modal pages on top): its title, then each visible element that shows text
+// or takes input, numbered; a tap or typing on element N does what the renderer would (command, Clicked, gesture,
+// selection, toggle, text changed + completed). Main-thread work runs on the screen's thread until it is idle.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Xamarin.Forms.Platform.ConsoleScreen
+{
+    // The main thread: Device's queue, and a count of the async void work (commands, handlers) not yet finished.
+    public static class MainLoop
+    {
+        sealed class Context : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => Device.BeginInvokeOnMainThread(() => d(state));
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (!Device.IsInvokeRequired) { d(state); return; }
+                using (var done = new ManualResetEventSlim())
+                {
+                    Post(s => { try { d(s); } finally { done.Set(); } }, state);
+                    done.Wait();
+                }
+            }
+            public override void OperationStarted() => Interlocked.Increment(ref _busy);
+            public override void OperationCompleted() => Interlocked.Decrement(ref _busy);
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        static readonly Context Main = new Context();
+        static int _busy;
+
+        // How long the queue must stay empty to count as idle, and how long a running command may stay silent.
+        public static TimeSpan Grace { get; set; } = TimeSpan.FromMilliseconds(100);
+        public static TimeSpan BusyGrace { get; set; } = TimeSpan.FromSeconds(5);
+        public static int Busy => Volatile.Read(ref _busy);
+
+        public static void Install()
+        {
+            Device.UseCurrentThreadAsMain();
+            SynchronizationContext.SetSynchronizationContext(Main);
+        }
+
+        // Runs queued work until nothing is queued for Grace and no command is running (or one waits for an answer).
+        public static void RunUntilIdle(TimeSpan max, Action<Exception> error)
+        {
+            if (Device.IsInvokeRequired || !Device.HasMainThread || SynchronizationContext.Current != Main) Install();
+            var end = DateTime.UtcNow + max;
+            while (true)
+            {
+                try { Device.RunPending(); }
+                catch (Exception e) { error(e); continue; }
+                var left = end - DateTime.UtcNow;
+                if (left <= TimeSpan.Zero) return;
+                var wait = Busy > 0 && Dialogs.Current == null ? BusyGrace : Grace;
+                if (!Device.WaitForPending(wait < left ? wait : left)) return;
+            }
+        }
+    }
+
+    public class Screen
+    {
+        sealed class Item
+        {
+            public int Depth;
+            public string Text, Key;
+            public Action Tap;
+            public Action<string> Type;
+        }
+
+        readonly Dictionary<PromptArguments, string> _prompts = new Dictionary<PromptArguments, string>();
+        readonly List<Exception> _errors = new List<Exception>();
+        TextWriter _log;
+
+        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
+        // Exceptions thrown by main-thread work (on a phone: a crash).
+        public IReadOnlyList<Exception> Errors => _errors;
+        // The activity was finished (back on the first page).
+        public bool Closed => FormsAppCompatActivity.Current?.IsFinishing == true;
+
+        public void RunUntilIdle() => RunUntilIdle(Timeout);
+        public void RunUntilIdle(TimeSpan max) => MainLoop.RunUntilIdle(max, e =>
+        {
+            _errors.Add(e);
+            _log?.WriteLine("[erro] " + e.GetType().Name + ": " + e.Message);
+        });
+
+        public string Render()
+        {
+            var (head, items) = Scan();
+            var sb = new StringBuilder();
+            foreach (var h in head) sb.AppendLine(h);
+            for (int i = 0; i < items.Count; i++)
+                sb.Append(' ', 2 * items[i].Depth).Append(i + 1).Append(". ").AppendLine(items[i].Text);
+            return sb.ToString();
+        }
+
+        public void Tap(int n) => Act(items => n >= 1 && n <= items.Count ? items[n - 1] : null, "elemento " + n, it => Run(it.Tap, it));
+        public void Tap(string text) => Act(items => Find(items, text, i => i.Tap != null), text, it => Run(it.Tap, it));
+        public void Type(int n, string text) => Act(items => n >= 1 && n <= items.Count ? items[n - 1] : null, "elemento " + n, it => Type(it, text));
+        public void Type(string name, string text) => Act(items => Find(items, name, i => i.Type != null), name, it => Type(it, text));
+
+        // The hardware back button: closes a pending alert, else the top popup, else as the activity does.
+        public void Back()
+        {
+            RunUntilIdle();
+            switch (Dialogs.Current)
+            {
+                case AlertArguments a: a.SetResult(false); break;
+                case ActionSheetArguments s: s.SetResult(null); break;
+                case PromptArguments p: p.SetResult(null); break;
+                default:
+                    var activity = FormsAppCompatActivity.Current;
+                    Rg.Plugins.Popup.Popup.SendBackPressed(() => { if (activity != null) activity.OnBackPressed(); else FormsAppCompatActivity.SendBack(Application.Current); });
+                    break;
+            }
+            RunUntilIdle();
+        }
+
+        // Reads commands (one a line) until `quit` or the end of the input, printing the screen after each.
+        public void Run(TextReader input, TextWriter output)
+        {
+            _log = output;
+            bool echo = !ReferenceEquals(input, Console.In) || Console.IsInputRedirected;
+            RunUntilIdle();
+            output.Write(Render());
+            string line;
+            while (!Closed && (line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line == "quit" || line == "sair") break;
+                if (echo) output.WriteLine("> " + line);
+                try { Do(line); }
+                catch (Exception e) { output.WriteLine("? " + e.Message); }
+                output.WriteLine();
+                output.Write(Closed ? "(app fechado)" + Environment.NewLine : Render());
+            }
+            _log = null;
+        }
+
+        // One input line: N, N: text, name: text, back, or an element's text; an empty line only waits.
+        public void Do(string line)
+        {
+            var m = Regex.Match(line, @"^(\d+)\s*:\s?(.*)$");
+            int n;
+            if (line.Length == 0) RunUntilIdle();
+            else if (line == "back" || line == "voltar") Back();
+            else if (m.Success) Type(int.Parse(m.Groups[1].Value), m.Groups[2].Value);
+            else if (int.TryParse(line, out n)) Tap(n);
+            else
+            {
+                int c = line.IndexOf(':');
+                var name = c > 0 ? line.Substring(0, c).Trim() : null;
+                if (name != null && Find(Scan().Items, name, i => i.Type != null)?.Type != null) Type(name, line.Substring(c + 1).TrimStart());
+                else Tap(line);
+            }
+        }
+
+        void Act(Func<List<Item>, Item> find, string what, Action<Item> act)
+        {
+            RunUntilIdle();
+            var it = find(Scan().Items) ?? throw new InvalidOperationException("Não há " + what + " na tela.");
+            act(it);
+            RunUntilIdle();
+        }
+
+        static void Run(Action a, Item it)
+        {
+            if (a == null) throw new InvalidOperationException("\"" + it.Key + "\" não é tocável.");
+            a();
+        }
+
+        static void Type(Item it, string text)
+        {
+            if (it.Type == null) throw new InvalidOperationException("\"" + it.Key + "\" não recebe texto.");
+            it.Type(text);
+        }
+
+        // By text: the element's own text (button, label, placeholder…), else one of the texts on an item's line.
+        static Item Find(List<Item> items, string text, Func<Item, bool> preferred)
+        {
+            text = text.Trim();
+            var tests = new Func<Item, bool>[]
+            {
+                i => i.Key == text,
+                i => string.Equals(i.Key, text, StringComparison.OrdinalIgnoreCase),
+                i => i.Key != null && i.Key.Split(" | ").Any(k => string.Equals(k, text, StringComparison.OrdinalIgnoreCase)),
+            };
+            return tests.Select(t => items.Where(t).OrderBy(i => preferred(i) ? 0 : 1).FirstOrDefault()).FirstOrDefault(i => i != null);
+        }
+
+        // ---------------- what is shown ----------------
+
+        (List<string> Head, List<Item> Items) Scan()
+        {
+            var head = new List<string>();
+            var items = new List<Item>();
+            var dialog = Dialogs.Current;
+            var popups = PopupNavigation.Instance.PopupStack;
+            var app = Application.Current;
+            if (dialog != null) ScanDialog(dialog, head, items);
+            else if (popups.Count > 0) ScanPage(popups[popups.Count - 1], "popup", head, items);
+            else if (app?.Modals.Count > 0) ScanPage(app.Modals[app.Modals.Count - 1], null, head, items);
+            else if (app?.MainPage != null) ScanPage(app.MainPage, null, head, items);
+            else head.Add("(sem página)");
+            return (head, items);
+        }
+
+        static string Title(params string[] parts) => "== " + string.Join(" ", parts.Select(Clean).Where(p => p != "")) + " ==";
+
+        static void Add(List<Item> items, int depth, string text, string key, Action tap = null, Action<string> type = null)
+            => items.Add(new Item { Depth = depth, Text = text, Key = key, Tap = tap, Type = type });
+
+        void ScanDialog(object dialog, List<string> head, List<Item> items)
+        {
+            switch (dialog)
+            {
+                case AlertArguments a:
+                    head.Add(Title(a.Title));
+                    if (Clean(a.Message) != "") head.Add(Clean(a.Message));
+                    if (a.Cancel != null) Add(items, 0, "[" + a.Cancel + "]", a.Cancel, () => a.SetResult(false));
+                    if (a.Accept != null) Add(items, 0, "[" + a.Accept + "]", a.Accept, () => a.SetResult(true));
+                    break;
+                case ActionSheetArguments s:
+                    head.Add(Title(s.Title));
+                    foreach (var b in s.Buttons.Concat(new[] { s.Destruction, s.Cancel }).Where(b => b != null))
+                        Add(items, 0, "[" + b + "]", b, () => s.SetResult(b));
+                    break;
+                case PromptArguments p:
+                    head.Add(Title(p.Title));
+                    if (Clean(p.Message) != "") head.Add(Clean(p.Message));
+                    if (!_prompts.TryGetValue(p, out var text)) text = p.InitialValue ?? "";
+                    var ph = Clean(p.Placeholder);
+                    Add(items, 0, "<" + (ph != "" ? ph + ": " : "") + text + ">", ph, null,
+                        t => _prompts[p] = p.MaxLength >= 0 && t.Length > p.MaxLength ? t.Substring(0, p.MaxLength) : t);
+                    if (p.Cancel != null) Add(items, 0, "[" + p.Cancel + "]", p.Cancel, () => { _prompts.Remove(p); p.SetResult(null); });
+                    if (p.Accept != null) Add(items, 0, "[" + p.Accept + "]", p.Accept, () => { _prompts.Remove(p); p.SetResult(text); });
+                    break;
+            }
+        }
+
+        static void ScanPage(Page page, string kind, List<string> head, List<Item> items)
+        {
+            var chain = new List<Page>();
+            MasterDetailPage md = null;
+            for (var p = page; p != null;)
+            {
+                chain.Add(p);
+                if (p is NavigationPage np) p = np.CurrentPage;
+                else if (p is MasterDetailPage m) { md = m; p = m.IsPresented ? m.Master : m.Detail; }
+                else p = null;
+            }
+            var leaf = chain[chain.Count - 1];
+            head.Add(Title(kind, leaf.Title));
+            if (leaf.IsBusy) head.Add("(ocupado)");
+            if (md != null && md.Master != null && !md.IsPresented) Add(items, 0, "[menu]", "menu", () => md.IsPresented = true);
+            foreach (var t in chain.SelectMany(p => p.ToolbarItems).ToList())
+            {
+                var name = Name(Clean(t.Text), t, MenuItem.CommandProperty, t.IconImageSource);
+                Add(items, 0, "[" + name + "]" + (t.IsEnabled ? "" : " (desativado)"), name, t.Activate);
+            }
+            var titleView = NavigationPage.GetTitleView(leaf);
+            if (titleView != null) Walk(titleView, 0, false, items);
+            if (leaf is ContentPage cp && cp.Content != null) Walk(cp.Content, 0, false, items);
+        }
+
+        // One element and what it holds; `inputsOnly` inside items and tappable views, whose texts are on their own line.
+        static void Walk(Element e, int depth, bool inputsOnly, List<Item> items)
+        {
+            if (e is VisualElement ve && !ve.IsVisible) return;
+            string off = e is VisualElement v2 && !v2.IsEnabled ? " (desativado)" : "";
+            switch (e)
+            {
+                case Label l:
+                    {
+                        var text = Text(l);
+                        var taps = Taps(l, l.GestureRecognizers.Concat(l.FormattedText?.Spans.SelectMany(s => s.GestureRecognizers) ?? Enumerable.Empty<IGestureRecognizer>()));
+                        if (taps != null) Add(items, depth, "[" + Name(text, l, null, null) + "]" + off, text, taps);
+                        else if (!inputsOnly && text != "") Add(items, depth, text, text);
+                        return;
+                    }
+                case Button b:
+                    {
+                        var name = Name(Clean(b.Text), b, Button.CommandProperty, b.ImageSource);
+                        Add(items, depth, "[" + name + "]" + off, name, b.SendClicked);
+                        return;
+                    }
+                case ImageButton ib:
+                    {
+                        var name = Name("", ib, ImageButton.CommandProperty, ib.Source);
+                        Add(items, depth, "[" + name + "]" + off, name, ib.SendClicked);
+                        return;
+                    }
+                case InputView iv:
+                    {
+                        var text = iv.Text ?? "";
+                        if (iv is Entry en && en.IsPassword) text = new string('*', text.Length);
+                        var ph = Clean(iv.Placeholder);
+                        Add(items, depth, "<" + (ph != "" ? ph + ": " : "") + text + ">" + off, ph != "" ? ph : Clean(iv.Text), () => iv.Focus(), t => TypeInto(iv, t));
+                        return;
+                    }
+                case Switch sw:
+                    Add(items, depth, (sw.IsToggled ? "(on)" : "(off)") + off, sw.IsToggled ? "on" : "off", () => { if (sw.IsEnabled) sw.IsToggled = !sw.IsToggled; });
+                    return;
+                case CheckBox cb:
+                    Add(items, depth, (cb.IsChecked ? "[x]" : "[ ]") + off, cb.IsChecked ? "x" : "", () => { if (cb.IsEnabled) cb.IsChecked = !cb.IsChecked; });
+                    return;
+                case Picker pk:
+                    {
+                        var title = Clean(pk.Title);
+                        Add(items, depth, "<" + (title != "" ? title + ": " : "") + Shown(pk) + ">" + off, title != "" ? title : Shown(pk), () => OpenPicker(pk), t => Choose(pk, t));
+                        return;
+                    }
+                case DatePicker dp:
+                    Add(items, depth, "<" + dp.Date.ToString(dp.Format ?? "d") + ">" + off, dp.Date.ToString(dp.Format ?? "d"), () => dp.Focus(), t => PickDate(dp, t));
+                    return;
+                case WebView wv:
+                    if (!inputsOnly) Add(items, depth, "<web: " + ((wv.Source as UrlWebViewSource)?.Url ?? "html") + ">", "web");
+                    return;
+                case ActivityIndicator ai:
+                    if (ai.IsRunning && !inputsOnly) Add(items, depth, "(carregando)", "carregando");
+                    return;
+                case ListView lv:
+                    Header(lv.Header, depth, inputsOnly, items);
+                    var cells = lv.TemplatedItems;
+                    for (int i = 0; i < cells.Count; i++)
+                    {
+                        var cell = cells[i];
+                        int index = i;
+                        if (cell is ViewCell vc && vc.View != null) ItemLine(vc.View, depth, lv.SelectedItem != null && lv.SelectedItem == cell.BindingContext, () => lv.NotifyRowTapped(index), items);
+                        else if (cell is TextCell tc)
+                        {
+                            var text = string.Join(" | ", new[] { Clean(tc.Text), Clean(tc.Detail) }.Where(s => s != ""));
+                            Add(items, depth, "- " + text, text, () => lv.NotifyRowTapped(index));
+                        }
+                    }
+                    Header(lv.Footer, depth, inputsOnly, items);
+                    return;
+                case ItemsView iv:
+                    var sv = iv as StructuredItemsView;
+                    var sel = iv as SelectableItemsView;
+                    Header(sv?.Header, depth, inputsOnly, items);
+                    if (iv.EmptyViewShown != null) Walk(iv.EmptyViewShown, depth, inputsOnly, items);
+                    for (int i = 0; i < iv.ItemViews.Count; i++)
+                    {
+                        var view = iv.ItemViews[i];
+                        int index = i;
+                        var item = view.BindingContext;
+                        bool selected = sel != null && item != null && (Equals(sel.SelectedItem, item) || (sel.SelectionMode == SelectionMode.Multiple && sel.SelectedItems?.Contains(item) == true));
+                        ItemLine(view, depth, selected, () => iv.SendItemTapped(index), items);
+                    }
+                    Header(sv?.Footer, depth, inputsOnly, items);
+                    return;
+            }
+            if (e is Layout<View> layout && BindableLayout.GetItemsSource(layout) != null)
+            {
+                foreach (var child in layout.Children.ToList()) ItemLine(child, depth, false, null, items);
+                return;
+            }
+            if (e is View view2)
+            {
+                var taps = Taps(view2, view2.GestureRecognizers);
+                if (taps != null)
+                {
+                    var name = Name(Texts(view2), view2, null, null);
+                    Add(items, depth, "[" + name + "]" + off, name, taps);
+                    depth++;
+                    inputsOnly = true;
+                }
+            }
+            foreach (var c in Children(e)) Walk(c, depth, inputsOnly, items);
+        }
+
+        // An item view: one line with its texts (a tap fires its own tap gesture, else selects the item), then its inputs.
+        static void ItemLine(View view, int depth, bool selected, Action select, List<Item> items)
+        {
+            if (!view.IsVisible) return;
+            if (!(view is Layout || view is Label || view is Image))
+            {
+                Walk(view, depth, false, items);
+                return;
+            }
+            var text = Texts(view);
+            Add(items, depth, (selected ? "* " : "- ") + text, text, Taps(view, view.GestureRecognizers) ?? select);
+            foreach (var c in Children(view)) Walk(c, depth + 1, true, items);
+        }
+
+        static void Header(object header, int depth, bool inputsOnly, List<Item> items)
+        {
+            if (header is View v) Walk(v, depth, inputsOnly, items);
+            else if (header is string s && !inputsOnly && Clean(s) != "") Add(items, depth, Clean(s), Clean(s));
+        }
+
+        static IEnumerable<Element> Children(Element e)
+        {
+            if (e is ListView || e is ItemsView) return Enumerable.Empty<Element>();
+            if (e is ViewCell vc) return vc.View != null ? new Element[] { vc.View } : Enumerable.Empty<Element>();
+            return e.LogicalChildren.OfType<View>().ToList();
+        }
+
+        // The texts of the labels inside an element (not those with a tap of their own, nor in nested lists), joined.
+        static string Texts(Element e)
+        {
+            var list = new List<string>();
+            void Collect(Element x)
+            {
+                if (x is VisualElement v && !v.IsVisible) return;
+                if (x is Label l && l.GestureRecognizers.Count == 0 && Text(l) != "") list.Add(Text(l));
+                if (x is ListView || x is ItemsView) return;
+                foreach (var c in Children(x)) Collect(c);
+            }
+            Collect(e);
+            return string.Join(" | ", list);
+        }
+
+        static string Text(Label l) => Clean(l.FormattedText != null ? l.FormattedText.ToString() : l.Text);
+
+        // Shown text: icon-font glyphs (private use area) dropped, line breaks and runs of spaces made one space.
+        static string Clean(string s)
+        {
+            if (string.IsNullOrEmpty(s)) return "";
+            var sb = new StringBuilder(s.Length);
+            foreach (var ch in s)
+                if (ch < '\uE000' || ch > '\uF8FF') sb.Append(char.IsWhiteSpace(ch) ? ' ' : ch);
+            return Regex.Replace(sb.ToString(), " {2,}", " ").Trim();
+        }
+
+        // A name for an element without text: its AutomationId, its command's binding path, or its image.
+        static string Name(string text, Element e, BindableProperty command, ImageSource image)
+        {
+            if (text != "") return text;
+            if (!string.IsNullOrEmpty(e.AutomationId)) return e.AutomationId;
+            var binding = command != null ? e.GetBinding(command) as Binding : null;
+            if (binding == null && e is View v) binding = v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(g => g.GetBinding(TapGestureRecognizer.CommandProperty) as Binding).FirstOrDefault(b => b != null);
+            if (binding != null && binding.Path != Binding.SelfPath) return binding.Path;
+            image ??= (e as Image)?.Source ?? e.LogicalChildren.OfType<Image>().FirstOrDefault()?.Source;
+            var file = image is FileImageSource f ? f.File : (image as UriImageSource)?.Uri?.AbsolutePath;
+            return !string.IsNullOrEmpty(file) ? Path.GetFileNameWithoutExtension(file) : e.GetType().Name;
+        }
+
+        static Action Taps(View sender, IEnumerable<IGestureRecognizer> recognizers)
+        {
+            var taps = recognizers.OfType<TapGestureRecognizer>().ToList();
+            if (taps.Count == 0) return null;
+            return () => { if (sender.IsEnabled) foreach (var t in taps) t.SendTapped(sender); };
+        }
+
+        // ---------------- input ----------------
+
+        static void TypeInto(InputView iv, string text)
+        {
+            if (!iv.IsEnabled || iv.IsReadOnly) throw new InvalidOperationException("O campo não aceita texto agora.");
+            if (text.Length > iv.MaxLength) text = text.Substring(0, iv.MaxLength);
+            iv.Focus();
+            iv.Text = text;
+            iv.Unfocus();
+            if (iv is Entry en) en.SendCompleted();
+            else if (iv is SearchBar sb) sb.OnSearchButtonPressed();
+        }
+
+        static List<string> Names(Picker p)
+        {
+            var names = new List<string>();
+            foreach (var item in p.ItemsSource ?? (System.Collections.IList)new object[0])
+            {
+                if (p.ItemDisplayBinding == null || item == null) { names.Add(item?.ToString() ?? ""); continue; }
+                var l = new Label();
+                l.SetBinding(Label.TextProperty, p.ItemDisplayBinding.Clone());
+                l.BindingContext = item;
+                names.Add(l.Text ?? "");
+            }
+            return names;
+        }
+
+        static string Shown(Picker p)
+        {
+            var names = Names(p);
+            return p.SelectedIndex >= 0 && p.SelectedIndex < names.Count ? Clean(names[p.SelectedIndex]) : "";
+        }
+
+        // Android's picker dialog: the items as an action sheet; the chosen one becomes the selection.
+        static void OpenPicker(Picker p)
+        {
+            if (!p.IsEnabled) return;
+            var names = Names(p);
+            var sheet = new ActionSheetArguments(p.Title, "Cancelar", null, names);
+            sheet.Result.Task.ContinueWith(t => { int i = names.IndexOf(t.Result); if (i >= 0) p.SelectedIndex = i; }, TaskContinuationOptions.ExecuteSynchronously);
+            Dialogs.Show(sheet);
+        }
+
+        static void Choose(Picker p, string text)
+        {
+            if (!p.IsEnabled) throw new InvalidOperationException("O campo não aceita escolha agora.");
+            var names = Names(p).Select(Clean).ToList();
+            int i = names.IndexOf(text.Trim());
+            if (i < 0) i = names.FindIndex(n => string.Equals(n, text.Trim(), StringComparison.OrdinalIgnoreCase));
+            if (i < 0 && int.TryParse(text, out int k) && k >= 1 && k <= names.Count) i = k - 1;
+            if (i < 0) throw new InvalidOperationException("\"" + text + "\" não é uma das opções: " + string.Join(", ", names));
+            p.SelectedIndex = i;
+        }
+
+        static void PickDate(DatePicker dp, string text)
+        {
+            if (!dp.IsEnabled) throw new InvalidOperationException("O campo não aceita data agora.");
+            if (!DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out var d) && !DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
+                throw new InvalidOperationException("\"" + text + "\" não é uma data.");
+            dp.Date = d;
+        }
+    }
+}
