@@ -33,7 +33,11 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 }
             }
             public override void OperationStarted() => Interlocked.Increment(ref _busy);
-            public override void OperationCompleted() => Interlocked.Decrement(ref _busy);
+            public override void OperationCompleted()
+            {
+                Interlocked.Decrement(ref _busy);
+                Device.BeginInvokeOnMainThread(() => { }); // wakes the pump when it finished off the main thread
+            }
             public override SynchronizationContext CreateCopy() => this;
         }
 
@@ -168,7 +172,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
 
         void Act(Func<List<Item>, Item> find, string what, Action<Item> act)
         {
-            RunUntilIdle();
+            if (Device.HasPending || MainLoop.Busy > 0) RunUntilIdle();
             var it = find(Scan().Items) ?? throw new InvalidOperationException("Não há " + what + " na tela.");
             act(it);
             RunUntilIdle();
@@ -337,11 +341,14 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     {
                         var cell = cells[i];
                         int index = i;
-                        if (cell is ViewCell vc && vc.View != null) ItemLine(vc.View, depth, lv.SelectedItem != null && lv.SelectedItem == cell.BindingContext, () => lv.NotifyRowTapped(index), items);
+                        bool group = cells.IsGroupHeader.Contains(cell);
+                        var mark = group ? "# " : lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? "* " : "- ";
+                        Action tap = group ? null : () => lv.NotifyRowTapped(index);
+                        if (cell is ViewCell vc && vc.View != null) ItemLine(vc.View, depth, mark, tap, items);
                         else if (cell is TextCell tc)
                         {
-                            var text = string.Join(" | ", new[] { Clean(tc.Text), Clean(tc.Detail) }.Where(s => s != ""));
-                            Add(items, depth, "- " + text, text, () => lv.NotifyRowTapped(index));
+                            var text = string.Join(" | ", new[] { Clean(tc.Text), Clean(tc.Detail) }.Where(t => t != ""));
+                            Add(items, depth, mark + text, text, tap);
                         }
                     }
                     Header(lv.Footer, depth, inputsOnly, items);
@@ -357,14 +364,14 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                         int index = i;
                         var item = view.BindingContext;
                         bool selected = sel != null && item != null && (Equals(sel.SelectedItem, item) || (sel.SelectionMode == SelectionMode.Multiple && sel.SelectedItems?.Contains(item) == true));
-                        ItemLine(view, depth, selected, () => iv.SendItemTapped(index), items);
+                        ItemLine(view, depth, selected ? "* " : "- ", () => iv.SendItemTapped(index), items);
                     }
                     Header(sv?.Footer, depth, inputsOnly, items);
                     return;
             }
             if (e is Layout<View> layout && BindableLayout.GetItemsSource(layout) != null)
             {
-                foreach (var child in layout.Children.ToList()) ItemLine(child, depth, false, null, items);
+                foreach (var child in layout.Children.ToList()) ItemLine(child, depth, "- ", null, items);
                 return;
             }
             if (e is View view2)
@@ -382,7 +389,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         }
 
         // An item view: one line with its texts (a tap fires its own tap gesture, else selects the item), then its inputs.
-        static void ItemLine(View view, int depth, bool selected, Action select, List<Item> items)
+        static void ItemLine(View view, int depth, string mark, Action select, List<Item> items)
         {
             if (!view.IsVisible) return;
             if (!(view is Layout || view is Label || view is Image))
@@ -391,7 +398,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 return;
             }
             var text = Texts(view);
-            Add(items, depth, (selected ? "* " : "- ") + text, text, Taps(view, view.GestureRecognizers) ?? select);
+            Add(items, depth, mark + text, text, Taps(view, view.GestureRecognizers) ?? select);
             foreach (var c in Children(view)) Walk(c, depth + 1, true, items);
         }
 
@@ -443,10 +450,15 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             var binding = command != null ? e.GetBinding(command) as Binding : null;
             if (binding == null && e is View v) binding = v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(g => g.GetBinding(TapGestureRecognizer.CommandProperty) as Binding).FirstOrDefault(b => b != null);
             if (binding != null && binding.Path != Binding.SelfPath) return binding.Path;
-            image ??= (e as Image)?.Source ?? e.LogicalChildren.OfType<Image>().FirstOrDefault()?.Source;
+            image ??= ImageOf(e);
             var file = image is FileImageSource f ? f.File : (image as UriImageSource)?.Uri?.AbsolutePath;
             return !string.IsNullOrEmpty(file) ? Path.GetFileNameWithoutExtension(file) : e.GetType().Name;
         }
+
+        // The image an element shows (Image, CachedImage…: a Source property), or the first one inside it.
+        static ImageSource ImageOf(Element e)
+            => e.GetType().GetProperties().FirstOrDefault(p => p.Name == "Source" && typeof(ImageSource).IsAssignableFrom(p.PropertyType))?.GetValue(e) as ImageSource
+               ?? e.LogicalChildren.Select(ImageOf).FirstOrDefault(i => i != null);
 
         static Action Taps(View sender, IEnumerable<IGestureRecognizer> recognizers)
         {
