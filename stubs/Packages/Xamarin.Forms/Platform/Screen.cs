@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -93,11 +94,66 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         public bool Closed => FormsAppCompatActivity.Current?.IsFinishing == true;
 
         public void RunUntilIdle() => RunUntilIdle(Timeout);
-        public void RunUntilIdle(TimeSpan max) => MainLoop.RunUntilIdle(max, e =>
+
+        // Runs main-thread work until idle; then the rows that came into view raise ItemAppearing (and that work runs).
+        public void RunUntilIdle(TimeSpan max)
+        {
+            var end = DateTime.UtcNow + max;
+            do Pump(end - DateTime.UtcNow);
+            while (Appear(false) && DateTime.UtcNow < end);
+        }
+
+        void Pump(TimeSpan max) => MainLoop.RunUntilIdle(max, e =>
         {
             _errors.Add(e);
             _log?.WriteLine("[erro] " + e.GetType().Name + ": " + e.Message);
         });
+
+        // A phone shows the first rows of a list; scrolling (`rolar`) brings the rest into view.
+        const int Rows = 8;
+        readonly ConditionalWeakTable<ListView, HashSet<Cell>> _appeared = new ConditionalWeakTable<ListView, HashSet<Cell>>();
+
+        bool Appear(bool all)
+        {
+            bool any = false;
+            var page = Showing(out _);
+            if (page == null) return false;
+            foreach (var e in Descend(Chain(page).Last()))
+            {
+                if (e is ListView lv)
+                {
+                    var seen = _appeared.GetOrCreateValue(lv);
+                    seen.RemoveWhere(c => !lv.TemplatedItems.Contains(c));
+                    var cells = lv.TemplatedItems.ToList();
+                    for (int i = 0; i < cells.Count && (all || i < Rows); i++)
+                        if (seen.Add(cells[i])) { lv.SendItemAppearing(cells[i].BindingContext, i); any = true; }
+                }
+                else if (all && e is ItemsView iv && iv.RemainingItemsThreshold >= 0) { iv.SendRemainingItemsThresholdReached(); any = true; }
+            }
+            return any;
+        }
+
+        static IEnumerable<Element> Descend(Element e)
+        {
+            if (e is VisualElement v && !v.IsVisible) yield break;
+            yield return e;
+            foreach (var c in e.LogicalChildren.ToList())
+                foreach (var d in Descend(c)) yield return d;
+        }
+
+        // Before an action: what is still queued runs, so the numbers are those of the screen as printed.
+        void Before()
+        {
+            if (Device.HasPending || MainLoop.Busy > 0 || Appear(false)) RunUntilIdle();
+        }
+
+        // Scrolls the lists of the page to their end.
+        public void Scroll()
+        {
+            Before();
+            Appear(true);
+            RunUntilIdle();
+        }
 
         public string Render()
         {
@@ -117,7 +173,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         // The hardware back button: closes a pending alert, else the top popup, else as the activity does.
         public void Back()
         {
-            RunUntilIdle();
+            Before();
             switch (Dialogs.Current)
             {
                 case AlertArguments a: a.SetResult(false); break;
@@ -159,6 +215,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             int n;
             if (line.Length == 0) RunUntilIdle();
             else if (line == "back" || line == "voltar") Back();
+            else if (line == "scroll" || line == "rolar") Scroll();
             else if (m.Success) Type(int.Parse(m.Groups[1].Value), m.Groups[2].Value);
             else if (int.TryParse(line, out n)) Tap(n);
             else
@@ -172,7 +229,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
 
         void Act(Func<List<Item>, Item> find, string what, Action<Item> act)
         {
-            if (Device.HasPending || MainLoop.Busy > 0) RunUntilIdle();
+            Before();
             var it = find(Scan().Items) ?? throw new InvalidOperationException("Não há " + what + " na tela.");
             act(it);
             RunUntilIdle();
@@ -210,14 +267,31 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             var head = new List<string>();
             var items = new List<Item>();
             var dialog = Dialogs.Current;
-            var popups = PopupNavigation.Instance.PopupStack;
-            var app = Application.Current;
+            var page = Showing(out bool popup);
             if (dialog != null) ScanDialog(dialog, head, items);
-            else if (popups.Count > 0) ScanPage(popups[popups.Count - 1], "popup", head, items);
-            else if (app?.Modals.Count > 0) ScanPage(app.Modals[app.Modals.Count - 1], null, head, items);
-            else if (app?.MainPage != null) ScanPage(app.MainPage, null, head, items);
+            else if (page != null) ScanPage(page, popup ? "popup" : null, head, items);
             else head.Add("(sem página)");
             return (head, items);
+        }
+
+        // The page on top: the last popup, else the last modal page, else the main page.
+        static Page Showing(out bool popup)
+        {
+            var popups = PopupNavigation.Instance.PopupStack;
+            var app = Application.Current;
+            popup = popups.Count > 0;
+            if (popup) return popups[popups.Count - 1];
+            if (app?.Modals.Count > 0) return app.Modals[app.Modals.Count - 1];
+            return app?.MainPage;
+        }
+
+        // The page and the pages it shows: a NavigationPage's current page, a MasterDetailPage's detail (or open menu).
+        static List<Page> Chain(Page page)
+        {
+            var chain = new List<Page>();
+            for (var p = page; p != null; p = p is NavigationPage np ? np.CurrentPage : p is MasterDetailPage m ? (m.IsPresented ? m.Master : m.Detail) : null)
+                chain.Add(p);
+            return chain;
         }
 
         static string Title(params string[] parts) => "== " + string.Join(" ", parts.Select(Clean).Where(p => p != "")) + " ==";
@@ -255,15 +329,8 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
 
         static void ScanPage(Page page, string kind, List<string> head, List<Item> items)
         {
-            var chain = new List<Page>();
-            MasterDetailPage md = null;
-            for (var p = page; p != null;)
-            {
-                chain.Add(p);
-                if (p is NavigationPage np) p = np.CurrentPage;
-                else if (p is MasterDetailPage m) { md = m; p = m.IsPresented ? m.Master : m.Detail; }
-                else p = null;
-            }
+            var chain = Chain(page);
+            var md = chain.OfType<MasterDetailPage>().LastOrDefault();
             var leaf = chain[chain.Count - 1];
             head.Add(Title(kind, leaf.Title));
             if (leaf.IsBusy) head.Add("(ocupado)");
