@@ -56,10 +56,16 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             SynchronizationContext.SetSynchronizationContext(Main);
         }
 
+        // The calling thread becomes the main thread if it is not already.
+        public static void Enter()
+        {
+            if (Device.IsInvokeRequired || !Device.HasMainThread || SynchronizationContext.Current != Main) Install();
+        }
+
         // Runs queued work until nothing is queued for Grace and no command is running (or one waits for an answer).
         public static void RunUntilIdle(TimeSpan max, Action<Exception> error)
         {
-            if (Device.IsInvokeRequired || !Device.HasMainThread || SynchronizationContext.Current != Main) Install();
+            Enter();
             var end = DateTime.UtcNow + max;
             while (true)
             {
@@ -81,6 +87,16 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             public string Text, Key;
             public Action Tap;
             public Action<string> Type;
+        }
+
+        static readonly List<Item> Notices = new List<Item>();
+
+        // A notification (the Android status bar): shown above every page until tapped; the tap runs `tapped`.
+        public static void Notify(string text, Action tapped = null)
+        {
+            var it = new Item { Text = "[notificação] " + Clean(text), Key = Clean(text) };
+            it.Tap = () => { lock (Notices) Notices.Remove(it); tapped?.Invoke(); };
+            lock (Notices) Notices.Add(it);
         }
 
         readonly Dictionary<PromptArguments, string> _prompts = new Dictionary<PromptArguments, string>();
@@ -144,6 +160,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         // Before an action: what is still queued runs, so the numbers are those of the screen as printed.
         void Before()
         {
+            MainLoop.Enter();
             if (Device.HasPending || MainLoop.Busy > 0 || Appear(false)) RunUntilIdle();
         }
 
@@ -265,7 +282,8 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         (List<string> Head, List<Item> Items) Scan()
         {
             var head = new List<string>();
-            var items = new List<Item>();
+            List<Item> items;
+            lock (Notices) items = Notices.ToList();
             var dialog = Dialogs.Current;
             var page = Showing(out bool popup);
             if (dialog != null) ScanDialog(dialog, head, items);
