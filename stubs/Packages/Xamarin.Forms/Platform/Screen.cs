@@ -314,6 +314,13 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
 
         static string Title(params string[] parts) => "== " + string.Join(" ", parts.Select(Clean).Where(p => p != "")) + " ==";
 
+        // The name of a field without placeholder: the plain label just before it.
+        static string Caption(List<Item> items)
+        {
+            var last = items.LastOrDefault();
+            return last != null && last.Tap == null && last.Type == null ? last.Key : null;
+        }
+
         static void Add(List<Item> items, int depth, string text, string key, Action tap = null, Action<string> type = null)
             => items.Add(new Item { Depth = depth, Text = text, Key = key, Tap = tap, Type = type });
 
@@ -395,7 +402,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                         var text = iv.Text ?? "";
                         if (iv is Entry en && en.IsPassword) text = new string('*', text.Length);
                         var ph = Clean(iv.Placeholder);
-                        Add(items, depth, "<" + (ph != "" ? ph + ": " : "") + text + ">" + off, ph != "" ? ph : Clean(iv.Text), () => iv.Focus(), t => TypeInto(iv, t));
+                        Add(items, depth, "<" + (ph != "" ? ph + ": " : "") + text + ">" + off, ph != "" ? ph : Caption(items) ?? Clean(iv.Text), () => iv.Focus(), t => TypeInto(iv, t));
                         return;
                     }
                 case Switch sw:
@@ -407,11 +414,11 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 case Picker pk:
                     {
                         var title = Clean(pk.Title);
-                        Add(items, depth, "<" + (title != "" ? title + ": " : "") + Shown(pk) + ">" + off, title != "" ? title : Shown(pk), () => OpenPicker(pk), t => Choose(pk, t));
+                        Add(items, depth, "<" + (title != "" ? title + ": " : "") + Shown(pk) + ">" + off, title != "" ? title : Caption(items) ?? Shown(pk), () => OpenPicker(pk), t => Choose(pk, t));
                         return;
                     }
                 case DatePicker dp:
-                    Add(items, depth, "<" + dp.Date.ToString(dp.Format ?? "d") + ">" + off, dp.Date.ToString(dp.Format ?? "d"), () => dp.Focus(), t => PickDate(dp, t));
+                    Add(items, depth, "<" + dp.Date.ToString(dp.Format ?? "d") + ">" + off, Caption(items) ?? dp.Date.ToString(dp.Format ?? "d"), () => dp.Focus(), t => PickDate(dp, t));
                     return;
                 case WebView wv:
                     if (!inputsOnly) Add(items, depth, "<web: " + ((wv.Source as UrlWebViewSource)?.Url ?? "html") + ">", "web");
@@ -507,7 +514,8 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             void Collect(Element x)
             {
                 if (x is VisualElement v && !v.IsVisible) return;
-                if (x is Label l && l.GestureRecognizers.Count == 0 && Text(l) != "") list.Add(Text(l));
+                if (x != e && x is View xv && xv.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) return; // on its own line
+                if (x is Label l && Text(l) != "") list.Add(Text(l));
                 if (x is ListView || x is ItemsView) return;
                 foreach (var c in Children(x)) Collect(c);
             }
