@@ -59,6 +59,7 @@ namespace Xamarin.Forms
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
         {
             MainLoop.Install();
+            Screen.Clear();
             IsInitialized = true;
         }
 

@@ -33,33 +33,36 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     done.Wait();
                 }
             }
-            public override void OperationStarted() => Interlocked.Increment(ref _busy);
+            public int Busy;
+            public override void OperationStarted() => Interlocked.Increment(ref Busy);
             public override void OperationCompleted()
             {
-                Interlocked.Decrement(ref _busy);
+                Interlocked.Decrement(ref Busy);
                 Device.BeginInvokeOnMainThread(() => { }); // wakes the pump when it finished off the main thread
             }
             public override SynchronizationContext CreateCopy() => this;
         }
 
-        static readonly Context Main = new Context();
-        static int _busy;
+        // One per started app, so that work left waiting by an earlier app (a test before) does not count.
+        static Context _main = new Context();
 
         // How long the queue must stay empty to count as idle, and how long a running command may stay silent.
         public static TimeSpan Grace { get; set; } = TimeSpan.FromMilliseconds(100);
         public static TimeSpan BusyGrace { get; set; } = TimeSpan.FromSeconds(5);
-        public static int Busy => Volatile.Read(ref _busy);
+        public static int Busy => Volatile.Read(ref _main.Busy);
 
+        // A new app starts: the calling thread is its main thread.
         public static void Install()
         {
-            Device.UseCurrentThreadAsMain();
-            SynchronizationContext.SetSynchronizationContext(Main);
+            _main = new Context();
+            Enter();
         }
 
         // The calling thread becomes the main thread if it is not already.
         public static void Enter()
         {
-            if (Device.IsInvokeRequired || !Device.HasMainThread || SynchronizationContext.Current != Main) Install();
+            if (Device.IsInvokeRequired || !Device.HasMainThread) Device.UseCurrentThreadAsMain();
+            if (SynchronizationContext.Current != _main) SynchronizationContext.SetSynchronizationContext(_main);
         }
 
         // Runs queued work until nothing is queued for Grace and no command is running (or one waits for an answer).
@@ -97,6 +100,14 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             var it = new Item { Text = "[notificação] " + Clean(text), Key = Clean(text) };
             it.Tap = () => { lock (Notices) Notices.Remove(it); tapped?.Invoke(); };
             lock (Notices) Notices.Add(it);
+        }
+
+        // A new app starts (Forms.Init): alerts, popups and notifications of an earlier one are gone.
+        internal static void Clear()
+        {
+            foreach (var d in Dialogs.Pending) Dialogs.Close(d);
+            foreach (var p in PopupNavigation.Instance.PopupStack.Reverse().ToList()) PopupNavigation.Instance.RemovePageAsync(p);
+            lock (Notices) Notices.Clear();
         }
 
         readonly Dictionary<PromptArguments, string> _prompts = new Dictionary<PromptArguments, string>();
