@@ -2,7 +2,6 @@
 // LoadApplication and the activity lifecycle the app sees (start, sleep, resume, back button), and the few Android
 // types a MainActivity touches (Activity, Bundle, Permission). The page itself is shown by the console screen.
 using System;
-using System.Collections.Generic;
 using Xamarin.Forms.Platform.ConsoleScreen;
 
 namespace Android.OS
@@ -53,7 +52,6 @@ namespace Xamarin.Forms
     public static class Forms
     {
         public static bool IsInitialized { get; private set; }
-        public static IReadOnlyList<string> Flags { get; private set; } = new string[0];
 
         // The calling thread becomes the app's main (UI) thread, as the Android main looper is.
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
@@ -62,8 +60,6 @@ namespace Xamarin.Forms
             Screen.Clear();
             IsInitialized = true;
         }
-
-        public static void SetFlags(params string[] flags) => Flags = flags ?? new string[0];
     }
 }
 

@@ -392,7 +392,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     {
                         var text = Text(l);
                         var taps = Taps(l, l.GestureRecognizers.Concat(l.FormattedText?.Spans.SelectMany(s => s.GestureRecognizers) ?? Enumerable.Empty<IGestureRecognizer>()));
-                        if (taps != null) Add(items, depth, "[" + Name(text, l, null, null) + "]" + off, text, taps);
+                        if (taps != null) { var name = Name(text, l, null, null); Add(items, depth, "[" + name + "]" + off, name, taps); }
                         else if (!inputsOnly && text != "") Add(items, depth, text, text);
                         return;
                     }
