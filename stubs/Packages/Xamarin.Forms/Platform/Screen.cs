@@ -208,6 +208,8 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 case ActionSheetArguments s: s.SetResult(null); break;
                 case PromptArguments p: p.SetResult(null); break;
                 default:
+                    var picker = FocusedPicker(Showing(out _));
+                    if (picker != null) { picker.Unfocus(); break; }
                     var activity = FormsAppCompatActivity.Current;
                     Rg.Plugins.Popup.Popup.SendBackPressed(() => { if (activity != null) activity.OnBackPressed(); else FormsAppCompatActivity.SendBack(Application.Current); });
                     break;
@@ -297,7 +299,9 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             lock (Notices) items = Notices.ToList();
             var dialog = Dialogs.Current;
             var page = Showing(out bool popup);
+            var picker = dialog == null ? FocusedPicker(page) : null;
             if (dialog != null) ScanDialog(dialog, head, items);
+            else if (picker != null) ScanPicker(picker, head, items);
             else if (page != null) ScanPage(page, popup ? "popup" : null, head, items);
             else head.Add("(sem página)");
             return (head, items);
@@ -363,6 +367,31 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             }
         }
 
+        // A focused picker (tapped, or Focus() called even when hidden) shows Android's picker dialog.
+        static VisualElement FocusedPicker(Page page)
+            => page == null ? null : Chain(page).Last().Descendants().OfType<VisualElement>().FirstOrDefault(v => (v is Picker || v is DatePicker) && v.IsFocused);
+
+        static void ScanPicker(VisualElement picker, List<string> head, List<Item> items)
+        {
+            if (picker is Picker pk)
+            {
+                head.Add(Title(pk.Title));
+                var names = Names(pk);
+                for (int i = 0; i < names.Count; i++)
+                {
+                    int index = i;
+                    Add(items, 0, (i == pk.SelectedIndex ? "* " : "- ") + Clean(names[i]), Clean(names[i]), () => { pk.SelectedIndex = index; pk.Unfocus(); });
+                }
+            }
+            else if (picker is DatePicker dp)
+            {
+                head.Add(Title(dp.Date.ToString("D")));
+                Add(items, 0, "<" + dp.Date.ToString(dp.Format ?? "d") + ">", "data", null, t => { PickDate(dp, t); dp.Unfocus(); });
+                Add(items, 0, "[OK]", "OK", dp.Unfocus);
+            }
+            Add(items, 0, "[Cancelar]", "Cancelar", picker.Unfocus);
+        }
+
         static void ScanPage(Page page, string kind, List<string> head, List<Item> items)
         {
             var chain = Chain(page);
@@ -425,7 +454,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 case Picker pk:
                     {
                         var title = Clean(pk.Title);
-                        Add(items, depth, "<" + (title != "" ? title + ": " : "") + Shown(pk) + ">" + off, title != "" ? title : Caption(items) ?? Shown(pk), () => OpenPicker(pk), t => Choose(pk, t));
+                        Add(items, depth, "<" + (title != "" ? title + ": " : "") + Shown(pk) + ">" + off, title != "" ? title : Caption(items) ?? Shown(pk), () => pk.Focus(), t => Choose(pk, t));
                         return;
                     }
                 case DatePicker dp:
@@ -602,16 +631,6 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         {
             var names = Names(p);
             return p.SelectedIndex >= 0 && p.SelectedIndex < names.Count ? Clean(names[p.SelectedIndex]) : "";
-        }
-
-        // Android's picker dialog: the items as an action sheet; the chosen one becomes the selection.
-        static void OpenPicker(Picker p)
-        {
-            if (!p.IsEnabled) return;
-            var names = Names(p);
-            var sheet = new ActionSheetArguments(p.Title, "Cancelar", null, names);
-            sheet.Result.Task.ContinueWith(t => { int i = names.IndexOf(t.Result); if (i >= 0) p.SelectedIndex = i; }, TaskContinuationOptions.ExecuteSynchronously);
-            Dialogs.Show(sheet);
         }
 
         static void Choose(Picker p, string text)
