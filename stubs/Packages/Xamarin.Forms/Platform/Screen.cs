@@ -66,7 +66,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         }
 
         // Runs queued work until nothing is queued for Grace and no command is running (or one waits for an answer).
-        public static void RunUntilIdle(TimeSpan max, Action<Exception> error)
+        public static void RunUntilIdle(TimeSpan max, TimeSpan grace, Action<Exception> error)
         {
             Enter();
             var end = DateTime.UtcNow + max;
@@ -76,7 +76,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 catch (Exception e) { error(e); continue; }
                 var left = end - DateTime.UtcNow;
                 if (left <= TimeSpan.Zero) return;
-                var wait = Busy > 0 && Dialogs.Current == null ? BusyGrace : Grace;
+                var wait = Busy > 0 && Dialogs.Current == null ? BusyGrace : grace;
                 if (!Device.WaitForPending(wait < left ? wait : left)) return;
             }
         }
@@ -121,20 +121,36 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         public bool Closed => FormsAppCompatActivity.Current?.IsFinishing == true;
 
         public void RunUntilIdle() => RunUntilIdle(Timeout);
+        public void RunUntilIdle(TimeSpan max) => RunUntilIdle(max, Leaf());
 
-        // Runs main-thread work until idle; then the rows that came into view raise ItemAppearing (and that work runs).
-        public void RunUntilIdle(TimeSpan max)
+        // Runs main-thread work until idle; rows that came into view raise ItemAppearing (and that work runs); a page
+        // that has just come up gets PageGrace more for the work it starts late (timers).
+        void RunUntilIdle(TimeSpan max, Page before)
         {
             var end = DateTime.UtcNow + max;
-            do Pump(end - DateTime.UtcNow);
-            while (Appear(false) && DateTime.UtcNow < end);
+            var grace = MainLoop.Grace;
+            while (true)
+            {
+                MainLoop.RunUntilIdle(end - DateTime.UtcNow, grace, e =>
+                {
+                    _errors.Add(e);
+                    _log?.WriteLine("[erro] " + e.GetType().Name + ": " + e.Message);
+                });
+                var now = Leaf();
+                bool changed = now != before;
+                before = now;
+                grace = changed ? PageGrace : MainLoop.Grace;
+                if (!(changed | Appear(false)) || DateTime.UtcNow >= end) return;
+            }
         }
 
-        void Pump(TimeSpan max) => MainLoop.RunUntilIdle(max, e =>
+        public static TimeSpan PageGrace { get; set; } = TimeSpan.FromMilliseconds(500);
+
+        static Page Leaf()
         {
-            _errors.Add(e);
-            _log?.WriteLine("[erro] " + e.GetType().Name + ": " + e.Message);
-        });
+            var p = Showing(out _);
+            return p == null ? null : Chain(p).Last();
+        }
 
         // A phone shows the first rows of a list; scrolling (`rolar`) brings the rest into view.
         const int Rows = 8;
@@ -202,6 +218,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         public void Back()
         {
             Before();
+            var page = Leaf();
             switch (Dialogs.Current)
             {
                 case AlertArguments a: a.SetResult(false); break;
@@ -214,7 +231,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     Rg.Plugins.Popup.Popup.SendBackPressed(() => { if (activity != null) activity.OnBackPressed(); else FormsAppCompatActivity.SendBack(Application.Current); });
                     break;
             }
-            RunUntilIdle();
+            RunUntilIdle(Timeout, page);
         }
 
         // Reads commands (one a line) until `quit` or the end of the input, printing the screen after each.
@@ -222,7 +239,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         {
             _log = output;
             bool echo = !ReferenceEquals(input, Console.In) || Console.IsInputRedirected;
-            RunUntilIdle();
+            RunUntilIdle(Timeout, null);
             output.Write(Render());
             string line;
             while (!Closed && (line = input.ReadLine()) != null)
@@ -261,8 +278,9 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         {
             Before();
             var it = find(Scan().Items) ?? throw new InvalidOperationException("Não há " + what + " na tela.");
+            var page = Leaf();
             act(it);
-            RunUntilIdle();
+            RunUntilIdle(Timeout, page);
         }
 
         static void Run(Action a, Item it)
