@@ -295,7 +295,8 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             it.Type(text);
         }
 
-        // By text: the element's own text (button, label, placeholder…), else one of the texts on an item's line.
+        // By text: the element's own text (button, label, placeholder…), else one of the texts on an item's line, or
+        // the text after a check mark.
         static Item Find(List<Item> items, string text, Func<Item, bool> preferred)
         {
             text = text.Trim();
@@ -304,6 +305,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 i => i.Key == text,
                 i => string.Equals(i.Key, text, StringComparison.OrdinalIgnoreCase),
                 i => i.Key != null && i.Key.Split(" | ").Any(k => string.Equals(k, text, StringComparison.OrdinalIgnoreCase)),
+                i => i.Key != null && Regex.IsMatch(i.Key, @"^[(\[].?[)\]] " + Regex.Escape(text) + "$", RegexOptions.IgnoreCase), // "(x) text", "[ ] text"
             };
             return tests.Select(t => items.Where(t).OrderBy(i => preferred(i) ? 0 : 1).FirstOrDefault()).FirstOrDefault(i => i != null);
         }
@@ -548,7 +550,14 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 return;
             }
             var text = Texts(view);
-            Add(items, depth, mark + text, text, Taps(view, view.GestureRecognizers) ?? select);
+            var tap = Taps(view, view.GestureRecognizers) ?? select;
+            if (text == "" && tap == null)
+            {
+                foreach (var c in Children(view)) Walk(c, depth, false, items);
+                return;
+            }
+            if (text == "") text = Name("", view, null, null);
+            Add(items, depth, mark + text, text, tap);
             foreach (var c in Children(view)) Walk(c, depth + 1, true, items);
         }
 
