@@ -1,6 +1,7 @@
 // Stand-in for PanCardView (not served here): CardsView/CarouselView build one item view per item from ItemTemplate
 // (the item is its BindingContext) and show the selected one as CurrentView, the only item view in Children;
 // IndicatorsControl and TabsControl follow the carousel and select on tap, as the real controls do. Nothing is drawn.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -56,16 +57,24 @@ namespace PanCardView
                 foreach (var item in ItemsSource)
                 {
                     _items.Add(item);
-                    var view = ItemTemplate?.CreateContent() as View;
-                    if (view != null) view.BindingContext = item;
-                    _itemViews.Add(view);
+                    _itemViews.Add(CreateItemView(item));
                 }
             ItemsCount = _items.Count;
+            // With no items the selected index is kept (the items may come later); otherwise it is brought into range.
             int index = current != null ? _items.IndexOf(current) : -1;
             if (index < 0) index = SelectedIndex;
-            if (index >= _items.Count) index = _items.Count - 1;
-            if (index < 0 && _items.Count > 0) index = 0;
+            if (_items.Count > 0) index = Math.Max(0, Math.Min(index, _items.Count - 1));
             if (index != SelectedIndex) SelectedIndex = index; else OnSelectedIndexChanged();
+        }
+
+        // From the template (a selector picks one per item) with the item as BindingContext; without a template the items are the views.
+        View CreateItemView(object item)
+        {
+            var template = ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate;
+            if (template == null) return item as View;
+            var view = template.CreateContent() as View;
+            if (view != null) view.BindingContext = item;
+            return view;
         }
 
         void OnSelectedIndexChanged()
