@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -664,8 +663,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         {
             if (!p.IsEnabled) throw new InvalidOperationException("O campo não aceita escolha agora.");
             var names = Names(p).Select(Clean).ToList();
-            int i = names.IndexOf(text.Trim());
-            if (i < 0) i = names.FindIndex(n => string.Equals(n, text.Trim(), StringComparison.OrdinalIgnoreCase));
+            int i = names.FindIndex(n => string.Equals(n, text.Trim(), StringComparison.OrdinalIgnoreCase));
             if (i < 0 && int.TryParse(text, out int k) && k >= 1 && k <= names.Count) i = k - 1;
             if (i < 0) throw new InvalidOperationException("\"" + text + "\" não é uma das opções: " + string.Join(", ", names));
             p.SelectedIndex = i;
