@@ -165,8 +165,8 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                 if (e is ListView lv)
                 {
                     var seen = _appeared.GetOrCreateValue(lv);
-                    seen.RemoveWhere(c => !lv.TemplatedItems.Contains(c));
                     var cells = lv.TemplatedItems.ToList();
+                    seen.IntersectWith(cells);
                     for (int i = 0; i < cells.Count && (all || i < Rows); i++)
                         if (seen.Add(cells[i])) { lv.SendItemAppearing(cells[i].BindingContext, i); any = true; }
                 }
