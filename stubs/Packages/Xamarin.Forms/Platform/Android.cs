@@ -73,7 +73,7 @@ namespace Xamarin.Forms.Platform.Android
         Application _app;
 
         // The activity whose application the screen shows (the last one that loaded an application).
-        public static FormsAppCompatActivity Current { get; private set; }
+        internal static FormsAppCompatActivity Current { get; private set; }
 
         protected override void OnCreate(Bundle savedInstanceState) => base.OnCreate(savedInstanceState);
 
