@@ -250,6 +250,7 @@ namespace Prism.Services.Dialogs
             }
             catch (Exception e)
             {
+                Console.Error.WriteLine("[prism] dialog '" + name + "' failed: " + e.Message);
                 callback?.Invoke(new DialogResult { Exception = e });
             }
         }

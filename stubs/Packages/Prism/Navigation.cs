@@ -135,6 +135,13 @@ namespace Prism.Navigation
 
         protected Page CurrentPage => Page ?? PageUtilities.TopPage(true);
 
+        // Like Prism, a failed navigation is returned, not thrown; it is also written to the error output.
+        internal static INavigationResult Failed(Exception e)
+        {
+            Console.Error.WriteLine("[prism] navigation failed: " + (e is NavigationException ? e.Message : e.ToString()));
+            return new NavigationResult { Exception = e };
+        }
+
         public async Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true)
         {
             ServiceNavigating++;
@@ -153,7 +160,7 @@ namespace Prism.Navigation
             catch (Exception e)
             {
                 _deferred.Clear();
-                return new NavigationResult { Exception = e };
+                return Failed(e);
             }
             finally { ServiceNavigating--; }
         }
@@ -168,7 +175,7 @@ namespace Prism.Navigation
             }
             catch (Exception e)
             {
-                return new NavigationResult { Exception = e };
+                return Failed(e);
             }
             finally { ServiceNavigating--; }
         }
@@ -194,7 +201,7 @@ namespace Prism.Navigation
             }
             catch (Exception e)
             {
-                return new NavigationResult { Exception = e };
+                return Failed(e);
             }
             finally { ServiceNavigating--; }
         }

@@ -95,7 +95,7 @@ namespace Prism.Plugin.Popups
             }
             catch (System.Exception e)
             {
-                return new NavigationResult { Exception = e };
+                return Failed(e);
             }
             finally { ServiceNavigating--; }
         }
