@@ -367,9 +367,11 @@ namespace Prism.Navigation
         protected Page CreatePage(string segment)
         {
             var name = segment.Split('?')[0];
+            if (Container is IContainerExtension<global::DryIoc.IContainer> c && !c.Instance.IsRegistered(typeof(object), name))
+                throw new NavigationException($"No Page has been registered with the name '{name}'.");
             object view;
             try { view = Container.Resolve(typeof(object), name); }
-            catch (Exception e) { throw new NavigationException($"No Page has been registered with the name '{name}' (or it could not be created): {e.Message}", e); }
+            catch (Exception e) { throw new NavigationException($"The page '{name}' could not be created: {e.Message}", e); }
             if (!(view is Page page))
                 throw new NavigationException($"'{name}' is not a Page.");
             if (ViewModelLocator.GetAutowireViewModel(page) == null)
