@@ -265,7 +265,6 @@ namespace Xamarin.Forms
             s.Binding = null;
         }
 
-        internal BindingBase GetBinding(BindableProperty p) => Slot(p, false)?.Binding;
 
         public void UnapplyBindings() { foreach (var kv in _slots.ToList()) kv.Value.Binding?.Unapply(this, kv.Key); }
     }

@@ -35,7 +35,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty LineBreakModeProperty = BP.Of<Label, LineBreakMode>(nameof(LineBreakMode), LineBreakMode.WordWrap);
         public static readonly BindableProperty TextDecorationsProperty = BP.Of<Label, TextDecorations>(nameof(TextDecorations));
         public static readonly BindableProperty PaddingProperty = BP.Of<Label, Thickness>(nameof(Padding));
-        public static readonly BindableProperty MaxLinesProperty = BP.Of<Label, int>(nameof(MaxLines), -1);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public FormattedString FormattedText { get => (FormattedString)GetValue(FormattedTextProperty); set => SetValue(FormattedTextProperty, value); }
@@ -49,7 +48,6 @@ namespace Xamarin.Forms
         public LineBreakMode LineBreakMode { get => (LineBreakMode)GetValue(LineBreakModeProperty); set => SetValue(LineBreakModeProperty, value); }
         public TextDecorations TextDecorations { get => (TextDecorations)GetValue(TextDecorationsProperty); set => SetValue(TextDecorationsProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public int MaxLines { get => (int)GetValue(MaxLinesProperty); set => SetValue(MaxLinesProperty, value); }
     }
 
     [ContentProperty("Spans")]
@@ -224,53 +222,37 @@ namespace Xamarin.Forms
         public static readonly BindableProperty FontAttributesProperty = BP.Of<Entry, FontAttributes>(nameof(FontAttributes));
         public static readonly BindableProperty HorizontalTextAlignmentProperty = BP.Of<Entry, TextAlignment>(nameof(HorizontalTextAlignment));
         public static readonly BindableProperty VerticalTextAlignmentProperty = BP.Of<Entry, TextAlignment>(nameof(VerticalTextAlignment), TextAlignment.Center);
-        public static readonly BindableProperty IsPasswordProperty = BP.Of<Entry, bool>(nameof(IsPassword));
-        public static readonly BindableProperty ReturnCommandProperty = BP.Of<Entry, ICommand>(nameof(ReturnCommand));
-        public static readonly BindableProperty ReturnCommandParameterProperty = BP.Of<Entry, object>(nameof(ReturnCommandParameter));
 
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
         public TextAlignment HorizontalTextAlignment { get => (TextAlignment)GetValue(HorizontalTextAlignmentProperty); set => SetValue(HorizontalTextAlignmentProperty, value); }
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set => SetValue(VerticalTextAlignmentProperty, value); }
-        public bool IsPassword { get => (bool)GetValue(IsPasswordProperty); set => SetValue(IsPasswordProperty, value); }
-        public ICommand ReturnCommand { get => (ICommand)GetValue(ReturnCommandProperty); set => SetValue(ReturnCommandProperty, value); }
-        public object ReturnCommandParameter { get => GetValue(ReturnCommandParameterProperty); set => SetValue(ReturnCommandParameterProperty, value); }
 
         public event EventHandler Completed;
 
-        // The "done" key: raises Completed and runs ReturnCommand.
-        public void SendCompleted()
-        {
-            if (!IsEnabled) return;
-            Completed?.Invoke(this, EventArgs.Empty);
-            if (ReturnCommand != null && ReturnCommand.CanExecute(ReturnCommandParameter)) ReturnCommand.Execute(ReturnCommandParameter);
-        }
+        // The "done" key.
+        public void SendCompleted() { if (IsEnabled) Completed?.Invoke(this, EventArgs.Empty); }
     }
 
     public partial class SearchBar : InputView
     {
         public static readonly BindableProperty SearchCommandProperty = BP.Of<SearchBar, ICommand>(nameof(SearchCommand));
-        public static readonly BindableProperty SearchCommandParameterProperty = BP.Of<SearchBar, object>(nameof(SearchCommandParameter));
         public static readonly BindableProperty CancelButtonColorProperty = BP.Of<SearchBar, Color>(nameof(CancelButtonColor), Color.Default);
         public static readonly BindableProperty FontFamilyProperty = BP.Of<SearchBar, string>(nameof(FontFamily));
         public static readonly BindableProperty FontSizeProperty = BP.Of<SearchBar, double>(nameof(FontSize), 14d);
 
         public ICommand SearchCommand { get => (ICommand)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
-        public object SearchCommandParameter { get => GetValue(SearchCommandParameterProperty); set => SetValue(SearchCommandParameterProperty, value); }
         public Color CancelButtonColor { get => (Color)GetValue(CancelButtonColorProperty); set => SetValue(CancelButtonColorProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
 
-        public event EventHandler SearchButtonPressed;
 
-        // The search key.
+        // The search key: runs SearchCommand (no parameter, as the app sets none).
         public void OnSearchButtonPressed()
         {
             var cmd = SearchCommand;
-            if (cmd != null && !cmd.CanExecute(SearchCommandParameter)) return;
-            cmd?.Execute(SearchCommandParameter);
-            SearchButtonPressed?.Invoke(this, EventArgs.Empty);
+            if (cmd != null && cmd.CanExecute(null)) cmd.Execute(null);
         }
     }
 
@@ -278,10 +260,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty IsToggledProperty = BP.Of<Switch, bool>(nameof(IsToggled), false, BindingMode.TwoWay,
             (b, o, n) => ((Switch)b).Toggled?.Invoke(b, new ToggledEventArgs((bool)n)));
-        public static readonly BindableProperty OnColorProperty = BP.Of<Switch, Color>(nameof(OnColor), Color.Default);
         public static readonly BindableProperty ThumbColorProperty = BP.Of<Switch, Color>(nameof(ThumbColor), Color.Default);
         public bool IsToggled { get => (bool)GetValue(IsToggledProperty); set => SetValue(IsToggledProperty, value); }
-        public Color OnColor { get => (Color)GetValue(OnColorProperty); set => SetValue(OnColorProperty, value); }
         public Color ThumbColor { get => (Color)GetValue(ThumbColorProperty); set => SetValue(ThumbColorProperty, value); }
         public event EventHandler<ToggledEventArgs> Toggled;
     }
@@ -314,16 +294,12 @@ namespace Xamarin.Forms
             coerceValue: (b, v) => ((DateTime)v).Date, propertyChanged: (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)o, (DateTime)n)),
             defaultValueCreator: b => DateTime.Today);
         public static readonly BindableProperty FormatProperty = BP.Of<DatePicker, string>(nameof(Format), "d");
-        public static readonly BindableProperty MinimumDateProperty = BP.Of<DatePicker, DateTime>(nameof(MinimumDate), new DateTime(1900, 1, 1));
-        public static readonly BindableProperty MaximumDateProperty = BP.Of<DatePicker, DateTime>(nameof(MaximumDate), new DateTime(2100, 12, 31));
         public static readonly BindableProperty TextColorProperty = BP.Of<DatePicker, Color>(nameof(TextColor), Color.Default);
         public static readonly BindableProperty FontSizeProperty = BP.Of<DatePicker, double>(nameof(FontSize), 14d);
         public static readonly BindableProperty FontFamilyProperty = BP.Of<DatePicker, string>(nameof(FontFamily));
 
         public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
         public string Format { get => (string)GetValue(FormatProperty); set => SetValue(FormatProperty, value); }
-        public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
-        public DateTime MaximumDate { get => (DateTime)GetValue(MaximumDateProperty); set => SetValue(MaximumDateProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
@@ -367,7 +343,6 @@ namespace Xamarin.Forms
     {
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-        public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = t => Task.FromResult(stream()) };
         internal static ImageSource FromString(string s) => Uri.TryCreate(s, UriKind.Absolute, out Uri u) && u.Scheme != "file" ? FromUri(u) : FromFile(s);
         public static implicit operator ImageSource(string source) => source == null ? null : FromString(source);
         public static implicit operator ImageSource(Uri uri) => uri == null ? null : FromUri(uri);
@@ -390,12 +365,6 @@ namespace Xamarin.Forms
         public TimeSpan CacheValidity { get; set; } = TimeSpan.FromDays(1);
         public override bool IsEmpty => Uri == null;
         public override string ToString() => Uri?.ToString();
-    }
-
-    public partial class StreamImageSource : ImageSource
-    {
-        public Func<CancellationToken, Task<Stream>> Stream { get; set; }
-        public override bool IsEmpty => Stream == null;
     }
 
     public partial class FontImageSource : ImageSource
@@ -469,10 +438,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty CommandProperty = BP.Of<TapGestureRecognizer, ICommand>(nameof(Command));
         public static readonly BindableProperty CommandParameterProperty = BP.Of<TapGestureRecognizer, object>(nameof(CommandParameter));
-        public static readonly BindableProperty NumberOfTapsRequiredProperty = BP.Of<TapGestureRecognizer, int>(nameof(NumberOfTapsRequired), 1);
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }
         public event EventHandler Tapped;
 
         // A tap on the view that carries this recognizer.
@@ -498,7 +465,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty CommandProperty = BP.Of<MenuItem, ICommand>(nameof(Command), null, changed: (b, o, n) => ((MenuItem)b)._guard.Set((ICommand)n));
         public static readonly BindableProperty CommandParameterProperty = BP.Of<MenuItem, object>(nameof(CommandParameter));
         public static readonly BindableProperty IconImageSourceProperty = BP.Of<MenuItem, ImageSource>(nameof(IconImageSource), null, changed: Owned.Child);
-        public static readonly BindableProperty IsDestructiveProperty = BP.Of<MenuItem, bool>(nameof(IsDestructive));
         public static readonly BindableProperty IsEnabledProperty = BP.Of<MenuItem, bool>(nameof(IsEnabled), true);
         readonly CommandGuard _guard;
         public MenuItem() { _guard = new CommandGuard(this, () => CommandParameter); }
@@ -506,7 +472,6 @@ namespace Xamarin.Forms
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public bool IsDestructive { get => (bool)GetValue(IsDestructiveProperty); set => SetValue(IsDestructiveProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public event EventHandler Clicked;
 
@@ -519,16 +484,5 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum ToolbarItemOrder { Default, Primary, Secondary }
-
-    public partial class ToolbarItem : MenuItem
-    {
-        public ToolbarItem() { }
-        public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
-        {
-            Text = name; if (icon != null) IconImageSource = icon; if (activated != null) Clicked += (s, e) => activated(); Order = order; Priority = priority;
-        }
-        public ToolbarItemOrder Order { get; set; }
-        public int Priority { get; set; }
-    }
+    public partial class ToolbarItem : MenuItem { }
 }

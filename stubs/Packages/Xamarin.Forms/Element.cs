@@ -20,21 +20,17 @@ namespace Xamarin.Forms
     public abstract partial class Element : BindableObject
     {
         public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element), null);
-        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element), null);
 
         Element _parent;
         internal readonly List<Element> InternalChildren = new List<Element>();
         internal Dictionary<BindableProperty, string> DynamicResources;
 
         public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
-        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
         public string StyleId { get; set; }
         public Guid Id { get; } = Guid.NewGuid();
 
         public ReadOnlyCollection<Element> LogicalChildren => InternalChildren.AsReadOnly();
 
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
 
         public Element Parent
         {
@@ -52,8 +48,6 @@ namespace Xamarin.Forms
         }
 
         protected virtual void OnParentSet() { }
-        protected virtual void OnChildAdded(Element child) => ChildAdded?.Invoke(this, new ElementEventArgs(child));
-        protected virtual void OnChildRemoved(Element child, int oldLogicalIndex) => ChildRemoved?.Invoke(this, new ElementEventArgs(child));
 
         internal void AddChild(Element child)
         {
@@ -61,7 +55,6 @@ namespace Xamarin.Forms
             if (child.Parent != null && child.Parent != this) child.Parent.InternalChildren.Remove(child);
             InternalChildren.Add(child);
             child.Parent = this;
-            OnChildAdded(child);
         }
 
         internal void RemoveChild(Element child, bool keepParent = false)
@@ -71,7 +64,6 @@ namespace Xamarin.Forms
             if (i < 0) return;
             InternalChildren.RemoveAt(i);
             if (child.Parent == this && !keepParent) child.Parent = null;
-            OnChildRemoved(child, i);
         }
 
         internal IEnumerable<Element> Descendants()
@@ -106,7 +98,6 @@ namespace Xamarin.Forms
             ApplyDynamic(property, key);
         }
 
-        public void RemoveDynamicResource(BindableProperty property) => DynamicResources?.Remove(property);
 
         void ApplyDynamic(BindableProperty p, string key)
         {
@@ -134,12 +125,6 @@ namespace Xamarin.Forms
         {
             if (DynamicResources != null) foreach (var kv in DynamicResources.ToList()) ApplyDynamic(kv.Key, kv.Value);
         }
-    }
-
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element) { Element = element; }
-        public Element Element { get; }
     }
 
     // A collection whose items become logical children of the owner.
@@ -174,8 +159,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty RotationXProperty = BindableProperty.Create(nameof(RotationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
             propertyChanged: (b, o, n) => ((VisualElement)b).ApplyStyles());
         public static readonly BindableProperty IsFocusedProperty = BindableProperty.Create(nameof(IsFocused), typeof(bool), typeof(VisualElement), false,
@@ -203,8 +186,6 @@ namespace Xamarin.Forms
         public double RotationX { get => (double)GetValue(RotationXProperty); set => SetValue(RotationXProperty, value); }
         public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
-        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
         public IList<TriggerBase> Triggers { get; }

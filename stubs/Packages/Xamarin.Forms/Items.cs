@@ -68,17 +68,16 @@ namespace Xamarin.Forms
             return content;
         }
 
-        // Follows the source collection: single adds/removes update `views` in place (through make/insert/remove),
+        // Follows the source collection: adds and removes with an index update the views in place (insert/removeAt),
         // anything else calls rebuild. Returns the action that stops listening.
-        public static Action Watch(IEnumerable source, Action rebuild, Func<int, bool> canPatch = null,
-            Action<int, object> insert = null, Action<int> removeAt = null)
+        public static Action Watch(IEnumerable source, Action rebuild, Action<int, object> insert, Action<int> removeAt)
         {
             if (!(source is INotifyCollectionChanged ncc)) return () => { };
             NotifyCollectionChangedEventHandler h = (s, e) => Device.RunOnMain(() =>
             {
-                if (insert != null && e.Action == NotifyCollectionChangedAction.Add && e.NewStartingIndex >= 0 && canPatch(e.NewItems.Count))
+                if (e.Action == NotifyCollectionChangedAction.Add && e.NewStartingIndex >= 0)
                 { int i = e.NewStartingIndex; foreach (var item in e.NewItems) insert(i++, item); }
-                else if (removeAt != null && e.Action == NotifyCollectionChangedAction.Remove && e.OldStartingIndex >= 0 && canPatch(-e.OldItems.Count))
+                else if (e.Action == NotifyCollectionChangedAction.Remove && e.OldStartingIndex >= 0)
                 { for (int k = 0; k < e.OldItems.Count; k++) removeAt(e.OldStartingIndex); }
                 else rebuild();
             });
@@ -94,9 +93,7 @@ namespace Xamarin.Forms
         public const int DefaultCellHeight = 40;
         public static readonly BindableProperty IsEnabledProperty = BP.Of<Cell, bool>(nameof(IsEnabled), true);
         public double Height { get; set; } = -1;
-        public double RenderHeight => Height > 0 ? Height : DefaultCellHeight;
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-        public IList<MenuItem> ContextActions { get; } = new List<MenuItem>();
         public event EventHandler Tapped;
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
@@ -106,7 +103,6 @@ namespace Xamarin.Forms
         internal void SendTapped() => OnTapped();
         internal void SendAppearing() => OnAppearing();
         internal void SendDisappearing() => OnDisappearing();
-        public void ForceUpdateSize() { }
     }
 
     [ContentProperty("View")]
@@ -144,11 +140,10 @@ namespace Xamarin.Forms
         void SourceChanged()
         {
             _unwatch?.Invoke();
-            _unwatch = ItemsSource == null ? null : Templates.Watch(ItemsSource, Rebuild, d => !Grouped && Items.Count + d > 0, Insert, RemoveAt);
+            _unwatch = ItemsSource == null ? null : Templates.Watch(ItemsSource, Rebuild, Insert, RemoveAt);
             Rebuild();
         }
 
-        internal virtual bool Grouped => false;
         protected abstract TVisual CreateDefault(object item);
 
         TVisual Make(object item)
@@ -161,7 +156,7 @@ namespace Xamarin.Forms
         void Insert(int i, object item) { var v = Make(item); Items.Insert(i, v); AddChild(v as Element); }
         void RemoveAt(int i) { var v = Items[i]; Items.RemoveAt(i); RemoveChild(v as Element); }
 
-        internal virtual void Rebuild()
+        void Rebuild()
         {
             foreach (var old in Items.ToList()) { RemoveChild(old as Element); }
             Items.Clear();
@@ -181,16 +176,11 @@ namespace Xamarin.Forms
         public static readonly BindableProperty SeparatorVisibilityProperty = BP.Of<ListView, SeparatorVisibility>(nameof(SeparatorVisibility));
         public static readonly BindableProperty HeaderProperty = BP.Of<ListView, object>(nameof(Header), null, changed: (b, o, n) => ((ListView)b).HeaderFooterChanged(o, n));
         public static readonly BindableProperty FooterProperty = BP.Of<ListView, object>(nameof(Footer), null, changed: (b, o, n) => ((ListView)b).HeaderFooterChanged(o, n));
-        public static readonly BindableProperty IsGroupingEnabledProperty = BP.Of<ListView, bool>(nameof(IsGroupingEnabled), false, changed: (b, o, n) => ((ListView)b).Rebuild());
-        public static readonly BindableProperty GroupHeaderTemplateProperty = BP.Of<ListView, DataTemplate>(nameof(GroupHeaderTemplate), null, changed: (b, o, n) => ((ListView)b).Rebuild());
-        public static readonly BindableProperty IsPullToRefreshEnabledProperty = BP.Of<ListView, bool>(nameof(IsPullToRefreshEnabled));
-        public static readonly BindableProperty IsRefreshingProperty = BP.Of<ListView, bool>(nameof(IsRefreshing), false, BindingMode.TwoWay);
-        public static readonly BindableProperty RefreshCommandProperty = BP.Of<ListView, ICommand>(nameof(RefreshCommand));
         public static readonly BindableProperty HorizontalScrollBarVisibilityProperty = BP.Of<ListView, ScrollBarVisibility>(nameof(HorizontalScrollBarVisibility));
         public static readonly BindableProperty VerticalScrollBarVisibilityProperty = BP.Of<ListView, ScrollBarVisibility>(nameof(VerticalScrollBarVisibility));
 
         public ListView() { }
-        public ListView(ListViewCachingStrategy strategy) { CachingStrategy = strategy; }
+        public ListView([Parameter("CachingStrategy")] ListViewCachingStrategy cachingStrategy) { CachingStrategy = cachingStrategy; }
 
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
         public ListViewSelectionMode SelectionMode { get => (ListViewSelectionMode)GetValue(SelectionModeProperty); set => SetValue(SelectionModeProperty, value); }
@@ -200,27 +190,17 @@ namespace Xamarin.Forms
         public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
-        public bool IsGroupingEnabled { get => (bool)GetValue(IsGroupingEnabledProperty); set => SetValue(IsGroupingEnabledProperty, value); }
-        public DataTemplate GroupHeaderTemplate { get => (DataTemplate)GetValue(GroupHeaderTemplateProperty); set => SetValue(GroupHeaderTemplateProperty, value); }
-        public bool IsPullToRefreshEnabled { get => (bool)GetValue(IsPullToRefreshEnabledProperty); set => SetValue(IsPullToRefreshEnabledProperty, value); }
-        public bool IsRefreshing { get => (bool)GetValue(IsRefreshingProperty); set => SetValue(IsRefreshingProperty, value); }
-        public ICommand RefreshCommand { get => (ICommand)GetValue(RefreshCommandProperty); set => SetValue(RefreshCommandProperty, value); }
         public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
         public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
         public ListViewCachingStrategy CachingStrategy { get; private set; }
 
-        // The cells made from ItemTemplate, in order (with grouping: each group's header cell, then its items).
+        // The cells made from ItemTemplate, one per item, in order.
         public TemplatedItemsList<ItemsView<Cell>, Cell> TemplatedItems => Items;
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler<ItemVisibilityEventArgs> ItemAppearing;
         public event EventHandler<ItemVisibilityEventArgs> ItemDisappearing;
-        public event EventHandler Refreshing;
-        public event EventHandler<ScrolledEventArgs> Scrolled;
-        public event EventHandler<ScrollToRequestedEventArgs> ScrollToRequested;
-
-        internal override bool Grouped => IsGroupingEnabled;
 
         void HeaderFooterChanged(object o, object n) { RemoveChild(o as Element); AddChild(n as Element); }
 
@@ -228,62 +208,22 @@ namespace Xamarin.Forms
 
         protected override Cell CreateDefault(object item) => new TextCell { Text = item?.ToString() };
 
-        internal override void Rebuild()
-        {
-            if (!IsGroupingEnabled) { base.Rebuild(); return; }
-            foreach (var old in Items.ToList()) RemoveChild(old);
-            Items.Clear();
-            if (ItemsSource == null) return;
-            foreach (var group in ItemsSource.Cast<object>().ToList())
-            {
-                var header = GroupHeaderTemplate != null ? Templates.Create(GroupHeaderTemplate, group, this) as Cell : new TextCell { Text = group?.ToString() };
-                if (header != null) { header.BindingContext = group; Items.Add(header); Items.IsGroupHeader.Add(header); AddChild(header); }
-                if (group is IEnumerable items && !(group is string))
-                    foreach (var item in items.Cast<object>().ToList())
-                    {
-                        var c = ItemTemplate == null ? CreateDefault(item) : Templates.Create(ItemTemplate, item, this) as Cell ?? CreateDefault(item);
-                        c.BindingContext = item; Items.Add(c); AddChild(c);
-                    }
-            }
-        }
-
         // A tap on the row at `index` of TemplatedItems: selects the item (ItemSelected), then ItemTapped, then the cell's Tapped.
         public void NotifyRowTapped(int index)
         {
             var cell = Items[index];
-            if (!IsEnabled || !cell.IsEnabled || Items.IsGroupHeader.Contains(cell)) return;
+            if (!IsEnabled || !cell.IsEnabled) return;
             var item = cell.BindingContext;
             if (SelectionMode != ListViewSelectionMode.None) SelectedItem = item;
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(GroupOf(index), item, index));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, item, index));
             cell.SendTapped();
         }
 
-        object GroupOf(int index)
-        {
-            for (int i = index; i >= 0; i--) if (Items.IsGroupHeader.Contains(Items[i])) return Items[i].BindingContext;
-            return null;
-        }
+        // A row coming into / going out of view (the screen calls these for the rows it shows, as scrolling does on a phone).
+        public void SendCellAppearing(Cell cell) { cell.SendAppearing(); ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext, Items.IndexOf(cell))); }
+        public void SendCellDisappearing(Cell cell) { cell.SendDisappearing(); ItemDisappearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext, Items.IndexOf(cell))); }
 
-        // Pull-to-refresh.
-        public void BeginRefresh()
-        {
-            IsRefreshing = true;
-            Refreshing?.Invoke(this, EventArgs.Empty);
-            if (RefreshCommand != null && RefreshCommand.CanExecute(null)) RefreshCommand.Execute(null);
-        }
-
-        public void EndRefresh() => IsRefreshing = false;
-
-        public void ScrollTo(object item, ScrollToPosition position, bool animated)
-        {
-            ScrollToRequested?.Invoke(this, new ScrollToRequestedEventArgs(item, position, animated));
-            Scrolled?.Invoke(this, new ScrolledEventArgs(0, Math.Max(0, IndexOf(item))));
-        }
-
-        public void ScrollTo(object item, object group, ScrollToPosition position, bool animated) => ScrollTo(item, position, animated);
-
-        internal void SendItemAppearing(object item, int index) => ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(item, index));
-        internal void SendItemDisappearing(object item, int index) => ItemDisappearing?.Invoke(this, new ItemVisibilityEventArgs(item, index));
+        public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
     }
 
     public class SelectedItemChangedEventArgs : EventArgs
@@ -308,26 +248,12 @@ namespace Xamarin.Forms
         public int ItemIndex { get; }
     }
 
-    public class ScrollToRequestedEventArgs : EventArgs
-    {
-        public ScrollToRequestedEventArgs(object item, ScrollToPosition position, bool shouldAnimate) { Item = item; Position = position; ShouldAnimate = shouldAnimate; }
-        public object Item { get; }
-        public ScrollToPosition Position { get; }
-        public bool ShouldAnimate { get; }
-    }
-
     // ---------------- CollectionView family ----------------
 
     public abstract partial class ItemsLayout : BindableObject, IItemsLayout
     {
         protected ItemsLayout(ItemsLayoutOrientation orientation) { Orientation = orientation; }
         public ItemsLayoutOrientation Orientation { get; }
-    }
-
-    public partial class LinearItemsLayout : ItemsLayout
-    {
-        public LinearItemsLayout([Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { }
-        public double ItemSpacing { get; set; }
     }
 
     public interface IItemsLayout { }
@@ -345,8 +271,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty ItemsSourceProperty = BP.Of<ItemsView, IEnumerable>(nameof(ItemsSource), null, changed: (b, o, n) => ((ItemsView)b).SourceChanged());
         public static readonly BindableProperty ItemTemplateProperty = BP.Of<ItemsView, DataTemplate>(nameof(ItemTemplate), null, changed: (b, o, n) => ((ItemsView)b).Rebuild());
-        public static readonly BindableProperty EmptyViewProperty = BP.Of<ItemsView, object>(nameof(EmptyView), null, changed: (b, o, n) => ((ItemsView)b).Rebuild());
-        public static readonly BindableProperty EmptyViewTemplateProperty = BP.Of<ItemsView, DataTemplate>(nameof(EmptyViewTemplate), null, changed: (b, o, n) => ((ItemsView)b).Rebuild());
         public static readonly BindableProperty RemainingItemsThresholdProperty = BP.Of<ItemsView, int>(nameof(RemainingItemsThreshold), -1);
         public static readonly BindableProperty RemainingItemsThresholdReachedCommandProperty = BP.Of<ItemsView, ICommand>(nameof(RemainingItemsThresholdReachedCommand));
         public static readonly BindableProperty RemainingItemsThresholdReachedCommandParameterProperty = BP.Of<ItemsView, object>(nameof(RemainingItemsThresholdReachedCommandParameter));
@@ -358,8 +282,6 @@ namespace Xamarin.Forms
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
-        public object EmptyView { get => GetValue(EmptyViewProperty); set => SetValue(EmptyViewProperty, value); }
-        public DataTemplate EmptyViewTemplate { get => (DataTemplate)GetValue(EmptyViewTemplateProperty); set => SetValue(EmptyViewTemplateProperty, value); }
         public int RemainingItemsThreshold { get => (int)GetValue(RemainingItemsThresholdProperty); set => SetValue(RemainingItemsThresholdProperty, value); }
         public ICommand RemainingItemsThresholdReachedCommand { get => (ICommand)GetValue(RemainingItemsThresholdReachedCommandProperty); set => SetValue(RemainingItemsThresholdReachedCommandProperty, value); }
         public object RemainingItemsThresholdReachedCommandParameter { get => GetValue(RemainingItemsThresholdReachedCommandParameterProperty); set => SetValue(RemainingItemsThresholdReachedCommandParameterProperty, value); }
@@ -368,17 +290,13 @@ namespace Xamarin.Forms
 
         // One view per item, made from ItemTemplate with the item as BindingContext (in source order).
         public IReadOnlyList<View> ItemViews => _itemViews.AsReadOnly();
-        // What shows when there are no items (EmptyView as a view, or a Label with its text), else null.
-        public View EmptyViewShown { get; private set; }
 
-        public event EventHandler<ItemsViewScrolledEventArgs> Scrolled;
         public event EventHandler RemainingItemsThresholdReached;
-        public event EventHandler<ScrollToRequestEventArgs> ScrollToRequested;
 
         void SourceChanged()
         {
             _unwatch?.Invoke();
-            _unwatch = ItemsSource == null ? null : Templates.Watch(ItemsSource, Rebuild, d => _itemViews.Count > 0 && _itemViews.Count + d > 0, Insert, RemoveAt);
+            _unwatch = ItemsSource == null ? null : Templates.Watch(ItemsSource, Rebuild, Insert, RemoveAt);
             Rebuild();
         }
 
@@ -393,19 +311,11 @@ namespace Xamarin.Forms
         void Insert(int i, object item) { var v = Make(item); _itemViews.Insert(i, v); AddChild(v); AfterRebuild(); }
         void RemoveAt(int i) { var v = _itemViews[i]; _itemViews.RemoveAt(i); RemoveChild(v); }
 
-        internal virtual void Rebuild()
+        void Rebuild()
         {
             foreach (var v in _itemViews) RemoveChild(v);
             _itemViews.Clear();
-            RemoveChild(EmptyViewShown); EmptyViewShown = null;
-            var items = ItemsSource?.Cast<object>().ToList() ?? new List<object>();
-            foreach (var item in items) { var v = Make(item); _itemViews.Add(v); AddChild(v); }
-            if (items.Count == 0 && (EmptyView != null || EmptyViewTemplate != null))
-            {
-                EmptyViewShown = EmptyView as View
-                    ?? (EmptyViewTemplate != null ? Templates.Create(EmptyViewTemplate, EmptyView, this) as View : new Label { Text = EmptyView.ToString() });
-                AddChild(EmptyViewShown);
-            }
+            foreach (var item in ItemsSource?.Cast<object>().ToList() ?? new List<object>()) { var v = Make(item); _itemViews.Add(v); AddChild(v); }
             AfterRebuild();
         }
 
@@ -419,56 +329,20 @@ namespace Xamarin.Forms
             if (cmd != null && cmd.CanExecute(RemainingItemsThresholdReachedCommandParameter)) cmd.Execute(RemainingItemsThresholdReachedCommandParameter);
         }
 
-        public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true)
-        {
-            int i = ItemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1;
-            ScrollToRequested?.Invoke(this, new ScrollToRequestEventArgs(item, group, position, animate));
-            Scrolled?.Invoke(this, new ItemsViewScrolledEventArgs { FirstVisibleItemIndex = i, CenterItemIndex = i, LastVisibleItemIndex = i });
-        }
-
-        public void ScrollTo(int index, int groupIndex = -1, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true)
-        {
-            var item = ItemsSource?.Cast<object>().ElementAtOrDefault(index);
-            ScrollToRequested?.Invoke(this, new ScrollToRequestEventArgs(item, null, position, animate));
-            Scrolled?.Invoke(this, new ItemsViewScrolledEventArgs { FirstVisibleItemIndex = index, CenterItemIndex = index, LastVisibleItemIndex = index });
-        }
+        public void ScrollTo(object item, object group = null, ScrollToPosition position = ScrollToPosition.MakeVisible, bool animate = true) { }
 
         // A tap on item view `index` (selection in a SelectableItemsView; plain ItemsView does nothing more).
         public virtual void SendItemTapped(int index) { }
-    }
-
-    public class ItemsViewScrolledEventArgs : EventArgs
-    {
-        public double HorizontalDelta { get; set; }
-        public double VerticalDelta { get; set; }
-        public double HorizontalOffset { get; set; }
-        public double VerticalOffset { get; set; }
-        public int FirstVisibleItemIndex { get; set; }
-        public int CenterItemIndex { get; set; }
-        public int LastVisibleItemIndex { get; set; }
-    }
-
-    public class ScrollToRequestEventArgs : EventArgs
-    {
-        public ScrollToRequestEventArgs(object item, object group, ScrollToPosition scrollToPosition, bool isAnimated) { Item = item; Group = group; ScrollToPosition = scrollToPosition; IsAnimated = isAnimated; }
-        public object Item { get; }
-        public object Group { get; }
-        public ScrollToPosition ScrollToPosition { get; }
-        public bool IsAnimated { get; }
     }
 
     public partial class StructuredItemsView : ItemsView
     {
         public static readonly BindableProperty HeaderProperty = BP.Of<StructuredItemsView, object>(nameof(Header), null, changed: (b, o, n) => ((StructuredItemsView)b).Swap(o, n));
         public static readonly BindableProperty FooterProperty = BP.Of<StructuredItemsView, object>(nameof(Footer), null, changed: (b, o, n) => ((StructuredItemsView)b).Swap(o, n));
-        public static readonly BindableProperty HeaderTemplateProperty = BP.Of<StructuredItemsView, DataTemplate>(nameof(HeaderTemplate));
-        public static readonly BindableProperty FooterTemplateProperty = BP.Of<StructuredItemsView, DataTemplate>(nameof(FooterTemplate));
         public static readonly BindableProperty ItemsLayoutProperty = BP.Of<StructuredItemsView, IItemsLayout>(nameof(ItemsLayout));
 
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
-        public DataTemplate HeaderTemplate { get => (DataTemplate)GetValue(HeaderTemplateProperty); set => SetValue(HeaderTemplateProperty, value); }
-        public DataTemplate FooterTemplate { get => (DataTemplate)GetValue(FooterTemplateProperty); set => SetValue(FooterTemplateProperty, value); }
         public IItemsLayout ItemsLayout { get => (IItemsLayout)GetValue(ItemsLayoutProperty); set => SetValue(ItemsLayoutProperty, value); }
 
         void Swap(object o, object n) { RemoveChild(o as Element); AddChild(n as Element); }
@@ -563,19 +437,7 @@ namespace Xamarin.Forms
         public IReadOnlyList<object> CurrentSelection { get; }
     }
 
-    public partial class GroupableItemsView : SelectableItemsView
-    {
-        public static readonly BindableProperty IsGroupedProperty = BP.Of<GroupableItemsView, bool>(nameof(IsGrouped));
-        public bool IsGrouped { get => (bool)GetValue(IsGroupedProperty); set => SetValue(IsGroupedProperty, value); }
-    }
-
-    public partial class ReorderableItemsView : GroupableItemsView
-    {
-        public static readonly BindableProperty CanReorderItemsProperty = BP.Of<ReorderableItemsView, bool>(nameof(CanReorderItems));
-        public bool CanReorderItems { get => (bool)GetValue(CanReorderItemsProperty); set => SetValue(CanReorderItemsProperty, value); }
-    }
-
-    public partial class CollectionView : ReorderableItemsView { }
+    public partial class CollectionView : SelectableItemsView { }
 
     // ---------------- BindableLayout ----------------
 
@@ -585,10 +447,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => Controller(b).SourceChanged());
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.CreateAttached("ItemTemplate", typeof(DataTemplate), typeof(Layout<View>), null,
             propertyChanged: (b, o, n) => Controller(b).Rebuild());
-        public static readonly BindableProperty ItemTemplateSelectorProperty = BindableProperty.CreateAttached("ItemTemplateSelector", typeof(DataTemplateSelector), typeof(Layout<View>), null,
-            propertyChanged: (b, o, n) => Controller(b).Rebuild());
-        public static readonly BindableProperty EmptyViewProperty = BindableProperty.CreateAttached("EmptyView", typeof(object), typeof(Layout<View>), null,
-            propertyChanged: (b, o, n) => Controller(b).Rebuild());
 
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<BindableObject, LayoutController> Controllers = new System.Runtime.CompilerServices.ConditionalWeakTable<BindableObject, LayoutController>();
         static LayoutController Controller(BindableObject b) => Controllers.GetValue(b, x => new LayoutController((Layout<View>)x));
@@ -597,20 +455,16 @@ namespace Xamarin.Forms
         public static void SetItemsSource(BindableObject b, IEnumerable value) => b.SetValue(ItemsSourceProperty, value);
         public static DataTemplate GetItemTemplate(BindableObject b) => (DataTemplate)b.GetValue(ItemTemplateProperty);
         public static void SetItemTemplate(BindableObject b, DataTemplate value) => b.SetValue(ItemTemplateProperty, value);
-        public static DataTemplateSelector GetItemTemplateSelector(BindableObject b) => (DataTemplateSelector)b.GetValue(ItemTemplateSelectorProperty);
-        public static void SetItemTemplateSelector(BindableObject b, DataTemplateSelector value) => b.SetValue(ItemTemplateSelectorProperty, value);
-        public static object GetEmptyView(BindableObject b) => b.GetValue(EmptyViewProperty);
-        public static void SetEmptyView(BindableObject b, object value) => b.SetValue(EmptyViewProperty, value);
 
         // The layout's children become one view per item (made from the template, with the item as BindingContext).
         sealed class LayoutController
         {
-            readonly Layout<View> _layout; Action _unwatch; int _count;
+            readonly Layout<View> _layout; Action _unwatch;
             public LayoutController(Layout<View> layout) { _layout = layout; }
 
             View Make(object item)
             {
-                var template = (DataTemplate)GetItemTemplateSelector(_layout) ?? GetItemTemplate(_layout);
+                var template = GetItemTemplate(_layout);
                 var v = template == null ? new Label { Text = item?.ToString() } : Templates.Create(template, item, _layout) as View;
                 if (v != null) v.BindingContext = item;
                 return v;
@@ -620,8 +474,8 @@ namespace Xamarin.Forms
             {
                 _unwatch?.Invoke();
                 var src = GetItemsSource(_layout);
-                _unwatch = src == null ? null : Templates.Watch(src, Rebuild, d => _count > 0 && _count + d > 0,
-                    (i, item) => { var v = Make(item); if (v != null) { _layout.Children.Insert(i, v); _count++; } }, i => { _layout.Children.RemoveAt(i); _count--; });
+                _unwatch = src == null ? null : Templates.Watch(src, Rebuild,
+                    (i, item) => { var v = Make(item); if (v != null) _layout.Children.Insert(i, v); }, i => _layout.Children.RemoveAt(i));
                 Rebuild();
             }
 
@@ -629,12 +483,8 @@ namespace Xamarin.Forms
             {
                 var src = GetItemsSource(_layout);
                 _layout.Children.Clear();
-                _count = 0;
                 if (src == null) return;
-                var items = src.Cast<object>().ToList();
-                _count = 0;
-                foreach (var item in items) { var v = Make(item); if (v != null) { _layout.Children.Add(v); _count++; } }
-                if (items.Count == 0 && GetEmptyView(_layout) is object ev) _layout.Children.Add(ev as View ?? new Label { Text = ev.ToString() });
+                foreach (var item in src.Cast<object>().ToList()) { var v = Make(item); if (v != null) _layout.Children.Add(v); }
             }
         }
     }
@@ -647,9 +497,5 @@ namespace Xamarin.Forms.Internals
         Func<object> LoadTemplate { get; set; }
     }
 
-    public class TemplatedItemsList<TView, TItem> : ObservableCollection<TItem> where TView : BindableObject where TItem : BindableObject
-    {
-        internal readonly HashSet<TItem> IsGroupHeader = new HashSet<TItem>();
-        protected override void ClearItems() { IsGroupHeader.Clear(); base.ClearItems(); }
-    }
+    public class TemplatedItemsList<TView, TItem> : ObservableCollection<TItem> where TView : BindableObject where TItem : BindableObject { }
 }

@@ -12,16 +12,7 @@ namespace Xamarin.Forms
     public abstract partial class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
-        public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-        public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
-        public event EventHandler LayoutChanged;
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnSizeAllocated(double width, double height) { }
-        protected void UpdateChildrenLayout() { }
-        protected virtual void InvalidateLayout() { }
     }
 
     [ContentProperty("Children")]

@@ -161,7 +161,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
         public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
         public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
-        public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null);
         public static readonly BindableProperty BarBackgroundColorProperty = BP.Of<NavigationPage, Color>(nameof(BarBackgroundColor), Color.Default);
         public static readonly BindableProperty BarTextColorProperty = BP.Of<NavigationPage, Color>(nameof(BarTextColor), Color.Default);
 
@@ -177,7 +176,6 @@ namespace Xamarin.Forms
 
         public event EventHandler<NavigationEventArgs> Pushed;
         public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
 
         public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
@@ -185,8 +183,6 @@ namespace Xamarin.Forms
         public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
         public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
         public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-        public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
-        public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
 
         internal override IEnumerable<Page> ShownChildren { get { if (CurrentPage != null) yield return CurrentPage; } }
 
@@ -232,7 +228,6 @@ namespace Xamarin.Forms
             Stack.RemoveRange(1, Stack.Count - 1);
             if (HasAppeared) { top.SendDisappearing(); RootPage.SendAppearing(); }
             foreach (var p in removed) RemoveChild(p);
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(RootPage));
             return Task.CompletedTask;
         }
 
@@ -261,12 +256,9 @@ namespace Xamarin.Forms
     public partial class MasterDetailPage : Page
     {
         public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(MasterDetailPage), false, BindingMode.TwoWay);
-        public static readonly BindableProperty IsGestureEnabledProperty = BP.Of<MasterDetailPage, bool>(nameof(IsGestureEnabled), true);
         Page _master, _detail;
 
         public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
-        public bool IsGestureEnabled { get => (bool)GetValue(IsGestureEnabledProperty); set => SetValue(IsGestureEnabledProperty, value); }
-        public MasterBehavior MasterBehavior { get; set; }
 
         public Page Master
         {
@@ -304,7 +296,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum MasterBehavior { Default, Popover, Split, SplitOnLandscape, SplitOnPortrait }
 
     public partial class Application : Element, IResourcesProvider
     {

@@ -53,8 +53,6 @@ namespace Xamarin.Forms
             => new SizeRequest(new Size(WidthRequest < 0 ? 0 : WidthRequest, HeightRequest < 0 ? 0 : HeightRequest));
 
         public SizeRequest Measure(double widthConstraint, double heightConstraint) => OnMeasure(widthConstraint, heightConstraint);
-        protected void InvalidateMeasure() => MeasureInvalidated?.Invoke(this, EventArgs.Empty);
-        public event EventHandler MeasureInvalidated;
     }
 }
 

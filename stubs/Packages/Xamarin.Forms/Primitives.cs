@@ -65,7 +65,6 @@ namespace Xamarin.Forms
             return Default;
         }
 
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
         public string ToHex() => $"#{(int)(A * 255):X2}{(int)(R * 255):X2}{(int)(G * 255):X2}{(int)(B * 255):X2}";
         public override bool Equals(object obj) => obj is Color c && c._set == _set && c.R == R && c.G == G && c.B == B && c.A == A;
         public override int GetHashCode() => HashCode.Combine(_set, R, G, B, A);
@@ -94,8 +93,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
         public override bool Equals(object obj) => obj is Thickness t && t.Left == Left && t.Top == Top && t.Right == Right && t.Bottom == Bottom;
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);

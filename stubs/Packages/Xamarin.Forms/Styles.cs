@@ -16,7 +16,6 @@ namespace Xamarin.Forms
         public Type TargetType { get; }
         public Style BasedOn { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
         public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
@@ -324,7 +323,6 @@ namespace Xamarin.Forms
     {
         public string Name { get; set; }
         public IList<VisualState> States { get; } = new List<VisualState>();
-        public VisualState CurrentState { get; private set; }
         readonly ConditionalWeakTable<VisualElement, VisualState> _current = new ConditionalWeakTable<VisualElement, VisualState>();
 
         internal void GoTo(VisualElement element, string name)
@@ -334,7 +332,6 @@ namespace Xamarin.Forms
             if (cur == next) return;
             if (cur != null) foreach (var s in cur.Setters) s.UnApply(element);
             _current.AddOrUpdate(element, next);
-            CurrentState = next;
             if (next != null) foreach (var s in next.Setters) s.Apply(element);
         }
 
@@ -350,6 +347,5 @@ namespace Xamarin.Forms
     {
         public string Name { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
-        public Type TargetType { get; set; }
     }
 }
