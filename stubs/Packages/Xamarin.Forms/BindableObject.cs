@@ -34,7 +34,6 @@ namespace Xamarin.Forms
         public Type DeclaringType { get; }
         public object DefaultValue { get; }
         public BindingMode DefaultBindingMode { get; }
-        public bool IsReadOnly { get; internal set; }
         internal bool IsAttached;
         internal BindingPropertyChangedDelegate PropertyChanged;
         internal BindingPropertyChangingDelegate PropertyChanging;
@@ -69,19 +68,7 @@ namespace Xamarin.Forms
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
             => new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator) { IsAttached = true };
 
-        public static BindablePropertyKey CreateReadOnly(string propertyName, Type returnType, Type declaringType, object defaultValue,
-            BindingMode defaultBindingMode = BindingMode.OneWayToSource, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => new BindablePropertyKey(new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator) { IsReadOnly = true });
-
         public override string ToString() => DeclaringType.Name + "." + PropertyName;
-    }
-
-    public sealed class BindablePropertyKey
-    {
-        internal BindablePropertyKey(BindableProperty property) { BindableProperty = property; }
-        public BindableProperty BindableProperty { get; }
     }
 
     // One property's value layers on one object.
@@ -122,7 +109,6 @@ namespace Xamarin.Forms
             return s;
         }
 
-        internal IEnumerable<KeyValuePair<BindableProperty, PropSlot>> Slots => _slots.ToList();
 
         object DefaultOf(BindableProperty p, PropSlot s)
         {
@@ -147,12 +133,10 @@ namespace Xamarin.Forms
 
         public void SetValue(BindableProperty property, object value)
         {
-            if (property.IsReadOnly) throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
             if (property == BindingContextProperty) BindingContextSetExplicitly = true;
             SetLayer(property, value, 0, null);
         }
 
-        public void SetValue(BindablePropertyKey propertyKey, object value) => SetLayer(propertyKey.BindableProperty, value, 0, null);
 
         public void ClearValue(BindableProperty property)
         {
@@ -163,7 +147,6 @@ namespace Xamarin.Forms
             Recompute(property, s);
         }
 
-        public void ClearValue(BindablePropertyKey propertyKey) => ClearValue(propertyKey.BindableProperty);
 
         // layer 0 = manual/binding, 1 = style, 2 = override (owner given), 3 = remove override
         internal void SetLayer(BindableProperty p, object value, int layer, object owner, bool fromBinding = false)

@@ -80,7 +80,6 @@ namespace Xamarin.Forms
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public Color ForegroundColor { get => TextColor; set => TextColor = value; }
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
@@ -149,17 +148,13 @@ namespace Xamarin.Forms
         public ImageSource ImageSource { get => (ImageSource)GetValue(ImageSourceProperty); set => SetValue(ImageSourceProperty, value); }
 
         public event EventHandler Clicked;
-        public event EventHandler Pressed;
-        public event EventHandler Released;
 
         // A tap: runs the command (when it can execute) and raises Clicked.
         public void SendClicked()
         {
             if (!IsEnabled) return;
-            Pressed?.Invoke(this, EventArgs.Empty);
             _guard.Run();
             Clicked?.Invoke(this, EventArgs.Empty);
-            Released?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -169,20 +164,10 @@ namespace Xamarin.Forms
         public static readonly BindableProperty AspectProperty = BP.Of<ImageButton, Aspect>(nameof(Aspect));
         public static readonly BindableProperty BorderColorProperty = BP.Of<ImageButton, Color>(nameof(BorderColor), Color.Default);
         public static readonly BindableProperty BorderWidthProperty = BP.Of<ImageButton, double>(nameof(BorderWidth), -1d);
-        public static readonly BindableProperty CornerRadiusProperty = BP.Of<ImageButton, int>(nameof(CornerRadius), -1);
-        public static readonly BindableProperty CommandProperty = BP.Of<ImageButton, ICommand>(nameof(Command), null, changed: (b, o, n) => ((ImageButton)b)._guard.Set((ICommand)n));
-        public static readonly BindableProperty CommandParameterProperty = BP.Of<ImageButton, object>(nameof(CommandParameter));
-        readonly CommandGuard _guard;
-        public ImageButton() { _guard = new CommandGuard(this, () => CommandParameter); }
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
         public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
         public double BorderWidth { get => (double)GetValue(BorderWidthProperty); set => SetValue(BorderWidthProperty, value); }
-        public int CornerRadius { get => (int)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public event EventHandler Clicked;
-        public void SendClicked() { if (!IsEnabled) return; _guard.Run(); Clicked?.Invoke(this, EventArgs.Empty); }
     }
 
     public partial class InputView : View
@@ -193,8 +178,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty PlaceholderProperty = BP.Of<InputView, string>(nameof(Placeholder));
         public static readonly BindableProperty PlaceholderColorProperty = BP.Of<InputView, Color>(nameof(PlaceholderColor), Color.Default);
         public static readonly BindableProperty TextColorProperty = BP.Of<InputView, Color>(nameof(TextColor), Color.Default);
-        public static readonly BindableProperty MaxLengthProperty = BP.Of<InputView, int>(nameof(MaxLength), int.MaxValue);
-        public static readonly BindableProperty IsReadOnlyProperty = BP.Of<InputView, bool>(nameof(IsReadOnly));
         public static readonly BindableProperty IsSpellCheckEnabledProperty = BP.Of<InputView, bool>(nameof(IsSpellCheckEnabled), true);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
@@ -202,8 +185,6 @@ namespace Xamarin.Forms
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
         public Color PlaceholderColor { get => (Color)GetValue(PlaceholderColorProperty); set => SetValue(PlaceholderColorProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public int MaxLength { get => (int)GetValue(MaxLengthProperty); set => SetValue(MaxLengthProperty, value); }
-        public bool IsReadOnly { get => (bool)GetValue(IsReadOnlyProperty); set => SetValue(IsReadOnlyProperty, value); }
         public bool IsSpellCheckEnabled { get => (bool)GetValue(IsSpellCheckEnabledProperty); set => SetValue(IsSpellCheckEnabledProperty, value); }
         public event EventHandler<TextChangedEventArgs> TextChanged;
     }
@@ -315,18 +296,14 @@ namespace Xamarin.Forms
 
     public partial class Picker : View
     {
-        public static readonly BindableProperty TitleProperty = BP.Of<Picker, string>(nameof(Title));
         public static readonly BindableProperty ItemsSourceProperty = BP.Of<Picker, IList>(nameof(ItemsSource));
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(Picker), -1, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => { var p = (Picker)b; var l = p.ItemsSource; int i = (int)n; p.SelectedItem = l != null && i >= 0 && i < l.Count ? l[i] : null; p.SelectedIndexChanged?.Invoke(p, EventArgs.Empty); });
+            propertyChanged: (b, o, n) => { var p = (Picker)b; var l = p.ItemsSource; int i = (int)n; p.SelectedItem = l != null && i >= 0 && i < l.Count ? l[i] : null; });
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(Picker), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => { var p = (Picker)b; p.SelectedIndex = p.ItemsSource?.IndexOf(n) ?? -1; });
-        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public IList ItemsSource { get => (IList)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-        public BindingBase ItemDisplayBinding { get; set; }
-        public event EventHandler SelectedIndexChanged;
     }
 
     public partial class Image : View
@@ -395,15 +372,6 @@ namespace Xamarin.Forms
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
     }
 
-    public partial class ProgressBar : View
-    {
-        public static readonly BindableProperty ProgressProperty = BindableProperty.Create(nameof(Progress), typeof(double), typeof(ProgressBar), 0d, coerceValue: (b, v) => Math.Min(1, Math.Max(0, (double)v)));
-        public static readonly BindableProperty ProgressColorProperty = BP.Of<ProgressBar, Color>(nameof(ProgressColor), Color.Default);
-        public double Progress { get => (double)GetValue(ProgressProperty); set => SetValue(ProgressProperty, value); }
-        public Color ProgressColor { get => (Color)GetValue(ProgressColorProperty); set => SetValue(ProgressColorProperty, value); }
-        public Task<bool> ProgressTo(double value, uint length, Easing easing) { Progress = value; return Task.FromResult(true); }
-    }
-
     public abstract partial class WebViewSource : BindableObject
     {
         public static implicit operator WebViewSource(string url) => new UrlWebViewSource { Url = url };
@@ -419,9 +387,7 @@ namespace Xamarin.Forms
     public partial class HtmlWebViewSource : WebViewSource
     {
         public static readonly BindableProperty HtmlProperty = BP.Of<HtmlWebViewSource, string>(nameof(Html));
-        public static readonly BindableProperty BaseUrlProperty = BP.Of<HtmlWebViewSource, string>(nameof(BaseUrl));
         public string Html { get => (string)GetValue(HtmlProperty); set => SetValue(HtmlProperty, value); }
-        public string BaseUrl { get => (string)GetValue(BaseUrlProperty); set => SetValue(BaseUrlProperty, value); }
     }
 
     public partial class WebView : View

@@ -90,19 +90,12 @@ namespace Xamarin.Forms
 
     public abstract partial class Cell : Element
     {
-        public const int DefaultCellHeight = 40;
         public static readonly BindableProperty IsEnabledProperty = BP.Of<Cell, bool>(nameof(IsEnabled), true);
         public double Height { get; set; } = -1;
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public event EventHandler Tapped;
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
         protected virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnAppearing() => Appearing?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnDisappearing() => Disappearing?.Invoke(this, EventArgs.Empty);
         internal void SendTapped() => OnTapped();
-        internal void SendAppearing() => OnAppearing();
-        internal void SendDisappearing() => OnDisappearing();
     }
 
     [ContentProperty("View")]
@@ -119,9 +112,7 @@ namespace Xamarin.Forms
     public partial class TextCell : Cell
     {
         public static readonly BindableProperty TextProperty = BP.Of<TextCell, string>(nameof(Text));
-        public static readonly BindableProperty DetailProperty = BP.Of<TextCell, string>(nameof(Detail));
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-        public string Detail { get => (string)GetValue(DetailProperty); set => SetValue(DetailProperty, value); }
     }
 
     public abstract partial class ItemsView<TVisual> : View where TVisual : BindableObject
@@ -220,8 +211,8 @@ namespace Xamarin.Forms
         }
 
         // A row coming into / going out of view (the screen calls these for the rows it shows, as scrolling does on a phone).
-        public void SendCellAppearing(Cell cell) { cell.SendAppearing(); ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext, Items.IndexOf(cell))); }
-        public void SendCellDisappearing(Cell cell) { cell.SendDisappearing(); ItemDisappearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext, Items.IndexOf(cell))); }
+        public void SendCellAppearing(Cell cell) { ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext, Items.IndexOf(cell))); }
+        public void SendCellDisappearing(Cell cell) { ItemDisappearing?.Invoke(this, new ItemVisibilityEventArgs(cell.BindingContext, Items.IndexOf(cell))); }
 
         public void ScrollTo(object item, ScrollToPosition position, bool animated) { }
     }
@@ -263,8 +254,6 @@ namespace Xamarin.Forms
         public GridItemsLayout([Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { }
         public GridItemsLayout([Parameter("Span")] int span, [Parameter("Orientation")] ItemsLayoutOrientation orientation) : base(orientation) { Span = span; }
         public int Span { get; set; } = 1;
-        public double VerticalItemSpacing { get; set; }
-        public double HorizontalItemSpacing { get; set; }
     }
 
     public abstract partial class ItemsView : View

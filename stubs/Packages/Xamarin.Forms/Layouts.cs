@@ -19,10 +19,8 @@ namespace Xamarin.Forms
     public abstract partial class Layout<T> : Layout where T : View
     {
         readonly ChildList<T> _children;
-        protected Layout() { _children = new ChildList<T>(this); _children.CollectionChanged += (s, e) => { if (e.NewItems != null) foreach (T v in e.NewItems) OnAdded(v); if (e.OldItems != null) foreach (T v in e.OldItems) OnRemoved(v); }; }
+        protected Layout() { _children = new ChildList<T>(this); }
         public IList<T> Children => _children;
-        protected virtual void OnAdded(T view) { }
-        protected virtual void OnRemoved(T view) { }
     }
 
     public partial class StackLayout : Layout<View>
@@ -95,10 +93,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(IEnumerable<View> views);
-            void AddHorizontal(View view);
-            void AddVertical(IEnumerable<View> views);
-            void AddVertical(View view);
         }
 
         sealed class GridList : IGridList<View>
@@ -114,12 +108,6 @@ namespace Xamarin.Forms
                 SetColumn(view, left); SetColumnSpan(view, right - left); SetRow(view, top); SetRowSpan(view, bottom - top);
                 L.Add(view);
             }
-            int MaxRow => L.Count == 0 ? 0 : L.Max(v => GetRow(v) + GetRowSpan(v));
-            int MaxCol => L.Count == 0 ? 0 : L.Max(v => GetColumn(v) + GetColumnSpan(v));
-            public void AddHorizontal(View view) { var rows = Math.Max(1, MaxRow); Add(view, MaxCol, MaxCol + 1, 0, rows); }
-            public void AddHorizontal(IEnumerable<View> views) { foreach (var v in views.ToList()) AddHorizontal(v); }
-            public void AddVertical(View view) { var cols = Math.Max(1, MaxCol); Add(view, 0, cols, MaxRow, MaxRow + 1); }
-            public void AddVertical(IEnumerable<View> views) { foreach (var v in views.ToList()) AddVertical(v); }
 
             public View this[int index] { get => L[index]; set => L[index] = value; }
             public int Count => L.Count;

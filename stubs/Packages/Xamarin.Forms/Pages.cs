@@ -16,9 +16,7 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty TitleProperty = BP.Of<Page, string>(nameof(Title));
         public static readonly BindableProperty IconImageSourceProperty = BP.Of<Page, ImageSource>(nameof(IconImageSource), null, changed: Owned.Child);
-        public static readonly BindableProperty IsBusyProperty = BP.Of<Page, bool>(nameof(IsBusy));
         public static readonly BindableProperty PaddingProperty = BP.Of<Page, Thickness>(nameof(Padding));
-        public static readonly BindableProperty BackgroundImageSourceProperty = BP.Of<Page, ImageSource>(nameof(BackgroundImageSource), null, changed: Owned.Child);
 
         bool _hasAppeared;
 
@@ -26,9 +24,7 @@ namespace Xamarin.Forms
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public bool IsBusy { get => (bool)GetValue(IsBusyProperty); set => SetValue(IsBusyProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public ImageSource BackgroundImageSource { get => (ImageSource)GetValue(BackgroundImageSourceProperty); set => SetValue(BackgroundImageSourceProperty, value); }
         public IList<ToolbarItem> ToolbarItems { get; }
         public bool HasAppeared => _hasAppeared;
 

@@ -32,9 +32,6 @@ namespace Xamarin.Forms
     {
         public T Phone { get; set; }
         public T Tablet { get; set; }
-        public T Desktop { get; set; }
-        public T TV { get; set; }
-        public T Watch { get; set; }
         public T Default { get; set; }
         public static implicit operator T(OnIdiom<T> onIdiom) => onIdiom.Phone;
     }
@@ -52,7 +49,6 @@ namespace Xamarin.Forms
         protected virtual SizeRequest OnSizeRequest(double widthConstraint, double heightConstraint)
             => new SizeRequest(new Size(WidthRequest < 0 ? 0 : WidthRequest, HeightRequest < 0 ? 0 : HeightRequest));
 
-        public SizeRequest Measure(double widthConstraint, double heightConstraint) => OnMeasure(widthConstraint, heightConstraint);
     }
 }
 

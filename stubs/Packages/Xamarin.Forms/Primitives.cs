@@ -235,12 +235,6 @@ namespace Xamarin.Forms
         internal KeyboardFlags Flags { get; }
         public static Keyboard Default { get; } = new Keyboard("Default");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Email { get; } = new Keyboard("Email");
-        public static Keyboard Text { get; } = new Keyboard("Text");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Url { get; } = new Keyboard("Url");
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
         public static Keyboard Create(KeyboardFlags flags) => new Keyboard("Custom", flags);
         public override string ToString() => _name;
 
@@ -269,7 +263,6 @@ namespace Xamarin.Forms
 
     public abstract partial class TypeConverter
     {
-        public virtual bool CanConvertFrom(Type sourceType) => sourceType == typeof(string);
         public virtual object ConvertFromInvariantString(string value) => throw new NotImplementedException();
     }
 

@@ -209,10 +209,7 @@ namespace Xamarin.Forms
     {
         readonly Func<double, double> _f;
         public Easing(Func<double, double> easingFunc) { _f = easingFunc; }
-        public double Ease(double v) => _f(v);
-        public static readonly Easing Linear = new Easing(x => x);
         public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1, 3) + 1);
-        public static implicit operator Easing(Func<double, double> func) => new Easing(func);
     }
 
     // Animations have no frames here: Commit runs the callback with the final value and then `finished`.

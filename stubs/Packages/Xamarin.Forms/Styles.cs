@@ -87,7 +87,6 @@ namespace Xamarin.Forms
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerAction> EnterActions { get; } = new List<TriggerAction>();
         public IList<TriggerAction> ExitActions { get; } = new List<TriggerAction>();
-        public bool IsSealed { get; private set; }
 
         readonly ConditionalWeakTable<BindableObject, Watch> _watches = new ConditionalWeakTable<BindableObject, Watch>();
 
@@ -95,7 +94,6 @@ namespace Xamarin.Forms
 
         void IAttachedObject.AttachTo(BindableObject bindable)
         {
-            IsSealed = true;
             var w = new Watch { Trigger = this, Target = bindable };
             _watches.AddOrUpdate(bindable, w);
             foreach (var c in GetConditions()) w.Probes.Add(c.Watch(bindable, w.Evaluate));
