@@ -221,8 +221,11 @@ namespace Xamarin.Forms
             var ctx = BindingContext;
             foreach (var kv in _slots.ToList())
                 if (kv.Value.Binding != null && kv.Key != BindingContextProperty) kv.Value.Binding.ContextChanged(this, kv.Key, ctx);
+            ContextChanged?.Invoke();
             OnBindingContextChanged();
         }
+
+        internal event Action ContextChanged; // also when a subclass's OnBindingContextChanged does not call base
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {

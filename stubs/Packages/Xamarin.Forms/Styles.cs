@@ -204,12 +204,12 @@ namespace Xamarin.Forms
         {
             var probe = new Probe { Owner = target };
             _probes.AddOrUpdate(target, probe);
-            EventHandler ctx = (s, e) => BindableObject.SetInheritedBindingContext(probe, target.BindingContext);
-            target.BindingContextChanged += ctx;
+            Action ctx = () => BindableObject.SetInheritedBindingContext(probe, target.BindingContext);
+            target.ContextChanged += ctx;
             BindableObject.SetInheritedBindingContext(probe, target.BindingContext);
             if (Binding != null) probe.SetBinding(Probe.ValueProperty, Binding);
             probe.Changed = changed;
-            return () => { target.BindingContextChanged -= ctx; probe.Changed = null; probe.UnapplyBindings(); _probes.Remove(target); };
+            return () => { target.ContextChanged -= ctx; probe.Changed = null; probe.UnapplyBindings(); _probes.Remove(target); };
         }
 
         sealed class Probe : Element
