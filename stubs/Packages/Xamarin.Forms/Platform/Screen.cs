@@ -168,7 +168,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     var cells = lv.TemplatedItems.ToList();
                     seen.IntersectWith(cells);
                     for (int i = 0; i < cells.Count && (all || i < Rows); i++)
-                        if (seen.Add(cells[i])) { lv.SendItemAppearing(cells[i].BindingContext, i); any = true; }
+                        if (seen.Add(cells[i])) { lv.SendCellAppearing(cells[i]); any = true; }
                 }
                 else if (all && e is ItemsView iv && iv.RemainingItemsThreshold >= 0) { iv.SendRemainingItemsThresholdReached(); any = true; }
             }
@@ -394,7 +394,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         {
             if (picker is Picker pk)
             {
-                head.Add(Title(pk.Title));
+                head.Add(Title(Caption(items) ?? ""));
                 var names = Names(pk);
                 for (int i = 0; i < names.Count; i++)
                 {
@@ -417,15 +417,12 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             var md = chain.OfType<MasterDetailPage>().LastOrDefault();
             var leaf = chain[chain.Count - 1];
             head.Add(Title(kind, leaf.Title));
-            if (leaf.IsBusy) head.Add("(ocupado)");
             if (md != null && md.Master != null && !md.IsPresented) Add(items, 0, "[menu]", "menu", () => md.IsPresented = true);
             foreach (var t in chain.SelectMany(p => p.ToolbarItems).ToList())
             {
                 var name = Name(Clean(t.Text), t, MenuItem.CommandProperty, t.IconImageSource);
                 Add(items, 0, "[" + name + "]" + (t.IsEnabled ? "" : " (desativado)"), name, t.Activate);
             }
-            var titleView = NavigationPage.GetTitleView(leaf);
-            if (titleView != null) Walk(titleView, 0, false, items);
             if (leaf is ContentPage cp && cp.Content != null) Walk(cp.Content, 0, false, items);
         }
 
@@ -450,16 +447,9 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                         Add(items, depth, "[" + name + "]" + off, name, b.SendClicked);
                         return;
                     }
-                case ImageButton ib:
-                    {
-                        var name = Name("", ib, ImageButton.CommandProperty, ib.Source);
-                        Add(items, depth, "[" + name + "]" + off, name, ib.SendClicked);
-                        return;
-                    }
                 case InputView iv:
                     {
                         var text = iv.Text ?? "";
-                        if (iv is Entry en && en.IsPassword) text = new string('*', text.Length);
                         var ph = Clean(iv.Placeholder);
                         Add(items, depth, "<" + (ph != "" ? ph + ": " : "") + text + ">" + off, ph != "" ? ph : Caption(items) ?? Clean(iv.Text), () => iv.Focus(), t => TypeInto(iv, t));
                         return;
@@ -472,8 +462,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     return;
                 case Picker pk:
                     {
-                        var title = Clean(pk.Title);
-                        Add(items, depth, "<" + (title != "" ? title + ": " : "") + Shown(pk) + ">" + off, title != "" ? title : Caption(items) ?? Shown(pk), () => pk.Focus(), t => Choose(pk, t));
+                        Add(items, depth, "<" + Shown(pk) + ">" + off, Caption(items) ?? Shown(pk), () => pk.Focus(), t => Choose(pk, t));
                         return;
                     }
                 case DatePicker dp:
@@ -492,13 +481,12 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     {
                         var cell = cells[i];
                         int index = i;
-                        bool group = cells.IsGroupHeader.Contains(cell);
-                        var mark = group ? "# " : lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? "* " : "- ";
-                        Action tap = group ? null : () => lv.NotifyRowTapped(index);
+                        var mark = lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? "* " : "- ";
+                        Action tap = () => lv.NotifyRowTapped(index);
                         if (cell is ViewCell vc && vc.View != null) ItemLine(vc.View, depth, mark, tap, items);
                         else if (cell is TextCell tc)
                         {
-                            var text = string.Join(" | ", new[] { Clean(tc.Text), Clean(tc.Detail) }.Where(t => t != ""));
+                            var text = Clean(tc.Text);
                             Add(items, depth, mark + text, text, tap);
                         }
                     }
@@ -508,7 +496,6 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     var sv = iv as StructuredItemsView;
                     var sel = iv as SelectableItemsView;
                     Header(sv?.Header, depth, inputsOnly, items);
-                    if (iv.EmptyViewShown != null) Walk(iv.EmptyViewShown, depth, inputsOnly, items);
                     for (int i = 0; i < iv.ItemViews.Count; i++)
                     {
                         var view = iv.ItemViews[i];
@@ -606,8 +593,8 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         {
             if (text != "") return text;
             if (!string.IsNullOrEmpty(e.AutomationId)) return e.AutomationId;
-            var binding = command != null ? e.GetBinding(command) as Binding : null;
-            if (binding == null && e is View v) binding = v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(g => g.GetBinding(TapGestureRecognizer.CommandProperty) as Binding).FirstOrDefault(b => b != null);
+            var binding = command != null ? e.Slot(command, false)?.Binding as Binding : null;
+            if (binding == null && e is View v) binding = v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(g => g.Slot(TapGestureRecognizer.CommandProperty, false)?.Binding as Binding).FirstOrDefault(b => b != null);
             if (binding != null && binding.Path != Binding.SelfPath) return binding.Path;
             image ??= ImageOf(e);
             var file = image is FileImageSource f ? f.File : (image as UriImageSource)?.Uri?.AbsolutePath;
@@ -630,8 +617,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
 
         static void TypeInto(InputView iv, string text)
         {
-            if (!iv.IsEnabled || iv.IsReadOnly) throw new InvalidOperationException("O campo não aceita texto agora.");
-            if (text.Length > iv.MaxLength) text = text.Substring(0, iv.MaxLength);
+            if (!iv.IsEnabled) throw new InvalidOperationException("O campo não aceita texto agora.");
             iv.Focus();
             iv.Text = text;
             iv.Unfocus();
@@ -644,11 +630,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             var names = new List<string>();
             foreach (var item in p.ItemsSource ?? (System.Collections.IList)new object[0])
             {
-                if (p.ItemDisplayBinding == null || item == null) { names.Add(item?.ToString() ?? ""); continue; }
-                var l = new Label();
-                l.SetBinding(Label.TextProperty, p.ItemDisplayBinding.Clone());
-                l.BindingContext = item;
-                names.Add(l.Text ?? "");
+                names.Add(item?.ToString() ?? "");
             }
             return names;
         }
