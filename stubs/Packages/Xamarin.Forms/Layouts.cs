@@ -11,27 +11,18 @@ namespace Xamarin.Forms
 {
     public abstract partial class Layout : View
     {
-        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
-        public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);
+        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness),
+            defaultValueCreator: b => ((Layout)b).CreateDefaultPadding());
+        internal virtual Thickness CreateDefaultPadding() => default(Thickness);
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
-        public bool CascadeInputTransparent { get => (bool)GetValue(CascadeInputTransparentProperty); set => SetValue(CascadeInputTransparentProperty, value); }
-        public event EventHandler LayoutChanged;
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnSizeAllocated(double width, double height) { }
-        protected void UpdateChildrenLayout() { }
-        protected virtual void InvalidateLayout() { }
     }
 
     [ContentProperty("Children")]
     public abstract partial class Layout<T> : Layout where T : View
     {
         readonly ChildList<T> _children;
-        protected Layout() { _children = new ChildList<T>(this); _children.CollectionChanged += (s, e) => { if (e.NewItems != null) foreach (T v in e.NewItems) OnAdded(v); if (e.OldItems != null) foreach (T v in e.OldItems) OnRemoved(v); }; }
+        protected Layout() { _children = new ChildList<T>(this); }
         public IList<T> Children => _children;
-        protected virtual void OnAdded(T view) { }
-        protected virtual void OnRemoved(T view) { }
     }
 
     public partial class StackLayout : Layout<View>
@@ -104,10 +95,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(IEnumerable<View> views);
-            void AddHorizontal(View view);
-            void AddVertical(IEnumerable<View> views);
-            void AddVertical(View view);
         }
 
         sealed class GridList : IGridList<View>
@@ -123,12 +110,6 @@ namespace Xamarin.Forms
                 SetColumn(view, left); SetColumnSpan(view, right - left); SetRow(view, top); SetRowSpan(view, bottom - top);
                 L.Add(view);
             }
-            int MaxRow => L.Count == 0 ? 0 : L.Max(v => GetRow(v) + GetRowSpan(v));
-            int MaxCol => L.Count == 0 ? 0 : L.Max(v => GetColumn(v) + GetColumnSpan(v));
-            public void AddHorizontal(View view) { var rows = Math.Max(1, MaxRow); Add(view, MaxCol, MaxCol + 1, 0, rows); }
-            public void AddHorizontal(IEnumerable<View> views) { foreach (var v in views.ToList()) AddHorizontal(v); }
-            public void AddVertical(View view) { var cols = Math.Max(1, MaxCol); Add(view, 0, cols, MaxRow, MaxRow + 1); }
-            public void AddVertical(IEnumerable<View> views) { foreach (var v in views.ToList()) AddVertical(v); }
 
             public View this[int index] { get => L[index]; set => L[index] = value; }
             public int Count => L.Count;
@@ -190,7 +171,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Frame), Color.Default);
         public static readonly BindableProperty HasShadowProperty = BindableProperty.Create(nameof(HasShadow), typeof(bool), typeof(Frame), true);
         public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(Frame), -1f);
-        public Frame() { SetLayer(PaddingProperty, new Thickness(20), 1, null); }
+        internal override Thickness CreateDefaultPadding() => new Thickness(20);
         public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
         public bool HasShadow { get => (bool)GetValue(HasShadowProperty); set => SetValue(HasShadowProperty, value); }
         public float CornerRadius { get => (float)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
