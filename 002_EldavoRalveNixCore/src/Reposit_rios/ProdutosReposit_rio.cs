@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 using AutoMapper;
 using Dapper;
 using Eldavo.RalveNix.Core.Database;
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Infraestrutura;
-using Eldavo.RalveNix.Core.Infraestrutura.Bindings;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Models.Enums;
@@ -17,6 +15,7 @@ using Eldavo.RalveNix.Core.ViewModels.Filtros;
 using SQLite;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {

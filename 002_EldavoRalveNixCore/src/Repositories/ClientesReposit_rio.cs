@@ -1,6 +1,5 @@
 using Dapper;
 using Eldavo.RalveNix.Core.Database;
-using Eldavo.RalveNix.Core.DatabaseSincronizacao;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Seguranca;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class ClientesRepositório : RepositórioSincronizável<Cliente>, IClientesRepositório
+    public class ClientesRepositório : RepositórioSincronizável<Cliente>, IClientesRepositório, IRepositórioSincronizável<Cliente>
     {
         public ClientesRepositório(IEldavoDb eldavoDb, IUserSession userSession)
             : base(eldavoDb, userSession)

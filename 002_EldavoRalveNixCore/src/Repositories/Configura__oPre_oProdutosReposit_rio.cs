@@ -1,16 +1,16 @@
 using Dapper;
 using Eldavo.RalveNix.Core.Database;
-using Eldavo.RalveNix.Core.DatabaseSincronizacao;
 using Eldavo.RalveNix.Core.Infraestrutura;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class ConfiguraçãoPreçoProdutosRepositório : RepositórioSincronizável<ConfiguraçãoPreçoProduto>, IConfiguraçãoPreçoProdutosRepositório
+    public class ConfiguraçãoPreçoProdutosRepositório : RepositórioSincronizável<ConfiguraçãoPreçoProduto>, IConfiguraçãoPreçoProdutosRepositório, IRepositórioSincronizável<ConfiguraçãoPreçoProduto>
     {
         private readonly EldavoAppCenterLogger _logger;
 

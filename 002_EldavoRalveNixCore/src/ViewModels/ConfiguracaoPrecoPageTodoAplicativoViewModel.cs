@@ -116,12 +116,12 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
         private async Task AlteraSinalLinhaSelecionadaPercentual(bool sinalPositvo)
         {
-            GrupoSelecionado.OperadorSelecionadoPercentual = sinalPositvo ? OperadorDeAlteracaoPreco.Mais : OperadorDeAlteracaoPreco.Menos;
+            GrupoSelecionado.OperadorSelecionadoPercentual = sinalPositvo ? OperadorDeAlteracaoPreco.Positivo : OperadorDeAlteracaoPreco.Negativo;
         }
 
         private async Task AlteraSinalLinhaSelecionadaMonetario(bool sinalPositvo)
         {
-            GrupoSelecionado.OperadorSelecionadoValorMonetario = sinalPositvo ? OperadorDeAlteracaoPreco.Mais : OperadorDeAlteracaoPreco.Menos;
+            GrupoSelecionado.OperadorSelecionadoValorMonetario = sinalPositvo ? OperadorDeAlteracaoPreco.Positivo : OperadorDeAlteracaoPreco.Negativo;
         }
 
         public async Task InitializeAsync(INavigationParameters parameters)
@@ -135,10 +135,10 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
             if (confirmar)
             {
-                decimal valorReajusteComSinal = GrupoSelecionado.OperadorSelecionadoValorMonetario == OperadorDeAlteracaoPreco.Mais ? Math.Abs(GrupoSelecionado.Valor) : Math.Abs(GrupoSelecionado.Valor) * -1;
-                decimal percentualReajusteComSinal = GrupoSelecionado.OperadorSelecionadoPercentual == OperadorDeAlteracaoPreco.Mais ? Math.Abs(GrupoSelecionado.Percentual) : Math.Abs(GrupoSelecionado.Percentual) * -1;
+                decimal valorReajusteComSinal = GrupoSelecionado.OperadorSelecionadoValorMonetario == OperadorDeAlteracaoPreco.Positivo ? Math.Abs(GrupoSelecionado.Valor) : Math.Abs(GrupoSelecionado.Valor) * -1;
+                decimal percentualReajusteComSinal = GrupoSelecionado.OperadorSelecionadoPercentual == OperadorDeAlteracaoPreco.Positivo ? Math.Abs(GrupoSelecionado.Percentual) : Math.Abs(GrupoSelecionado.Percentual) * -1;
 
-                await _configuraçõesRepositório.SalvarConfiguraçãoDePreços(valorReajusteComSinal, percentualReajusteComSinal, GrupoSelecionado.ValorAnteriorReajusteAbsoluto, GrupoSelecionado.PercentualAnteriorReajusteAbsoluto);
+                await _configuraçõesRepositório.SalvarConfiguraçãoDePreços(valorReajusteComSinal, percentualReajusteComSinal, GrupoSelecionado.ValorAnteriorReajusteAbsoluto, GrupoSelecionado.PercentualAnteriorReajusteAbsoluto, null, null);
 
                 EnviarTelemetriaDaConfiguraçãoDePreço(percentualReajusteComSinal, valorReajusteComSinal);
 
@@ -161,8 +161,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
             if (ConfiguraçãoPreçoBanco != null)
             {
                 GrupoSelecionado.Valor = Math.Abs(ConfiguraçãoPreçoBanco.ValorReajuste);
-                GrupoSelecionado.OperadorSelecionadoValorMonetario = ConfiguraçãoPreçoBanco.ValorReajuste > 0 ? OperadorDeAlteracaoPreco.Mais : OperadorDeAlteracaoPreco.Menos;
-                GrupoSelecionado.OperadorSelecionadoPercentual = ConfiguraçãoPreçoBanco.PercentualReajuste > 0 ? OperadorDeAlteracaoPreco.Mais : OperadorDeAlteracaoPreco.Menos;
+                GrupoSelecionado.OperadorSelecionadoValorMonetario = ConfiguraçãoPreçoBanco.ValorReajuste > 0 ? OperadorDeAlteracaoPreco.Positivo : OperadorDeAlteracaoPreco.Negativo;
+                GrupoSelecionado.OperadorSelecionadoPercentual = ConfiguraçãoPreçoBanco.PercentualReajuste > 0 ? OperadorDeAlteracaoPreco.Positivo : OperadorDeAlteracaoPreco.Negativo;
                 GrupoSelecionado.Percentual = Math.Abs(ConfiguraçãoPreçoBanco.PercentualReajuste);
             }
         }

@@ -2,8 +2,6 @@ using Eldavo.RalveNix.Core.Infraestrutura;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Navegação;
 using Eldavo.RalveNix.Core.Repositórios;
-using Eldavo.RalveNix.Core.Utils.Constantes;
-using Eldavo.RalveNix.Core.ViewModels.Parametros;
 using AutoMapper;
 using MvvmHelpers;
 using Xamarin.Forms;

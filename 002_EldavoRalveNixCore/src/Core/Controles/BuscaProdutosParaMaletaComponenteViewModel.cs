@@ -18,7 +18,7 @@ using System.Collections.Generic;
 using Eldavo.RalveNix.Core.ViewModels;
 using System.Linq;
 using System;
-using Eldavo.RalveNix.Core.Controles.BuscaProdutos;
+using Eldavo.RalveNix.Core.Views;
 using Eldavo.RalveNix.Core.PubSubEvents;
 using Eldavo.RalveNix.Core.Utils;
 using Eldavo.RalveNix.Core.Models;
@@ -31,7 +31,6 @@ using MvvmHelpers;
 using System.Collections.ObjectModel;
 using Eldavo.RalveNix.Core.ViewModels.Filtros;
 using Eldavo.RalveNix.Core.Navegação;
-using Eldavo.RalveNix.Core.Data;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Resources;
@@ -1173,10 +1172,10 @@ namespace Eldavo.RalveNix.Core.Controles
             CatálogoEstáSelecionado,
             OrdenaçãoListaDeProdutos.Chave,
             ControladorFiltroColeção,
-            textoDaBusca: TextoDaBusca,
-            temPesquisa: true,
-            página: _páginaAtual,
-            limitePorPágina: 50);
+            keyWords: TextoDaBusca,
+            obterEstoque: true,
+            númeroPágina: _páginaAtual,
+            quantidadePorPágina: 50);
 
             var produtos = await _produtosRepositório.ObterProdutosOnlineFiltros(filtros);
 

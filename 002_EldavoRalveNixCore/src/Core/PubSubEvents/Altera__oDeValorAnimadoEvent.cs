@@ -11,5 +11,8 @@ namespace Eldavo.RalveNix.Core.PubSubEvents
         public decimal ValorAnterior { get; set; }
 
         public decimal ValorAtual { get; set; }
+
+        public decimal ValorInicial => ValorAnterior;
+        public decimal ValorFinal => ValorAtual;
     }
 }

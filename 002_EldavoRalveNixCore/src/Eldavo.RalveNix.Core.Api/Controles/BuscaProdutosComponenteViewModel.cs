@@ -11,7 +11,6 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
-using Eldavo.RalveNix.Core.Behaviors;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Navegação;
 using Eldavo.RalveNix.Core.Models.Enums;

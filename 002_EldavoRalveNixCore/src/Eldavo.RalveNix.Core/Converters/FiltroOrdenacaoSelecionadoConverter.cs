@@ -13,7 +13,7 @@ namespace Eldavo.RalveNix.Core.Converters
         {
             var filtroOrdenacao = value as FiltroOrdenacaoViewModel;
 
-            if (filtroOrdenacao == default || filtroOrdenacao.Chave == FiltroOrdenacaoEnum.Desmarcar)
+            if (filtroOrdenacao == default || filtroOrdenacao.Chave == TipoOrdenaçãoEnum.DataEntradaLinha)
                 return false;
 
             return true;

@@ -1,4 +1,3 @@
-using Eldavo.RalveNix.Core.Models.Entidades;
 using SQLite;
 using System.IO;
 using Xamarin.Essentials.Interfaces;

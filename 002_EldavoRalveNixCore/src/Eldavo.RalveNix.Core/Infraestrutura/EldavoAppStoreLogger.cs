@@ -7,7 +7,8 @@ using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
 
 using Eldavo.RalveNix.Core.Store.Interfaces;
-using Eldavo.RalveNix.Core.Controles.PopUp;
+using Eldavo.RalveNix.Core.Views;
+using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Converters;
 using System.Globalization;
 using Eldavo.RalveNix.Core.Repositórios;
@@ -44,7 +45,7 @@ namespace Eldavo.RalveNix.Core.Infraestrutura
             if(exibit)
             {
                 await _navigationService.NavigateAsync(nameof(PopupAvaliacaoLojaPage), new NavigationParameters {
-                    { "TipoPopUpLoja", TipoPopUpLojaEnum.PopUpDeAvaliação }
+                    { "TipoPopUpLoja", TipoPopUpLojaEnum.Avaliação }
                 });
             }
             else
@@ -65,7 +66,7 @@ namespace Eldavo.RalveNix.Core.Infraestrutura
                     MainThread.BeginInvokeOnMainThread(async () =>
                     {
                         await _navigationService.NavigateAsync(nameof(PopupAvaliacaoLojaPage), new NavigationParameters {
-                        { "TipoPopUpLoja", TipoPopUpLojaEnum.PopUpAtualizarVersão }
+                        { "TipoPopUpLoja", TipoPopUpLojaEnum.Atualização }
                     });
                 });
                     _preferences.Set("JaViuPopUpAtualizaçãoApp", DateTime.Now);
@@ -111,7 +112,7 @@ namespace Eldavo.RalveNix.Core.Infraestrutura
                 MainThread.BeginInvokeOnMainThread(async () => {
                     await _navigationService.NavigateAsync(nameof(PopupAvaliacaoLojaPage), new NavigationParameters
                     {
-                    { "TipoPopUpLoja", TipoPopUpLojaEnum.PopUpPesquisa }
+                    { "TipoPopUpLoja", TipoPopUpLojaEnum.Pesquisa }
                 });
                 });
             }

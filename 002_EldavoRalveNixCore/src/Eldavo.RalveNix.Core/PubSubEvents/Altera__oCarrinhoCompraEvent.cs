@@ -12,5 +12,8 @@ namespace Eldavo.RalveNix.Core.PubSubEvents
         public decimal ValorAnterior { get; set; }
 
         public decimal ValorAtual { get; set; }
+
+        public decimal ValorDe => ValorAnterior;
+        public decimal ValorPara => ValorAtual;
     }
 }

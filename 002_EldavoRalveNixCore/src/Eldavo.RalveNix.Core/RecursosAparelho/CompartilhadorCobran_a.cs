@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.Threading.Tasks;
 using Xamarin.Essentials.Interfaces;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.RecursosAparelho
 {

@@ -5,6 +5,7 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.RecursosAparelho
 {

@@ -102,6 +102,7 @@ namespace Eldavo.RalveNix.Core.Registradores
             container.RegisterSingleton<ISincronizadorDePesquisa, SincronizadorDePesquisa>();
             container.RegisterSingleton<ISincronizadorCoresLetrasSantos, SincronizadorCoresLetrasSantos>();
             container.RegisterSingleton<ISincronizadorDeGrupos, SincronizadorDeGrupos>();
+            container.Register<Sincronizador.ISincronizadorService, Sincronizador.SincronizadorService>();
 
             container.RegisterSingleton<Utils.IGeradorDeImagensDoProduto, Utils.GeradorDeImagensDoProduto>();
             container.RegisterSingleton<GeradorDeGruposRecebíveisViewModel>();

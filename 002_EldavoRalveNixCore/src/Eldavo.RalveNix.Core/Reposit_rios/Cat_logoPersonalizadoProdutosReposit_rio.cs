@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class CatálogoPersonalizadoProdutosRepositório : RepositórioSincronizável<CatálogoPersonalizadoProduto>, ICatálogoPersonalizadoProdutosRepositório
+    public class CatálogoPersonalizadoProdutosRepositório : RepositórioSincronizável<CatálogoPersonalizadoProduto>, ICatálogoPersonalizadoProdutosRepositório, IRepositórioSincronizável<CatálogoPersonalizadoProduto>
     {
         private readonly IConfiguraçõesRepositório _configuraçõesRepositório;
         private readonly IConfiguraçãoPreçoProdutosRepositório _configuraçãoPreçoProdutoRepositório;
@@ -153,7 +153,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
 
             produtosVm = produtosVm.Concat(_mapper.Map<System.Collections.Generic.IEnumerable<ProdutoViewModel>>(produtosResumidos));
 
-            return produtosVm.DistinctBy(x => x.IdProduto).OrderBy(x => x.CódigoProduto).ToList();
+            return IEnumerableExtensions.DistinctBy(produtosVm, x => x.IdProduto).OrderBy(x => x.CódigoProduto).ToList();
         }
 
         public async Task DeletarTodosProdutosDoCatálogo(Guid idCatálogoPersonalizado)

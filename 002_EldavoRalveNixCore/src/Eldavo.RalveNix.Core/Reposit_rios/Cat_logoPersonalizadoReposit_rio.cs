@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class CatálogoPersonalizadoRepositório : RepositórioSincronizável<CatálogoPersonalizado>, ICatálogoPersonalizadoRepositório
+    public class CatálogoPersonalizadoRepositório : RepositórioSincronizável<CatálogoPersonalizado>, ICatálogoPersonalizadoRepositório, IRepositórioSincronizável<CatálogoPersonalizado>
     {
         public CatálogoPersonalizadoRepositório(IEldavoDb eldavoDb, IUserSession userSession) : base(eldavoDb, userSession)
         {

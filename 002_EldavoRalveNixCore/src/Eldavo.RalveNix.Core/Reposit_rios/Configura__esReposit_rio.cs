@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class ConfiguraçõesRepositório : RepositórioSincronizável<ConfiguraçãoPreço>, IConfiguraçõesRepositório
+    public class ConfiguraçõesRepositório : RepositórioSincronizável<ConfiguraçãoPreço>, IConfiguraçõesRepositório, IRepositórioSincronizável<ConfiguraçãoPreço>
     {
         private readonly ILogger _logger;
         private readonly IMapper _mapper;

@@ -7,10 +7,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class ProdutoPromoçãoRepositório : RepositórioSincronizável<ProdutoPromoção>, IProdutoPromoçãoRepositório
+    public class ProdutoPromoçãoRepositório : RepositórioSincronizável<ProdutoPromoção>, IProdutoPromoçãoRepositório, IRepositórioSincronizável<ProdutoPromoção>
     {
         public ProdutoPromoçãoRepositório(IEldavoDb eldavoDb, IUserSession userSession, EldavoAppCenterLogger logger)
                                         : base(eldavoDb, userSession)

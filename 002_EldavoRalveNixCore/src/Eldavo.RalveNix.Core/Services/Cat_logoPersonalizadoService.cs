@@ -1,13 +1,11 @@
 using AutoMapper;
 using Flurl;
 using Newtonsoft.Json;
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Factories;
 using Eldavo.RalveNix.Core.Infraestrutura;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.Config;
 using Eldavo.RalveNix.Core.Models.DTOs;
-using Eldavo.RalveNix.Core.Models.DTOs.Requests;
 using Eldavo.RalveNix.Core.Repositórios;
 using Eldavo.RalveNix.Core.Seguranca;
 using Eldavo.RalveNix.Core.ViewModels;
@@ -18,6 +16,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials.Interfaces;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Services
 {

@@ -3,7 +3,6 @@ using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Seguranca;
 using System.Threading.Tasks;
 using Flurl;
-using Eldavo.RalveNix.Core.Extensions;
 
 
 namespace Eldavo.RalveNix.Core.Services

@@ -1,7 +1,6 @@
 using Flurl;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Factories;
 using Eldavo.RalveNix.Core.Infraestrutura;
 using Eldavo.RalveNix.Core.Models.DTOs;
@@ -12,6 +11,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Services
 {

@@ -1,6 +1,5 @@
 using AutoMapper;
 using Microsoft.AppCenter.Crashes;
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Repositórios;
 using Eldavo.RalveNix.Core.ViewModels;

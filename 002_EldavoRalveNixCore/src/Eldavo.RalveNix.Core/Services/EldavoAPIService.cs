@@ -11,7 +11,6 @@ using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
-using Eldavo.RalveNix.Core.Extensions;
 using Flurl;
 
 namespace Eldavo.RalveNix.Core.Services

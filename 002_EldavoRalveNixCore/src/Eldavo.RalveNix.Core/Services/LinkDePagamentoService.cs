@@ -1,4 +1,3 @@
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Models.Enums;

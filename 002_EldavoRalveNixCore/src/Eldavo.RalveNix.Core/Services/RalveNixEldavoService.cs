@@ -1,5 +1,4 @@
 using Eldavo.RalveNix.Core.Helpers;
-using Eldavo.RalveNix.Core.Linq;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Repositórios;
 using System.Collections.Generic;

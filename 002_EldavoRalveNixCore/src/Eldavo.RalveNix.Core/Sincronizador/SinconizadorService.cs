@@ -7,7 +7,6 @@ using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Repositórios;
 using System;
 using System.Net.Http.Headers;
-using Eldavo.RalveNix.Core.Extensions;
 using Newtonsoft.Json;
 using Prism;
 using Prism.Events;

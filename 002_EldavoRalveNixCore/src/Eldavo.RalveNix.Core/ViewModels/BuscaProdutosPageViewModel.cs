@@ -62,7 +62,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (string.Equals(_últimaPáginaNavegação, value, StringComparison.Ordinal)) return;
                 _últimaPáginaNavegação = value;
-                OnPropertyChanged(Properties.ÚltimaPáginaNavegação);
+                OnPropertyChanged(nameof(ÚltimaPáginaNavegação));
             }
         }
         
@@ -77,8 +77,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     return;
 
                 _filtrosSelecionadosPorEstoqueDoProduto = value;
-                OnPropertyChanged(Properties.PossuiFiltroSelecionado);
-                OnPropertyChanged(Properties.FiltrosSelecionadosPorEstoqueDoProduto);
+                OnPropertyChanged(nameof(PossuiFiltroSelecionado));
+                OnPropertyChanged(nameof(FiltrosSelecionadosPorEstoqueDoProduto));
             }
         }
 
@@ -92,8 +92,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     return;
 
                 _filtrosSelecionadosPorStatusDoProduto = value;
-                OnPropertyChanged(Properties.PossuiFiltroSelecionado);
-                OnPropertyChanged(Properties.FiltrosSelecionadosPorStatusDoProduto);
+                OnPropertyChanged(nameof(PossuiFiltroSelecionado));
+                OnPropertyChanged(nameof(FiltrosSelecionadosPorStatusDoProduto));
             }
         }
 
@@ -106,8 +106,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_produtos, value)) return;
                 _produtos = value;
-                OnPropertyChanged(Properties.MensagemListaVazia);
-                OnPropertyChanged(Properties.Produtos);
+                OnPropertyChanged(nameof(MensagemListaVazia));
+                OnPropertyChanged(nameof(Produtos));
             }
         }
 
@@ -120,7 +120,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 if (Equals(_filtrosStatus, value))
                     return;
                 _filtrosStatus = value;
-                OnPropertyChanged(Properties.FiltrosStatus);
+                OnPropertyChanged(nameof(FiltrosStatus));
             }
         }
 
@@ -132,8 +132,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (string.Equals(_textoDaBusca, value, StringComparison.Ordinal)) return;
                 _textoDaBusca = value;
-                OnPropertyChanged(Properties.PossuiFiltroSelecionado);
-                OnPropertyChanged(Properties.TextoDaBusca);
+                OnPropertyChanged(nameof(PossuiFiltroSelecionado));
+                OnPropertyChanged(nameof(TextoDaBusca));
             }
         }
 
@@ -145,7 +145,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (_estáPesquisando == value) return;
                 _estáPesquisando = value;
-                OnPropertyChanged(Properties.EstáPesquisando);
+                OnPropertyChanged(nameof(EstáPesquisando));
             }
         }
 
@@ -157,7 +157,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (_exibirBlocoLista == value) return;
                 _exibirBlocoLista = value;
-                OnPropertyChanged(Properties.ExibirBlocoLista);
+                OnPropertyChanged(nameof(ExibirBlocoLista));
             }
         }
 
@@ -171,7 +171,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_selecionarProdutoCommand, value)) return;
                 _selecionarProdutoCommand = value;
-                OnPropertyChanged(Properties.SelecionarProdutoCommand);
+                OnPropertyChanged(nameof(SelecionarProdutoCommand));
             }
         }
         
@@ -183,7 +183,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_alterarlayoutCommand, value)) return;
                 _alterarlayoutCommand = value;
-                OnPropertyChanged(Properties.AlterarlayoutCommand);
+                OnPropertyChanged(nameof(AlterarlayoutCommand));
             }
         }
 
@@ -195,7 +195,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_remainingItemsThresholdReachedCommand, value)) return;
                 _remainingItemsThresholdReachedCommand = value;
-                OnPropertyChanged(Properties.RemainingItemsThresholdReachedCommand);
+                OnPropertyChanged(nameof(RemainingItemsThresholdReachedCommand));
             }
         }
 
@@ -209,7 +209,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_filtroEstoqueCommand, value)) return;
                 _filtroEstoqueCommand = value;
-                OnPropertyChanged(Properties.FiltroEstoqueCommand);
+                OnPropertyChanged(nameof(FiltroEstoqueCommand));
             }
         }
 
@@ -221,7 +221,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_filtroStatusCommand, value)) return;
                 _filtroStatusCommand = value;
-                OnPropertyChanged(Properties.FiltroStatusCommand);
+                OnPropertyChanged(nameof(FiltroStatusCommand));
             }
         }
 
@@ -234,7 +234,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_ordenaçãoCommand, value)) return;
                 _ordenaçãoCommand = value;
-                OnPropertyChanged(Properties.OrdenaçãoCommand);
+                OnPropertyChanged(nameof(OrdenaçãoCommand));
             }
         }
 
@@ -247,7 +247,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_ordenaçãoListaDeProdutos, value)) return;
                 _ordenaçãoListaDeProdutos = value;
-                OnPropertyChanged(Properties.OrdenaçãoListaDeProdutos);
+                OnPropertyChanged(nameof(OrdenaçãoListaDeProdutos));
             }
         }
 
@@ -266,7 +266,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 if (Equals(_filtrosTipoProduto, value))
                     return;
                 _filtrosTipoProduto = value;
-                OnPropertyChanged(Properties.FiltrosTipoProduto);
+                OnPropertyChanged(nameof(FiltrosTipoProduto));
             }
         }
 
@@ -279,7 +279,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 if (Equals(_filtrosFamília, value))
                     return;
                 _filtrosFamília = value;
-                OnPropertyChanged(Properties.FiltrosFamília);
+                OnPropertyChanged(nameof(FiltrosFamília));
             }
         }
 
@@ -292,7 +292,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 if (Equals(_filtrosEstoque, value))
                     return;
                 _filtrosEstoque = value;
-                OnPropertyChanged(Properties.FiltrosEstoque);
+                OnPropertyChanged(nameof(FiltrosEstoque));
             }
         }
 
@@ -304,8 +304,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_filtrosSelecionadosPorFamíliaDoProduto, value)) return;
                 _filtrosSelecionadosPorFamíliaDoProduto = value;
-                OnPropertyChanged(Properties.PossuiFiltroSelecionado);
-                OnPropertyChanged(Properties.FiltrosSelecionadosPorFamíliaDoProduto);
+                OnPropertyChanged(nameof(PossuiFiltroSelecionado));
+                OnPropertyChanged(nameof(FiltrosSelecionadosPorFamíliaDoProduto));
             }
         }
         
@@ -317,7 +317,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_filtrosSelecionadosPorCodigosProduto, value)) return;
                 _filtrosSelecionadosPorCodigosProduto = value;
-                OnPropertyChanged(Properties.FiltrosSelecionadosPorCodigosProduto);
+                OnPropertyChanged(nameof(FiltrosSelecionadosPorCodigosProduto));
             }
         }
 
@@ -329,7 +329,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_filtrosSelecionadosPorTipoDoProduto, value)) return;
                 _filtrosSelecionadosPorTipoDoProduto = value;
-                OnPropertyChanged(Properties.FiltrosSelecionadosPorTipoDoProduto);
+                OnPropertyChanged(nameof(FiltrosSelecionadosPorTipoDoProduto));
             }
         }
 
@@ -341,8 +341,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_filtrosSelecionadosPorEstiloDoProduto, value)) return;
                 _filtrosSelecionadosPorEstiloDoProduto = value;
-                OnPropertyChanged(Properties.PossuiFiltroSelecionado);
-                OnPropertyChanged(Properties.FiltrosSelecionadosPorEstiloDoProduto);
+                OnPropertyChanged(nameof(PossuiFiltroSelecionado));
+                OnPropertyChanged(nameof(FiltrosSelecionadosPorEstiloDoProduto));
             }
         }
 
@@ -354,7 +354,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (Equals(_controladorFiltroMaisFiltros, value)) return;
                 _controladorFiltroMaisFiltros = value;
-                OnPropertyChanged(Properties.ControladorFiltroMaisFiltros);
+                OnPropertyChanged(nameof(ControladorFiltroMaisFiltros));
             }
         }
 
@@ -366,7 +366,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (_catálogoEstáSelecionado == value) return;
                 _catálogoEstáSelecionado = value;
-                OnPropertyChanged(Properties.CatálogoEstáSelecionado);
+                OnPropertyChanged(nameof(CatálogoEstáSelecionado));
             }
         }
 
@@ -382,7 +382,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 }
 
                 _controladorFiltroColeção = value;
-                OnPropertyChanged(Properties.ControladorFiltroColeção);
+                OnPropertyChanged(nameof(ControladorFiltroColeção));
             }
         }
 
@@ -395,7 +395,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 if (Equals(_produtoSelecionado, value))
                     return;
                 _produtoSelecionado = value;
-                OnPropertyChanged(Properties.ProdutoSelecionado);
+                OnPropertyChanged(nameof(ProdutoSelecionado));
             }
         }
 
@@ -407,7 +407,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (_buscandoMaisProdutos == value) return;
                 _buscandoMaisProdutos = value;
-                OnPropertyChanged(Properties.BuscandoMaisProdutos);
+                OnPropertyChanged(nameof(BuscandoMaisProdutos));
             }
         }
 
@@ -419,7 +419,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (_buscandoProdutos == value) return;
                 _buscandoProdutos = value;
-                OnPropertyChanged(Properties.BuscandoProdutos);
+                OnPropertyChanged(nameof(BuscandoProdutos));
             }
         }
 
@@ -431,7 +431,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (_fezBusca == value) return;
                 _fezBusca = value;
-                OnPropertyChanged(Properties.FezBusca);
+                OnPropertyChanged(nameof(FezBusca));
             }
         }
 
@@ -443,7 +443,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (_quantidadeColunasLayout == value) return;
                 _quantidadeColunasLayout = value;
-                OnPropertyChanged(Properties.QuantidadeColunasLayout);
+                OnPropertyChanged(nameof(QuantidadeColunasLayout));
             }
         }
 
@@ -455,7 +455,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (string.Equals(_textoToast, value, StringComparison.Ordinal)) return;
                 _textoToast = value;
-                OnPropertyChanged(Properties.TextoToast);
+                OnPropertyChanged(nameof(TextoToast));
             }
         }
 
@@ -478,7 +478,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (_exibirDadosDoEstoque == value) return;
                 _exibirDadosDoEstoque = value;
-                OnPropertyChanged(Properties.ExibirDadosDoEstoque);
+                OnPropertyChanged(nameof(ExibirDadosDoEstoque));
             }
         }
 
@@ -541,7 +541,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     _páginaAtual = 1;
                     _paginafinal = false;
                     Produtos.Clear();
-                    RaisePropertyChanged(nameof(Properties.Produtos));
+                    RaisePropertyChanged(nameof(Produtos));
                     await RefazerBuscaDaPáginaInicial();
                 }
                 ExibirBlocoLista = true;
@@ -573,7 +573,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                         await BuscarProdutosNoBanco(TextoDaBusca);
                         await AtualizarEstoquesDoProduto(Produtos, _cancellationTokenSource);
                     }
-                    RaisePropertyChanged(nameof(Properties.Produtos));
+                    RaisePropertyChanged(nameof(Produtos));
                     _deviceService.BeginInvokeOnMainThread(() => { BuscandoMaisProdutos = false; });
                 }
                 ExibirBlocoLista = true;
@@ -675,34 +675,34 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             FezBusca = false;
             EstáPesquisando = true;
-            RaisePropertyChanged(nameof(Properties.PossuiFiltroSelecionado));
+            RaisePropertyChanged(nameof(PossuiFiltroSelecionado));
 
             var filtros = new ProdutosRequestDTO(
-                produtosCodigo: FiltrosSelecionadosPorCodigosProduto,
-                familiaProduto: FiltrosSelecionadosPorFamíliaDoProduto,
-                estoqueProduto: FiltrosSelecionadosPorEstoqueDoProduto,
-                PossuiEstoques: null,
-                statusProduto: FiltrosSelecionadosPorStatusDoProduto,
-                minPreco: 0,
-                maxPreco: 0,
-                estilos: FiltrosSelecionadosPorEstiloDoProduto,
-                tiposProduto: FiltrosSelecionadosPorTipoDoProduto,
-                desenvolvedor: new List<int>(),
-                corFonte: new List<int>(),
-                corFundo: new List<int>(),
-                cores: new List<int>(),
-                cores_secundaria: new List<int>(),
-                cores_2: new List<int?>(),
-                filtrosMaisFiltros: ControladorFiltroMaisFiltros,
-                SomenteCatalogo: CatálogoEstáSelecionado,
-                OrdenarPor: OrdenaçãoListaDeProdutos.Chave,
-                filtrosColecao: ControladorFiltroColeção,
-                textoBusca: TextoDaBusca,
-                AplicarOrdenacao: true,
-                PaginaAtual: _páginaAtual,
-                ItensPorPagina: 50);
+                filtroCodigosProduto: FiltrosSelecionadosPorCodigosProduto,
+                filtroFamilia: FiltrosSelecionadosPorFamíliaDoProduto,
+                origemEstoque: FiltrosSelecionadosPorEstoqueDoProduto,
+                infantil: null,
+                status: FiltrosSelecionadosPorStatusDoProduto,
+                precoInicial: 0,
+                precoFinal: 0,
+                filtroEstilo: FiltrosSelecionadosPorEstiloDoProduto,
+                filtroTipoProduto: FiltrosSelecionadosPorTipoDoProduto,
+                filtroCorProduto: new List<int>(),
+                filtroCategoriaProduto: new List<int>(),
+                filtroTemaProduto: new List<int>(),
+                filtroAcessorioProduto: new List<int>(),
+                filtroSexoProduto: new List<int>(),
+                filtroTamanhos: new List<int?>(),
+                maisFiltros: ControladorFiltroMaisFiltros,
+                catalogo: CatálogoEstáSelecionado,
+                tipoOrdenacao: OrdenaçãoListaDeProdutos.Chave,
+                filtroColecao: ControladorFiltroColeção,
+                keyWords: TextoDaBusca,
+                obterEstoque: true,
+                númeroPágina: _páginaAtual,
+                quantidadePorPágina: 50);
 
-            var produtos = await _produtosRepositório.ObterProdutosOnlineFiltros(filtros, paginaAtual: 1, itensPorPagina: 50);
+            var produtos = await _produtosRepositório.ObterProdutosOnlineFiltros(filtros, páginaAtual: 1, quantidadePorPágina: 50);
 
             EstáPesquisando = false;
             FezBusca = true;
@@ -727,7 +727,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         private void DefinirQuantidadeColunasGrid()
         {
             QuantidadeColunasLayout = QuantidadeColunasLayout == 2 ? 1 : 2;
-            RaisePropertyChanged(nameof(Properties.QuantidadeColunasLayout));
+            RaisePropertyChanged(nameof(QuantidadeColunasLayout));
         }
 
         private async Task EscanearCódigoDeBarras()
@@ -805,7 +805,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 }
             }
 
-            RaisePropertyChanged(nameof(Properties.MensagemListaVazia));
+            RaisePropertyChanged(nameof(MensagemListaVazia));
             EstáPesquisando = false;
             FezBusca = true;
         }
@@ -950,7 +950,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                         }
 
                         consultandoEstoque = false;
-                        RaisePropertyChanged(nameof(Properties.Produtos));
+                        RaisePropertyChanged(nameof(Produtos));
                         CarregarDadosDoEstoquePendentes();
                     }
                 }, cancellationToken, TaskContinuationOptions.None, _taskScheduler);

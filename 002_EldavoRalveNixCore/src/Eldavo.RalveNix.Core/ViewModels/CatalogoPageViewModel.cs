@@ -1776,13 +1776,13 @@ namespace Eldavo.RalveNix.Core.ViewModels
             var produtos = await _produtosRepositório
                 .ObterProdutos(
                     _páginaAtual,
-                    pageSize: 50,
-                    filtroIdTipoProduto: FiltrosSelecionadosPorTipoDoProduto,
-                    filtroEstiloAliança: FiltrosSelecionadosPorEstiloDoProduto,
-                    filtroIdFamílias: FiltrosSelecionadosPorFamíliaDoProduto,
-                    ordem: OrdenaçãoListaDeProdutos.Chave,
-                    catálogoSelecionado: CatálogoEstáSelecionado,
-                    filtroColeçãoSelecionado: ControladorFiltroColeção.ColeçãoSelecionada?.Select(x => x.Chave).ToList(),
+                    quantidadePorPágina: 50,
+                    filtroTiposProduto: FiltrosSelecionadosPorTipoDoProduto,
+                    filtroEstilo: FiltrosSelecionadosPorEstiloDoProduto,
+                    filtroFamílias: FiltrosSelecionadosPorFamíliaDoProduto,
+                    tipoOrdenação: OrdenaçãoListaDeProdutos.Chave,
+                    somenteCatálogo: CatálogoEstáSelecionado,
+                    coleção: ControladorFiltroColeção.ColeçãoSelecionada?.Select(x => x.Chave).ToList(),
                     ControladorFiltroMaisFiltros.FiltrosSelecionados,
                     true);
 
@@ -1800,22 +1800,22 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
             var requestDTO = new ProdutosRequestDTO(
                     FiltrosSelecionadosPorCodigosProduto,
-                    filtroIdFamílias: FiltrosSelecionadosPorFamíliaDoProduto,
-                    filtroEstoques: FiltrosSelecionadosPorEstoqueDoProduto,
-                    filtroFaixaEtaria: FiltrosSelecionadosPorFaixaEtariaDoProduto, filtroStatus: FiltrosSelecionadosPorStatusDoProduto,
-                    filtroPrecoInicial: FiltrosSelecionadosPorPrecoInicialDoProduto, filtroPrecoFinal: FiltrosSelecionadosPorPrecoFinalDoProduto,
-                    filtroEstiloAliança: FiltrosSelecionadosPorEstiloDoProduto, filtroTipoProduto: FiltrosSelecionadosPorTipoDoProduto,
-                    filtroCor: FiltrosSelecionadosPorCorDoProduto,
-                    filtroCategoria: FiltrosSelecionadosPorCategoriaDoProduto,
-                    filtroTema: FiltrosSelecionadosPorTemasDoProduto, filtroAcessorio: FiltrosSelecionadosPorAcessoriosDoProduto,
-                    filtroGenero: FiltrosSelecionadosPorGeneroDoProduto,
-                    filtroTamanho: FiltrosSelecionadosPorTamanhosDoProduto,
-                    filtroMaisFiltros: ControladorFiltroMaisFiltros,
-                    catálogoSelecionado: CatálogoEstáSelecionado, ordem: OrdenaçãoListaDeProdutos.Chave,
-                    filtroColeçãoSelecionado: ControladorFiltroColeção,
-                    pesquisavel: true, página: _páginaAtual, pageSize: 50);
+                    filtroFamilia: FiltrosSelecionadosPorFamíliaDoProduto,
+                    origemEstoque: FiltrosSelecionadosPorEstoqueDoProduto,
+                    infantil: FiltrosSelecionadosPorFaixaEtariaDoProduto, status: FiltrosSelecionadosPorStatusDoProduto,
+                    precoInicial: FiltrosSelecionadosPorPrecoInicialDoProduto, precoFinal: FiltrosSelecionadosPorPrecoFinalDoProduto,
+                    filtroEstilo: FiltrosSelecionadosPorEstiloDoProduto, filtroTipoProduto: FiltrosSelecionadosPorTipoDoProduto,
+                    filtroCorProduto: FiltrosSelecionadosPorCorDoProduto,
+                    filtroCategoriaProduto: FiltrosSelecionadosPorCategoriaDoProduto,
+                    filtroTemaProduto: FiltrosSelecionadosPorTemasDoProduto, filtroAcessorioProduto: FiltrosSelecionadosPorAcessoriosDoProduto,
+                    filtroSexoProduto: FiltrosSelecionadosPorGeneroDoProduto,
+                    filtroTamanhos: FiltrosSelecionadosPorTamanhosDoProduto,
+                    maisFiltros: ControladorFiltroMaisFiltros,
+                    catalogo: CatálogoEstáSelecionado, tipoOrdenacao: OrdenaçãoListaDeProdutos.Chave,
+                    filtroColecao: ControladorFiltroColeção,
+                    obterEstoque: true, númeroPágina: _páginaAtual, quantidadePorPágina: 50);
 
-            var produtos = await _produtosRepositório.ObterProdutosOnlineFiltros(requestDTO, pagina: 1, pageSize: 50);
+            var produtos = await _produtosRepositório.ObterProdutosOnlineFiltros(requestDTO, páginaAtual: 1, quantidadePorPágina: 50);
 
             if (produtos is not null && produtos.Any())
             {

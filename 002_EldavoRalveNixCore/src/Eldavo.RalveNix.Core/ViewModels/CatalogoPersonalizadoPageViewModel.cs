@@ -12,6 +12,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
+using Prism.Logging;
 using Quartz;
 using Quartz.Impl.Matchers;
 using Eldavo.RalveNix.Core.Models;

@@ -4,6 +4,7 @@ using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
+using Prism.Logging;
 using Quartz;
 using Eldavo.RalveNix.Core.Infraestrutura;
 using Eldavo.RalveNix.Core.Models;

@@ -15,9 +15,6 @@ using Eldavo.RalveNix.Core.RecursosAparelho;
 using Eldavo.RalveNix.Core.Repositórios;
 using Eldavo.RalveNix.Core.Resources;
 using Eldavo.RalveNix.Core.Services;
-using Eldavo.RalveNix.Core.Validators;
-using Eldavo.RalveNix.Core.ViewModels.Abstracts;
-using Eldavo.RalveNix.Core.ViewModels.Controls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +27,6 @@ using DryIoc.ImTools;
 using Eldavo.RalveNix.Core.Seguranca;
 using Microsoft.AppCenter.Crashes;
 using Plugin.Permissions.Abstractions;
-using Eldavo.RalveNix.Core.Extensions;
 
 namespace Eldavo.RalveNix.Core.ViewModels
 {
@@ -301,7 +297,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             var subAuxiliar = new ItensMaletaViewModel { CódigoCompletoProduto = sub.CódigoCompletoProduto };
 
-            sub.AumentarQuantidadeCarrinho();
+            sub.AumentarQuantidade();
 
             if (ItensParaMaleta.Count(x => x.CódigoCompletoProduto == sub.CódigoCompletoProduto) > 0)
             {
@@ -332,7 +328,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
                     if (item.Quantidade == 0)
                     {
-                        _ = await _minhaMaletaRepositório.ExcluirProdutoDaMinhaMaleta(item.CódigoCompletoProduto);
+                        await _minhaMaletaRepositório.ExcluirProdutoDaMinhaMaleta(item.CódigoCompletoProduto);
                         await SalvarMovimentoMaleta(item, MinhaMaletaTipoMovimentoEnum.AlterarEstoque);
                     }
                     else
@@ -473,8 +469,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 .GetEvent<HabilitarGestoMenuEvent>()
                 .Publish(false);
 
-            if (parameters != null && parameters.ContainsKey(nameof(DetalhesProdutoViewModel.ProdutoAdicionadoEmCatálogosPersonalizados))
-                && parameters.GetValue<bool>(nameof(DetalhesProdutoViewModel.ProdutoAdicionadoEmCatálogosPersonalizados)))
+            if (parameters != null && parameters.ContainsKey("ProdutoAdicionadoEmCatálogosPersonalizados")
+                && parameters.GetValue<bool>("ProdutoAdicionadoEmCatálogosPersonalizados"))
             {
                 TextoToast = AppResources.ProdutoAdicionadoComSucesso;
 

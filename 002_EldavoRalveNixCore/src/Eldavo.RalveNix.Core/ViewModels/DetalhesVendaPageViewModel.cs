@@ -376,13 +376,13 @@ namespace Eldavo.RalveNix.Core.ViewModels
             Carrinho.ValorDescontoEmPorcentagem = Venda.PercentualDesconto;
             Carrinho.ValorDescontoEmReais = Venda.ValorDesconto;
 
-            if(Venda.CondiçãoDePagamento != CondiçãoDePagamentoEnum.NãoDefinido)
+            if(Venda.CondiçãoDePagamento != CondiçãoDePagamentoEnum.Inválida)
             {
                 ControladorCondiçãoPagamento.SelecionarOpção(Venda.CondiçãoDePagamento);
                 Carrinho.CondiçãoDePagamentoSelecionada = ControladorCondiçãoPagamento.ItemSelecionado as OpçãoSeleçãoÚnica<CondiçãoDePagamentoEnum>;
             }
             
-            if (Venda.FormaDePagamento != FormaDePagamentoEnum.NãoDefinida)
+            if (Venda.FormaDePagamento != FormaDePagamentoEnum.Inválida)
             {
                 ControladorFormaPagamento.SelecionarOpção(Venda.FormaDePagamento);
                 Carrinho.FormaDePagamentoSelecionada = ControladorFormaPagamento.ItemSelecionado as OpçãoSeleçãoÚnica<FormaDePagamentoEnum>;

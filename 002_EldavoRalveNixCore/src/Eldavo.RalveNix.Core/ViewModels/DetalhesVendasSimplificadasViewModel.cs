@@ -5,7 +5,6 @@ using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Services;
 using Quartz;
-using Eldavo.RalveNix.Core.Enums;
 using Eldavo.RalveNix.Core.Factories.Opções;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.Enums;
@@ -419,13 +418,13 @@ namespace Eldavo.RalveNix.Core.ViewModels
             Carrinho.ValorDescontoEmPorcentagem = Venda.ValorDesconto;
             Carrinho.ValorDescontoEmReais = Venda.ValorDesconto ;
 
-            if (Venda.CondiçãoDePagamento != CondiçãoDePagamentoEnum.Nenhum)
+            if (Venda.CondiçãoDePagamento != CondiçãoDePagamentoEnum.Inválida)
             {
                 ControladorCondiçãoPagamento.SelecionarOpção(Venda.CondiçãoDePagamento);
                 Carrinho.CondiçãoDePagamentoSelecionada = ControladorCondiçãoPagamento.ItemSelecionado as OpçãoSeleçãoÚnica<CondiçãoDePagamentoEnum>;
             }
 
-            if (Venda.FormaDePagamento != FormaDePagamentoEnum.Nenhum)
+            if (Venda.FormaDePagamento != FormaDePagamentoEnum.Inválida)
             {
                 ControladorFormaPagamento.SelecionarOpção(Venda.FormaDePagamento);
                 Carrinho.FormaDePagamentoSelecionada = ControladorFormaPagamento.ItemSelecionado as OpçãoSeleçãoÚnica<FormaDePagamentoEnum>;

@@ -13,6 +13,7 @@ using Eldavo.RalveNix.Core.Services;
 using System;
 using Prism.Events;
 using Prism.Services.Dialogs;
+using Prism.Logging;
 using Eldavo.RalveNix.Core.PubSubEvents;
 using Quartz;
 using Eldavo.RalveNix.Core.Utils;

@@ -10,7 +10,6 @@ using Prism.Services;
 using Quartz;
 using Quartz.Impl.Matchers;
 using Eldavo.RalveNix.Core.Controles;
-using Eldavo.RalveNix.Core.Enums;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Models.Enums;
@@ -457,7 +456,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         private async Task<IEnumerable<Produto>> BuscarProdutosColecaoDoBanco(int idColecao)
         {
             var idsColecoes = new List<int> { idColecao };
-            var produtos = await _produtosRepositório.ObterProdutos(1, 150, null, null, null, TipoOrdenaçãoEnum.DataEntradaLinha, false,idsColecoes, excecutarRetornoVazioSemFiltro: true);
+            var produtos = await _produtosRepositório.ObterProdutos(1, 150, null, null, null, TipoOrdenaçãoEnum.DataEntradaLinha, false,idsColecoes);
             return produtos;
         }
         

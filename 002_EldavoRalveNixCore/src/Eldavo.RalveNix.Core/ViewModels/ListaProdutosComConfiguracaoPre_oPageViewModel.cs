@@ -139,7 +139,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
             IEnumerable<ProdutoViewModel> produtosViewModel = _mapper.Map<IEnumerable<ProdutoViewModel>>(produtos);
             produtosViewModel = produtosViewModel.Concat(_mapper.Map<IEnumerable<ProdutoViewModel>>(produtosResumidos));
-            var produtosViewModelOrdenado = produtosViewModel.DistinctBy(x => x.IdProduto).OrderBy(x => x.Título);
+            var produtosViewModelOrdenado = IEnumerableExtensions.DistinctBy(produtosViewModel, x => x.IdProduto).OrderBy(x => x.Título);
 
             ListaConfiguraçõesPreçoProduto.AddRange(produtosViewModelOrdenado, NotifyCollectionChangedAction.Add);
 

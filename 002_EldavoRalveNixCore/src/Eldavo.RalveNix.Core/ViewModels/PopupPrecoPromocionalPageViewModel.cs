@@ -13,6 +13,7 @@ using AutoMapper;
 using Xamarin.Essentials.Interfaces;
 using Quartz;
 using Prism.Services;
+using Prism.Logging;
 using MvvmHelpers;
 using Eldavo.RalveNix.Core.Seguranca;
 using Eldavo.RalveNix.Core.Utils;

@@ -1,6 +1,7 @@
 using AutoMapper;
 using Prism.Mvvm;
 using Prism.Navigation;
+using Prism.Logging;
 using Quartz.Impl.Matchers;
 using System;
 using System.Collections.ObjectModel;

@@ -2,7 +2,6 @@ using Prism.Commands;
 using Prism.Common;
 using Prism.Navigation;
 using Prism.Services;
-using Eldavo.RalveNix.Core.Constants;
 using Eldavo.RalveNix.Core.Helpers;
 using Eldavo.RalveNix.Core.Infraestrutura;
 using Eldavo.RalveNix.Core.Models;

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class RecebidosRepositório : RepositórioSincronizável<VendaRecebido>, IRecebidosRepositório
+    public class RecebidosRepositório : RepositórioSincronizável<VendaRecebido>, IRecebidosRepositório, IRepositórioSincronizável<VendaRecebido>
     {
         public RecebidosRepositório(IEldavoDb eldavoDb, IUserSession userSession) : base(eldavoDb, userSession)
         {

@@ -8,7 +8,6 @@ using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Models.Extensions;
 using Eldavo.RalveNix.Core.Seguranca;
 using Eldavo.RalveNix.Core.Services;
-using Eldavo.RalveNix.Core.Validators;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,7 +81,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
             {
                   string movimentos = _applicationStore.Properties["MovimentoMaleta"] as string;
                 var resultado = Newtonsoft.Json.JsonConvert.DeserializeObject<List<MinhaMaletaMovimento>>(movimentos);
-                var listaFinal = resultado.DistinctBy(x => x.IdOrigem).ToList();
+                var listaFinal = IEnumerableExtensions.DistinctBy(resultado, x => x.IdOrigem).ToList();
                 
                 return listaFinal;
             }

@@ -4,7 +4,6 @@ using Eldavo.RalveNix.Core.Controles;
 using Eldavo.RalveNix.Core.Database;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
-using Eldavo.RalveNix.Core.Models.Projections;
 using Eldavo.RalveNix.Core.Seguranca;
 using Eldavo.RalveNix.Core.Services;
 using System;
@@ -16,7 +15,7 @@ using Xamarin.Essentials.Interfaces;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class MinhaMaletaRepositório : RepositórioSincronizável<MinhaMaletaProduto>, IMinhaMaletaRepositório
+    public class MinhaMaletaRepositório : RepositórioSincronizável<MinhaMaletaProduto>, IMinhaMaletaRepositório, IRepositórioSincronizável<MinhaMaletaProduto>
     {
         private readonly IConfiguraçõesRepositório _configuraçõesRepositório;
         private readonly IConfiguraçãoPreçoProdutosRepositório _configuraçãoPreçoProdutosRepositório;

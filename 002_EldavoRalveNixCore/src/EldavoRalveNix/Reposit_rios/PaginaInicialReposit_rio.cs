@@ -6,7 +6,6 @@ using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Seguranca;
 using Eldavo.RalveNix.Core.Services;
-using Eldavo.RalveNix.Core.Validators;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -529,7 +529,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 return;
             }
 
-            VendaEdicao.TipoVenda = Venda.IdCliente == Guid.Empty ? TipoVendaEnum.VendaRápida : TipoVendaEnum.VendaCompleta;
+            VendaEdicao.TipoVenda = Venda.IdCliente == Guid.Empty ? TipoVendaEnum.VendaSimplificada : TipoVendaEnum.VendaCompleta;
             VendaEdicao.PercentualDesconto = Venda.PercentualDesconto;
             VendaEdicao.ValorDesconto = Venda.ValorDesconto;
             VendaEdicao.ValorAcréscimo = Venda.ValorAcréscimo;

@@ -12,8 +12,6 @@ using Eldavo.RalveNix.Core.Navegação;
 using Eldavo.RalveNix.Core.Repositórios;
 using Eldavo.RalveNix.Core.Resources;
 using Eldavo.RalveNix.Core.Seguranca;
-using Eldavo.RalveNix.Core.ViewModels.Parametros;
-using Eldavo.RalveNix.Core.WebAPI;
 using Newtonsoft.Json;
 using Quartz;
 using Quartz.Impl;
@@ -24,13 +22,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using MvvmHelpers;
-using Eldavo.RalveNix.Core.Utils.Constantes;
-using static Eldavo.RalveNix.Core.Utils.Constantes.MeusPedidosConstantes;
-using static Eldavo.RalveNix.Core.Utils.Constantes.NotificationRepositórioConstantes;
-using Eldavo.RalveNix.Core.Views.Shared.Geral;
 using Xamarin.Essentials.Interfaces;
 using Xamarin.Essentials;
-using Eldavo.RalveNix.Core.Utils.Helpers;
 
 namespace Eldavo.RalveNix.Core.ViewModels
 {

@@ -1,7 +1,6 @@
 using Prism.Navigation;
 using Eldavo.RalveNix.Core.Controles;
 using Eldavo.RalveNix.Core.Models.Enums;
-using Eldavo.RalveNix.Core.Navigation;
 using Eldavo.RalveNix.Core.ViewModels.Filtros;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using Prism;
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Services.Recorrentes;
-using Eldavo.RalveNix.Core.Store.Utils;
 using System.Threading.Tasks;
 
 namespace Eldavo.RalveNix.Core.Services.Sincronizacao

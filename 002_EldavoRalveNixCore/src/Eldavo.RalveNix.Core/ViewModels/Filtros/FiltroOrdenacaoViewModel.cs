@@ -49,13 +49,13 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
         object IRadioButtonItem.Chave => Chave;
 
-        public FiltroOrdenacaoViewModel(TipoOrdenaçãoEnum chave, string título)
+        public FiltroOrdenacaoViewModel(TipoOrdenaçãoEnum chave, string título = null)
         {
             Chave = chave;
             Título = título;
             EstáHabilitado = true;
 
-            if (chave == TipoOrdenaçãoEnum.Categoria)
+            if (chave == TipoOrdenaçãoEnum.DataEntradaLinha)
             {
                 EstáSelecionado = true;
             }

@@ -4,7 +4,6 @@ using PanCardView;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Navigation;
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.PubSubEvents;
 using Eldavo.RalveNix.Core.Repositórios;

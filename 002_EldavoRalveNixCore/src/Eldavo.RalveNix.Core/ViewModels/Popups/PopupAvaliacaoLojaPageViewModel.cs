@@ -195,7 +195,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             if (parameters?.ContainsKey("TipoPopUpLoja") == true)
             {
-                if (parameters.GetValue<int>("TipoPopUpLoja").Equals((int)PopUpLojaTipoEnum.PopUpAvaliacao))
+                if (parameters.GetValue<int>("TipoPopUpLoja").Equals((int)TipoPopUpLojaEnum.Avaliação))
                 {
                     Titulo = "Avalie Nosso Aplicativo";
                     Texto1 = "Agora que você já conhece um pouco mais o APP RalveNix Eldavo,";
@@ -207,7 +207,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     TextoBotãoOK = "AVALIAR AGORA";
                     TextoBotãoCancelar = "NÃO AVALIAR";
                 }
-                else if (parameters.GetValue<int>("TipoPopUpLoja").Equals((int)PopUpLojaTipoEnum.PopUpAtualizacao))
+                else if (parameters.GetValue<int>("TipoPopUpLoja").Equals((int)TipoPopUpLojaEnum.Atualização))
                 {
                     Titulo = "Atualize o Aplicativo";
                     Texto1 = "Já esta disponível uma nova versão do APP RalveNix Eldavo,";
@@ -217,7 +217,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     TextoBotãoOK = "ATUALIZAR AGORA";
                     TextoBotãoCancelar = "NÃO ATUALIZAR";
                 }
-                else if (parameters.GetValue<int>("TipoPopUpLoja").Equals((int)PopUpLojaTipoEnum.PopUpPesquisa))
+                else if (parameters.GetValue<int>("TipoPopUpLoja").Equals((int)TipoPopUpLojaEnum.Pesquisa))
                 {
                     var pesquisa = await _pesquisaRepositorio.ObterPesquisaAtual();
 

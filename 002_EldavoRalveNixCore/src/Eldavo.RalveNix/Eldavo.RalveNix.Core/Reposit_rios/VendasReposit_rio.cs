@@ -14,7 +14,7 @@ using Xamarin.Essentials.Interfaces;
 
 namespace Eldavo.RalveNix.Core.Repositórios
 {
-    public class VendasRepositório : RepositórioSincronizável<Venda>, IVendasRepositório
+    public class VendasRepositório : RepositórioSincronizável<Venda>, IVendasRepositório, IRepositórioSincronizável<Venda>
     {
         private readonly IMapper _mapper;
         protected readonly IPreferences _preferências;
@@ -413,7 +413,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
             builder.Where($"{SqliteHelpers.TicksParaDate("v.DataVenda")} >= ?", strDataInicial);
             builder.Where($"{SqliteHelpers.TicksParaDate("v.DataVenda")} <= ?", strDataFinal);
 
-            if (tipoVenda == TipoVendaEnum.Produto)
+            if (tipoVenda == TipoVendaEnum.VendaCompleta)
             {
                 builder.Where($"v.TipoVenda = ? OR v.TipoVenda is null", (int)tipoVenda);
             }

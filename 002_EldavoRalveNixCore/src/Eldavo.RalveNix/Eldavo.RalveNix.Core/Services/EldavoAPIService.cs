@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Flurl;
 using Flurl.Http;
+using NullValueHandling = Flurl.NullValueHandling;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Eldavo.RalveNix.Core.Factories;
@@ -18,7 +19,6 @@ using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Models.DTOs.Converters;
 using Eldavo.RalveNix.Core.Seguranca;
-using Eldavo.RalveNix.Modules.Pedidos.Core.Models.DTOs.Response;
 
 namespace Eldavo.RalveNix.Core.Services
 {
@@ -50,7 +50,7 @@ namespace Eldavo.RalveNix.Core.Services
             httpClient.Timeout = TimeSpan.FromSeconds(20);
 
             var produtosRequestDTO = new ProdutosRequestDTO(página, quantidadePorPágina, códigoSync: códigoSync,
-                todosOsCampos: false);
+                obterEstoque: false);
             produtosRequestDTO.CódigoProduto = códigoProduto;
             produtosRequestDTO.ListaDeColeções = listaColeções;
             produtosRequestDTO.Catálogo = catálogo;
@@ -181,7 +181,7 @@ namespace Eldavo.RalveNix.Core.Services
             var httpClient = await CriarHttpClientComAuthorizationHeader();
 
             var produtosRequestDTO = new ProdutosRequestDTO(página, quantidadePorPágina, códigoSync: códigoSync,
-                todosOsCampos: false);
+                obterEstoque: false);
 
             var produtosRequestDTOToPost = new StringContent(JsonConvert.SerializeObject(produtosRequestDTO, ProdutoCatalogoConverter.Settings), Encoding.UTF8, "application/json");
 

@@ -16,6 +16,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Essentials.Interfaces;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Services
 {

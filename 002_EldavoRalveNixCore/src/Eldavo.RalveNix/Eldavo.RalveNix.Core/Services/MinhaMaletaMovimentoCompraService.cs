@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Services
 {

@@ -13,6 +13,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Services
 {

@@ -15,7 +15,6 @@ using Eldavo.RalveNix.Core.PubSubEvents;
 using Quartz;
 using Eldavo.RalveNix.Core.Resources;
 using System;
-using Eldavo.RalveNix.Core.Properties;
 using Prism.Services;
 
 namespace Eldavo.RalveNix.Core.ViewModels

@@ -19,7 +19,6 @@ using Eldavo.RalveNix.Core.Models;
 using Prism;
 using Xamarin.Forms.Xaml;
 using Eldavo.RalveNix.Core.Models.Enums;
-using Eldavo.RalveNix.Core.Configurations;
 using Eldavo.RalveNix.Core.Resources;
 
 namespace Eldavo.RalveNix.Core.ViewModels

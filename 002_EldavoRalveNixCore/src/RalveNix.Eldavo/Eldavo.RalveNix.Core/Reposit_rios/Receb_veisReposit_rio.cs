@@ -197,9 +197,9 @@ namespace Eldavo.RalveNix.Core.Repositórios
 
             sqlBuilder.InnerJoin("Vendas v on vp.IdVenda = ?", idVenda);
 
-            sqlBuilder.Where("vr.FormaDePagamento <> ?", (int)FormaDePagamento.LinkPagamentoMuxi);
+            sqlBuilder.Where("vr.FormaDePagamento <> ?", (int)Models.Enums.FormaDePagamentoEnum.LinkDePagamentoCrédito);
 
-            sqlBuilder.Where("vr.FormaDePagamento <> ?", (int)FormaDePagamento.Boleto);
+            sqlBuilder.Where("vr.FormaDePagamento <> ?", (int)Models.Enums.FormaDePagamentoEnum.Boleto);
 
             var recebíveis = await conn.QueryAsync<VendaRecebível>(queryTemplate.RawSql, queryTemplate.ToSqliteNetParameters());
 

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Url = Flurl.Url;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Services
 {

@@ -4,6 +4,7 @@ using Eldavo.RalveNix.Core.Models.DTOs;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials.Interfaces;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Services
 {

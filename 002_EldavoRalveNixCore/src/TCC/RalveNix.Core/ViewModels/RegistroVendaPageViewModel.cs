@@ -109,14 +109,14 @@ namespace Eldavo.RalveNix.Core.ViewModels
 		private async Task NavegarParaDescontoAcrescimoPage()
 		{
 			_carrinhoRepositório.SalvarCarrinho(Carrinho);
-			await _navigationService.NavigateAsync(nameof(View.PrecoFinalPage), new NavigationParameters{
+			await _navigationService.NavigateAsync("PrecoFinalPage", new NavigationParameters{
 				{ "Carrinho", Carrinho }
 			});
 		}
 
 		public async Task NavegarParaBuscaDeProdutos()
 		{
-			await _navigationService.NavigateAsync(nameof(View.BuscaProdutosComponente), useModalNavigation: true, animated: true);
+			await _navigationService.NavigateAsync("BuscaProdutosComponente", useModalNavigation: true, animated: true);
 		}
 		public void OnNavigatedFrom(INavigationParameters parameters)
 		{

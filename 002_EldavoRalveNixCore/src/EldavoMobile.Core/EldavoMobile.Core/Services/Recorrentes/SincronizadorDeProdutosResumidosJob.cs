@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
 using DTO = Eldavo.RalveNix.Core.Models.DTOs;
+using Prism.Logging;
 
 namespace Eldavo.RalveNix.Core.Services.Recorrentes
 {

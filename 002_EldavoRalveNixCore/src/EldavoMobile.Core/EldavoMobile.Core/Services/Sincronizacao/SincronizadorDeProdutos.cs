@@ -251,11 +251,10 @@ namespace Eldavo.RalveNix.Core.Services.Sincronizacao
 
             IEnumerable<int> códigoColeções = (await _coleçõesRepositório.ObterColeções()).Select(x => x.Id);
             var dadosDeOrigem = await _catalogoProdutosService.ObterProdutos(
-                pageIndex: 1,
-                pageSize: 50,
+                página: 1,
+                quantidadePorPágina: 50,
                 códigoSync: códigoSyncMaisRecente,
-                códigoColeções: códigoColeções,
-                ativo: true
+                listaColeções: códigoColeções
             );
             return dadosDeOrigem;
         }

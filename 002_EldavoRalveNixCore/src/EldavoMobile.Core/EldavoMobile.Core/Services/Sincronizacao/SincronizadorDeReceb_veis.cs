@@ -1,6 +1,5 @@
 using Prism.Events;
 using Eldavo.RalveNix.Core.Infraestrutura;
-using Eldavo.RalveNix.Core.Interfaces;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.PubSubEvents;
