@@ -191,6 +191,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
                         recebíveis.ForEach(recebível =>
                         {
                             recebível.Ativo = false;
+                            recebível.AtualizarDadosDeSincronização();
                         });
 
                         conn.UpdateAll(recebíveis, true);
