@@ -58,6 +58,19 @@ namespace Eldavo.RalveNix.Core.ViewModels
             FormaDePagamento == FormaDePagamentoEnum.LinkDePagamentoCrédito || FormaDePagamento == FormaDePagamentoEnum.LinkDePagamentoDébito;
 
         public RecebívelViewModel Copiar()
-            => (RecebívelViewModel)MemberwiseClone();
+            => new RecebívelViewModel
+            {
+                IdParcela = IdParcela,
+                IdVenda = IdVenda,
+                DataRecebimento = DataRecebimento,
+                NomeCliente = NomeCliente,
+                NúmeroRecebível = NúmeroRecebível,
+                TotalParcelas = TotalParcelas,
+                ValorRecebível = ValorRecebível,
+                ValorTotalParcela = ValorTotalParcela,
+                ValorRecebido = ValorRecebido,
+                FormaDePagamento = FormaDePagamento,
+                ForçarBaixaTotal = ForçarBaixaTotal,
+            };
     }
 }
