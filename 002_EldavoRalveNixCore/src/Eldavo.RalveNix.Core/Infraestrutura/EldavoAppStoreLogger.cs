@@ -87,6 +87,7 @@ namespace Eldavo.RalveNix.Core.Infraestrutura
 
                 DecimalParaMoedaConverter.InformarCulture(culturaMoeda);
                 _preferences.Set("Cultura", culturaMoeda.Name);
+                culture = culturaMoeda.Name;
             }
             else
             {

@@ -39,7 +39,7 @@ namespace Eldavo.RalveNix.Core.Services
                 if (mensagemDTO.StartDate > DateTime.UtcNow && !IgnorarExecuçãoNosTestes)
                 {
                     var gerenciadorNotificacoes = DependencyService.Get<IGerenciadorNotificacoes>();
-                    gerenciadorNotificacoes.EnviarNotificacao(mensagemDTO.Title, mensagemDTO.Body, "RecebíveisPendentes");
+                    gerenciadorNotificacoes.EnviarNotificacao(mensagemDTO.Title, mensagemDTO.Body, "ContasAReceberPage", mensagemDTO.StartDate);
                 }
             }
         }
@@ -55,7 +55,7 @@ namespace Eldavo.RalveNix.Core.Services
             if (mensagemDTO.StartDate > DateTime.UtcNow && !IgnorarExecuçãoNosTestes)
             {
                 var gerenciadorNotificacoes = DependencyService.Get<IGerenciadorNotificacoes>();
-                gerenciadorNotificacoes.EnviarNotificacao(mensagemDTO.Title, mensagemDTO.Body, "RecebíveisPendentes");
+                gerenciadorNotificacoes.EnviarNotificacao(mensagemDTO.Title, mensagemDTO.Body, "ContasAReceberPage", mensagemDTO.StartDate);
             }
         }
 
