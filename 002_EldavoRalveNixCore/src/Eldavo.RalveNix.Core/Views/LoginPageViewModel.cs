@@ -194,6 +194,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     }
 
                     await VerificarPermissãoNoMenuCompra();
+                    await DefinirVisibilidadeDoLinkDePagamentoParaUsuário();
 
                     var distribuidor = await _consultoraAPIService.ObterDistribuidor();
 
