@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Eldavo.RalveNix.Core.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ImportaçãoDialog : ContentView
+    {
+        public ImportaçãoDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}
