@@ -21,6 +21,7 @@ namespace Eldavo.RalveNix.Core.Views
         public CarrinhoCompraPage() 
         {
             InitializeComponent();
+            listaProdutos.ItemTemplate = new DataTemplate(LoadDataTemplate);
 
             _eventAggregator = PrismContainerExtension.Current.Resolve<IEventAggregator>();
         }

@@ -5,6 +5,12 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class DadosPagamentoPage : ContentPage
     {
+        public DadosPagamentoPage()
+        {
+            InitializeComponent();
+            BindableLayout.SetItemTemplate(outrasParcelas, new DataTemplate(CriarItemParcela));
+        }
+
         private View CriarItemParcela()
         {
             var layout = new StackLayout

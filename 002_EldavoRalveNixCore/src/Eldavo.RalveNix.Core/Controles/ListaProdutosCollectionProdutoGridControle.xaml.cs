@@ -1,5 +1,4 @@
 using Eldavo.RalveNix.Core.Services;
-using Eldavo.RalveNix.Core.Controles.Theming;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.PancakeView;

@@ -15,6 +15,12 @@ namespace Eldavo.RalveNix.Core.Views
         {
             InitializeComponent();
             AplicarVínculos();
+            BindableLayout.SetItemTemplate(listaRecebidosParciais, new DataTemplate(() => new ao { parentValues = new object[] { this } }.LoadDataTemplate()));
+        }
+
+        private sealed partial class ao
+        {
+            internal object[] parentValues;
         }
 
         private void AplicarVínculos()

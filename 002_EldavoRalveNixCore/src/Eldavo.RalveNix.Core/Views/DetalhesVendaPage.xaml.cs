@@ -19,8 +19,21 @@ namespace Eldavo.RalveNix.Core.Views
         public DetalhesVendaPage(IEventAggregator eventAggregator)
         {
             InitializeComponent();
+            ConfigurarTemplates();
             _eventAggregator = eventAggregator;
             _subscriptionToken = _eventAggregator.GetEvent<ExibirToastEvent>().Subscribe(async () => await Mostrar(), true);
+        }
+
+        // The product and instalment rows are built in C# (bu, CriarTemplateParcela).
+        private void ConfigurarTemplates()
+        {
+            BindableLayout.SetItemTemplate(listaProdutos, new DataTemplate(() => new bu { parentValues = new object[] { this } }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(listaParcelas, CriarTemplateParcela());
+        }
+
+        private sealed partial class bu
+        {
+            internal object[] parentValues;
         }
 
         protected override void OnAppearing()

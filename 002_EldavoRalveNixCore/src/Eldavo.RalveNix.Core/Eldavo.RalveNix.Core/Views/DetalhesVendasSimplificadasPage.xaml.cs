@@ -12,6 +12,7 @@ namespace Eldavo.RalveNix.Core.Views
         public DetalhesVendasSimplificadasPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(listaProdutos, new DataTemplate(CriarItemVendaProduto));
         }
     }
 }
