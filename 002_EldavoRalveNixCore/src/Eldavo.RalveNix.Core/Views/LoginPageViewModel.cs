@@ -2,7 +2,6 @@ using Prism.Commands;
 using Prism.Common;
 using Prism.Navigation;
 using Prism.Services;
-using Eldavo.RalveNix.Core.Constants;
 using Eldavo.RalveNix.Core.Helpers;
 using Eldavo.RalveNix.Core.Infraestrutura;
 using Eldavo.RalveNix.Core.Models;
@@ -195,6 +194,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     }
 
                     await VerificarPermissãoNoMenuCompra();
+                    await DefinirVisibilidadeDoLinkDePagamentoParaUsuário();
 
                     var distribuidor = await _consultoraAPIService.ObterDistribuidor();
 
