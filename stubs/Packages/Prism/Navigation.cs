@@ -135,6 +135,13 @@ namespace Prism.Navigation
 
         protected Page CurrentPage => Page ?? PageUtilities.TopPage(true);
 
+        // Like Prism, a failed navigation is returned, not thrown; it is also written to the error output.
+        internal static INavigationResult Failed(Exception e)
+        {
+            Console.Error.WriteLine("[prism] navigation failed: " + (e is NavigationException ? e.Message : e.ToString()));
+            return new NavigationResult { Exception = e };
+        }
+
         public async Task<INavigationResult> NavigateAsync(string name, INavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true)
         {
             ServiceNavigating++;
@@ -153,7 +160,7 @@ namespace Prism.Navigation
             catch (Exception e)
             {
                 _deferred.Clear();
-                return new NavigationResult { Exception = e };
+                return Failed(e);
             }
             finally { ServiceNavigating--; }
         }
@@ -168,7 +175,7 @@ namespace Prism.Navigation
             }
             catch (Exception e)
             {
-                return new NavigationResult { Exception = e };
+                return Failed(e);
             }
             finally { ServiceNavigating--; }
         }
@@ -194,7 +201,7 @@ namespace Prism.Navigation
             }
             catch (Exception e)
             {
-                return new NavigationResult { Exception = e };
+                return Failed(e);
             }
             finally { ServiceNavigating--; }
         }
@@ -360,9 +367,11 @@ namespace Prism.Navigation
         protected Page CreatePage(string segment)
         {
             var name = segment.Split('?')[0];
+            if (Container is IContainerExtension<global::DryIoc.IContainer> c && !c.Instance.IsRegistered(typeof(object), name))
+                throw new NavigationException($"No Page has been registered with the name '{name}'.");
             object view;
             try { view = Container.Resolve(typeof(object), name); }
-            catch (Exception e) { throw new NavigationException($"No Page has been registered with the name '{name}' (or it could not be created): {e.Message}", e); }
+            catch (Exception e) { throw new NavigationException($"The page '{name}' could not be created: {e.Message}", e); }
             if (!(view is Page page))
                 throw new NavigationException($"'{name}' is not a Page.");
             if (ViewModelLocator.GetAutowireViewModel(page) == null)
