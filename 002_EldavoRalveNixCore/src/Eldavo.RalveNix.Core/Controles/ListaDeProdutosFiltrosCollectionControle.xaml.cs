@@ -1,4 +1,3 @@
-using Eldavo.RalveNix.Core.Extensions;
 using System;
 using System.Linq;
 using Xamarin.Forms;

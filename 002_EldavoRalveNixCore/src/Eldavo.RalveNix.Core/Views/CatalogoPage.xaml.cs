@@ -1,6 +1,4 @@
 using Eldavo.RalveNix.Core.Controles;
-using Eldavo.RalveNix.Core.Filtros;
-using Eldavo.RalveNix.Core.Models.AlteracaoEstoque;
 using Eldavo.RalveNix.Core.ViewModels;
 using Eldavo.RalveNix.Core.ViewModels.Filtros;
 using Xamarin.Forms;

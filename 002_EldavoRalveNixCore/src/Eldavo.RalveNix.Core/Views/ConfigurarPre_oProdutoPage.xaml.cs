@@ -8,6 +8,14 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class ConfiguraçãoPreçoProdutoPage : ContentPage
     {
+        private Xamarin.Forms.PancakeView.PancakeView pancakeViewDescontoPorcentagem;
+        private Entry campoValorDescontoPorcentagem;
+        private Label sinalPorcentagem;
+        private Xamarin.Forms.PancakeView.PancakeView pancakeViewDescontoReais;
+        private Entry campoValorDescontoReais;
+        private Label sinalReal;
+        private Label total;
+
         private void InitializeComponent()
         {
             var decimalParaStringConverter = new DecimalParaStringConverter();

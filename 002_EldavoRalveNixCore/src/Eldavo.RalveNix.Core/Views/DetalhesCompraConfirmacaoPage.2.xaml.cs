@@ -1,5 +1,3 @@
-using Eldavo.RalveNix.Core.Constantes;
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Helpers;
 using System;
 using System.Linq;

@@ -1,5 +1,3 @@
-using Eldavo.RalveNix.Core.ModelViews;
-using Eldavo.RalveNix.Core.Views.Base;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;

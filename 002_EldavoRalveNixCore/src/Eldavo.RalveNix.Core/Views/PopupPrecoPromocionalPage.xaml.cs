@@ -5,7 +5,6 @@ using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.PancakeView;
 using Xamarin.Forms.Xaml;
-using static Eldavo.RalveNix.Core.Utils.Estilos;
 
 namespace Eldavo.RalveNix.Core.Views
 {

@@ -2,7 +2,6 @@ using System;
 
 using FFImageLoading.Forms;
 
-using Eldavo.RalveNix.Core.Services.Impressao;
 using Eldavo.RalveNix.Core.Utils;
 using Eldavo.RalveNix.Core.ViewModels;
 

@@ -1,7 +1,4 @@
-using Eldavo.RalveNix.Core.DependencyServices;
-using Eldavo.RalveNix.Core.Extensions;
 using Eldavo.RalveNix.Core.Helpers;
-using Eldavo.RalveNix.Core.Interfaces.Services;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

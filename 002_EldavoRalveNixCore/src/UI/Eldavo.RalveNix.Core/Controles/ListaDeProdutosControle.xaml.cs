@@ -1,8 +1,6 @@
 using Matcha.BackgroundService;
 using Prism.Behaviors;
-using Eldavo.RalveNix.Core.Classes;
 using Eldavo.RalveNix.Core.Converters;
-using Eldavo.RalveNix.Core.Servicos.Interfaces;
 using Eldavo.RalveNix.Core.ViewModels;
 using System;
 using Xamarin.CommunityToolkit.ObjectModel;

@@ -1,0 +1,26 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace Eldavo.RalveNix.Core.Behaviors
+{
+    public class WebViewBrowserLinkBehavior : Behavior<WebView>
+    {
+        public static readonly BindableProperty ToolbarBackgroundColorProperty = BindableProperty.Create(nameof(ToolbarBackgroundColor), typeof(Color), typeof(WebViewBrowserLinkBehavior), Color.Default);
+        public static readonly BindableProperty ToolbarForegroundColorProperty = BindableProperty.Create(nameof(ToolbarForegroundColor), typeof(Color), typeof(WebViewBrowserLinkBehavior), Color.Default);
+
+        public BrowserLaunchMode LaunchMode { get; set; }
+        public BrowserTitleMode TitleMode { get; set; }
+
+        public Color ToolbarBackgroundColor
+        {
+            get => (Color)GetValue(ToolbarBackgroundColorProperty);
+            set => SetValue(ToolbarBackgroundColorProperty, value);
+        }
+
+        public Color ToolbarForegroundColor
+        {
+            get => (Color)GetValue(ToolbarForegroundColorProperty);
+            set => SetValue(ToolbarForegroundColorProperty, value);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Eldavo.RalveNix.Core.Controles.Accordion
+{
+    public class AccordionItemClickEventArgs : EventArgs
+    {
+        public AccordionItemView Item { get; set; }
+    }
+}
