@@ -16,6 +16,9 @@ namespace Eldavo.RalveNix.Core.Controles
     {
         private sealed partial class ProdutoDataTemplate
         {
+            internal object[] parentValues;
+            internal ListaDeProdutosControle root;
+
             internal object LoadDataTemplate()
             {
                 var nameScope = new NameScope();

@@ -10,6 +10,9 @@ namespace Eldavo.RalveNix.Core.Views
     {
         private sealed partial class cn
         {
+            internal object[] parentValues;
+            internal MinhaMaletaPage root;
+
             internal object LoadDataTemplate()
             {
                 var root = new StackLayout();

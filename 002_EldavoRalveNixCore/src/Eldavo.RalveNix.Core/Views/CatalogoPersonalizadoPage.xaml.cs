@@ -16,6 +16,8 @@ namespace Eldavo.RalveNix.Core.Views
             InitializeComponent ();
         }
 
+        private CatalogoPersonalizadoPage page;
+
         private void InitializeComponent()
         {
             INameScope escopoDeNomes = NameScope.GetNameScope(this) ?? new NameScope();
@@ -123,8 +125,7 @@ namespace Eldavo.RalveNix.Core.Views
 
             listaDeProdutos.Header = cabecalho;
 
-            var modeloCelula = new ModeloCelulaProduto { root = this };
-            listaDeProdutos.ItemTemplate = new DataTemplate(modeloCelula.LoadDataTemplate);
+            listaDeProdutos.ItemTemplate = new DataTemplate(CriarCelulaDoProduto);
 
             conteudo.Children.Add(listaDeProdutos);
 

@@ -8,6 +8,9 @@ namespace Eldavo.RalveNix.Core.Views
     {
         private sealed partial class co
         {
+            internal object[] parentValues;
+            internal MinhaMaletaVendaPage root;
+
             internal object LoadDataTemplate()
             {
                 double tamanhoCaption = Device.GetNamedSize(NamedSize.Caption, typeof(Label));

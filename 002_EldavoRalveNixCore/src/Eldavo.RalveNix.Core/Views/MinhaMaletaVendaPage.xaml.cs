@@ -12,6 +12,10 @@ namespace Eldavo.RalveNix.Core.Views
 {
   public partial class MinhaMaletaVendaPage : ContentPage
   {
+    private MinhaMaletaVendaPage page;
+    private CustomCollectionView listaProdutos;
+    private Label Peças;
+
     [System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
     private void InitializeComponent()
     {

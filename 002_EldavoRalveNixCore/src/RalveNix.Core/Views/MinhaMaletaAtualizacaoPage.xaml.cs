@@ -10,27 +10,12 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class MinhaMaletaAtualizacaoPage : ContentPage
     {
+        private MinhaMaletaAtualizacaoPage page;
+        private CustomCollectionView listaProdutos;
+
         [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void InitializeComponent()
         {
-            if (global::Xamarin.Forms.Internals.ResourceLoader.IsEnabled)
-            {
-                if (global::Xamarin.Forms.Internals.ResourceLoader.CanProvideContentFor(new
-                    global::Xamarin.Forms.Internals.ResourceLoader.ResourceLoadingQuery
-                        { AssemblyName = typeof(MinhaMaletaAtualizacaoPage).GetTypeInfo().Assembly.GetName(),
-                          ResourcePath =
-                         "Views/MinhaMaletaAtualizacaoPage.xaml", Instance = this }))
-                {
-                    __InitComponentRuntime();
-                    return;
-                }
-            }
-            if (global::Xamarin.Forms.Xaml.Internals.XamlLoader.XamlFileProvider != null && global::Xamarin.Forms.Xaml.Internals.XamlLoader.XamlFileProvider(GetType()) != null)
-            {
-                __InitComponentRuntime();
-                return;
-            }
-
             var grid = new Grid();
             var itemTemplate = new DataTemplate();
             listaProdutos = new CustomCollectionView();
@@ -103,10 +88,7 @@ namespace Eldavo.RalveNix.Core.Views
             listaProdutos.SetValue(CustomCollectionView.ColunasLayoutProperty, 1);
             listaProdutos.SetBinding(ItemsView.ItemsSourceProperty, new Binding("MaletaProdutos", BindingMode.TwoWay));
             listaProdutos.Footer = "";
-            var carregadorTemplate = new cm();
-            carregadorTemplate.parentValues = new object[] { itemTemplate, listaProdutos, grid, this };
-            carregadorTemplate.root = this;
-            ((global::Xamarin.Forms.Internals.IDataTemplate)itemTemplate).LoadTemplate = carregadorTemplate.LoadDataTemplate;
+            ((global::Xamarin.Forms.Internals.IDataTemplate)itemTemplate).LoadTemplate = LoadDataTemplate;
             listaProdutos.ItemTemplate = itemTemplate;
             grid.Children.Add(listaProdutos);
 

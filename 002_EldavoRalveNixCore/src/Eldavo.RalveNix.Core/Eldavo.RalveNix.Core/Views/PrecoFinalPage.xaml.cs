@@ -7,6 +7,14 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class PrecoFinalPage : ContentPage
     {
+        private Label total;
+        private Entry CampoValorDescontoPorcentagem;
+        private Label SinalPorcentagem;
+        private PancakeView PancakeViewDescontoPorcentagem;
+        private Label SinalReal;
+        private Entry CampoValorDescontoReais;
+        private PancakeView PancakeViewDescontoReais;
+
         private void InitializeComponent()
         {
             var botãoFechar = new Button { Text = "Fechar", HorizontalOptions = LayoutOptions.End };

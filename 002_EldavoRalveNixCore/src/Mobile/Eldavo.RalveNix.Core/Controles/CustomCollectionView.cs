@@ -22,7 +22,7 @@ namespace Eldavo.RalveNix.Core.Controles
             }
         }
 
-        public static readonly BindableProperty ColunasLayoutProperty = BindableProperty.Create(nameof(ColunasLayout), typeof(int), typeof(ListaDeProdutosControle), defaultValue: 2, defaultBindingMode: BindingMode.TwoWay);
+        public static readonly BindableProperty ColunasLayoutProperty = BindableProperty.Create(nameof(ColunasLayout), typeof(int), typeof(CustomCollectionView), defaultValue: 2, defaultBindingMode: BindingMode.TwoWay);
 
         protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {

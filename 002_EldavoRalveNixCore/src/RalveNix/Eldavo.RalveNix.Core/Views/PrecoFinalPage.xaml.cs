@@ -32,8 +32,8 @@ namespace Eldavo.RalveNix.Core.Views
                 {
                     if (weakView.TryGetTarget(out var view))
                     {
-                        var total = alteraçãoCarrinho.AlteraçãoPositiva ? alteraçãoCarrinho.TotalAnterior + (alteraçãoCarrinho.Total - alteraçãoCarrinho.TotalAnterior) * x
-                                                                        : alteraçãoCarrinho.TotalAnterior - (alteraçãoCarrinho.TotalAnterior - alteraçãoCarrinho.Total) * x;
+                        var total = alteraçãoCarrinho.AlteraçãoPositiva ? alteraçãoCarrinho.TotalAnterior + (alteraçãoCarrinho.Total - alteraçãoCarrinho.TotalAnterior) * (decimal)x
+                                                                        : alteraçãoCarrinho.TotalAnterior - (alteraçãoCarrinho.TotalAnterior - alteraçãoCarrinho.Total) * (decimal)x;
 
                         total = Math.Round(total, 2);
 

@@ -31,8 +31,8 @@ namespace Eldavo.RalveNix.Core.Controles
 
         public static readonly BindableProperty ListaDeProdutosProperty =
             BindableProperty.Create(nameof(ListaDeProdutos),
-                typeof(ProdutoModel), typeof(ListaDeProdutosControle), default(ProdutoModel));
-        public ProdutoModel ListaDeProdutos { get => (ProdutoModel)GetValue(ListaDeProdutosProperty); set => SetValue(ListaDeProdutosProperty, value); }
+                typeof(Models.Produto), typeof(ListaDeProdutosControle), default(Models.Produto));
+        public Models.Produto ListaDeProdutos { get => (Models.Produto)GetValue(ListaDeProdutosProperty); set => SetValue(ListaDeProdutosProperty, value); }
 
         private object ObterRecurso(string chave)
         {
@@ -40,6 +40,19 @@ namespace Eldavo.RalveNix.Core.Controles
                 return valor;
             return Application.Current.Resources[chave];
         }
+
+        private ListaDeProdutosControle catalogoView;
+        private StackLayout containerListView;
+        private FiltroOpçõesControle filtroEstoque;
+        private FiltroOpçõesControle filtroFamilia;
+        private FiltroOpçõesControle filtroCatálogo;
+        private FiltroOpçõesControle filtroColeção;
+        private FiltroOpçõesControle filtroMaisFiltros;
+        private FiltroOpçõesControle filtroOrdenacao;
+        private Label títuloHeader;
+        private EventToCommandBehavior itemTappedBehavior;
+        private Label mensagemListaVazia;
+        private TapGestureRecognizer gestoAbrirPesquisa;
 
         private void InitializeComponent()
         {
@@ -91,7 +104,7 @@ namespace Eldavo.RalveNix.Core.Controles
                 VerticalOptions = LayoutOptions.StartAndExpand
             };
             filtrosTipoProduto.SetBinding(BindableLayout.ItemsSourceProperty, "FiltrosTipoProduto");
-            BindableLayout.SetItemTemplate(filtrosTipoProduto, new DataTemplate(CarregarTemplateFiltroTipoProduto));
+            BindableLayout.SetItemTemplate(filtrosTipoProduto, CriarTemplateFiltroTipoProduto());
 
             containerListView.Children.Add(new ScrollView
             {
@@ -189,7 +202,7 @@ namespace Eldavo.RalveNix.Core.Controles
             itemTappedBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "ItemSelectedCommand");
             listaDeProdutos.Behaviors.Add(itemTappedBehavior);
 
-            listaDeProdutos.ItemTemplate = new DataTemplate(CarregarTemplateProduto);
+            listaDeProdutos.ItemTemplate = new DataTemplate(new ProdutoDataTemplate { parentValues = new object[] { listaDeProdutos, this }, root = this }.LoadDataTemplate);
 
             // Rodapé
             var rodape = new AbsoluteLayout();

@@ -11,6 +11,9 @@ namespace Eldavo.RalveNix.Core.Views
 	{
 		private sealed partial class ItemCarrinhoTemplate
 		{
+			internal object[] parentValues;
+			internal RegistroVendaPage root;
+
 			internal object LoadDataTemplate()
 			{
 				var celula = new ViewCell();

@@ -15,6 +15,10 @@ namespace Eldavo.RalveNix.Core.Views
             InitializeComponent();
         }
 
+        private MinhaMaletaPage page;
+        private CustomCollectionView listaProdutos;
+        private Label Peças;
+
         private void InitializeComponent()
         {
             page = this;

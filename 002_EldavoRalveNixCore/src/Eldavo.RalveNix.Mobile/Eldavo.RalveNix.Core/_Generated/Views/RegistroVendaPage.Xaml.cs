@@ -6,6 +6,10 @@ namespace Eldavo.RalveNix.Core.Views {
 	using iOSSpecific = Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 	public partial class RegistroVendaPage : ContentPage {
+		private RegistroVendaPage registroVendaPage;
+		private ListView listaProdutos;
+		private Label total;
+
 		private void InitializeComponent() {
 			var decimalParaMoedaConverter = new DecimalParaMoedaConverter();
 			var listaPreenchidaParaBooleanoConverter = new ListaPreenchidaParaBooleanoConverter();
@@ -117,7 +121,7 @@ namespace Eldavo.RalveNix.Core.Views {
 			cabecalho.Children.Add(separadorCabecalho);
 			lista.Header = cabecalho;
 
-			var produtoTemplate = new ProdutoTemplate { root = this };
+			var produtoTemplate = new ItemCarrinhoTemplate { parentValues = new object[] { this }, root = this };
 			lista.ItemTemplate = new DataTemplate(produtoTemplate.LoadDataTemplate);
 			lista.Footer = new BoxView { HeightRequest = 0 };
 			conteudo.Children.Add(lista);
