@@ -14,23 +14,12 @@ using iOSSeparatorStyle = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Separa
 
 namespace Eldavo.RalveNix.Core.Views {
     public partial class ListaCatálogosPersonalizadosPage : ContentPage {
+        private ListaCatálogosPersonalizadosPage page;
+        private SearchBar campoBusca;
+        private FiltroOpçõesControle filtroOrdenacao;
+
         [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
         private void InitializeComponent() {
-            if (ResourceLoader.IsEnabled) {
-                ResourceLoader.ResourceLoadingQuery _resourceLoadingQuery = new ResourceLoader.ResourceLoadingQuery();
-                _resourceLoadingQuery.AssemblyName = typeof(ListaCatálogosPersonalizadosPage).GetTypeInfo().Assembly.GetName();
-                _resourceLoadingQuery.ResourcePath = "Views/ListaCatalogosPersonalizadosPage.xaml";
-                _resourceLoadingQuery.Instance = this;
-                if (ResourceLoader.CanProvideContentFor(_resourceLoadingQuery)) {
-                    __InitComponentRuntime();
-                    return;
-                }
-            }
-            if (XamlLoader.XamlFileProvider != null && XamlLoader.XamlFileProvider(GetType()) != null) {
-                __InitComponentRuntime();
-                return;
-            }
-
             var campoBuscaNovo = new SearchBar();
             var filtroOrdenacaoNovo = new FiltroOpçõesControle();
 
@@ -128,10 +117,7 @@ namespace Eldavo.RalveNix.Core.Views {
             listaDeCatalogos.SetBinding(ListView.ItemsSourceProperty, "CatálogosPersonalizados");
             listaDeCatalogos.SeparatorColor = ObterRecurso<Color>("CorSeparador");
 
-            var carregadorModeloItem = new ca();
-            var modeloItemCatalogoPersonalizado = new DataTemplate(carregadorModeloItem.LoadDataTemplate);
-            carregadorModeloItem.parentValues = new object[] { modeloItemCatalogoPersonalizado, listaDeCatalogos, corpoPagina, layoutRaiz, this };
-            carregadorModeloItem.root = this;
+            var modeloItemCatalogoPersonalizado = CriarModeloDeCatálogo();
             listaDeCatalogos.ItemTemplate = modeloItemCatalogoPersonalizado;
 
             var itemSelecionadoBehavior = new EventToCommandBehavior();

@@ -12,6 +12,9 @@ namespace Eldavo.RalveNix.Core.Views
     {
         private sealed partial class ItemCompraDataTemplate
         {
+            internal object[] parentValues;
+            internal DetalhesCompraConfirmacaoPage root;
+
             internal object LoadDataTemplate()
             {
                 var pagina = ObterPagina();

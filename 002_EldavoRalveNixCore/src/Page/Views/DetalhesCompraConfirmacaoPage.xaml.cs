@@ -5,6 +5,11 @@ namespace Eldavo.RalveNix.Core.Views
 {
 	public partial class DetalhesCompraConfirmacaoPage : ContentPage
 	{
+		private DetalhesCompraConfirmacaoPage page;
+		private global::Eldavo.RalveNix.Core.Controles.CustomCollectionView detalheCompra;
+		private Label Peças;
+		private global::Eldavo.RalveNix.Core.Controles.ToastView toastView;
+
 		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
 		private void InitializeComponent()
 		{
@@ -112,7 +117,7 @@ namespace Eldavo.RalveNix.Core.Views
 			detalheDaCompra.Header = cabecalho;
 
 			var itemTemplate = new DataTemplate();
-			var carregadorDoItem = new ItemCompraTemplate();
+			var carregadorDoItem = new ItemCompraDataTemplate();
 			carregadorDoItem.parentValues = new object[] { itemTemplate, detalheDaCompra, conteudo, layoutRaiz, this };
 			carregadorDoItem.root = this;
 			((global::Xamarin.Forms.Internals.IDataTemplate)itemTemplate).LoadTemplate = carregadorDoItem.LoadDataTemplate;

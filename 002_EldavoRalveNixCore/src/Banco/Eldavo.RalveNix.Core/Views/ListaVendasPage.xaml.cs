@@ -11,6 +11,16 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class ListaVendasPage : ContentPage
     {
+        private ListaVendasPage listaVendasPage;
+        private ListView listaVendas;
+        private Label TotalVendas;
+        private ToastView toastView;
+
+        public ListaVendasPage()
+        {
+            InitializeComponent();
+        }
+
         private void InitializeComponent()
         {
             var booleanInvertidoConverter = new BooleanInvertidoConverter();
@@ -24,7 +34,6 @@ namespace Eldavo.RalveNix.Core.Views
             var painelFiltro = new StackLayout();
             var mensagemSemVendas = new Label();
             var itemSelecionadoBehavior = new EventToCommandBehavior();
-            var templateVendas = new ItemVendaTemplate();
             var lista = new ListView();
             var separadorTotais = new BoxView();
             var totalItensAtivo = new Label();
@@ -122,9 +131,7 @@ namespace Eldavo.RalveNix.Core.Views
             itemSelecionadoBehavior.EventName = "ItemSelected";
             lista.Behaviors.Add(itemSelecionadoBehavior);
 
-            var templateItemVenda = new DataTemplate(templateVendas.LoadDataTemplate);
-            templateVendas.parentValues = new object[] { templateItemVenda, lista, conteudo, raiz, this };
-            templateVendas.root = this;
+            var templateItemVenda = new DataTemplate(CriarCelulaVenda);
             lista.ItemTemplate = templateItemVenda;
             conteudo.Children.Add(lista);
 

@@ -9,6 +9,9 @@ namespace Eldavo.RalveNix.Core.Views
 	{
 		private sealed partial class cf
 		{
+			internal object[] parentValues;
+			internal ListarGruposAlteracaoDePreco root;
+
 			internal object LoadDataTemplate()
 			{
 				var celula = new ViewCell();

@@ -6,6 +6,7 @@ namespace Eldavo.RalveNix.Core.Views {
 	using Eldavo.RalveNix.Core.Converters;
 
 	public partial class ListarGruposAlteracaoDePreco : ContentPage {
+		private ListarGruposAlteracaoDePreco thisPage;
 
 		private void InitializeComponent() {
 			object Recurso(string chave) => Application.Current.Resources[chave];
@@ -39,7 +40,7 @@ namespace Eldavo.RalveNix.Core.Views {
 			BackgroundColor = (Color)Recurso("BackgroundColorPage");
 			Resources.Add(recursos);
 
-			var templatePadrao = new DataTemplate(CarregarTemplatePadrao);
+			var templatePadrao = new DataTemplate(new cf { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
 			Resources.Add("TemplatePadrao", templatePadrao);
 
 			var grid = new Grid {

@@ -7,6 +7,15 @@ using Eldavo.RalveNix.Core.Controles;
 
 namespace Eldavo.RalveNix.Core.Views {
 	public partial class ListaVendasSimplificadasPage : ContentPage {
+		private ListaVendasSimplificadasPage listaVendasPage;
+		private ListView listaVendas;
+		private Label TotalVendas;
+		private ToastView toastView;
+
+		public ListaVendasSimplificadasPage() {
+			InitializeComponent();
+		}
+
 		private void InitializeComponent() {
 			listaVendasPage = this;
 			listaVendas = new ListView();
@@ -66,10 +75,7 @@ namespace Eldavo.RalveNix.Core.Views {
 			itemSelecionadoBehavior.EventArgsParameterPath = "SelectedItem";
 			itemSelecionadoBehavior.EventName = "ItemSelected";
 			listaVendas.Behaviors.Add(itemSelecionadoBehavior);
-			var carregadorModelo = new CarregadorModeloVenda { root = this };
-			var modeloVenda = new DataTemplate(carregadorModelo.LoadDataTemplate);
-			carregadorModelo.parentValues = new object[] { modeloVenda, listaVendas, areaConteudo, layoutPrincipal, this };
-			listaVendas.ItemTemplate = modeloVenda;
+			listaVendas.ItemTemplate = LoadDataTemplate();
 			areaConteudo.Children.Add(listaVendas);
 
 			var areaTotais = new StackLayout();
