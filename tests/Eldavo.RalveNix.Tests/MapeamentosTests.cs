@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AutoMapper;
+using DryIoc;
+using Eldavo.RalveNix.Core.Models;
+using Eldavo.RalveNix.Core.Models.DTOs;
+using Eldavo.RalveNix.Core.Models.Enums;
+using Eldavo.RalveNix.Core.Models.Mappings;
+using Prism.DryIoc;
+using Xunit;
+
+namespace Eldavo.RalveNix.Tests
+{
+    // Os mapas do AutoMapper que o app usa: configuração completa e as regras de sincronização e de recebíveis.
+    public class MapeamentosTests
+    {
+        private static readonly IMapper Mapper =
+            new AutoMapperProvider(new PrismContainerExtension(new Container(PrismContainerExtension.DefaultRules))).ObterMapper();
+
+        [Fact]
+        public void A_configuração_mapeia_todo_membro_de_destino()
+        {
+            Mapper.ConfigurationProvider.AssertConfigurationIsValid();
+        }
+
+        [Fact]
+        public void Venda_vai_ao_servidor_e_volta_com_id_rowversion_e_datas()
+        {
+            var venda = new Venda
+            {
+                Id = Guid.NewGuid(),
+                IdUsuário = "consultora-1",
+                NomeCliente = "Ana",
+                DataVenda = new DateTimeOffset(2026, 3, 4, 10, 0, 0, TimeSpan.FromHours(-3)),
+                ValorAcréscimo = 5m,
+                ValorTotal = 105m,
+                CondiçãoDePagamento = CondiçãoDePagamentoEnum.APrazo,
+                RowVersion = "0000000000000A1F",
+                DataÚltimaAtualização = new DateTimeOffset(2026, 3, 4, 13, 0, 0, TimeSpan.Zero),
+                SincronizaçãoPendente = true,
+            };
+            venda.AtualizarParcelas(new[] { new VendaParcela { Id = Guid.NewGuid(), NúmeroParcela = 1, ValorParcela = 105m } });
+
+            var dto = Mapper.Map<IEnumerable<VendaDTO>>(new[] { venda }).Single();
+            var devolvida = Mapper.Map<IEnumerable<Venda>>(new[] { dto }).Single();
+
+            Assert.Equal(venda.Id, dto.Id);
+            Assert.Equal(venda.Id, dto.Parcelas.Single().IdVenda);
+            Assert.Equal(venda.Id, devolvida.Id);
+            Assert.Equal("0000000000000A1F", devolvida.RowVersion);
+            Assert.Equal(venda.DataVenda, devolvida.DataVenda);
+            Assert.Equal(venda.DataÚltimaAtualização, devolvida.DataÚltimaAtualização);
+            Assert.Equal(5m, devolvida.ValorAcréscimo);
+            Assert.Equal(CondiçãoDePagamentoEnum.APrazo, devolvida.CondiçãoDePagamento);
+            Assert.False(devolvida.SincronizaçãoPendente);
+            Assert.Null(devolvida.IdUsuário);
+        }
+
+        [Fact]
+        public void Entidades_com_usuário_levam_e_trazem_o_IdUsuário()
+        {
+            var promoção = new ProdutoPromoção { Id = Guid.NewGuid(), IdUsuário = "consultora-1", CódigoProduto = 123456, RowVersion = "01" };
+            var volta = Mapper.Map<ProdutoPromoção>(Mapper.Map<ProdutoPromoçãoDTO>(promoção));
+            Assert.Equal(promoção.Id, volta.Id);
+            Assert.Equal("consultora-1", volta.IdUsuário);
+
+            var sub = Guid.NewGuid();
+            var instalação = Mapper.Map<InstalacaoDTO>(new Instalacao { Id = 7, IdUsuário = sub.ToString() });
+            Assert.Equal(sub, instalação.IdUsuario);
+            Assert.Equal(sub.ToString(), Mapper.Map<Instalacao>(instalação).IdUsuário);
+
+            var data = new DateTimeOffset(2026, 1, 2, 3, 4, 5, TimeSpan.Zero);
+            var maleta = Mapper.Map<MinhaMaletaProduto>(new MinhaMaletaProdutoDTO { IdProduto = 12345601, DataUltimaAtualizacao = data, RowVersion = "02" });
+            Assert.Equal(data, maleta.DataÚltimaAtualização);
+            Assert.Equal("02", maleta.RowVersion);
+        }
+
+        [Fact]
+        public void Parcela_vira_recebível_ativo_com_o_id_o_valor_e_o_número_dela()
+        {
+            var parcela = new VendaParcela
+            {
+                Id = Guid.NewGuid(),
+                IdVenda = Guid.NewGuid(),
+                NúmeroParcela = 2,
+                ValorParcela = 49.90m,
+                DataRecebimento = new DateTimeOffset(2026, 5, 10, 0, 0, 0, TimeSpan.Zero),
+                FormaDePagamento = FormaDePagamentoEnum.Dinheiro,
+                RowVersion = "0A",
+            };
+
+            var recebível = Mapper.Map<VendaRecebível>(parcela);
+
+            Assert.Equal(parcela.Id, recebível.IdParcela);
+            Assert.Equal(49.90m, recebível.ValorRecebível);
+            Assert.Equal(2, recebível.NúmeroRecebível);
+            Assert.Equal(parcela.DataRecebimento, recebível.DataRecebimento);
+            Assert.Equal(FormaDePagamentoEnum.Dinheiro, recebível.FormaDePagamento);
+            Assert.True(recebível.Ativo);
+            Assert.Null(recebível.RowVersion);
+            Assert.Same(parcela, recebível.Parcela);
+        }
+
+        [Fact]
+        public void Produto_da_API_traz_tamanhos_e_relacionados_presos_ao_seu_id()
+        {
+            var dto = new ProdutoDTO
+            {
+                ProdutoId = 12345601, Título = "Anel", Descrição = "Prata", Preço = 80m, CódigoGrupo = 4,
+                SubProdutos = new List<SubProdutoDTO> { new SubProdutoDTO { CódigoSubproduto = 1234560116, CódigoCompletoSubProduto = "1234561601", Tamanho = 16 } },
+                ProdutosRelacionados = new List<ProdutoRelacionadoDTO> { new ProdutoRelacionadoDTO { CódigoProduto = 654321 } },
+            };
+
+            var produto = Mapper.Map<IList<Produto>>(new[] { dto }).Single();
+
+            Assert.Equal(12345601, produto.Id);
+            Assert.Equal(123456, produto.CódigoProduto);
+            Assert.Equal(4, produto.CódigoTipo);
+            Assert.Equal(80m, produto.PreçoOriginal);
+            Assert.Equal((12345601L, "1234561601", 16), (produto.Tamanhos.Single().IdProduto, produto.Tamanhos.Single().CódigoCompletoProduto, produto.Tamanhos.Single().Tamanho));
+            Assert.Equal((12345601L, 654321), (produto.Similares.Single().IdProdutoSimilar, produto.Similares.Single().CódigoProduto));
+        }
+    }
+}
