@@ -3,11 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
 using DryIoc;
+using Eldavo.RalveNix.Core.Adapters;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Models.Mappings;
+using Eldavo.RalveNix.Core.Utils;
+using Eldavo.RalveNix.Core.ViewModels;
 using Prism.DryIoc;
+using Xamarin.Essentials.Implementation;
+using Xamarin.Essentials.Interfaces;
 using Xunit;
 
 namespace Eldavo.RalveNix.Tests
@@ -15,8 +20,18 @@ namespace Eldavo.RalveNix.Tests
     // Os mapas do AutoMapper que o app usa: configuração completa e as regras de sincronização e de recebíveis.
     public class MapeamentosTests
     {
-        private static readonly IMapper Mapper =
-            new AutoMapperProvider(new PrismContainerExtension(new Container(PrismContainerExtension.DefaultRules))).ObterMapper();
+        private static readonly IMapper Mapper = CriarMapper();
+
+        // Como no app: os view models de produto e de venda pedem o gerador de imagens e a conectividade ao container.
+        private static IMapper CriarMapper()
+        {
+            var container = new PrismContainerExtension(new Container(PrismContainerExtension.DefaultRules));
+            container.Register(typeof(IGeradorDeImagensDoProduto), typeof(GeradorDeImagensDoProduto));
+            container.Register(typeof(IFileAdapter), typeof(FileAdapter));
+            container.Register(typeof(IFileSystem), typeof(FileSystemImplementation));
+            container.Register(typeof(IConnectivity), typeof(ConnectivityImplementation));
+            return new AutoMapperProvider(container).ObterMapper();
+        }
 
         [Fact]
         public void A_configuração_mapeia_todo_membro_de_destino()
@@ -120,6 +135,45 @@ namespace Eldavo.RalveNix.Tests
             Assert.Equal(80m, produto.PreçoOriginal);
             Assert.Equal((12345601L, "1234561601", 16), (produto.Tamanhos.Single().IdProduto, produto.Tamanhos.Single().CódigoCompletoProduto, produto.Tamanhos.Single().Tamanho));
             Assert.Equal((12345601L, 654321), (produto.Similares.Single().IdProdutoSimilar, produto.Similares.Single().CódigoProduto));
+        }
+
+        [Fact]
+        public void Recebível_da_parcela_vai_à_tela_e_volta_sem_perder_a_sincronização()
+        {
+            var venda = new Venda { Id = Guid.NewGuid(), NomeCliente = "Bia" };
+            venda.AtualizarParcelas(new[] { new VendaParcela { Id = Guid.NewGuid(), ValorParcela = 60m }, new VendaParcela { Id = Guid.NewGuid(), ValorParcela = 60m } });
+            var parcela = venda.Parcelas[1];
+            parcela.Venda = venda;
+            var recebível = new VendaRecebível { IdParcela = parcela.Id, ValorRecebível = 35m, NúmeroRecebível = 2, RowVersion = "0B", Parcela = parcela,
+                DataRecebimento = new DateTimeOffset(2026, 6, 10, 0, 0, 0, TimeSpan.FromHours(-3)) };
+
+            var tela = Mapper.Map<RecebívelViewModel>(recebível);
+            Assert.Equal((venda.Id, "Bia", 2, 60m, 35m), (tela.IdVenda, tela.NomeCliente, tela.TotalParcelas, tela.ValorTotalParcela, tela.ValorRecebível));
+            Assert.Equal(new DateTime(2026, 6, 10), tela.DataRecebimento);
+
+            tela.ValorRecebível = 20m;
+            tela.ValorRecebido = 15m;
+            var salvo = Mapper.Map(tela, recebível);
+            var recebido = Mapper.Map<VendaRecebido>(tela);
+            Assert.Same(recebível, salvo);
+            Assert.Equal((20m, "0B", true), (salvo.ValorRecebível, salvo.RowVersion, salvo.Ativo));
+            Assert.Equal((parcela.Id, venda.Id, 15m), (recebido.IdParcela.Value, recebido.IdVenda, recebido.ValorRecebido));
+        }
+
+        [Fact]
+        public void Produto_vira_view_model_criado_pelo_container_com_o_preço_final()
+        {
+            var produto = new Produto { Id = 12345601, CódigoProduto = 123456, Título = "Anel", PreçoOriginal = 100m, CorLetraSanto = new CorLetraSanto { Descrição = "Prata" } };
+            produto.DefinirConfiguraçãoPreço(new ConfiguraçãoPreço { PercentualReajuste = 10m });
+            produto.Cores.Add(new Produto { Id = 12345602 });
+
+            var vm = Mapper.Map<ProdutoViewModel>(produto);
+
+            Assert.Equal((12345601L, 110m, 100m), (vm.IdProduto, vm.Preço, vm.PreçoOriginal));
+            Assert.Equal("Anel Prata", vm.TítuloCompleto);
+            Assert.True(vm.PossuiCustomizaçãoDePreçoAtiva);
+            Assert.Empty(vm.Cores);
+            Assert.NotNull(vm.ImagemPrincipal);
         }
     }
 }

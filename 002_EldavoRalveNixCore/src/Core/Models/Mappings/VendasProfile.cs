@@ -22,7 +22,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
 
             CreateMap<VendaParcela, ParcelamentoViewModel>()
                 .ForMember(d => d.NúmeroDaParcela, o => o.MapFrom(s => s.NúmeroParcela))
-                .ForMember(d => d.DataRecebimento, o => o.MapFrom(s => s.DataRecebimento.LocalDateTime))
+                .ForMember(d => d.DataRecebimento, o => o.MapFrom(s => s.DataRecebimento.DateTime))
                 .ForMember(d => d.Valor, o => o.MapFrom(s => s.ValorParcela))
                 .ForMember(d => d.ValorDaParcelaEstáEmEdição, o => o.Ignore());
             CreateMap<ParcelamentoViewModel, VendaParcela>()
@@ -54,6 +54,49 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
             CreateMap<BuscaProdutoSelecionado, VendaProdutoViewModel>()
                 .ConstructUsingServiceLocator()
                 .ForMember(d => d.Quantidade, o => o.Ignore());
+
+            // Recebimento de uma parcela: o recebível do banco <-> a tela (que edita uma cópia); o que se recebe vira um recebido.
+            // Nome do cliente e total de parcelas vêm da venda, quando carregada; o valor a receber agora é digitado na tela.
+            CreateMap<VendaRecebível, RecebívelViewModel>()
+                .ForMember(d => d.DataRecebimento, o => o.MapFrom(s => s.DataRecebimento.DateTime))
+                .ForMember(d => d.IdVenda, o => o.MapFrom(s => s.Parcela.IdVenda))
+                .ForMember(d => d.ValorTotalParcela, o => o.MapFrom(s => s.Parcela.ValorParcela))
+                .ForMember(d => d.NomeCliente, o => o.MapFrom(s => s.Parcela.Venda.NomeCliente))
+                .ForMember(d => d.TotalParcelas, o => o.MapFrom(s => s.Parcela.Venda.Parcelas.Count))
+                .ForMember(d => d.ValorRecebido, o => o.Ignore())
+                .ForMember(d => d.ForçarBaixaTotal, o => o.Ignore());
+            CreateMap<RecebívelViewModel, VendaRecebível>()
+                .ForMember(d => d.Ativo, o => o.Ignore())
+                .ForMember(d => d.RowVersion, o => o.Ignore())
+                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
+                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore())
+                .ForMember(d => d.Parcela, o => o.Ignore())
+                .ForMember(d => d.Recebidos, o => o.Ignore());
+            CreateMap<RecebívelViewModel, VendaRecebido>()
+                .ForMember(d => d.DataRecebido, o => o.MapFrom(s => System.DateTimeOffset.Now))
+                .ForMember(d => d.Id, o => o.Ignore())
+                .ForMember(d => d.Ativo, o => o.Ignore())
+                .ForMember(d => d.DataInclusão, o => o.Ignore())
+                .ForMember(d => d.Parcela, o => o.Ignore())
+                .ForMember(d => d.Venda, o => o.Ignore())
+                .ForMember(d => d.RowVersion, o => o.Ignore())
+                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
+                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore());
+
+            // Pagamentos recebidos: o total recebido começa no valor deste pagamento (PreencherValorTotalRecebidoDaParcela soma a parcela).
+            CreateMap<VendaRecebido, RecebidoViewModel>()
+                .ForMember(d => d.NomeCliente, o => o.MapFrom(s => s.Venda.NomeCliente))
+                .ForMember(d => d.TotalParcelas, o => o.MapFrom(s => s.Venda.Parcelas.Count))
+                .ForMember(d => d.NúmeroParcela, o => o.MapFrom(s => s.Parcela.NúmeroParcela))
+                .ForMember(d => d.ValorTotalRecebido, o => o.MapFrom(s => s.ValorRecebido))
+                .ForMember(d => d.PosiçãoRecebido, o => o.Ignore());
+            CreateMap<RecebidoViewModel, VendaRecebido>()
+                .ForMember(d => d.DataInclusão, o => o.Ignore())
+                .ForMember(d => d.Parcela, o => o.Ignore())
+                .ForMember(d => d.Venda, o => o.Ignore())
+                .ForMember(d => d.RowVersion, o => o.Ignore())
+                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
+                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore());
 
             // Detalhes de um pagamento: o recebido vem com a venda e a parcela carregadas.
             CreateMap<VendaRecebido, DetalhesPagamentoViewModel>()
