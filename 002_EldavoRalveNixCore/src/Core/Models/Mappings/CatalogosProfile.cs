@@ -13,9 +13,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.IdCatálogoPersonalizado, o => o.Ignore())
                 .ForMember(d => d.Ativo, o => o.Ignore())
                 .ForMember(d => d.ConfiguraçãoPreço, o => o.Ignore())
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore());
+                .IgnorarSincronização();
         }
     }
 }

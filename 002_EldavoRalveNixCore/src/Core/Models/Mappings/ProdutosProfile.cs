@@ -71,7 +71,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.Tamanhos, o => o.Ignore())
                 .ForMember(d => d.Similares, o => o.Ignore())
                 .ForMember(d => d.ConjuntosRelacionados, o => o.Ignore())
-                .ForMember(d => d.DescricaoCorComercial, o => o.MapFrom(s => s.CorLetraSanto != null ? s.CorLetraSanto.DescriçãoComercial : null))
+                .ForMember(d => d.DescricaoCorComercial, o => o.MapFrom(s => s.CorLetraSanto.DescriçãoComercial))
                 .ForMember(d => d.Estoque, o => o.Ignore());
 
             CreateMap<FamíliaDTO, Família>()

@@ -50,9 +50,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
             CreateMap<MinhaMaletaMovimento, MinhaMaletaMovimentoDTO>();
             CreateMap<MinhaMaletaMovimentoDTO, MinhaMaletaMovimento>()
                 .ForMember(d => d.ValorVenda, o => o.Ignore())
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
+                .IgnorarSincronização()
                 .ForMember(d => d.IdUsuário, o => o.Ignore());
             CreateMap<MinhaMaletaMovimentoCompraDTO, MinhaMaletaMovimento>()
                 .IncludeBase<MinhaMaletaMovimentoDTO, MinhaMaletaMovimento>();
@@ -62,9 +60,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.IdUsuario, o => o.MapFrom((s, _) => Guid.TryParse(s.IdUsuário, out var id) ? id : Guid.Empty));
             CreateMap<InstalacaoDTO, Instalacao>()
                 .ForMember(d => d.IdUsuário, o => o.MapFrom(s => s.IdUsuario == Guid.Empty ? null : s.IdUsuario.ToString()))
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore());
+                .IgnorarSincronização();
         }
 
         private IMappingExpression<TDTO, TEntidade> Sincronizar<TEntidade, TDTO>() where TEntidade : IEntidadeSincronizável

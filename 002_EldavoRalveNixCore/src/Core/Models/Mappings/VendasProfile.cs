@@ -1,3 +1,4 @@
+using System;
 using AutoMapper;
 using Eldavo.RalveNix.Core.ViewModels;
 
@@ -14,9 +15,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.ValorRecebível, o => o.MapFrom(s => s.ValorParcela))
                 .ForMember(d => d.NúmeroRecebível, o => o.MapFrom(s => s.NúmeroParcela))
                 .ForMember(d => d.Ativo, o => o.MapFrom(s => true))
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore())
+                .IgnorarSincronização()
                 .ForMember(d => d.Parcela, o => o.MapFrom(s => s))
                 .ForMember(d => d.Recebidos, o => o.Ignore());
 
@@ -32,9 +31,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.IdVenda, o => o.Ignore())
                 .ForMember(d => d.Recebível, o => o.Ignore())
                 .ForMember(d => d.Venda, o => o.Ignore())
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore());
+                .IgnorarSincronização();
 
             // O item do carrinho precisa do gerador de imagens: vem do container.
             CreateMap<VendaProduto, VendaProdutoViewModel>()
@@ -48,9 +45,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.ValorProduto, o => o.MapFrom(s => s.Preço))
                 .ForMember(d => d.Id, o => o.Ignore())
                 .ForMember(d => d.IdVenda, o => o.Ignore())
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore());
+                .IgnorarSincronização();
             CreateMap<BuscaProdutoSelecionado, VendaProdutoViewModel>()
                 .ConstructUsingServiceLocator()
                 .ForMember(d => d.Quantidade, o => o.Ignore());
@@ -67,21 +62,17 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.ForçarBaixaTotal, o => o.Ignore());
             CreateMap<RecebívelViewModel, VendaRecebível>()
                 .ForMember(d => d.Ativo, o => o.Ignore())
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore())
+                .IgnorarSincronização()
                 .ForMember(d => d.Parcela, o => o.Ignore())
                 .ForMember(d => d.Recebidos, o => o.Ignore());
             CreateMap<RecebívelViewModel, VendaRecebido>()
-                .ForMember(d => d.DataRecebido, o => o.MapFrom(s => System.DateTimeOffset.Now))
+                .ForMember(d => d.DataRecebido, o => o.MapFrom(s => DateTimeOffset.Now))
                 .ForMember(d => d.Id, o => o.Ignore())
                 .ForMember(d => d.Ativo, o => o.Ignore())
                 .ForMember(d => d.DataInclusão, o => o.Ignore())
                 .ForMember(d => d.Parcela, o => o.Ignore())
                 .ForMember(d => d.Venda, o => o.Ignore())
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore());
+                .IgnorarSincronização();
 
             // Pagamentos recebidos: o total recebido começa no valor deste pagamento (PreencherValorTotalRecebidoDaParcela soma a parcela).
             CreateMap<VendaRecebido, RecebidoViewModel>()
@@ -94,9 +85,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.DataInclusão, o => o.Ignore())
                 .ForMember(d => d.Parcela, o => o.Ignore())
                 .ForMember(d => d.Venda, o => o.Ignore())
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore());
+                .IgnorarSincronização();
 
             // Detalhes de um pagamento: o recebido vem com a venda e a parcela carregadas.
             CreateMap<VendaRecebido, DetalhesPagamentoViewModel>()
@@ -116,9 +105,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.Vendas, o => o.Ignore());
             CreateMap<ClienteViewModel, Cliente>()
                 .ForMember(d => d.Celular, o => o.MapFrom(s => s.TelefoneCelular))
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
+                .IgnorarSincronização()
                 .ForMember(d => d.IdUsuário, o => o.Ignore());
         }
     }

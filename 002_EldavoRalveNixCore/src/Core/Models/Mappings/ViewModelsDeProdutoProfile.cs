@@ -77,9 +77,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.IdCatálogoPersonalizado, o => o.Ignore())
                 .ForMember(d => d.Ativo, o => o.Ignore())
                 .ForMember(d => d.ConfiguraçãoPreço, o => o.Ignore())
-                .ForMember(d => d.RowVersion, o => o.Ignore())
-                .ForMember(d => d.SincronizaçãoPendente, o => o.Ignore())
-                .ForMember(d => d.DataÚltimaAtualização, o => o.Ignore());
+                .IgnorarSincronização();
             // O catálogo compartilhado leva o preço de tabela e o preço da consultora.
             CreateMap<ProdutoViewModel, CatálogoPersonalizadoProdutoCompartilhadoDTO>()
                 .ForMember(d => d.Preço, o => o.MapFrom(s => s.PreçoOriginal))
