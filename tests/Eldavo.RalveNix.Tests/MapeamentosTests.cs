@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
+using AutoMapper.Internal;
 using DryIoc;
 using Eldavo.RalveNix.Core.Adapters;
 using Eldavo.RalveNix.Core.Models;
@@ -37,6 +38,45 @@ namespace Eldavo.RalveNix.Tests
         public void A_configuração_mapeia_todo_membro_de_destino()
         {
             Mapper.ConfigurationProvider.AssertConfigurationIsValid();
+        }
+
+        // Os pares (por elemento) das chamadas Map<…> do app; um par sem mapa só falharia ao rodar.
+        [Fact]
+        public void Toda_chamada_Map_do_app_tem_seu_mapa()
+        {
+            var sincronizadas = new[]
+            {
+                (typeof(Venda), typeof(VendaDTO)), (typeof(VendaProduto), typeof(VendaProdutoDTO)), (typeof(VendaParcela), typeof(VendaParcelaDTO)),
+                (typeof(VendaRecebível), typeof(VendaRecebívelDTO)), (typeof(VendaRecebido), typeof(VendaRecebidoDTO)), (typeof(Cliente), typeof(ClienteDTO)),
+                (typeof(ProdutoPromoção), typeof(ProdutoPromoçãoDTO)), (typeof(CatálogoPersonalizado), typeof(CatálogoPersonalizadoDTO)),
+                (typeof(CatálogoPersonalizadoProduto), typeof(CatálogoPersonalizadoProdutoDTO)), (typeof(ConfiguraçãoPreçoProduto), typeof(ConfiguraçãoPreçoProdutoDTO)),
+                (typeof(ConfiguraçãoPreço), typeof(ConfiguraçãoPreçoDTO)), (typeof(MinhaMaletaProduto), typeof(MinhaMaletaProdutoDTO)),
+                (typeof(MinhaMaletaMovimento), typeof(MinhaMaletaMovimentoDTO)), (typeof(Instalacao), typeof(InstalacaoDTO)),
+            };
+            var deUmLado = new[]
+            {
+                (typeof(MinhaMaletaMovimentoCompraDTO), typeof(MinhaMaletaMovimento)),
+                (typeof(ProdutoDTO), typeof(Produto)), (typeof(ProdutoDTO), typeof(ProdutoResumido)), (typeof(ProdutoResumido), typeof(Produto)),
+                (typeof(FamíliaDTO), typeof(Família)), (typeof(FamíliaDTO), typeof(FamiliaAlteracaoPrecoViewModel)), (typeof(Família), typeof(FiltroFamíliaViewModel)),
+                (typeof(AgrupamentoDeFamiliaViewModel), typeof(AgrupamentoDeFamiliaViewModel)), (typeof(GrupoDTO), typeof(Grupo)),
+                (typeof(ColeçãoDTO), typeof(Coleção)), (typeof(CorLetraSantoDTO), typeof(CorLetraSanto)), (typeof(CompraConsultoraDTO), typeof(CompraConsultora)),
+                (typeof(EstoqueDistribuidorDTO), typeof(DadosEstoqueViewModel)), (typeof(InformaçõesLinkPagamentoDaMuxi), typeof(VendaComLinkPagamentoMuxi)),
+                (typeof(CompraDetalheConsultoraDTO), typeof(CompraDetalheConsultoraViewModel)),
+                (typeof(Produto), typeof(ProdutoViewModel)), (typeof(ProdutoResumido), typeof(ProdutoViewModel)), (typeof(ProdutoSimilar), typeof(ProdutoViewModel)),
+                (typeof(ConjuntoRelacionado), typeof(ProdutoViewModel)), (typeof(BuscaProdutoSelecionado), typeof(ProdutoViewModel)),
+                (typeof(ProdutoViewModel), typeof(BuscaProdutoSelecionado)), (typeof(ProdutoViewModel), typeof(CatálogoPersonalizadoProduto)),
+                (typeof(BuscaProdutoSelecionado), typeof(CatálogoPersonalizadoProduto)), (typeof(ProdutoViewModel), typeof(CatálogoPersonalizadoProdutoCompartilhadoDTO)),
+                (typeof(ProdutoTamanho), typeof(SubprodutoViewModel)), (typeof(ProdutoTamanho), typeof(ItensMaletaViewModel)),
+                (typeof(VendaParcela), typeof(VendaRecebível)), (typeof(VendaParcela), typeof(ParcelamentoViewModel)), (typeof(ParcelamentoViewModel), typeof(VendaParcela)),
+                (typeof(VendaProduto), typeof(VendaProdutoViewModel)), (typeof(VendaProdutoViewModel), typeof(VendaProduto)), (typeof(BuscaProdutoSelecionado), typeof(VendaProdutoViewModel)),
+                (typeof(VendaRecebível), typeof(RecebívelViewModel)), (typeof(RecebívelViewModel), typeof(VendaRecebível)), (typeof(RecebívelViewModel), typeof(VendaRecebido)),
+                (typeof(VendaRecebido), typeof(RecebidoViewModel)), (typeof(RecebidoViewModel), typeof(VendaRecebido)), (typeof(VendaRecebido), typeof(DetalhesPagamentoViewModel)),
+                (typeof(Cliente), typeof(ClienteViewModel)), (typeof(ClienteViewModel), typeof(Cliente)),
+            };
+
+            var pares = sincronizadas.Concat(sincronizadas.Select(p => (p.Item2, p.Item1))).Concat(deUmLado);
+            var semMapa = pares.Where(p => Mapper.ConfigurationProvider.Internal().FindTypeMapFor(p.Item1, p.Item2) is null).Select(p => $"{p.Item1.Name} -> {p.Item2.Name}");
+            Assert.Empty(semMapa);
         }
 
         [Fact]
