@@ -65,7 +65,6 @@ namespace Xamarin.Forms
             return Default;
         }
 
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
         public string ToHex() => $"#{(int)(A * 255):X2}{(int)(R * 255):X2}{(int)(G * 255):X2}{(int)(B * 255):X2}";
         public override bool Equals(object obj) => obj is Color c && c._set == _set && c.R == R && c.G == G && c.B == B && c.A == A;
         public override int GetHashCode() => HashCode.Combine(_set, R, G, B, A);
@@ -94,8 +93,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
         public override bool Equals(object obj) => obj is Thickness t && t.Left == Left && t.Top == Top && t.Right == Right && t.Bottom == Bottom;
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
@@ -238,12 +235,6 @@ namespace Xamarin.Forms
         internal KeyboardFlags Flags { get; }
         public static Keyboard Default { get; } = new Keyboard("Default");
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
-        public static Keyboard Telephone { get; } = new Keyboard("Telephone");
-        public static Keyboard Email { get; } = new Keyboard("Email");
-        public static Keyboard Text { get; } = new Keyboard("Text");
-        public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Url { get; } = new Keyboard("Url");
-        public static Keyboard Plain { get; } = new Keyboard("Plain");
         public static Keyboard Create(KeyboardFlags flags) => new Keyboard("Custom", flags);
         public override string ToString() => _name;
 
@@ -272,7 +263,6 @@ namespace Xamarin.Forms
 
     public abstract partial class TypeConverter
     {
-        public virtual bool CanConvertFrom(Type sourceType) => sourceType == typeof(string);
         public virtual object ConvertFromInvariantString(string value) => throw new NotImplementedException();
     }
 

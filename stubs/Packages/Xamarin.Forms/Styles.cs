@@ -16,7 +16,6 @@ namespace Xamarin.Forms
         public Type TargetType { get; }
         public Style BasedOn { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
         public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
@@ -88,7 +87,6 @@ namespace Xamarin.Forms
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerAction> EnterActions { get; } = new List<TriggerAction>();
         public IList<TriggerAction> ExitActions { get; } = new List<TriggerAction>();
-        public bool IsSealed { get; private set; }
 
         readonly ConditionalWeakTable<BindableObject, Watch> _watches = new ConditionalWeakTable<BindableObject, Watch>();
 
@@ -96,7 +94,6 @@ namespace Xamarin.Forms
 
         void IAttachedObject.AttachTo(BindableObject bindable)
         {
-            IsSealed = true;
             var w = new Watch { Trigger = this, Target = bindable };
             _watches.AddOrUpdate(bindable, w);
             foreach (var c in GetConditions()) w.Probes.Add(c.Watch(bindable, w.Evaluate));
@@ -207,12 +204,12 @@ namespace Xamarin.Forms
         {
             var probe = new Probe { Owner = target };
             _probes.AddOrUpdate(target, probe);
-            EventHandler ctx = (s, e) => BindableObject.SetInheritedBindingContext(probe, target.BindingContext);
-            target.BindingContextChanged += ctx;
+            Action ctx = () => BindableObject.SetInheritedBindingContext(probe, target.BindingContext);
+            target.ContextChanged += ctx;
             BindableObject.SetInheritedBindingContext(probe, target.BindingContext);
             if (Binding != null) probe.SetBinding(Probe.ValueProperty, Binding);
             probe.Changed = changed;
-            return () => { target.BindingContextChanged -= ctx; probe.Changed = null; probe.UnapplyBindings(); _probes.Remove(target); };
+            return () => { target.ContextChanged -= ctx; probe.Changed = null; probe.UnapplyBindings(); _probes.Remove(target); };
         }
 
         sealed class Probe : Element
@@ -324,7 +321,6 @@ namespace Xamarin.Forms
     {
         public string Name { get; set; }
         public IList<VisualState> States { get; } = new List<VisualState>();
-        public VisualState CurrentState { get; private set; }
         readonly ConditionalWeakTable<VisualElement, VisualState> _current = new ConditionalWeakTable<VisualElement, VisualState>();
 
         internal void GoTo(VisualElement element, string name)
@@ -334,7 +330,6 @@ namespace Xamarin.Forms
             if (cur == next) return;
             if (cur != null) foreach (var s in cur.Setters) s.UnApply(element);
             _current.AddOrUpdate(element, next);
-            CurrentState = next;
             if (next != null) foreach (var s in next.Setters) s.Apply(element);
         }
 
@@ -350,6 +345,5 @@ namespace Xamarin.Forms
     {
         public string Name { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
-        public Type TargetType { get; set; }
     }
 }
