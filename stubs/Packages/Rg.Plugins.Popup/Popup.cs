@@ -134,6 +134,9 @@ namespace Rg.Plugins.Popup
     // What MainActivity.OnBackPressed calls: the hardware back button closes the top popup unless it handles the press.
     public static class Popup
     {
+        // On Android this hands the activity to the popup renderer; the screen shows popups without it.
+        public static void Init(object context) { }
+
         public static bool SendBackPressed(Action backPressedHandler = null)
         {
             var stack = PopupNavigation.Instance.PopupStack;
