@@ -312,7 +312,8 @@ namespace Eldavo.RalveNix.Core
 			Resources.Add("EldavoFontIcon", FontePorPlataforma("eldavo", "eldavo.ttf#Regular"));
 		}
 
-		private static OnPlatform<string> FontePorPlataforma(string ios, string android)
+		// The font of the platform the app runs on (the pages read these resources as strings).
+		private static string FontePorPlataforma(string ios, string android)
 		{
 			var fonte = new OnPlatform<string>();
 			fonte.Platforms.Add(new On { Platform = new List<string> { Device.iOS }, Value = ios });
