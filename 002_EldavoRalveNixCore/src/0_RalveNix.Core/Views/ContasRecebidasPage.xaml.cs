@@ -82,7 +82,7 @@ namespace Eldavo.RalveNix.Core.Views
             };
             comportamentoItemSelecionado.SetBinding(EventToCommandBehavior.CommandProperty, "ItemSelectedCommand");
             listaRecebidos.Behaviors.Add(comportamentoItemSelecionado);
-            listaRecebidos.ItemTemplate = new DataTemplate(CarregarTemplateRecebido);
+            listaRecebidos.ItemTemplate = new DataTemplate(new RecebidoCellTemplate().LoadDataTemplate);
 
             var painelTotais = new StackLayout
             {

@@ -19,6 +19,7 @@ namespace Eldavo.RalveNix.Core.Views
         public DetalhesCompraPage(IEventAggregator eventAggregator)
         {
             InitializeComponent();
+            detalheCompra.ItemTemplate = new DataTemplate(CriarItemCompra);
             _eventAggregator = eventAggregator;
         }
 

@@ -15,6 +15,8 @@ namespace Eldavo.RalveNix.Core.Views
         public ContasAReceberPage()
         {
             InitializeComponent();
+            tabs.ItemTemplate = CriarTemplateTítuloDoGrupo();
+            carousel.ItemTemplate = new DataTemplate(new ag { parentValues = new object[] { carousel, this }, root = this }.LoadDataTemplate);
         }
 
         protected override void OnAppearing()

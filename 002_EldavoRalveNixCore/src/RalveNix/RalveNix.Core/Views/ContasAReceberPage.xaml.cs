@@ -7,6 +7,9 @@ namespace Eldavo.RalveNix.Core.Views
     {
         private sealed partial class ag
         {
+            internal object[] parentValues;
+            internal ContasAReceberPage root;
+
             internal object LoadDataTemplate()
             {
                 var layout = new StackLayout();
@@ -36,16 +39,7 @@ namespace Eldavo.RalveNix.Core.Views
                 AbsoluteLayout.SetLayoutFlags(receivablesList, AbsoluteLayoutFlags.All);
                 receivablesList.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Recebíveis"));
 
-                var itemLoader = new ah();
-                var itemTemplate = new DataTemplate(itemLoader.LoadDataTemplate);
-                var itemParents = new object[parentValues.Length + 4];
-                Array.Copy(parentValues, 0, itemParents, 4, parentValues.Length);
-                itemParents[0] = itemTemplate;
-                itemParents[1] = receivablesList;
-                itemParents[2] = scroll;
-                itemParents[3] = layout;
-                itemLoader.parentValues = itemParents;
-                itemLoader.root = root;
+                var itemTemplate = new DataTemplate(root.LoadDataTemplate);
                 BindableLayout.SetItemTemplate(receivablesList, itemTemplate);
 
                 scroll.Content = receivablesList;

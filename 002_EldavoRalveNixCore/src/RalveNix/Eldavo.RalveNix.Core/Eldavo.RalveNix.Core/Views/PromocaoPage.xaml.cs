@@ -1,5 +1,6 @@
 using Prism.DryIoc;
 using Prism.Events;
+using Prism.Ioc;
 using Eldavo.RalveNix.Core.Converters;
 using Eldavo.RalveNix.Core.PubSubEvents;
 using System;
@@ -30,7 +31,7 @@ namespace Eldavo.RalveNix.Core.Views
             {
                 if (weakView.TryGetTarget(out Label label))
                 {
-                    var valorAtual = alteraçãoPromoção.ValorInicial + (alteraçãoPromoção.ValorFinal - alteraçãoPromoção.ValorInicial) * value;
+                    var valorAtual = alteraçãoPromoção.ValorInicial + (alteraçãoPromoção.ValorFinal - alteraçãoPromoção.ValorInicial) * (decimal)value;
                     label.Text = converter.Convert(valorAtual, typeof(string), null, null) as string;
                 }
             });

@@ -6,6 +6,9 @@ using Xamarin.Forms.Xaml;
 namespace Eldavo.RalveNix.Core.Views {
     [XamlFilePath("Views/ParcelamentoPage.xaml")]
     public partial class ParcelamentoPage : global::Xamarin.Forms.ContentPage {
+        private ParcelamentoPage parcelamentoPage;
+        private DatePicker datePickerDataVencimento;
+
         private void InitializeComponent() {
             var resourceDictionary = new ResourceDictionary();
             var totalLabel = new Label();
