@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Prism.DryIoc;
 using Prism.Events;
@@ -55,7 +56,7 @@ namespace Eldavo.RalveNix.Core.Views
 
                 if (weakView.TryGetTarget(out var view))
                 {
-                    ((Label)view).Text = converter.Convert(alteraçãoCarrinho.ValorDe + (alteraçãoCarrinho.ValorPara - alteraçãoCarrinho.ValorDe) * f);
+                    ((Label)view).Text = (string)converter.Convert(alteraçãoCarrinho.ValorDe + (alteraçãoCarrinho.ValorPara - alteraçãoCarrinho.ValorDe) * (decimal)f, typeof(string), null, CultureInfo.CurrentCulture);
 
                     view.Scale = 1.1 - 0.1 * f;
                 }
@@ -66,7 +67,7 @@ namespace Eldavo.RalveNix.Core.Views
             {
                 if (weakView.TryGetTarget(out var view))
                 {
-                    ((Label)view).Text = converter.Convert(alteraçãoCarrinho.ValorPara);
+                    ((Label)view).Text = (string)converter.Convert(alteraçãoCarrinho.ValorPara, typeof(string), null, CultureInfo.CurrentCulture);
 
                     view.Scale = 1;
                 }

@@ -10,6 +10,7 @@ namespace Eldavo.RalveNix.Core.Views
         public DetalhesProdutoMaletaPage()
         {
             InitializeComponent();
+            ConfigurarTemplates();
         }
     }
 }

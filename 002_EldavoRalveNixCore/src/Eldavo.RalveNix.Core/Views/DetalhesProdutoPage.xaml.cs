@@ -5,13 +5,10 @@ using Xamarin.CommunityToolkit.Extensions;
 
 using Prism.Navigation;
 
-using Eldavo.RalveNix.Core.Entidades;
 using Eldavo.RalveNix.Core.ViewModels;
 using Eldavo.RalveNix.Core.Services;
 using System.Net.Http;
-using Eldavo.RalveNix.Core.Model;
 using SkiaSharp;
-using Eldavo.RalveNix.Core.Views.PopUp;
 
 namespace Eldavo.RalveNix.Core.Views
 {

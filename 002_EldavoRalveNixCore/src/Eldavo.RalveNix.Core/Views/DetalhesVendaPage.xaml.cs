@@ -27,8 +27,20 @@ namespace Eldavo.RalveNix.Core.Views
         // The product and instalment rows are built in C# (bu, CriarTemplateParcela).
         private void ConfigurarTemplates()
         {
-            BindableLayout.SetItemTemplate(listaProdutos, new DataTemplate(() => new bu { parentValues = new object[] { this } }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(listaProdutos, new DataTemplate(() =>
+            {
+                GarantirConversorDeImagem();
+                return new bu { parentValues = new object[] { this } }.LoadDataTemplate();
+            }));
             BindableLayout.SetItemTemplate(listaParcelas, CriarTemplateParcela());
+        }
+
+        // The product photo converter needs the image service: made from the container the first time a row is built.
+        private void GarantirConversorDeImagem()
+        {
+            if (!Resources.ContainsKey("produtoParaImagemUrlConverter") && !(Application.Current?.Resources.ContainsKey("produtoParaImagemUrlConverter") ?? false))
+                Resources.Add("produtoParaImagemUrlConverter", new Eldavo.RalveNix.Core.Converters.VendaProdutoParaImagemUrlConverter(
+                    Prism.DryIoc.PrismContainerExtension.Current.Resolve<Eldavo.RalveNix.Core.Utils.IGeradorDeImagensDoProduto>()));
         }
 
         private sealed partial class bu

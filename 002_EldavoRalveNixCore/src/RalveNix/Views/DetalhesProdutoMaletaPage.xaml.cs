@@ -16,6 +16,19 @@ namespace Eldavo.RalveNix.Core.Views
         {            
             _eventAggregator = eventAggregator;            
             InitializeComponent();
+            ConfigurarTemplates();
+        }
+
+        // The photo and size rows are built in C# (CriarTemplateImagem, ItemMaletaDataTemplate).
+        private void ConfigurarTemplates()
+        {
+            carouselImagens.ItemTemplate = CriarTemplateImagem();
+            BindableLayout.SetItemTemplate(listaItensMaleta, new DataTemplate(() => new ItemMaletaDataTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
+        }
+
+        private sealed partial class ItemMaletaDataTemplate
+        {
+            internal object[] parentValues;
         }
 
         protected override void OnAppearing()

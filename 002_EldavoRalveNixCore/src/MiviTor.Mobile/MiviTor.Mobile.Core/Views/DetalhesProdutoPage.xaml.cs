@@ -11,6 +11,7 @@ namespace Eldavo.RalveNix.Core.Views
 		public DetalhesProdutoPage ()
 		{
 			InitializeComponent ();
+			ConfigurarTemplates ();
 		}
 
 		private object ObterRecurso (string chave)
@@ -29,7 +30,7 @@ namespace Eldavo.RalveNix.Core.Views
 			grid.RowDefinitions.Add (new RowDefinition { Height = GridLength.Auto });
 
 			var toque = new TapGestureRecognizer ();
-			toque.SetBinding (TapGestureRecognizer.CommandProperty, new Binding ("BindingContext.ItemCompradoTambemCommand", source: carouselCardCompradosuntos));
+			toque.SetBinding (TapGestureRecognizer.CommandProperty, new Binding ("BindingContext.ItemCompradoTambemCommand", source: carouselCard));
 			toque.SetBinding (TapGestureRecognizer.CommandParameterProperty, new Binding ("."));
 			grid.GestureRecognizers.Add (toque);
 

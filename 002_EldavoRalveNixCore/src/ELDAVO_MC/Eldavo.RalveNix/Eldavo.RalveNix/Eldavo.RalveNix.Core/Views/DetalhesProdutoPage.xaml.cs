@@ -15,8 +15,23 @@ namespace Eldavo.RalveNix.Core.Views
         {
             _eventAggregator = eventAggregator;
             InitializeComponent();
-
+            ConfigurarTemplates();
         }
+
+        // The rows and cards are built in C#: photos (bh), sizes (CriarTemplateSubproduto), bought together
+        // (PrimeiraImagemProdutoTemplate) and bought also (bl).
+        private void ConfigurarTemplates()
+        {
+            var pais = new object[] { this };
+            carouselImagens.ItemTemplate = new DataTemplate(() => new bh { parentValues = pais }.LoadDataTemplate());
+            BindableLayout.SetItemTemplate(listaSubprodutos, new DataTemplate(CriarTemplateSubproduto));
+            BindableLayout.SetItemTemplate(listaCompradoJunto, new DataTemplate(() => new PrimeiraImagemProdutoTemplate { parentValues = pais, root = this }.LoadDataTemplate()));
+            carouselCard.ItemTemplate = new DataTemplate(() => new bl { parentValues = pais }.LoadDataTemplate());
+        }
+
+        private sealed partial class bh { internal object[] parentValues; }
+        private sealed partial class bl { internal object[] parentValues; }
+        private sealed partial class PrimeiraImagemProdutoTemplate { internal object[] parentValues; internal DetalhesProdutoPage root; }
         protected override void OnAppearing()
         {
             base.OnAppearing();
