@@ -3,7 +3,6 @@ using FFImageLoading.Transformations;
 using Prism.Commands;
 using Prism.Navigation;
 using Eldavo.RalveNix.Core.ViewModels;
-using Eldavo.RalveNix.Core.ViewModels.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
