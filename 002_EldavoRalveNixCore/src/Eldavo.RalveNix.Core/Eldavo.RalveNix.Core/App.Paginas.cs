@@ -50,7 +50,7 @@ namespace Eldavo.RalveNix.Core
             containerRegistry.RegisterForNavigation<RegistroVendaPage, RegistroVendaPageViewModel>();
             containerRegistry.RegisterForNavigation<PrecoFinalPage, PrecoFinalPageViewModel>();
             containerRegistry.RegisterForNavigation<PagamentoPage, PagamentoPageViewModel>();
-            // ParcelamentoPage: registered once its page compiles (views/gaps2)
+            containerRegistry.RegisterForNavigation<ParcelamentoPage, ParcelamentoPageViewModel>();
             containerRegistry.RegisterForNavigation<ListaVendasPage, ListaVendasPageViewModel>();
             containerRegistry.RegisterForNavigation<DetalhesVendaPage, DetalhesVendaPageViewModel>();
             containerRegistry.RegisterForNavigation<ListaVendasSimplificadasPage, ListaVendasSimplificadasPageViewModel>();
