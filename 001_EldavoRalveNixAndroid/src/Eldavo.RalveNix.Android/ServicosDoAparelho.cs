@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -35,12 +36,21 @@ namespace Eldavo.RalveNix.Droid
         void Receber(string title, string message, string page, string param, DateTime quando) =>
             NotificacaoRecebida?.Invoke(this, new NotificacaoEventArgs { Titulo = title, Mensagem = message, Page = page, Param = param, DataAgendamento = quando });
 
-        static void Agendar(DateTime quando, Action mostrar)
+        // The timers waiting (held here: a timer nothing refers to may be collected before it fires).
+        readonly HashSet<Timer> _agendadas = new HashSet<Timer>();
+
+        void Agendar(DateTime quando, Action mostrar)
         {
             var espera = quando - DateTime.Now;
             if (espera <= TimeSpan.Zero) { mostrar(); return; }
-            Timer timer = null;
-            timer = new Timer(_ => { timer.Dispose(); Agendar(quando, mostrar); }, null, espera < MaiorEspera ? espera : MaiorEspera, Timeout.InfiniteTimeSpan);
+            var timer = new Timer(t =>
+            {
+                lock (_agendadas) _agendadas.Remove((Timer)t);
+                ((Timer)t).Dispose();
+                Agendar(quando, mostrar);
+            });
+            lock (_agendadas) _agendadas.Add(timer);
+            timer.Change(espera < MaiorEspera ? espera : MaiorEspera, Timeout.InfiniteTimeSpan);
         }
     }
 
