@@ -19,13 +19,18 @@ namespace Eldavo.RalveNix.Core.Views
         }
 
         // The rows and cards are built in C#: photos (bh), sizes (CriarTemplateSubproduto), bought together
-        // (PrimeiraImagemProdutoTemplate) and bought also (bl).
+        // (PrimeiraImagemProdutoTemplate), other colours, similar and
+        // related sets (SegundaImagemProdutoTemplate), bought also (bl).
         private void ConfigurarTemplates()
         {
             var pais = new object[] { this };
             carouselImagens.ItemTemplate = new DataTemplate(() => new bh { parentValues = pais }.LoadDataTemplate());
             BindableLayout.SetItemTemplate(listaSubprodutos, new DataTemplate(CriarTemplateSubproduto));
             BindableLayout.SetItemTemplate(listaCompradoJunto, new DataTemplate(() => new PrimeiraImagemProdutoTemplate { parentValues = pais, root = this }.LoadDataTemplate()));
+            var outroProduto = new DataTemplate(() => new SegundaImagemProdutoTemplate { parentValues = pais, root = this }.LoadDataTemplate());
+            BindableLayout.SetItemTemplate(listaCores, outroProduto);
+            BindableLayout.SetItemTemplate(listaSimilares, outroProduto);
+            BindableLayout.SetItemTemplate(listaConjuntos, outroProduto);
             carouselCard.ItemTemplate = new DataTemplate(() => new bl { parentValues = pais }.LoadDataTemplate());
         }
 
