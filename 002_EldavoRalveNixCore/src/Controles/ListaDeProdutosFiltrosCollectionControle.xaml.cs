@@ -2,6 +2,7 @@ using FFImageLoading.Forms;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using Xamarin.Forms.StateSquid;
 
 namespace Eldavo.RalveNix.Core.Controles
 {
@@ -9,6 +10,9 @@ namespace Eldavo.RalveNix.Core.Controles
     {
         private sealed partial class bby
         {
+            internal object[] parentValues;
+            internal ListaDeProdutosFiltrosCollectionControle root;
+
             internal object LoadDataTemplate()
             {
                 var gradeItem = new Grid

@@ -8,6 +8,8 @@ namespace Eldavo.RalveNix.Core.Controles {
     public partial class ListaDeProdutosCollectionControle : global::Xamarin.Forms.ContentView {
         
         private sealed partial class bbs {
+            internal object[] parentValues;
+            internal ListaDeProdutosCollectionControle root;
             
             internal object LoadDataTemplate() {
                 var raiz = new Grid();

@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.StateSquid;
 
 namespace Eldavo.RalveNix.Core.Controles {
     using global::Xamarin.Forms;

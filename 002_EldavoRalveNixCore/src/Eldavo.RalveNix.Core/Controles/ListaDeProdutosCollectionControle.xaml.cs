@@ -31,6 +31,13 @@ namespace Eldavo.RalveNix.Core.Controles
         private Label mensagemListaVazia;
         private TapGestureRecognizer gestoAbrirPesquisa;
 
+        private object CriarTemplateFiltroTipoProduto()
+        {
+            var controle = new FiltroTipoProdutoControle();
+            controle.SetBinding(FiltroTipoProdutoControle.FiltroSelecionadoCommandProperty, new Binding("BindingContext.FiltroTipoProdutoSelecionadoCommand", source: catalogoView));
+            return controle;
+        }
+
         private void InitializeComponent()
         {
             catalogoView = this;
@@ -59,10 +66,10 @@ namespace Eldavo.RalveNix.Core.Controles
             };
             Resources.Add(recursos);
 
-            var templateListaProdutos = new DataTemplate(CriarTemplateListaProdutos);
+            var templateListaProdutos = new DataTemplate(new bbs { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
             Resources.Add("ListaProdutos", templateListaProdutos);
 
-            var templateGridProdutos = new DataTemplate(CriarTemplateGridProdutos);
+            var templateGridProdutos = new DataTemplate(LoadDataTemplate);
             Resources.Add("GridProdutos", templateGridProdutos);
 
             var gridProdutosSelector = new ProdutosCollectionTemplateSelector

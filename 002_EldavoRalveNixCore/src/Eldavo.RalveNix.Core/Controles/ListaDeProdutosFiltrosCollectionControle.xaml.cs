@@ -62,9 +62,9 @@ namespace Eldavo.RalveNix.Core.Controles
             };
             Resources.Add(conversores);
 
-            var templateListaProdutos = new DataTemplate(CriarTemplateListaProdutos);
+            var templateListaProdutos = new DataTemplate(new bby { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
             Resources.Add("ListaProdutos", templateListaProdutos);
-            var templateGridProdutos = new DataTemplate(CriarTemplateGridProdutos);
+            var templateGridProdutos = new DataTemplate(new bby { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
             Resources.Add("GridProdutos", templateGridProdutos);
             var seletorProdutos = new ProdutosCollectionTemplateSelector
             {
@@ -97,7 +97,7 @@ namespace Eldavo.RalveNix.Core.Controles
                 VerticalOptions = LayoutOptions.StartAndExpand
             };
             pilhaTiposProduto.SetBinding(BindableLayout.ItemsSourceProperty, "FiltrosTipoProduto");
-            BindableLayout.SetItemTemplate(pilhaTiposProduto, new DataTemplate(CriarTemplateTipoProduto));
+            BindableLayout.SetItemTemplate(pilhaTiposProduto, CriarFiltroTipoProdutoTemplate());
 
             var rolagemTiposProduto = new ScrollView
             {
