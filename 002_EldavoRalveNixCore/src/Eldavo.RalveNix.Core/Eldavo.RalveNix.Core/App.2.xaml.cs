@@ -308,6 +308,39 @@ namespace Eldavo.RalveNix.Core
 				}
 			});
 
+			// chaves que as páginas usam e que só outra página definia
+			recursos.Add("CorCinzaPrincipal", Color.FromHex("#8C8D8E"));
+			recursos.Add("booleanInvertidoConverter", new Converters.BooleanInvertidoConverter());
+			recursos.Add("decimalParaMoedaConverter", new Converters.DecimalParaMoedaConverter());
+			recursos.Add("DecimalParaMoedaConverter", new Converters.DecimalParaMoedaConverter());
+			recursos.Add("decimalParaStringConverter", new Converters.DecimalParaStringConverter());
+			recursos.Add("enumParaStringConverter", new Converters.EnumParaStringConverter());
+			recursos.Add("listaPreenchidaParaBooleanoConverter", new Converters.ListaPreenchidaParaBooleanoConverter());
+			recursos.Add("listaNãoPreenchidaParaBooleanoConverter", new Converters.ListaNãoPreenchidaParaBooleanoConverter());
+			recursos.Add("headerFrameStyle", new Style(typeof(Xamarin.Forms.PancakeView.PancakeView))
+			{
+				Setters =
+				{
+					new Setter { Property = Xamarin.Forms.PancakeView.PancakeView.PaddingProperty, Value = new Thickness(20) },
+					new Setter { Property = VisualElement.BackgroundColorProperty, Value = recursos["CorSeparador"] },
+					new Setter { Property = View.MarginProperty, Value = new Thickness(-16, 0) }
+				}
+			});
+			recursos.Add("HeaderTextoStyle", new Style(typeof(Label))
+			{
+				Setters =
+				{
+					new Setter { Property = Label.FontFamilyProperty, Value = recursos["OpenSansBold"] },
+					new Setter { Property = Label.FontSizeProperty, Value = Device.GetNamedSize(NamedSize.Body, typeof(Label)) }
+				}
+			});
+			recursos.Add("TabelaRowDefinition", new RowDefinitionCollection { new RowDefinition { Height = GridLength.Star } });
+			recursos.Add("TabelaColumnDefinition", new ColumnDefinitionCollection { new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Auto } });
+			var estadosBotãoContador = new VisualStateGroup { Name = "CommonStates" };
+			estadosBotãoContador.States.Add(new VisualState { Name = "Normal", Setters = { new Setter { Property = Label.TextColorProperty, Value = recursos["CorPrincipal"] } } });
+			estadosBotãoContador.States.Add(new VisualState { Name = "Disabled", Setters = { new Setter { Property = Label.TextColorProperty, Value = recursos["CorSímboloEscuro"] } } });
+			recursos.Add("botãoContadorStyle", new Style(typeof(Label)) { Setters = { new Setter { Property = VisualStateManager.VisualStateGroupsProperty, Value = new VisualStateGroupList { estadosBotãoContador } } } });
+
 			Resources.Add(recursos);
 			Resources.Add("EldavoFontIcon", FontePorPlataforma("eldavo", "eldavo.ttf#Regular"));
 		}
