@@ -54,7 +54,7 @@ namespace Eldavo.RalveNix.Droid
         }
     }
 
-    // The phone's gallery: a Galeria folder in the app data folder.
+    // The phone's gallery: a Galeria folder in the app data folder (the saved file is printed).
     public class GaleriaFotos : IGaleriaFotos
     {
         public Permission PermissãoNecessária => Permission.Storage;
@@ -63,7 +63,9 @@ namespace Eldavo.RalveNix.Droid
         {
             var pasta = Directory.CreateDirectory(Path.Combine(FileSystem.AppDataDirectory, "Galeria")).FullName;
             var nome = new string(título.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
-            await File.WriteAllBytesAsync(Path.Combine(pasta, nome + ".jpg"), imagem);
+            var arquivo = Path.Combine(pasta, nome + ".jpg");
+            await File.WriteAllBytesAsync(arquivo, imagem);
+            Console.WriteLine("[galeria] " + arquivo);
             return true;
         }
     }
