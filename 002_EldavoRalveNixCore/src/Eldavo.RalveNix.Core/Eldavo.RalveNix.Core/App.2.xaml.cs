@@ -310,6 +310,8 @@ namespace Eldavo.RalveNix.Core
 
 			// chaves que as páginas usam e que só outra página definia
 			recursos.Add("CorCinzaPrincipal", Color.FromHex("#8C8D8E"));
+			recursos.Add("BrowserTitleBackgroundColor", recursos["CorPrincipal"]);
+			recursos.Add("BrowserTitleForegroundColor", Color.White);
 			recursos.Add("booleanInvertidoConverter", new Converters.BooleanInvertidoConverter());
 			recursos.Add("decimalParaMoedaConverter", new Converters.DecimalParaMoedaConverter());
 			recursos.Add("DecimalParaMoedaConverter", new Converters.DecimalParaMoedaConverter());
@@ -345,7 +347,7 @@ namespace Eldavo.RalveNix.Core
 			Resources.Add("EldavoFontIcon", FontePorPlataforma("eldavo", "eldavo.ttf#Regular"));
 		}
 
-		private static OnPlatform<string> FontePorPlataforma(string ios, string android)
+		private static string FontePorPlataforma(string ios, string android)
 		{
 			var fonte = new OnPlatform<string>();
 			fonte.Platforms.Add(new On { Platform = new List<string> { Device.iOS }, Value = ios });
