@@ -450,5 +450,8 @@ namespace Xamarin.Forms
         }
     }
 
-    public partial class ToolbarItem : MenuItem { }
+    public partial class ToolbarItem : MenuItem
+    {
+        public int Priority { get; set; }
+    }
 }
