@@ -310,6 +310,8 @@ namespace Eldavo.RalveNix.Core
 
 			// chaves que as páginas usam e que só outra página definia
 			recursos.Add("CorCinzaPrincipal", Color.FromHex("#8C8D8E"));
+			recursos.Add("BrowserTitleBackgroundColor", recursos["CorPrincipal"]);
+			recursos.Add("BrowserTitleForegroundColor", Color.White);
 			recursos.Add("booleanInvertidoConverter", new Converters.BooleanInvertidoConverter());
 			recursos.Add("decimalParaMoedaConverter", new Converters.DecimalParaMoedaConverter());
 			recursos.Add("DecimalParaMoedaConverter", new Converters.DecimalParaMoedaConverter());
@@ -345,7 +347,6 @@ namespace Eldavo.RalveNix.Core
 			Resources.Add("EldavoFontIcon", FontePorPlataforma("eldavo", "eldavo.ttf#Regular"));
 		}
 
-		// The font of the platform the app runs on (the pages read these resources as strings).
 		private static string FontePorPlataforma(string ios, string android)
 		{
 			var fonte = new OnPlatform<string>();
