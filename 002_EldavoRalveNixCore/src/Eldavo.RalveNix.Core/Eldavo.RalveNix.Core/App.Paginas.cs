@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Prism.Ioc;
 using Eldavo.RalveNix.Core.Controles;
 using Eldavo.RalveNix.Core.ViewModels;
@@ -8,6 +9,9 @@ namespace Eldavo.RalveNix.Core
     // Every page the app navigates to by name, with its view model (App.RegisterTypes calls this), and the dialog it shows.
     public partial class App
     {
+        // O gesto de pesquisa da lista de produtos abre a busca, o mesmo destino da busca do catálogo.
+        public Task AbrirPopupPesquisaGlobal() => NavigationService.NavigateAsync("BuscaProdutosPage");
+
         private static void RegisterPages(IContainerRegistry containerRegistry)
         {
             // entrada e menu
