@@ -216,6 +216,7 @@ namespace Xamarin.Forms
         }
     }
 
+    [System.ComponentModel.TypeConverter(typeof(FontTypeConverter))]
     public partial struct Font
     {
         public string FontFamily { get; private set; }
