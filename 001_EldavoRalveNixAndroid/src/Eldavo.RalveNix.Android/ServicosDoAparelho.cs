@@ -1,3 +1,5 @@
+// Stand-ins for the phone's devices (no Android here): local notifications shown on the screen, the photo gallery as a
+// Galeria folder in the app data folder, and the Play Store (the installed version is the latest; opening it prints the link).
 using System;
 using System.Collections.Generic;
 using System.IO;
