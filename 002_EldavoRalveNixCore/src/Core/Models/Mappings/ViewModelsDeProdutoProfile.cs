@@ -16,18 +16,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ConstructUsingServiceLocator()
                 .ForMember(d => d.IdProduto, o => o.MapFrom(s => s.Id))
                 .ForMember(d => d.Preço, o => o.MapFrom(s => s.PreçoFinalCalculado))
-                .ForMember(d => d.Subprodutos, o => o.Ignore())
-                .ForMember(d => d.ItensMaletas, o => o.Ignore())
-                .ForMember(d => d.Similares, o => o.Ignore())
-                .ForMember(d => d.Cores, o => o.Ignore())
-                .ForMember(d => d.ConjuntosRelacionados, o => o.Ignore())
-                .ForMember(d => d.DadosEstoque, o => o.Ignore())
-                .ForMember(d => d.EstáSelecionado, o => o.Ignore())
-                .ForMember(d => d.ImagemPrincipalEstatica, o => o.Ignore())
-                .ForMember(d => d.Imagens, o => o.Ignore())
-                .ForMember(d => d.ImagensDetalhe, o => o.Ignore())
-                .ForMember(d => d.ImagensAltaResolução, o => o.Ignore())
-                .ForMember(d => d.BanhosECores, o => o.Ignore());
+                .IgnorarOQueQuemChamaPreenche();
             CreateMap<ProdutoResumido, ProdutoViewModel>()
                 .ConstructUsingServiceLocator()
                 .ForMember(d => d.IdProduto, o => o.MapFrom(s => s.Id))
@@ -41,18 +30,7 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ForMember(d => d.Inativo, o => o.Ignore())
                 .ForMember(d => d.MensagemCustomizadaDePreçoAtivo, o => o.Ignore())
                 .ForMember(d => d.Tamanhos, o => o.Ignore())
-                .ForMember(d => d.Subprodutos, o => o.Ignore())
-                .ForMember(d => d.ItensMaletas, o => o.Ignore())
-                .ForMember(d => d.Similares, o => o.Ignore())
-                .ForMember(d => d.Cores, o => o.Ignore())
-                .ForMember(d => d.ConjuntosRelacionados, o => o.Ignore())
-                .ForMember(d => d.DadosEstoque, o => o.Ignore())
-                .ForMember(d => d.EstáSelecionado, o => o.Ignore())
-                .ForMember(d => d.ImagemPrincipalEstatica, o => o.Ignore())
-                .ForMember(d => d.Imagens, o => o.Ignore())
-                .ForMember(d => d.ImagensDetalhe, o => o.Ignore())
-                .ForMember(d => d.ImagensAltaResolução, o => o.Ignore())
-                .ForMember(d => d.BanhosECores, o => o.Ignore());
+                .IgnorarOQueQuemChamaPreenche();
 
             // Similares e conjuntos só guardam o código do outro produto: a tela de detalhes o carrega pelo código.
             CreateMap<ProdutoSimilar, ProdutoViewModel>(MemberList.Source)
