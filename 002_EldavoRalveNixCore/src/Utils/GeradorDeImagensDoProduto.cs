@@ -1,4 +1,5 @@
 using Eldavo.RalveNix.Core.Adapters;
+using Eldavo.RalveNix.Core.Models.Config;
 using Xamarin.Essentials.Interfaces;
 using System.IO;
 
@@ -8,12 +9,15 @@ namespace Eldavo.RalveNix.Core.Utils
     {
         private readonly IFileAdapter _fileAdapter;
         private readonly IFileSystem _fileSystem;
+        private readonly IConfigFile _configFile;
 
         public GeradorDeImagensDoProduto(IFileAdapter fileAdapter,
-                                         IFileSystem fileSystem)
+                                         IFileSystem fileSystem,
+                                         IConfigFile configFile)
         {
             _fileAdapter = fileAdapter;
             _fileSystem = fileSystem;
+            _configFile = configFile;
         }
 
         public string ConstruirUrlOnline(long códigoDoProduto, int? códigoCor = null, string sequência = "1", bool altaResolução = false, bool imagemSeisDigitos = false)
@@ -31,7 +35,7 @@ namespace Eldavo.RalveNix.Core.Utils
         private string Obterlink(bool altaResolução = false)
         {
             var resolução = altaResolução ? "alta" : "baixa";
-            return $"https://storage.googleapis.com/api-imagens/{resolução}/";
+            return $"{_configFile.ConfigRoot.Api.ImagensUrl}{resolução}/";
         }
 
         public string ObterEndereçoDaImagem(int? códigoCampanha, bool catálogo, long códigoProduto, int? códigoCor, string imagemSequência, bool imagemSeisDigitos = false)

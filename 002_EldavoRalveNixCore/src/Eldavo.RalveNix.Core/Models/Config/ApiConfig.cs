@@ -10,5 +10,6 @@ namespace Eldavo.RalveNix.Core.Models.Config
         public string MuxUrl { get; set; }
         public string Login { get; set; }
         public string LoginAuth { get; set; }
+        public string ImagensUrl { get; set; }
     }
 }
