@@ -23,7 +23,7 @@ namespace Eldavo.RalveNix.Tests
     {
         private static readonly IMapper Mapper = CriarMapper();
 
-        // Como no app: os view models de produto e de venda pedem o gerador de imagens e a conectividade ao container.
+        // Como no app: os view models de produto e de venda pedem o gerador de imagens (com o config) e a conectividade ao container.
         private static IMapper CriarMapper()
         {
             var container = new PrismContainerExtension(new Container(PrismContainerExtension.DefaultRules));
@@ -31,6 +31,7 @@ namespace Eldavo.RalveNix.Tests
             container.Register(typeof(IFileAdapter), typeof(FileAdapter));
             container.Register(typeof(IFileSystem), typeof(FileSystemImplementation));
             container.Register(typeof(IConnectivity), typeof(ConnectivityImplementation));
+            container.RegisterInstance(typeof(Core.Models.Config.IConfigFile), new Droid.ConfigFile());
             return new AutoMapperProvider(container).ObterMapper();
         }
 
