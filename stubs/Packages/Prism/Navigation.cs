@@ -382,14 +382,17 @@ namespace Prism.Navigation
         }
 
         // The hardware back button pops a NavigationPage by itself: the pages still get their lifecycle calls.
-        protected static void OnDevicePopped(object sender, NavigationEventArgs e)
+        protected static void OnDevicePopped(object sender, NavigationEventArgs e) => PoppedOutsideService(e.Page);
+
+        // A page (or popup) that left without this service: the lifecycle calls the service would have made.
+        internal static void PoppedOutsideService(Page page)
         {
             if (ServiceNavigating > 0)
                 return;
             var parameters = new NavigationParameters();
-            PageUtilities.OnNavigatedFrom(e.Page, parameters);
+            PageUtilities.OnNavigatedFrom(page, parameters);
             PageUtilities.OnNavigatedTo(PageUtilities.TopPage(true), parameters);
-            PageUtilities.DestroyPage(e.Page);
+            PageUtilities.DestroyPage(page);
         }
     }
 }

@@ -101,15 +101,7 @@ namespace Prism.Plugin.Popups
         }
 
         // A popup closed by the back button (or straight through IPopupNavigation) still gets its lifecycle calls.
-        internal static void OnPopupPopped(object sender, PopupNavigationEventArgs e)
-        {
-            if (ServiceNavigating > 0)
-                return;
-            var parameters = new NavigationParameters();
-            PageUtilities.OnNavigatedFrom(e.Page, parameters);
-            PageUtilities.OnNavigatedTo(PageUtilities.TopPage(true), parameters);
-            PageUtilities.DestroyPage(e.Page);
-        }
+        internal static void OnPopupPopped(object sender, PopupNavigationEventArgs e) => PoppedOutsideService(e.Page);
     }
 }
 
