@@ -1,25 +1,9 @@
-using System;
-using System.Collections.Generic;
-using System.Globalization;
-using System.Linq;
-using Xamarin.Forms;
-
 using Eldavo.RalveNix.Core.ViewModels;
 
 namespace Eldavo.RalveNix.Core.Converters
 {
-    public class FiltroFamíliaSelecionadoConverter : IValueConverter
+    public class FiltroFamíliaSelecionadoConverter : FiltroSelecionadoConverter<FiltroFamíliaViewModel>
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            var filtros = value as IEnumerable<FiltroFamíliaViewModel>;
-
-            return filtros?.Any(filtro => filtro.EstáSelecionado) == true;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return null;
-        }
+        public FiltroFamíliaSelecionadoConverter() : base(filtro => filtro.EstáSelecionado) { }
     }
 }

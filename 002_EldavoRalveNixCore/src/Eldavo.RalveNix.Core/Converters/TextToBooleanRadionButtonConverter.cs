@@ -1,19 +1,7 @@
-using System;
-using System.Globalization;
-using Xamarin.Forms;
-
 namespace Eldavo.RalveNix.Core.Converters
 {
-    public class TextToBooleanRadionButtonConverter : IValueConverter
+    public class TextToBooleanRadionButtonConverter : TextoParaBooleanoConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return string.Equals(value as string, "RadioButton");
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return null;
-        }
+        public TextToBooleanRadionButtonConverter() : base("RadioButton") { }
     }
 }
