@@ -24,8 +24,6 @@ namespace Eldavo.RalveNix.Tests
     // J1, J2, J3, J5 da primeira vez que a consultora abre o app, e as regras em que se apoiam.
     public class PrimeiroAcessoTests
     {
-        const string Consultora = "6f1c2a8e-3b4d-4e5f-9a7b-1c2d3e4f5a6b";
-
         [Fact]
         public void Login_guarda_a_consultora_o_distribuidor_e_o_numero_da_instalacao()
         {
@@ -33,7 +31,7 @@ namespace Eldavo.RalveNix.Tests
             var tela = aparelho.Entrar();
 
             Assert.Contains("[PULAR]", tela);
-            Assert.Equal(Consultora, new JsonWebToken(aparelho.Guardado("AccessToken")).Subject);
+            Assert.Equal((string)aparelho.DadosDoServidor.Consultora["sub"], new JsonWebToken(aparelho.Guardado("AccessToken")).Subject);
             Assert.Contains("\"nickname\":\"Mari\"", aparelho.Guardado("UserInfo"));
             Assert.Equal("Campinas", Preferences.Get("DistribuidorCidade", ""));
             Assert.Equal(1, Preferences.Get("NumeroInstalcaoApp", 0));
@@ -128,8 +126,9 @@ namespace Eldavo.RalveNix.Tests
             using var aparelho = new Aparelho();
             aparelho.Entrar();
             var servidor = aparelho.DadosDoServidor;
+            var consultora = (string)servidor.Consultora["sub"];
             var doTablet = Guid.NewGuid();
-            servidor.Linhas(Consultora, "clientes")[doTablet.ToString()] = JsonNode.Parse(
+            servidor.Linhas(consultora, "clientes")[doTablet.ToString()] = JsonNode.Parse(
                 $"{{\"id\":\"{doTablet}\",\"nome\":\"Cliente do tablet\",\"ativo\":true,\"rowVersion\":\"{servidor.ProximaRowVersion()}\"}}").AsObject();
             var container = PrismContainerExtension.Current;
             var doCelular = new Cliente { Nome = "Cliente do celular" };
@@ -144,10 +143,10 @@ namespace Eldavo.RalveNix.Tests
 
             using var banco = aparelho.Banco();
             var locais = banco.Table<Cliente>().ToList().ToDictionary(c => c.Nome);
-            var enviado = servidor.Linhas(Consultora, "clientes")[doCelular.Id.ToString()];
+            var enviado = servidor.Linhas(consultora, "clientes")[doCelular.Id.ToString()];
             Assert.Equal((string)enviado["rowVersion"], locais["Cliente do celular"].RowVersion);
             Assert.False(locais["Cliente do celular"].SincronizaçãoPendente);
-            Assert.Equal(Consultora, locais["Cliente do tablet"].IdUsuário);
+            Assert.Equal(consultora, locais["Cliente do tablet"].IdUsuário);
             Assert.True(string.CompareOrdinal(locais["Cliente do celular"].RowVersion, locais["Cliente do tablet"].RowVersion) > 0);
         }
 
