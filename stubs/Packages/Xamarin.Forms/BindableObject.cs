@@ -134,6 +134,8 @@ namespace Xamarin.Forms
         public void SetValue(BindableProperty property, object value)
         {
             if (property == BindingContextProperty) BindingContextSetExplicitly = true;
+            // As in Forms, a value set in code replaces a one-way binding on that property.
+            if (Slot(property, false)?.Binding?.RealMode(property) == BindingMode.OneWay) RemoveBinding(property);
             SetLayer(property, value, 0, null);
         }
 
@@ -181,9 +183,10 @@ namespace Xamarin.Forms
             p.PropertyChanging?.Invoke(this, old, nv);
             OnPropertyChanging(p.PropertyName);
             s.Effective = nv; s.HasEffective = true;
+            // As in Forms, a two-way binding updates its source before the change callbacks and events run.
+            if (!fromBinding && s.Binding != null) s.Binding.TargetChanged(this, p);
             p.PropertyChanged?.Invoke(this, old, nv);
             OnPropertyChanged(p.PropertyName);
-            if (!fromBinding && s.Binding != null) s.Binding.TargetChanged(this, p);
         }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
