@@ -300,7 +300,7 @@ namespace Xamarin.Forms
         void Insert(int i, object item) { var v = Make(item); _itemViews.Insert(i, v); AddChild(v); AfterRebuild(); }
         void RemoveAt(int i) { var v = _itemViews[i]; _itemViews.RemoveAt(i); RemoveChild(v); }
 
-        void Rebuild()
+        internal void Rebuild()
         {
             foreach (var v in _itemViews) RemoveChild(v);
             _itemViews.Clear();
@@ -328,7 +328,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty HeaderProperty = BP.Of<StructuredItemsView, object>(nameof(Header), null, changed: (b, o, n) => ((StructuredItemsView)b).Swap(o, n));
         public static readonly BindableProperty FooterProperty = BP.Of<StructuredItemsView, object>(nameof(Footer), null, changed: (b, o, n) => ((StructuredItemsView)b).Swap(o, n));
-        public static readonly BindableProperty ItemsLayoutProperty = BP.Of<StructuredItemsView, IItemsLayout>(nameof(ItemsLayout));
+        // A new layout lays the items out again: a template selector chooses anew.
+        public static readonly BindableProperty ItemsLayoutProperty = BP.Of<StructuredItemsView, IItemsLayout>(nameof(ItemsLayout), null, changed: (b, o, n) => ((ItemsView)b).Rebuild());
 
         public object Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public object Footer { get => GetValue(FooterProperty); set => SetValue(FooterProperty, value); }
