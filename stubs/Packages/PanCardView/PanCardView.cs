@@ -167,6 +167,7 @@ namespace PanCardView.Controls
             for (int i = 0; i < count; i++)
             {
                 var view = ItemTemplate?.CreateContent() as View ?? new IndicatorItemView();
+                view.AutomationId ??= "Indicador " + (i + 1);
                 int index = i;
                 var tap = new TapGestureRecognizer();
                 tap.Tapped += (s, e) => { if (_cards != null) _cards.SelectedIndex = index; };

@@ -407,6 +407,7 @@ namespace Xamarin.Forms
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public event EventHandler Tapped;
+        internal bool HasTapped => Tapped != null;
 
         // A tap on the view that carries this recognizer.
         public void SendTapped(View sender)

@@ -13,6 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms.Internals;
+using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms.Platform.Android;
 
 namespace Xamarin.Forms.Platform.ConsoleScreen
@@ -588,17 +589,21 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             return Regex.Replace(sb.ToString(), " {2,}", " ").Trim();
         }
 
-        // A name for an element without text: its AutomationId, its command's binding path, or its image.
+        // A name for an element without text: its AutomationId, its image, or its command's name in words
+        // ("BindingContext.BuscarProdutosCommand": "Buscar produtos").
         static string Name(string text, Element e, BindableProperty command, ImageSource image)
         {
             if (text != "") return text;
             if (!string.IsNullOrEmpty(e.AutomationId)) return e.AutomationId;
-            var binding = command != null ? e.Slot(command, false)?.Binding as Binding : null;
-            if (binding == null && e is View v) binding = v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(g => g.Slot(TapGestureRecognizer.CommandProperty, false)?.Binding as Binding).FirstOrDefault(b => b != null);
-            if (binding != null && binding.Path != Binding.SelfPath) return binding.Path;
             image ??= ImageOf(e);
             var file = image is FileImageSource f ? f.File : (image as UriImageSource)?.Uri?.AbsolutePath;
-            return !string.IsNullOrEmpty(file) ? Path.GetFileNameWithoutExtension(file) : e.GetType().Name;
+            if (!string.IsNullOrEmpty(file)) return Path.GetFileNameWithoutExtension(file);
+            var binding = (command != null ? e.Slot(command, false)?.Binding : null) ?? e.Slot(TouchEffect.CommandProperty, false)?.Binding;
+            if (binding == null && e is View v) binding = v.GestureRecognizers.OfType<TapGestureRecognizer>().Select(g => g.Slot(TapGestureRecognizer.CommandProperty, false)?.Binding).FirstOrDefault(b => b != null);
+            var path = (binding as Binding)?.Path;
+            if (path == null || path == Binding.SelfPath) return e.GetType().Name;
+            path = Regex.Replace(path.Substring(path.LastIndexOf('.') + 1), "Command$", "");
+            return Regex.Replace(path, @"(?<=\p{Ll})\p{Lu}", m => " " + m.Value.ToLowerInvariant());
         }
 
         // The image an element shows (Image, CachedImage…: a Source property), or the first one inside it.
@@ -608,7 +613,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
 
         static Action Taps(View sender, IEnumerable<IGestureRecognizer> recognizers)
         {
-            var taps = recognizers.OfType<TapGestureRecognizer>().ToList();
+            var taps = recognizers.OfType<TapGestureRecognizer>().Where(t => t.Command != null || t.HasTapped).ToList();
             if (taps.Count == 0) return null;
             return () => { if (sender.IsEnabled) foreach (var t in taps) t.SendTapped(sender); };
         }
