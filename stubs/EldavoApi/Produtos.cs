@@ -152,7 +152,8 @@ namespace EldavoApi
             ps = Em(ps, f, "produtoIds", p => p.Valor<long?>("produtoId"));
             ps = Em(ps, f, "codigoFamilia", p => p.Valor<long?>("codigoFamilia"));
             ps = Em(ps, f, "codigoGrupo", p => p.Valor<long?>("codigoGrupo"));
-            ps = Em(ps, f, "codigosGrupo", p => p.Valor<long?>("codigoGrupo"));
+            // The "Categoria" filter (anel, brincos…) comes as codigosGrupo: each group belongs to one category.
+            ps = Em(ps, f, "codigosGrupo", p => dados.Lista("grupos").FirstOrDefault(g => g.Valor<int>("codigoGrupo") == p.Valor<int>("codigoGrupo"))?.Valor<long?>("categoria"));
             ps = Igual(ps, f, "codigoTema", p => p.Valor<int?>("codigoTema"));
             ps = Em(ps, f, "codigosTema", p => p.Valor<long?>("codigoTema"));
             ps = Em(ps, f, "codigoEstilo", p => p.Valor<long?>("codigoEstilo"));
