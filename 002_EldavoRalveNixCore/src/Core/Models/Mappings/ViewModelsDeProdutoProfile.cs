@@ -16,7 +16,8 @@ namespace Eldavo.RalveNix.Core.Models.Mappings
                 .ConstructUsingServiceLocator()
                 .ForMember(d => d.IdProduto, o => o.MapFrom(s => s.Id))
                 .ForMember(d => d.Preço, o => o.MapFrom(s => s.PreçoFinalCalculado))
-                .IgnorarOQueQuemChamaPreenche();
+                .IgnorarOQueQuemChamaPreenche()
+                .ForMember(d => d.DadosEstoque, o => o.MapFrom(s => s.Estoque)); // o estoque que a busca online já traz
             CreateMap<ProdutoResumido, ProdutoViewModel>()
                 .ConstructUsingServiceLocator()
                 .ForMember(d => d.IdProduto, o => o.MapFrom(s => s.Id))
