@@ -1,5 +1,5 @@
 // Stand-in for Plugin.InputKit (not served here): RadioButton, RadioButtonGroupView and CheckBox as StackLayouts whose
-// inner Label shows the mark and the text ("(x) text", "[x] text"); a tap on that label is the control's own tap
+// inner Label shows the mark and the text ("(x) text", "[x] text"); a tap anywhere on the control is its own tap
 // (radio: checks it and unchecks the others of its group; check box: toggles). Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -42,7 +42,7 @@ namespace Plugin.InputKit.Shared.Controls
             Orientation = StackOrientation.Horizontal;
             var tap = new TapGestureRecognizer();
             tap.Tapped += (s, e) => OnTapped();
-            _label.GestureRecognizers.Add(tap);
+            GestureRecognizers.Add(tap);
             Children.Add(_label);
             UpdateLabel();
         }
@@ -130,7 +130,7 @@ namespace Plugin.InputKit.Shared.Controls
             Orientation = StackOrientation.Horizontal;
             var tap = new TapGestureRecognizer();
             tap.Tapped += (s, e) => { if (IsEnabled) IsChecked = !IsChecked; };
-            _label.GestureRecognizers.Add(tap);
+            GestureRecognizers.Add(tap);
             Children.Add(_label);
             UpdateLabel();
         }
