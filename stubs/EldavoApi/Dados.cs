@@ -14,6 +14,13 @@ namespace EldavoApi
         {
             Raiz = JsonNode.Parse(File.ReadAllText(caminho)).AsObject();
             Percorrer(Raiz);
+            // What the consultant already keeps on the server (sent by an earlier install): her rows by resource.
+            foreach (var (recurso, linhas) in Raiz["sincronizacao"]?.AsObject() ?? new JsonObject())
+                foreach (var linha in linhas.AsArray().Select(x => x.Copia().AsObject()))
+                {
+                    linha["rowVersion"] = ProximaRowVersion();
+                    Linhas(Consultora.Valor<string>("sub"), recurso)[linha.Valor<string>("id")] = linha;
+                }
         }
 
         // JsonNode builds its children on first use: build them all now, so that requests only read them.
