@@ -257,14 +257,14 @@ namespace Eldavo.RalveNix.Core.Controles
             {
                 EventName = "SelectionChanged"
             };
-            SelectionItemBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "SelectionChangedCommand");
+            SelectionItemBehavior.SetBinding(EventToCommandBehavior.CommandProperty, new Binding("SelectionChangedCommand", source: this));
             ProdutosCollection.Behaviors.Add(SelectionItemBehavior);
 
             RemainingItemsThresholdReachedBehavior = new EventToCommandBehavior
             {
                 EventName = "RemainingItemsThresholdReached"
             };
-            RemainingItemsThresholdReachedBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "RemainingItemsThresholdReachedCommand");
+            RemainingItemsThresholdReachedBehavior.SetBinding(EventToCommandBehavior.CommandProperty, new Binding("RemainingItemsThresholdReachedCommand", source: this));
             ProdutosCollection.Behaviors.Add(RemainingItemsThresholdReachedBehavior);
 
             // Rodapé
@@ -328,6 +328,21 @@ namespace Eldavo.RalveNix.Core.Controles
             ProdutosCollection.Footer = rodape;
 
             Content = ProdutosCollection;
+
+            // As propriedades do controle chegam aos elementos que as mostram.
+            containerListView.SetBinding(IsVisibleProperty, new Binding(nameof(ExibirFiltros), source: this));
+            filtroEstoque.SetBinding(IsVisibleProperty, new Binding(nameof(ExibirFiltroPorEstoque), source: this));
+            filtroOrdenacao.SetBinding(IsVisibleProperty, new Binding(nameof(ExibirFiltroPorOrdenacao), source: this));
+            filtroEstoque.SetBinding(FiltroOpçõesControle.AlteraçãoSelecionadoCommandProperty, new Binding(nameof(FiltrarPorEstoqueCommand), source: this));
+            filtroStatus.SetBinding(FiltroOpçõesControle.AlteraçãoSelecionadoCommandProperty, new Binding(nameof(FiltrarPorStatusCommand), source: this));
+            filtroOrdenacao.SetBinding(FiltroOpçõesControle.AlteraçãoSelecionadoCommandProperty, new Binding(nameof(OrdenarProdutosCommand), source: this));
+            títuloHeader.SetBinding(Label.TextProperty, new Binding(nameof(TítuloHeader), source: this));
+            títuloHeader.SetBinding(IsVisibleProperty, new Binding(nameof(ExibirTítuloHeader), source: this));
+            mensagemListaVazia.SetBinding(Label.TextProperty, new Binding(nameof(MensagemListaVazia), source: this));
+            mensagemListaVazia.SetBinding(IsVisibleProperty, new Binding(nameof(ExibirMensagemListaVazia), source: this));
+            ProdutosCollection.SetBinding(ItemsView.RemainingItemsThresholdProperty, new Binding(nameof(ItensRestantesScroll), source: this));
+            ProdutosCollection.SetBinding(CustomCollectionView.ColunasLayoutProperty, new Binding(nameof(ColunasLayout), source: this));
+            gestoAbrirPesquisa.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(AbrirPesquisaCommand), source: this));
         }
 
         private object RecursoEstatico(string chave)
