@@ -182,7 +182,8 @@ namespace EldavoApi
                     var grupo = dados.Lista("grupos").FirstOrDefault(x => x.Valor<int>("codigoGrupo") == p.Valor<int>("codigoGrupo"));
                     var campanha = dados.Lista("campanhas").FirstOrDefault(x => x.Valor<int>("codigoCampanha") == p.Valor<int>("codigoCampanha"));
                     var texto = SemAcentos(string.Join(" ", p.Valor<string>("titulo"), p.Valor<string>("descricao"), p.Valor<string>("descricaoCorComercial"),
-                        p.Valor<long>("codigoProduto"), p.Valor<long>("produtoId"), familia.Valor<string>("descricao"), grupo.Valor<string>("descricao"), campanha.Valor<string>("descricao")));
+                        p.Valor<long>("codigoProduto"), p.Valor<long>("produtoId"), familia.Valor<string>("descricao"), grupo.Valor<string>("descricao"), campanha.Valor<string>("descricao"),
+                        string.Join(" ", Lista(p, "subProdutos").Select(s => s.Valor<string>("subProduto")))));
                     return palavras.All(texto.Contains);
                 });
             return ps;

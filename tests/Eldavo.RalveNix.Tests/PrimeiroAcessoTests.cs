@@ -58,7 +58,7 @@ namespace Eldavo.RalveNix.Tests
             var depois = aparelho.Esperar("[PULAR]");
 
             Assert.Contains("Carregando Produtos", duranteAsFotos);
-            Assert.Contains("0 de 30", duranteAsFotos);
+            Assert.Contains("0 de " + aparelho.DadosDoServidor.Produtos.Count(), duranteAsFotos);
             Assert.Contains("[PULAR]", depois);
             var servidor = aparelho.DadosDoServidor;
             using var banco = aparelho.Banco();
@@ -156,12 +156,13 @@ namespace Eldavo.RalveNix.Tests
         {
             var dados = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "dados.json")));
             var produtos = dados["produtos"].AsArray();
+            var n = produtos.Count;
             foreach (var original in produtos.ToList())
             {
                 var cópia = original.DeepClone();
                 cópia["produtoId"] = (long)original["produtoId"] + 90000000;
                 cópia["codigoProduto"] = (long)original["codigoProduto"] + 900000;
-                cópia["codigoSync"] = (int)original["codigoSync"] + 30;
+                cópia["codigoSync"] = (int)original["codigoSync"] + n;
                 produtos.Add(cópia);
             }
             var arquivo = Path.GetTempFileName();
@@ -172,12 +173,12 @@ namespace Eldavo.RalveNix.Tests
             var baixados = banco.ExecuteScalar<int>("select count(*) from Produtos");
             var alterado = aparelho.DadosDoServidor.Produtos.First();
             alterado["preco"] = 95.5;
-            alterado["codigoSync"] = 61;
+            alterado["codigoSync"] = 2 * n + 1;
 
             Task.Run(() => PrismContainerExtension.Current.Resolve<ISincronizadorDeProdutos>().SincronizarProdutos()).Wait();
 
-            Assert.Equal(60, baixados);
-            Assert.Equal(60, banco.ExecuteScalar<int>("select count(*) from Produtos"));
+            Assert.Equal(2 * n, baixados);
+            Assert.Equal(2 * n, banco.ExecuteScalar<int>("select count(*) from Produtos"));
             Assert.Equal(95.5, banco.ExecuteScalar<double>("select Preco from Produtos where Id = ?", (long)alterado["produtoId"]));
         }
     }
