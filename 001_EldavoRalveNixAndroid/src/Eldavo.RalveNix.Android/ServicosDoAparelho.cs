@@ -65,7 +65,7 @@ namespace Eldavo.RalveNix.Droid
         {
             var pasta = Directory.CreateDirectory(Path.Combine(FileSystem.AppDataDirectory, "Galeria")).FullName;
             var nome = new string(título.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
-            var arquivo = Path.Combine(pasta, nome + ".jpg");
+            var arquivo = Path.Combine(pasta, Path.HasExtension(nome) ? nome : nome + ".jpg");
             await File.WriteAllBytesAsync(arquivo, imagem);
             Console.WriteLine("[galeria] " + arquivo);
             return true;
