@@ -18,7 +18,6 @@ namespace Eldavo.RalveNix.Core.Controles
         public FiltroTipoProdutoControle()
         {
             var nome = new Label();
-            nome.SetBinding(Label.TextProperty, nameof(FiltroTipoProdutoViewModel.Nome));
             var toque = new TapGestureRecognizer();
             toque.Tapped += (s, e) =>
             {
@@ -26,10 +25,17 @@ namespace Eldavo.RalveNix.Core.Controles
                     FiltroSelecionadoCommand.Execute(filtro.Chave);
             };
             nome.GestureRecognizers.Add(toque);
-            var selecionado = new DataTrigger(typeof(Label)) { Binding = new Binding(nameof(FiltroTipoProdutoViewModel.FiltroSelecionado)), Value = true };
-            selecionado.Setters.Add(new Setter { Property = Label.FontAttributesProperty, Value = FontAttributes.Bold });
-            nome.Triggers.Add(selecionado);
             Content = nome;
+        }
+
+        // O nome, marcado quando o filtro está selecionado, como em FiltroOpçõesControle.
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (!(BindingContext is FiltroTipoProdutoViewModel filtro)) return;
+            void Atualizar() => ((Label)Content).Text = (filtro.FiltroSelecionado ? "[x] " : "") + filtro.Nome;
+            filtro.PropertyChanged += (s, e) => Atualizar();
+            Atualizar();
         }
     }
 }
