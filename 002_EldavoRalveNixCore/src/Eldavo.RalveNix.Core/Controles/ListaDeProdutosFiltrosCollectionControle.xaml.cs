@@ -257,7 +257,7 @@ namespace Eldavo.RalveNix.Core.Controles
             {
                 EventName = "SelectionChanged"
             };
-            SelectionItemBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "SelectionChangedCommand");
+            SelectionItemBehavior.SetBinding(EventToCommandBehavior.CommandProperty, new Binding(nameof(SelectionChangedCommand), source: this));
             ProdutosCollection.Behaviors.Add(SelectionItemBehavior);
 
             RemainingItemsThresholdReachedBehavior = new EventToCommandBehavior
