@@ -315,6 +315,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             produtosAInserir.ForEach(produto => produto.IdCatálogoPersonalizado = IdCatálogoPersonalizado);
 
             await _catálogoPersonalizadoProdutosRepositório.InserirOuAtualizarProdutos(produtosAInserir);
+            await _scheduler.TriggerSincronizadoresCatálogoPersonalizado();
         }
 
         private async Task CarregarProdutos()

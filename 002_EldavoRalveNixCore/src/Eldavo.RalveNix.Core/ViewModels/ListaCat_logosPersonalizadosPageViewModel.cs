@@ -363,6 +363,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             if (tituloCatalogo is null)
                 return;
             var idCatálogo = await _catálogoPersonalizadoRepositório.CriarCatálogoPersonalizado(tituloCatalogo);
+            await _scheduler.TriggerSincronizadoresCatálogoPersonalizado();
             RaisePropertyChanged(nameof(CatálogosPersonalizados));
             await NavegarParaCatálogoPersonalizado(idCatálogo);
         }
@@ -391,7 +392,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             
             if (produtosSelecionados is not null && produtosSelecionados.Any())
                  await _catálogoPersonalizadoProdutosRepositório.InserirOuAtualizarProdutos(produtosSelecionados, idCatálogo);
-            
+            await _scheduler.TriggerSincronizadoresCatálogoPersonalizado();
             RaisePropertyChanged(nameof(CatálogosPersonalizados));
             await NavegarParaCatálogoPersonalizado(idCatálogo);
         }
