@@ -304,7 +304,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                         switch (OrdenaçãoListaDeCatalogo.Chave)
                         {
                             case TipoOrdenaçãoEnum.DataEntradaLinha:
-                                CatálogosPersonalizados.ReplaceRange(catalogosPersonalizados.OrderBy(x => x.DataDeCriação));
+                                CatálogosPersonalizados.ReplaceRange(catalogosPersonalizados.OrderByDescending(x => x.DataDeCriação));
                                 break;
 
                             case TipoOrdenaçãoEnum.CódigoProdutoDecrescente:
@@ -326,7 +326,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                         switch (OrdenaçãoListaDeCatalogo.Chave)
                         {
                             case TipoOrdenaçãoEnum.DataEntradaLinha:
-                                CatálogosPersonalizados.ReplaceRange(catalogosPersonalizados.OrderBy(x => x.DataDeCriação));
+                                CatálogosPersonalizados.ReplaceRange(catalogosPersonalizados.OrderByDescending(x => x.DataDeCriação));
                                 break;
 
                             case TipoOrdenaçãoEnum.CódigoProdutoDecrescente:
