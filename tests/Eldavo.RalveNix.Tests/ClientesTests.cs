@@ -30,7 +30,7 @@ namespace Eldavo.RalveNix.Tests
         }
 
         // A sincronização roda nos jobs do Quartz, fora da tela: espera o servidor ter o que se espera.
-        static void Até(Aparelho aparelho, Func<bool> condição)
+        internal static void Até(Aparelho aparelho, Func<bool> condição)
         {
             var fim = DateTime.UtcNow + aparelho.Tela.Timeout;
             while (!condição() && DateTime.UtcNow < fim)
