@@ -304,7 +304,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                         switch (OrdenaçãoListaDeCatalogo.Chave)
                         {
                             case TipoOrdenaçãoEnum.DataEntradaLinha:
-                                CatálogosPersonalizados.ReplaceRange(catalogosPersonalizados.OrderBy(x => x.DataDeCriação));
+                                CatálogosPersonalizados.ReplaceRange(catalogosPersonalizados.OrderByDescending(x => x.DataDeCriação));
                                 break;
 
                             case TipoOrdenaçãoEnum.CódigoProdutoDecrescente:
@@ -326,7 +326,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                         switch (OrdenaçãoListaDeCatalogo.Chave)
                         {
                             case TipoOrdenaçãoEnum.DataEntradaLinha:
-                                CatálogosPersonalizados.ReplaceRange(catalogosPersonalizados.OrderBy(x => x.DataDeCriação));
+                                CatálogosPersonalizados.ReplaceRange(catalogosPersonalizados.OrderByDescending(x => x.DataDeCriação));
                                 break;
 
                             case TipoOrdenaçãoEnum.CódigoProdutoDecrescente:
@@ -363,6 +363,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             if (tituloCatalogo is null)
                 return;
             var idCatálogo = await _catálogoPersonalizadoRepositório.CriarCatálogoPersonalizado(tituloCatalogo);
+            await _scheduler.TriggerSincronizadoresCatálogoPersonalizado();
             RaisePropertyChanged(nameof(CatálogosPersonalizados));
             await NavegarParaCatálogoPersonalizado(idCatálogo);
         }
@@ -391,7 +392,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             
             if (produtosSelecionados is not null && produtosSelecionados.Any())
                  await _catálogoPersonalizadoProdutosRepositório.InserirOuAtualizarProdutos(produtosSelecionados, idCatálogo);
-            
+            await _scheduler.TriggerSincronizadoresCatálogoPersonalizado();
             RaisePropertyChanged(nameof(CatálogosPersonalizados));
             await NavegarParaCatálogoPersonalizado(idCatálogo);
         }
