@@ -130,6 +130,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             RaisePropertyChanged(nameof(ListaPreenchida));
             RaisePropertyChanged(nameof(ListaVazia));
             RaisePropertyChanged(nameof(TotalCarrinho));
+            RaisePropertyChanged(nameof(TotalItens));
 
             _eventAggregator.GetEvent<AlteraçãoCarrinhoCompraEvent>().Publish(new AlteraçãoCarrinhoCompraPayload
             {
@@ -152,6 +153,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             RaisePropertyChanged(nameof(ListaPreenchida));
             RaisePropertyChanged(nameof(ListaVazia));
             RaisePropertyChanged(nameof(TotalCarrinho));
+            RaisePropertyChanged(nameof(TotalItens));
             _eventAggregator.GetEvent<AlteraçãoCarrinhoCompraEvent>().Publish(new AlteraçãoCarrinhoCompraPayload
             {
                 ValorAnterior = valorAnterior,
@@ -166,6 +168,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             RaisePropertyChanged(nameof(ListaPreenchida));
             RaisePropertyChanged(nameof(ListaVazia));
             RaisePropertyChanged(nameof(TotalCarrinho));
+            RaisePropertyChanged(nameof(TotalItens));
             _eventAggregator.GetEvent<AlteraçãoCarrinhoCompraEvent>().Publish(new AlteraçãoCarrinhoCompraPayload
             {
                 ValorAnterior = valorAnterior,
@@ -181,6 +184,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             RaisePropertyChanged(nameof(ListaPreenchida));
             RaisePropertyChanged(nameof(ListaVazia));
             RaisePropertyChanged(nameof(TotalCarrinho));
+            RaisePropertyChanged(nameof(TotalItens));
             _eventAggregator.GetEvent<AlteraçãoCarrinhoCompraEvent>().Publish(new AlteraçãoCarrinhoCompraPayload
             {
                 ValorAnterior = valorAnterior,

@@ -420,7 +420,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 if (carrinho.Any(x => x.CódigoSubproduto == item.CódigoSubproduto))
                 {
                     if (item.Quantidade == 0)
-                        carrinho.Remove(item);
+                        carrinho.RemoveAll(x => x.CódigoSubproduto == item.CódigoSubproduto);
                     else
                         carrinho.FirstOrDefault(x => x.CódigoSubproduto == item.CódigoSubproduto).Quantidade = item.Quantidade;
                 }
