@@ -338,6 +338,9 @@ namespace Xamarin.Forms
             return parts;
         }
 
+        // The value at the end of the path, before the converter (null when the path does not resolve).
+        internal object SourceValue() => Walk(Root, false, out var value) ? value : null;
+
         // Walks the path; returns false when some part cannot be resolved.
         bool Walk(object root, bool subscribe, out object value)
         {

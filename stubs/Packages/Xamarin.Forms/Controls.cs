@@ -394,6 +394,22 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty SourceProperty = BP.Of<WebView, WebViewSource>(nameof(Source));
         public WebViewSource Source { get => (WebViewSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
+        public event EventHandler<WebNavigatingEventArgs> Navigating;
+
+        // A link tapped in the page: Navigating first; not cancelled, the page goes to it.
+        internal void SendNavigating(string url)
+        {
+            var e = new WebNavigatingEventArgs(url);
+            Navigating?.Invoke(this, e);
+            if (!e.Cancel) Source = url;
+        }
+    }
+
+    public class WebNavigatingEventArgs : EventArgs
+    {
+        public WebNavigatingEventArgs(string url) { Url = url; }
+        public string Url { get; }
+        public bool Cancel { get; set; }
     }
 
     public interface IGestureRecognizer : System.ComponentModel.INotifyPropertyChanged { }

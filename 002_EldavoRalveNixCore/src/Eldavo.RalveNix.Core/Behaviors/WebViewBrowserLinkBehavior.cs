@@ -22,5 +22,26 @@ namespace Eldavo.RalveNix.Core.Behaviors
             get => (Color)GetValue(ToolbarForegroundColorProperty);
             set => SetValue(ToolbarForegroundColorProperty, value);
         }
+
+        protected override void OnAttachedTo(WebView webView)
+        {
+            base.OnAttachedTo(webView);
+            webView.Navigating += AbrirNoNavegador;
+        }
+
+        protected override void OnDetachingFrom(WebView webView)
+        {
+            webView.Navigating -= AbrirNoNavegador;
+            base.OnDetachingFrom(webView);
+        }
+
+        // Um link tocado no conteúdo abre no navegador, não dentro do WebView.
+        private async void AbrirNoNavegador(object sender, WebNavigatingEventArgs e)
+        {
+            if (!e.Url.StartsWith("http", System.StringComparison.OrdinalIgnoreCase))
+                return;
+            e.Cancel = true;
+            await Browser.OpenAsync(e.Url, new BrowserLaunchOptions { LaunchMode = LaunchMode, TitleMode = TitleMode });
+        }
     }
 }

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -470,7 +471,16 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
                     Add(items, depth, "<" + dp.Date.ToString(dp.Format ?? "d") + ">" + off, Caption(items) ?? dp.Date.ToString(dp.Format ?? "d"), () => dp.Focus(), t => PickDate(dp, t));
                     return;
                 case WebView wv:
-                    if (!inputsOnly) Add(items, depth, "<web: " + ((wv.Source as UrlWebViewSource)?.Url ?? "html") + ">", "web");
+                    if (inputsOnly) return;
+                    if (!(wv.Source is HtmlWebViewSource página)) { Add(items, depth, "<web: " + (wv.Source as UrlWebViewSource)?.Url + ">", "web"); return; }
+                    // An HTML page: its text, then each link, which a tap follows (WebView.Navigating first).
+                    string Visível(string html) => Clean(WebUtility.HtmlDecode(Regex.Replace(html ?? "", "<[^>]*>", " ")));
+                    if (Visível(página.Html) != "") Add(items, depth, Visível(página.Html), Visível(página.Html));
+                    foreach (Match a in Regex.Matches(página.Html ?? "", @"<a\s[^>]*href=""([^""]*)""[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+                    {
+                        var url = WebUtility.HtmlDecode(a.Groups[1].Value);
+                        Add(items, depth, "[" + Visível(a.Groups[2].Value) + "]", Visível(a.Groups[2].Value), () => wv.SendNavigating(url));
+                    }
                     return;
                 case ActivityIndicator ai:
                     if (ai.IsRunning && !inputsOnly) Add(items, depth, "(carregando)", "carregando");
@@ -577,7 +587,14 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             return string.Join(" | ", list);
         }
 
-        static string Text(Label l) => Clean(l.FormattedText != null ? l.FormattedText.ToString() : l.Text);
+        // An icon alone says what the page binds it to: the path and its value (e.g. "Viewed: False").
+        static string Text(Label l)
+        {
+            var texto = l.FormattedText != null ? l.FormattedText.ToString() : l.Text;
+            if (Clean(texto) == "" && !string.IsNullOrEmpty(texto) && l.Slot(Label.TextProperty, false)?.Binding is Binding b && b.Path != Binding.SelfPath)
+                return b.Path + ": " + b.SourceValue();
+            return Clean(texto);
+        }
 
         // Shown text: icon-font glyphs (private use area) dropped, line breaks and runs of spaces made one space.
         static string Clean(string s)
