@@ -56,6 +56,17 @@ namespace Eldavo.RalveNix.Tests
             return Tela.Render();
         }
 
+        // Toca no elemento e devolve o que o app imprimiu fora da tela ([navegador], [compartilhar]…).
+        public string Impresso(string texto)
+        {
+            var saída = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(saída);
+            try { Tocar(texto); }
+            finally { Console.SetOut(console); }
+            return saída.ToString();
+        }
+
         // O trabalho em segundo plano (sincronização, fotos) não prende a thread principal: espera a tela mostrar o texto.
         public string Esperar(string texto)
         {

@@ -85,11 +85,7 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tela.Type(1, "Anéis da Mari");
             aparelho.Tocar("Salvar");
             var popup = aparelho.Tocar("Compartilhar catálogo");
-            var saída = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(saída);
-            try { aparelho.Tocar("Sim"); }
-            finally { Console.SetOut(console); }
+            var saída = aparelho.Impresso("Sim");
             aparelho.Tela.Back();
             aparelho.Tocar("menu");
             aparelho.Tocar("Catálogo");
