@@ -1,5 +1,6 @@
 // Stand-ins for the phone's devices (no Android here): local notifications shown on the screen, the photo gallery as a
-// Galeria folder in the app data folder, and the Play Store (the installed version is the latest; opening it prints the link).
+// Galeria folder in the app data folder, and the Play Store (the installed version is the latest unless a test sets the
+// store's version; opening it prints the link).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,7 +44,7 @@ namespace Eldavo.RalveNix.Droid
 
         void Agendar(DateTime quando, Action mostrar)
         {
-            var espera = quando - DateTime.Now;
+            var espera = quando.ToUniversalTime() - DateTime.UtcNow; // as Android's alarm: a Utc time stays, any other is local
             if (espera <= TimeSpan.Zero) { mostrar(); return; }
             var timer = new Timer(t =>
             {
@@ -72,21 +73,23 @@ namespace Eldavo.RalveNix.Droid
         }
     }
 
-    // The store stand-in: the installed version is the latest; opening the store prints its link.
+    // The store stand-in: the installed version is the latest unless a test sets VersãoNaLoja; opening the store prints its link.
     public class StoreInfo : IStoreInfo
     {
+        public static string VersãoNaLoja { get; set; }
+
         public string InstalledVersionNumber => AppInfo.VersionString;
 
-        public Task<bool> IsUsingLatestVersion() => Task.FromResult(true);
+        public Task<bool> IsUsingLatestVersion() => Task.FromResult(new Version(VersãoNaLoja ?? InstalledVersionNumber) <= new Version(InstalledVersionNumber));
 
         public Task<AppStoreInfo> GetAppInfo() => GetAppInfo(GetPackageName());
 
         public Task<AppStoreInfo> GetAppInfo(string appName) =>
-            Task.FromResult(new AppStoreInfo { AppName = appName, StoreVersion = InstalledVersionNumber, StoreUrl = Link(appName) });
+            Task.FromResult(new AppStoreInfo { AppName = appName, StoreVersion = VersãoNaLoja ?? InstalledVersionNumber, StoreUrl = Link(appName) });
 
-        public Task<string> GetLatestVersionNumber() => Task.FromResult(InstalledVersionNumber);
+        public Task<string> GetLatestVersionNumber() => Task.FromResult(VersãoNaLoja ?? InstalledVersionNumber);
 
-        public Task<string> GetLatestVersionNumber(string appName) => Task.FromResult(InstalledVersionNumber);
+        public Task<string> GetLatestVersionNumber(string appName) => Task.FromResult(VersãoNaLoja ?? InstalledVersionNumber);
 
         public string GetPackageName() => (Assembly.GetEntryAssembly() ?? typeof(StoreInfo).Assembly).GetName().Name.ToLowerInvariant();
 

@@ -467,6 +467,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         private async Task CompartilharProduto()
         {
             await _compartilhadorProduto.CompartilharImagemProduto(Produto, ImagemSelecionada, await _fotoDownloader.ObterImagemDoProduto(Produto, ImagemSelecionada));
+            await _appStoreLogger.MostrarPopUpDeAvaliação();
         }
 
         private async Task AdicionarProdutoAoCatálogo()
@@ -497,6 +498,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     TextoToast = "Não foi possivel salvar a imagem";
 
                 _eventAggregator.GetEvent<ExibirToastEvent>().Publish();
+                await _appStoreLogger.MostrarPopUpDeAvaliação();
             }
         }
 

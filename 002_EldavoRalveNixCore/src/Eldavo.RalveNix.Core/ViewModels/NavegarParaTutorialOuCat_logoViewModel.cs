@@ -1,4 +1,7 @@
+using Prism.DryIoc;
+using Prism.Ioc;
 using Prism.Navigation;
+using Eldavo.RalveNix.Core.Services;
 using Eldavo.RalveNix.Core.Infraestrutura;
 using Eldavo.RalveNix.Core.Models.DTOs;
 using Eldavo.RalveNix.Core.Repositórios;
@@ -52,6 +55,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
                     else
                         await _navigationService.NavigateAsync("/RootPage?MenuSelecionado=TelaInicialPage/NavigationPage/TelaInicialPage");
                 }
+                await PrismContainerExtension.Current.Resolve<IPopUpNotificacaoService>().JobMensagens();
+                await _appStoreLogger.MostrarPopUpAtualizacaoOuPesquisa();
             }
             else
             {
