@@ -249,7 +249,7 @@ namespace DryIoc
             var arg = args?.FirstOrDefault(a => a != null && p.ParameterType.IsInstanceOfType(a));
             if (arg != null)
                 return arg;
-            if (p.HasDefaultValue && !CanResolve(p, null, new HashSet<Type>()))
+            if (p.HasDefaultValue && !CanResolve(p.ParameterType, new HashSet<Type>()))
                 return p.DefaultValue;
             return Resolve(p.ParameterType);
         }
