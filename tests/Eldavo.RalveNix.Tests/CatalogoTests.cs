@@ -129,6 +129,7 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tocar("Compartilhar");
             aparelho.Tocar("Abrir opções foto");
             aparelho.Tocar("Fazer Download");
+            aparelho.Tela.Back(); // o convite para avaliar o app, no segundo compartilhamento ou download
             var similar = aparelho.Tocar("101002");
 
             var produto = aparelho.DadosDoServidor.Produtos.First(p => (long)p["produtoId"] == 10100101);
