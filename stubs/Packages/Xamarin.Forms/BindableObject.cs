@@ -183,10 +183,11 @@ namespace Xamarin.Forms
             p.PropertyChanging?.Invoke(this, old, nv);
             OnPropertyChanging(p.PropertyName);
             s.Effective = nv; s.HasEffective = true;
-            // As in Forms, a two-way binding updates its source before the change callbacks and events run.
+            // As in Forms, a two-way binding updates its source before the change callbacks and events run, and the
+            // PropertyChanged event (bindings to this property) comes before the property's own change callback.
             if (!fromBinding && s.Binding != null) s.Binding.TargetChanged(this, p);
-            p.PropertyChanged?.Invoke(this, old, nv);
             OnPropertyChanged(p.PropertyName);
+            p.PropertyChanged?.Invoke(this, old, nv);
         }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
