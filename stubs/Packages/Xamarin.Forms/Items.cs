@@ -345,7 +345,7 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => ((SelectableItemsView)b).SingleChanged(o, n));
         public static readonly BindableProperty SelectedItemsProperty = BindableProperty.Create(nameof(SelectedItems), typeof(IList<object>), typeof(SelectableItemsView), null, BindingMode.OneWay,
             propertyChanged: (b, o, n) => ((SelectableItemsView)b).ListReplaced((IList<object>)o, (IList<object>)n),
-            defaultValueCreator: b => ((SelectableItemsView)b).NewList());
+            coerceValue: (b, v) => v ?? ((SelectableItemsView)b).NewList(), defaultValueCreator: b => ((SelectableItemsView)b).NewList());
         public static readonly BindableProperty SelectionChangedCommandProperty = BP.Of<SelectableItemsView, ICommand>(nameof(SelectionChangedCommand));
         public static readonly BindableProperty SelectionChangedCommandParameterProperty = BP.Of<SelectableItemsView, object>(nameof(SelectionChangedCommandParameter));
 

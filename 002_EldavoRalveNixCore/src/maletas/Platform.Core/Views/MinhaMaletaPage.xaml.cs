@@ -23,6 +23,9 @@ namespace Eldavo.RalveNix.Core.Views
         {
             page = this;
             StyleId = "page";
+            var escopo = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, escopo);
+            escopo.RegisterName("page", this);
 
             Resources = new ResourceDictionary();
             Resources.Add("decimalParaMoedaConverter", new DecimalParaMoedaConverter());
