@@ -268,6 +268,7 @@ namespace Xamarin.Forms
 
         Action _unwatch;
         readonly List<View> _itemViews = new List<View>();
+        bool _stale;
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
@@ -277,8 +278,9 @@ namespace Xamarin.Forms
         public ScrollBarVisibility HorizontalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(HorizontalScrollBarVisibilityProperty); set => SetValue(HorizontalScrollBarVisibilityProperty, value); }
         public ScrollBarVisibility VerticalScrollBarVisibility { get => (ScrollBarVisibility)GetValue(VerticalScrollBarVisibilityProperty); set => SetValue(VerticalScrollBarVisibilityProperty, value); }
 
-        // One view per item, made from ItemTemplate with the item as BindingContext (in source order).
-        public IReadOnlyList<View> ItemViews => _itemViews.AsReadOnly();
+        // One view per item, made from ItemTemplate with the item as BindingContext (in source order). As on a phone,
+        // they are made when the list is drawn (the screen reads them), not while a page not yet shown fills its source.
+        public IReadOnlyList<View> ItemViews { get { if (_stale) Realize(); return _itemViews.AsReadOnly(); } }
 
         public event EventHandler RemainingItemsThresholdReached;
 
@@ -297,13 +299,19 @@ namespace Xamarin.Forms
             return v;
         }
 
-        void Insert(int i, object item) { var v = Make(item); _itemViews.Insert(i, v); AddChild(v); AfterRebuild(); }
-        void RemoveAt(int i) { var v = _itemViews[i]; _itemViews.RemoveAt(i); RemoveChild(v); }
+        void Insert(int i, object item) { if (_stale) return; var v = Make(item); _itemViews.Insert(i, v); AddChild(v); AfterRebuild(); }
+        void RemoveAt(int i) { if (_stale) return; var v = _itemViews[i]; _itemViews.RemoveAt(i); RemoveChild(v); }
 
         internal void Rebuild()
         {
             foreach (var v in _itemViews) RemoveChild(v);
             _itemViews.Clear();
+            _stale = true;
+        }
+
+        void Realize()
+        {
+            _stale = false;
             foreach (var item in ItemsSource?.Cast<object>().ToList() ?? new List<object>()) { var v = Make(item); _itemViews.Add(v); AddChild(v); }
             AfterRebuild();
         }
