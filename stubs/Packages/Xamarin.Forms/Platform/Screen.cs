@@ -659,7 +659,9 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         static void PickDate(DatePicker dp, string text)
         {
             if (!dp.IsEnabled) throw new InvalidOperationException("O campo não aceita data agora.");
-            if (!DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out var d) && !DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
+            // As shown first (the picker's Format), else as the culture reads it.
+            if (!DateTime.TryParseExact(text.Trim(), dp.Format ?? "d", CultureInfo.CurrentCulture, DateTimeStyles.None, out var d)
+                && !DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out d) && !DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
                 throw new InvalidOperationException("\"" + text + "\" não é uma data.");
             dp.Date = d;
         }
