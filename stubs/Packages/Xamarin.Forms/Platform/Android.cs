@@ -32,8 +32,13 @@ namespace Android.App
         public virtual void OnBackPressed() => Finish();
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Content.PM.Permission[] grantResults) { }
 
-        // What Android does to the activity; the head's Main and the tests call these.
-        public void Launch(Bundle savedInstanceState = null) { OnCreate(savedInstanceState); OnStart(); OnResume(); }
+        // What Android does to the activity; the head's Main and the tests call these. The app's threads run in the
+        // phone's language and region, as Xamarin.Android sets them: a Brazilian phone (pt-BR).
+        public void Launch(Bundle savedInstanceState = null)
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("pt-BR");
+            OnCreate(savedInstanceState); OnStart(); OnResume();
+        }
         public void Leave() { OnPause(); OnStop(); }
         public void Return() { OnRestart(); OnStart(); OnResume(); }
 
