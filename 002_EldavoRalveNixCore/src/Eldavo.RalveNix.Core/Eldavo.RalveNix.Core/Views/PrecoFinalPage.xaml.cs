@@ -17,6 +17,7 @@ namespace Eldavo.RalveNix.Core.Views
 
         private void InitializeComponent()
         {
+            Resources = new ResourceDictionary { { "decimalParaMoedaConverter", new DecimalParaMoedaConverter() } };
             var botãoFechar = new Button { Text = "Fechar", HorizontalOptions = LayoutOptions.End };
             botãoFechar.SetBinding(Button.CommandProperty, nameof(PrecoFinalPageViewModel.FecharPáginaCommand));
 
@@ -26,6 +27,7 @@ namespace Eldavo.RalveNix.Core.Views
             CampoValorDescontoPorcentagem = new Entry { Keyboard = Keyboard.Numeric, HorizontalOptions = LayoutOptions.FillAndExpand };
             CampoValorDescontoPorcentagem.SetBinding(Entry.TextProperty, nameof(PrecoFinalPageViewModel.ValorDescontoEmPorcentagem), BindingMode.TwoWay);
             CampoValorDescontoPorcentagem.Triggers.Add(CriarTriggerValorInválido(nameof(PrecoFinalPageViewModel.ValorDescontoPorcentagemÉInvalido)));
+            CampoValorDescontoPorcentagem.Behaviors.Add(CriarAnimaçãoDoTotalAoSair());
             SinalPorcentagem = new Label { Text = "%", VerticalTextAlignment = TextAlignment.Center };
             PancakeViewDescontoPorcentagem = new PancakeView
             {
@@ -40,6 +42,7 @@ namespace Eldavo.RalveNix.Core.Views
             CampoValorDescontoReais = new Entry { Keyboard = Keyboard.Numeric, HorizontalOptions = LayoutOptions.FillAndExpand };
             CampoValorDescontoReais.SetBinding(Entry.TextProperty, nameof(PrecoFinalPageViewModel.ValorDescontoEmReais), BindingMode.TwoWay);
             CampoValorDescontoReais.Triggers.Add(CriarTriggerValorInválido(nameof(PrecoFinalPageViewModel.ValorDescontoReaisÉInvalido)));
+            CampoValorDescontoReais.Behaviors.Add(CriarAnimaçãoDoTotalAoSair());
             PancakeViewDescontoReais = new PancakeView
             {
                 Content = new StackLayout
@@ -51,6 +54,7 @@ namespace Eldavo.RalveNix.Core.Views
 
             var campoAcréscimo = new Entry { Keyboard = Keyboard.Numeric };
             campoAcréscimo.SetBinding(Entry.TextProperty, nameof(PrecoFinalPageViewModel.ValorAcréscimo), BindingMode.TwoWay);
+            campoAcréscimo.Behaviors.Add(CriarAnimaçãoDoTotalAoSair());
 
             var botãoNavegar = new Button { Text = "Continuar" };
             botãoNavegar.SetBinding(Button.IsEnabledProperty, nameof(PrecoFinalPageViewModel.BotãoNavegarHabilitado));
@@ -72,6 +76,14 @@ namespace Eldavo.RalveNix.Core.Views
                     }
                 }
             };
+        }
+
+        // Ao sair de um campo, o total anima até o valor final da venda (AnimarValorTotal no code-behind).
+        private static Prism.Behaviors.EventToCommandBehavior CriarAnimaçãoDoTotalAoSair()
+        {
+            var comportamento = new Prism.Behaviors.EventToCommandBehavior { EventName = "Unfocused" };
+            comportamento.SetBinding(Prism.Behaviors.EventToCommandBehavior.CommandProperty, nameof(PrecoFinalPageViewModel.AnimarValorTotalCommand));
+            return comportamento;
         }
 
         private static DataTrigger CriarTriggerValorInválido(string caminho)
