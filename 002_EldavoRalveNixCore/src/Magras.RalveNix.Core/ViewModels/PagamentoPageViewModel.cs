@@ -475,6 +475,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (await _pageDialogService.DisplayAlertAsync("Deseja finalizar a venda?", "O resumo da venda estará em \"Lista de Vendas\"", "Finalizar", "Voltar"))
                 {
+                    Venda.IdVenda = await MontarNumeroDeVendaCompleto(await _instalacaoService.BuscarNumerodeInstalacao());
                     await _vendasRepositório.InserirVenda(Venda);
 
                     var recebíveisDaVenda = Venda.Parcelas.Select(x => x.Recebível).ToList();
@@ -585,7 +586,6 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 await _pageDialogService.DisplayAlertAsync(AppResources.Atenção, AppResources.AvisoCodigoVendaZerado ?? "", AppResources.Ok);
                 return;
             }
-            Venda.IdVenda = await MontarNumeroDeVendaCompleto(numeroInstalacao);
 
             Venda.QuantidadeProdutos = Carrinho.Produtos.Sum(x => x.Quantidade);
             Venda.IdCliente = Carrinho.IdCliente;
