@@ -459,6 +459,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 {
                     PreencherVendaEdicao(Carrinho.FormaDePagamentoSelecionada, Carrinho.CondiçãoDePagamentoSelecionada, Carrinho.QuantidadeDeParcelasSelecionada);
                     await _vendasRepositório.AtualizarVenda(VendaEdicao, true);
+                    await _scheduler.TriggerSincronizadoresVenda();
 
                     await _navigationService.NavigateAsync("/RootPage/NavigationPage/ListaVendasPage", new NavigationParameters
                     {

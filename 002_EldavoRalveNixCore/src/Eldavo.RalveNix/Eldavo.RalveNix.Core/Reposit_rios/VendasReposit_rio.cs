@@ -112,6 +112,8 @@ namespace Eldavo.RalveNix.Core.Repositórios
             var jaExisteParcelas =  await connection.Table<VendaParcela>()
                                                     .Where(a => a.IdVenda == venda.Id)
                                                     .ToListAsync();
+            venda.SincronizaçãoPendente = true;
+            venda.DataÚltimaAtualização = DateTimeOffset.UtcNow;
 
             await connection.RunInTransactionAsync(conn =>
             {
