@@ -1,8 +1,12 @@
 using System;
 using System.Linq;
 using Prism.Behaviors;
+using Prism.DryIoc;
+using Prism.Events;
+using Prism.Ioc;
 using Eldavo.RalveNix.Core.Controles;
 using Eldavo.RalveNix.Core.Converters;
+using Eldavo.RalveNix.Core.PubSubEvents;
 using Eldavo.RalveNix.Core.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -19,6 +23,8 @@ namespace Eldavo.RalveNix.Core.Views
         public ListaVendasPage()
         {
             InitializeComponent();
+            // O toast do link de pagamento: a view model o pede com o ExibirToastEvent ao chegar à lista.
+            PrismContainerExtension.Current.Resolve<IEventAggregator>().GetEvent<ExibirToastEvent>().Subscribe(async () => await toastView.Mostrar());
         }
 
         private void InitializeComponent()
