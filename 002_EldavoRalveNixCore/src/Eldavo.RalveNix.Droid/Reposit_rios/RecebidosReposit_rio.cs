@@ -127,7 +127,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
             var parcelasTemplate = sqlBuilder.AddTemplate(@"SELECT vp.* FROM VendaParcelas vp
                                                             /**where**/");
 
-            var idsVendas = string.Join(",", vendas.Select(x => $"\"{x.Id}\""));
+            var idsVendas = string.Join(",", vendas.Select(x => $"'{x.Id}'"));
             sqlBuilder.Where($"vp.IdVenda IN ({idsVendas})");
 
             var parcelas = await conn.QueryAsync<VendaParcela>(parcelasTemplate.RawSql);
@@ -143,7 +143,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
             var recebívelTemplate = sqlBuilder.AddTemplate(@"SELECT vr.* FROM VendaRecebiveis vr
                                                             /**where**/");
 
-            var idsParcelas = string.Join(",", parcelas.Select(x => $"\"{x.Id}\""));
+            var idsParcelas = string.Join(",", parcelas.Select(x => $"'{x.Id}'"));
             sqlBuilder.Where($"vr.IdParcela IN ({idsParcelas})");
             sqlBuilder.Where($"vr.Ativo = ?", true);
 
@@ -163,7 +163,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
                                                             /**where**/
                                                             GROUP BY v.Id)");
 
-            var idsRecebidos = string.Join(",", recebidos.Select(x => $"\"{x.Id}\""));
+            var idsRecebidos = string.Join(",", recebidos.Select(x => $"'{x.Id}'"));
             sqlBuilder.Where($"vr.Id IN ({idsRecebidos})");
 
             var vendas = await conn.QueryAsync<Venda>(vendasTemplate.RawSql);

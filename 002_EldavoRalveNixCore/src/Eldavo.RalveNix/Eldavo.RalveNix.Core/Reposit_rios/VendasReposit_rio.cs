@@ -279,7 +279,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
                                                             /**where**/
                                                             GROUP BY v.Id)");
 
-            var listaParcelasString = string.Join(",", recebíveis.Select(x => $"\"{x.IdParcela}\""));
+            var listaParcelasString = string.Join(",", recebíveis.Select(x => $"'{x.IdParcela}'"));
             builder.Where($"vr.IdParcela IN ({listaParcelasString})");
             var listaVendas = await connection.QueryAsync<Venda>(template.RawSql);
 
