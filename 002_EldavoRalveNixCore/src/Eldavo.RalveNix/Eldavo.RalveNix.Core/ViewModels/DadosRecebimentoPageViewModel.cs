@@ -416,8 +416,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
         private bool AplicarRegraApresentarÍconeAlertaModificação()
         {
-            return (Recebível.FormaDePagamento == FormaDePagamentoEnum.Caderneta && !ÉPagamentoParcial) ||
-                (Recebível.FormaDePagamento == FormaDePagamentoEnum.LinkDePagamentoCrédito && !ExibirCompartilharLinkPagamento);
+            return (Recebível?.FormaDePagamento == FormaDePagamentoEnum.Caderneta && !ÉPagamentoParcial) ||
+                (Recebível?.FormaDePagamento == FormaDePagamentoEnum.LinkDePagamentoCrédito && !ExibirCompartilharLinkPagamento);
         }
 
         private bool AplicarRegraApresentarÍconeAlertaModificaçãoPagamentoParcial()
