@@ -123,3 +123,62 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 }
+
+namespace Xamarin.Forms
+{
+    // [assembly: ExportRenderer(typeof(View), typeof(Renderer))]: the platform renderer a head gives one of the app's views.
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : Attribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) { HandlerType = handler; TargetType = target; }
+        public Type HandlerType { get; }
+        public Type TargetType { get; }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    using System.Linq;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    public interface IVisualElementRenderer { void SetElement(VisualElement element); }
+
+    public class VisualElementRenderer<TElement> : IVisualElementRenderer where TElement : VisualElement
+    {
+        public TElement Element { get; private set; }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
+
+        public void SetElement(VisualElement element)
+        {
+            var old = Element;
+            Element = (TElement)element;
+            OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
+        }
+    }
+
+    // The renderers exported by the head and the app: the screen makes one for an element of such a type when it first shows it.
+    static class Renderers
+    {
+        static readonly ConditionalWeakTable<Element, IVisualElementRenderer> Feitos = new ConditionalWeakTable<Element, IVisualElementRenderer>();
+        static ExportRendererAttribute[] _exportados;
+
+        internal static void Attach(Element e)
+        {
+            _exportados ??= AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>()).ToArray();
+            var exportado = _exportados.FirstOrDefault(x => x.HandlerType.IsInstanceOfType(e));
+            if (exportado == null || Feitos.TryGetValue(e, out _)) return;
+            var renderer = (IVisualElementRenderer)Activator.CreateInstance(exportado.TargetType);
+            Feitos.Add(e, renderer);
+            renderer.SetElement((VisualElement)e);
+        }
+    }
+}

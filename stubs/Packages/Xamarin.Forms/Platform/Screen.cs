@@ -431,6 +431,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
         static void Walk(Element e, int depth, bool inputsOnly, List<Item> items)
         {
             if (e is VisualElement ve && !ve.IsVisible) return;
+            Renderers.Attach(e);
             string off = e is VisualElement v2 && !v2.IsEnabled ? " (desativado)" : "";
             switch (e)
             {
