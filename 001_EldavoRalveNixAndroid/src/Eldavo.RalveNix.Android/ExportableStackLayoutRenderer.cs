@@ -1,3 +1,4 @@
+// Stand-in for the Android renderer of ExportableStackLayout (no Android here): the layout drawn into a PNG.
 using System;
 using System.Collections.Generic;
 using System.Linq;
