@@ -362,7 +362,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             ControladorFormaPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(Factories.Opções.TipoControladorSeleçãoÚnicaEnum.FormaPagamento);
             ControladorCondiçãoPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(Factories.Opções.TipoControladorSeleçãoÚnicaEnum.CondiçãoPagamento);
-            ControladorParcelasPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(Factories.Opções.TipoControladorSeleçãoÚnicaEnum.CondiçãoPagamento);
+            ControladorParcelasPagamento = _controladorSeleçãoÚnicaFactory.CriarControladorDeParcelamento(Venda.ValorTotal);
 
             var vendasProdutos = _mapper.Map<List<VendaProdutoViewModel>>(Venda.Produtos);
             Carrinho = new CarrinhoViewModel();
