@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.DTOs;
+using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Models.Extensions;
 using Eldavo.RalveNix.Core.Repositórios;
 using Eldavo.RalveNix.Core.Services.Sincronizacao;
@@ -45,6 +46,12 @@ namespace Eldavo.RalveNix.Tests
         {
             using var aparelho = new Aparelho();
             aparelho.Entrar();
+            // A venda da Fernanda, gravada como o pagamento da venda a grava (Registro de Vendas, em VendasTests).
+            Task.Run(() => PrismContainerExtension.Current.Resolve<IVendasRepositório>().InserirVenda(new Venda
+            {
+                IdCliente = Guid.Parse(ClientesNoServidor(aparelho).Values.Single().Valor<string>("id")), NomeCliente = "Fernanda Costa", IdVenda = "00011", TipoVenda = TipoVendaEnum.VendaCompleta,
+                ValorTotal = 89.9m, CondiçãoDePagamento = CondiçãoDePagamentoEnum.ÀVista, FormaDePagamento = FormaDePagamentoEnum.Dinheiro,
+            })).Wait();
             aparelho.Tocar("PULAR");
             aparelho.Tocar("menu");
             aparelho.Tocar("Clientes");
