@@ -32,8 +32,13 @@ namespace Android.App
         public virtual void OnBackPressed() => Finish();
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Content.PM.Permission[] grantResults) { }
 
-        // What Android does to the activity; the head's Main and the tests call these.
-        public void Launch(Bundle savedInstanceState = null) { OnCreate(savedInstanceState); OnStart(); OnResume(); }
+        // What Android does to the activity; the head's Main and the tests call these. The app's threads run in the
+        // phone's language and region, as Xamarin.Android sets them: a Brazilian phone (pt-BR).
+        public void Launch(Bundle savedInstanceState = null)
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("pt-BR");
+            OnCreate(savedInstanceState); OnStart(); OnResume();
+        }
         public void Leave() { OnPause(); OnStop(); }
         public void Return() { OnRestart(); OnStart(); OnResume(); }
 
@@ -115,6 +120,65 @@ namespace Xamarin.Forms.Platform.Android
                 return true;
             }
             return app.MainPage != null && app.MainPage.SendBackButtonPressed();
+        }
+    }
+}
+
+namespace Xamarin.Forms
+{
+    // [assembly: ExportRenderer(typeof(View), typeof(Renderer))]: the platform renderer a head gives one of the app's views.
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : Attribute
+    {
+        public ExportRendererAttribute(Type handler, Type target) { HandlerType = handler; TargetType = target; }
+        public Type HandlerType { get; }
+        public Type TargetType { get; }
+    }
+}
+
+namespace Xamarin.Forms.Platform.Android
+{
+    using System.Linq;
+    using System.Reflection;
+    using System.Runtime.CompilerServices;
+
+    public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+    {
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
+        public TElement OldElement { get; }
+        public TElement NewElement { get; }
+    }
+
+    public interface IVisualElementRenderer { void SetElement(VisualElement element); }
+
+    public class VisualElementRenderer<TElement> : IVisualElementRenderer where TElement : VisualElement
+    {
+        public TElement Element { get; private set; }
+
+        protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
+
+        public void SetElement(VisualElement element)
+        {
+            var old = Element;
+            Element = (TElement)element;
+            OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
+        }
+    }
+
+    // The renderers exported by the head and the app: the screen makes one for an element of such a type when it first shows it.
+    static class Renderers
+    {
+        static readonly ConditionalWeakTable<Element, IVisualElementRenderer> Feitos = new ConditionalWeakTable<Element, IVisualElementRenderer>();
+        static ExportRendererAttribute[] _exportados;
+
+        internal static void Attach(Element e)
+        {
+            _exportados ??= AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>()).ToArray();
+            var exportado = _exportados.FirstOrDefault(x => x.HandlerType.IsInstanceOfType(e));
+            if (exportado == null || Feitos.TryGetValue(e, out _)) return;
+            var renderer = (IVisualElementRenderer)Activator.CreateInstance(exportado.TargetType);
+            Feitos.Add(e, renderer);
+            renderer.SetElement((VisualElement)e);
         }
     }
 }

@@ -112,6 +112,8 @@ namespace Eldavo.RalveNix.Core.Repositórios
             var jaExisteParcelas =  await connection.Table<VendaParcela>()
                                                     .Where(a => a.IdVenda == venda.Id)
                                                     .ToListAsync();
+            venda.SincronizaçãoPendente = true;
+            venda.DataÚltimaAtualização = DateTimeOffset.UtcNow;
 
             await connection.RunInTransactionAsync(conn =>
             {
@@ -277,7 +279,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
                                                             /**where**/
                                                             GROUP BY v.Id)");
 
-            var listaParcelasString = string.Join(",", recebíveis.Select(x => $"\"{x.IdParcela}\""));
+            var listaParcelasString = string.Join(",", recebíveis.Select(x => $"'{x.IdParcela}'"));
             builder.Where($"vr.IdParcela IN ({listaParcelasString})");
             var listaVendas = await connection.QueryAsync<Venda>(template.RawSql);
 
