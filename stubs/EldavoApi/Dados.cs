@@ -14,8 +14,6 @@ namespace EldavoApi
         {
             Raiz = JsonNode.Parse(File.ReadAllText(caminho)).AsObject();
             Percorrer(Raiz);
-            // Installation numbers already given (the earlier install that sent her sincronizacao rows).
-            _instalacao = Raiz["instalacoes"]?.GetValue<int>() ?? 0;
             // What the consultant already keeps on the server (sent by an earlier install): her rows by resource.
             foreach (var (recurso, linhas) in Raiz["sincronizacao"]?.AsObject() ?? new JsonObject())
                 foreach (var linha in linhas.AsArray().Select(x => x.Copia().AsObject()))

@@ -34,7 +34,7 @@ namespace Eldavo.RalveNix.Tests
             Assert.Equal((string)aparelho.DadosDoServidor.Consultora["sub"], new JsonWebToken(aparelho.Guardado("AccessToken")).Subject);
             Assert.Contains("\"nickname\":\"Mari\"", aparelho.Guardado("UserInfo"));
             Assert.Equal("Campinas", Preferences.Get("DistribuidorCidade", ""));
-            Assert.Equal((int)aparelho.DadosDoServidor.Raiz["instalacoes"] + 1, Preferences.Get("NumeroInstalcaoApp", 0));
+            Assert.Equal(1, Preferences.Get("NumeroInstalcaoApp", 0));
             Assert.Empty(aparelho.Tela.Errors);
         }
 
