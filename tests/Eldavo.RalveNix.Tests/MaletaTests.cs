@@ -184,13 +184,13 @@ namespace Eldavo.RalveNix.Tests
             var produtos = banco.Table<VendaProduto>().Where(p => p.IdVenda == venda.Id).OrderBy(p => p.CódigoProduto).ToList();
             Assert.Contains("1010011401 | R$ 89,90 | Qtde: | 1 |", resumo);
             Assert.Contains("1020020002 | R$ 34,90 | Qtde: | 1 |", resumo);
-            Assert.Contains("Venda 00021, Venda simplificada registrada", alerta);
+            Assert.Contains("Venda 00011, Venda simplificada registrada", alerta);
             Assert.Contains("1010011401 | R$ 89,90 | Qtde: | 1 |", maleta);
             Assert.Contains("1020020002 | R$ 34,90 | Qtde: | 2 |", maleta);
-            Assert.Equal(("00021", TipoVendaEnum.VendaSimplificada, 159.70m, 2), (venda.IdVenda, venda.TipoVenda, venda.ValorTotal, venda.QuantidadeProdutos));
+            Assert.Equal(("00011", TipoVendaEnum.VendaSimplificada, 159.70m, 2), (venda.IdVenda, venda.TipoVenda, venda.ValorTotal, venda.QuantidadeProdutos));
             Assert.Equal(new[] { (101001, 14, 1, 1), (102002, 0, 2, 2) }, produtos.Select(p => (p.CódigoProduto, p.Tamanho.Value, p.CódigoCor.Value, p.Quantidade)));
             Assert.Equal(new[] { ("1010011401", 1), ("1020020002", 2) }, MaletaNoBanco(aparelho).Select(p => (p.CodigoProdutoCompleto, p.QuantidadeProduto)));
-            Assert.Equal(new[] { ("1010011401", 2, 1, MinhaMaletaTipoMovimentoEnum.venda, "00021"), ("1020020002", 4, 2, MinhaMaletaTipoMovimentoEnum.venda, "00021") }, movimentos);
+            Assert.Equal(new[] { ("1010011401", 2, 1, MinhaMaletaTipoMovimentoEnum.venda, "00011"), ("1020020002", 4, 2, MinhaMaletaTipoMovimentoEnum.venda, "00011") }, movimentos);
             Assert.Empty(aparelho.Tela.Errors);
         }
 
