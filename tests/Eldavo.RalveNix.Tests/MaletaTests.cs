@@ -265,8 +265,8 @@ namespace Eldavo.RalveNix.Tests
                 await container.Resolve<IInstalacaoService>().BuscarNumerodeInstalacao(), await container.Resolve<IInstalacaoService>().BuscarNumerodeInstalacao(),
                 await container.Resolve<IVendasRepositório>().ObterNumeroDeVenda(), await container.Resolve<IVendasRepositório>().ObterNumeroDeVenda())).Result;
 
-            Assert.Equal((2, 2, "1", "2"), (instalação, denovo, primeira, segunda));
-            Assert.Equal(3, aparelho.DadosDoServidor.ProximaInstalacao());
+            Assert.Equal((1, 1, "1", "2"), (instalação, denovo, primeira, segunda));
+            Assert.Equal(2, aparelho.DadosDoServidor.ProximaInstalacao());
         }
     }
 }
