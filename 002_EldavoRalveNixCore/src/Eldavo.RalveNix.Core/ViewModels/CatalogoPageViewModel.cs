@@ -1866,6 +1866,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
         public void OnResume()
         {
+            ExecutarSincronizadoresRecorrentes();
+
             _sincronizadorDeProdutos.SincronizarProdutos();
 
             _sincronizadorDeProdutos.BaixarImagensPrincipais();
