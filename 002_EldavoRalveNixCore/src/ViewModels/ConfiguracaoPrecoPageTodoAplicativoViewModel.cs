@@ -61,6 +61,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
             }
         }
 
+        public bool ValorDescontoPorcentagemÉInvalido => GrupoSelecionado.Percentual > 100;
+
         private bool _possuiCustomizaçãoDePreçoAtiva = true;
         public bool PossuiCustomizaçãoDePreçoAtiva
         {
@@ -106,6 +108,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 CodigoGrupo = null,
                 NomeGrupo = "Todo Aplicativo",
             };
+            GrupoSelecionado.PropertyChanged += (s, e) => RaisePropertyChanged(nameof(ValorDescontoPorcentagemÉInvalido));
 
             AlteraSinalConfiguracaoPrecoPercentualPositivo = new Command(async grupo => await AlteraSinalLinhaSelecionadaPercentual(true));
             AlteraSinalConfiguracaoPrecoPercentualNegativo = new Command(async grupo => await AlteraSinalLinhaSelecionadaPercentual(false));
