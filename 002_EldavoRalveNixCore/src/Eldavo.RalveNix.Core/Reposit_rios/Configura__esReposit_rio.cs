@@ -273,7 +273,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
             });
         }
 
-        public async Task InativarConfiguraçãoPreçoPorGrupoEFamilia(int idFamilia, int IdGrupo)
+        public async Task InativarConfiguraçãoPreçoPorGrupoEFamilia(int IdGrupo, int idFamilia)
         {
             SQLiteAsyncConnection conexao = _eldavoDb.ObterAsyncConnection();
 

@@ -205,7 +205,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
                 foreach (var grupo in grupoPorFamilias)
                 {
-                    var item = this.Grupos.FirstOrDefault(a => a.CodigoGrupo == grupo.CodigoGrupo);
+                    var item = this.Grupos.FirstOrDefault(a => a.NomeGrupo == grupo.Descricao);
 
                     if (item != null)
                     {
