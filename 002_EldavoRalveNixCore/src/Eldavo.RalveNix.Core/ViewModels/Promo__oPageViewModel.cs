@@ -149,6 +149,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 var promoção = ObterPromoção();
                 _promoçãoSalva = await _promoçãoRepositório.InserirOuAtualizarPromoção(promoção);
+                _preferences.Remove("PromoçãoEmAndamento");
 
                 await SincronizaçãoPromoção();
                 await _navigationService.GoBackAsync();
