@@ -36,7 +36,7 @@ namespace Eldavo.RalveNix.Tests
         }
 
         // Fora da thread do app, como os repositórios rodam nos comandos.
-        static T Repositório<T>(Func<IProdutosRepositório, Task<T>> consulta) =>
+        internal static T Repositório<T>(Func<IProdutosRepositório, Task<T>> consulta) =>
             Task.Run(() => consulta(PrismContainerExtension.Current.Resolve<IProdutosRepositório>())).Result;
 
         [Fact]
