@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Eldavo.RalveNix.Core.Models;
+using Eldavo.RalveNix.Core.Repositórios;
 using Eldavo.RalveNix.Core.ViewModels;
 using EldavoApi;
+using Prism.DryIoc;
+using Prism.Ioc;
 using Xamarin.Forms;
 using Xunit;
 
@@ -150,7 +154,7 @@ namespace Eldavo.RalveNix.Tests
         }
 
         // O preço do aplicativo (percentual, depois valor, cada um com seu sinal) e o do grupo do produto se somam; as inativas não
-        // contam, o preço não fica negativo, e a configuração do produto (desconto em R$ e em % do preço já configurado) vem por último.
+        // contam (nem a de um grupo zerado), o preço não fica negativo, e a configuração do produto (desconto em R$ e em % do preço já configurado) vem por último.
         [Fact]
         public void Preço_soma_aplicativo_e_grupo_e_a_configuração_do_produto_vale_por_último()
         {
@@ -172,10 +176,14 @@ namespace Eldavo.RalveNix.Tests
             }
 
             var preços = CatalogoTests.Repositório(r => r.ObterProdutos(1, 50)).ToDictionary(p => p.Id, p => p.PreçoFinalCalculado);
+            // Um grupo zerado na página de grupos é inativado.
+            Task.Run(() => PrismContainerExtension.Current.Resolve<IConfiguraçõesRepositório>().InativarConfiguraçãoPreçoPorGrupoEFamilia(15, 8)).Wait();
+            var zerado = CatalogoTests.Repositório(r => r.ObterProdutos(1, 50)).Single(p => p.Id == 10200202).PreçoFinalCalculado;
 
             Assert.Equal((89.90m * 1.1m - 5) * 1.2m, preços[10100101]); // aplicativo e grupo
             Assert.Equal(54.90m * 1.1m - 5, preços[10200101]); // grupo inativo
             Assert.Equal((34.90m * 1.1m - 5) * 0.9m + 1, preços[10200202]); // grupo para baixo em %, para cima em R$
+            Assert.Equal(34.90m * 1.1m - 5, zerado);
             Assert.Equal(0, preços[10100504]); // nunca negativo
             var configurado = (64.90m * 1.1m - 5) * 1.2m;
             Assert.Equal(configurado - 2 - configurado * 0.1m, preços[10100303]); // o do produto por último
