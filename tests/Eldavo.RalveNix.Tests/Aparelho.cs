@@ -42,14 +42,6 @@ namespace Eldavo.RalveNix.Tests
             Tela.RunUntilIdle();
         }
 
-        // O botão "início" do Android e a volta ao app (OnSleep, OnResume).
-        public void SairEVoltar()
-        {
-            _activity.Leave();
-            _activity.Return();
-            Tela.RunUntilIdle();
-        }
-
         public void Fechar()
         {
             _activity.Finish();

@@ -102,7 +102,7 @@ namespace Eldavo.RalveNix.Tests
             servidor.Linhas(consultora, "clientes")[doTablet.ToString()] = JsonNode.Parse(
                 $"{{\"id\":\"{doTablet}\",\"nome\":\"Cliente do tablet\",\"ativo\":true,\"rowVersion\":\"{servidor.ProximaRowVersion()}\"}}").AsObject();
             recusar = false;
-            aparelho.SairEVoltar();
+            aparelho.Tela.Home();
             var fim = DateTime.UtcNow + aparelho.Tela.Timeout;
             while (!servidor.Linhas(consultora, "clientes").Values.Any(c => (string)c["nome"] == "Helena Prado") && DateTime.UtcNow < fim)
                 aparelho.Tela.RunUntilIdle(TimeSpan.FromMilliseconds(200));

@@ -235,6 +235,15 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             RunUntilIdle(Timeout, page);
         }
 
+        // The home button and back to the app: the activity pauses and stops, then restarts and resumes.
+        public void Home()
+        {
+            Before();
+            FormsAppCompatActivity.Current?.Leave();
+            FormsAppCompatActivity.Current?.Return();
+            RunUntilIdle();
+        }
+
         // Reads commands (one a line) until `quit` or the end of the input, printing the screen after each.
         public void Run(TextReader input, TextWriter output)
         {
@@ -256,7 +265,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             _log = null;
         }
 
-        // One input line: N, N: text, name: text, back, or an element's text; an empty line only waits.
+        // One input line: N, N: text, name: text, back, home, or an element's text; an empty line only waits.
         public void Do(string line)
         {
             var m = Regex.Match(line, @"^(\d+)\s*:\s?(.*)$");
@@ -264,6 +273,7 @@ namespace Xamarin.Forms.Platform.ConsoleScreen
             if (line.Length == 0) RunUntilIdle();
             else if (line == "back" || line == "voltar") Back();
             else if (line == "scroll" || line == "rolar") Scroll();
+            else if (line == "home" || line == "início") Home();
             else if (m.Success) Type(int.Parse(m.Groups[1].Value), m.Groups[2].Value);
             else if (int.TryParse(line, out n)) Tap(n);
             else
