@@ -303,6 +303,8 @@ namespace Eldavo.RalveNix.Core.Repositórios
         public async Task AtualizarParcela(VendaParcela vendaParcela)
         {
             var connection = _eldavoDb.ObterAsyncConnection();
+            vendaParcela.SincronizaçãoPendente = true;
+            vendaParcela.DataÚltimaAtualização = DateTimeOffset.UtcNow;
             await connection.UpdateAsync(vendaParcela);
         }
 
