@@ -197,6 +197,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             if (!recebidosDoBanco?.Any() ?? true)
             {
                 Recebidos.Clear();
+                VisualizarTotais = false;
 
                 return;
             }
