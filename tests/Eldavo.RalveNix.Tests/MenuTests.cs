@@ -278,7 +278,7 @@ namespace Eldavo.RalveNix.Tests
             Assert.Contains("[navegador] https://usa-store.example/", impresso);
         }
 
-        sealed class GerenciadorQueGuarda : IGerenciadorNotificacoes
+        internal sealed class GerenciadorQueGuarda : IGerenciadorNotificacoes
         {
             public System.Collections.Generic.List<(string, DateTime)> Enviadas { get; } = new();
             public event EventHandler NotificacaoRecebida;

@@ -23,9 +23,9 @@ namespace Eldavo.RalveNix.Tests
     {
         static readonly Guid Fernanda = Guid.Parse("3b0c5e1a-7d2f-4c8e-9a61-2f4d8b7c1e90");
 
-        static T Resolver<T>() => PrismContainerExtension.Current.Resolve<T>();
+        internal static T Resolver<T>() => PrismContainerExtension.Current.Resolve<T>();
 
-        static Dictionary<string, JsonObject> NoServidor(Aparelho aparelho, string recurso) =>
+        internal static Dictionary<string, JsonObject> NoServidor(Aparelho aparelho, string recurso) =>
             aparelho.DadosDoServidor.Linhas((string)aparelho.DadosDoServidor.Consultora["sub"], recurso);
 
         static void AbrirVendas(Aparelho aparelho, string tela)
@@ -50,7 +50,7 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tocar("OK");
         }
 
-        static void Data(Aparelho aparelho, string campo, DateTime data)
+        internal static void Data(Aparelho aparelho, string campo, DateTime data)
         {
             aparelho.Tocar(campo);
             aparelho.Tela.Type(1, data.ToString("dd/MM/yyyy"));
