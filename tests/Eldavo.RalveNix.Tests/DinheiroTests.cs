@@ -5,7 +5,6 @@ using Eldavo.RalveNix.Core.Helpers;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Repositórios;
-using Eldavo.RalveNix.Core.Utils;
 using EldavoApi;
 using Xamarin.Forms;
 using Xunit;
@@ -135,6 +134,80 @@ namespace Eldavo.RalveNix.Tests
             Assert.Equal(3, NoServidor(aparelho, "vendaRecebidos").Count);
             Assert.StartsWith(vencimento.AddDays(5).ToString("yyyy-MM-dd"), NoServidor(aparelho, "vendaParcelas")[venda.Parcelas[0].Id.ToString()].Valor<string>("dataRecebimento"));
             Assert.Empty(aparelho.Tela.Errors);
+        }
+
+        // Excluir o pagamento de uma parcela paga em duas vezes (a segunda com baixa forçada) inativa os dois e reabre a parcela pelo seu valor.
+        [Fact]
+        public void Contas_recebidas_no_período_buscadas_por_cliente_detalhadas_e_pagamento_excluído_reabre_a_parcela()
+        {
+            using var aparelho = new Aparelho();
+            aparelho.Entrar();
+            aparelho.Tocar("PULAR");
+            var venda = VendaAPrazo("Fernanda Costa", "00011", FormaDePagamentoEnum.Boleto, (Hoje.AddMonths(1), 100m), (Hoje.AddMonths(2), 29.9m));
+            Receber(venda, 1, 30m);
+            Receber(venda, 1, 20m, forçarBaixaTotal: true);
+            Receber(VendaAPrazo("Gabriela Nunes", "00012", FormaDePagamentoEnum.Dinheiro, (Hoje.AddMonths(1), 50m)), 1, 50m);
+            AbrirMeuDinheiro(aparelho, "Contas Recebidas");
+            var lista = aparelho.Tela.Render();
+            Data(aparelho, "até", Hoje.AddDays(-1));
+            var antes = aparelho.Tela.Render();
+            Data(aparelho, "até", Hoje);
+            aparelho.Tocar("Buscar recebidos");
+            aparelho.Tela.Type("Procure pelo nome da pessoa", "gab");
+            var busca = aparelho.Tela.Render();
+            aparelho.Tela.Back();
+            var detalhes = aparelho.Tocar("Fernanda Costa");
+            var daVenda = aparelho.Tocar("Ver venda");
+            aparelho.Tela.Back();
+            aparelho.Tocar("Excluir pagamento");
+            var depois = aparelho.Tocar("Excluir");
+
+            Assert.Contains("- Fernanda Costa | Boleto | 1/2 | R$ 50,00 | " + Dia(Hoje), lista);
+            Assert.Contains("- Gabriela Nunes | Dinheiro | 1/1 | R$ 50,00 | " + Dia(Hoje), lista);
+            Assert.Contains("R$ 100,00", lista);
+            Assert.Contains("Não há registros para o período.", antes);
+            Assert.Contains("Gabriela Nunes", busca);
+            Assert.DoesNotContain("Fernanda Costa", busca);
+            Assert.Contains("Parcela 1/2 de R$ 100,00", detalhes);
+            Assert.Contains("R$ 50,00", detalhes);
+            Assert.Contains("- 1º pagamento | Boleto | " + Dia(Hoje) + " | R$ 20,00", detalhes);
+            Assert.Contains("- 2º pagamento | Boleto | " + Dia(Hoje) + " | R$ 30,00", detalhes);
+            Assert.Contains("Detalhes da venda", daVenda);
+            Assert.Contains("- 2x - " + Dia(Hoje.AddMonths(2)), daVenda);
+            Assert.DoesNotContain("Fernanda Costa", depois);
+            Assert.Contains("Gabriela Nunes", depois);
+            using var banco = aparelho.Banco();
+            var reaberta = banco.Find<VendaRecebível>(venda.Parcelas[0].Id);
+            Assert.Equal((true, 100m), (reaberta.Ativo, reaberta.ValorRecebível));
+            Assert.All(banco.Table<VendaRecebido>().Where(r => r.IdVenda == venda.Id).ToList(), r => Assert.False(r.Ativo));
+            ClientesTests.Até(aparelho, () => NoServidor(aparelho, "vendaRecebidos").Values.Count(r => !r.Valor("ativo", true)) == 2);
+            Assert.True(NoServidor(aparelho, "vendaRecebiveis")[venda.Parcelas[0].Id.ToString()].Valor("ativo", false));
+            Assert.Empty(aparelho.Tela.Errors);
+        }
+
+        // O resto exato de uma parcela dá baixa nela (e o recebível guarda o que faltava); cancelar um pagamento parcial
+        // devolve o valor ao recebível.
+        [Fact]
+        public void Resto_exato_dá_baixa_e_pagamento_parcial_cancelado_volta_ao_recebível()
+        {
+            using var aparelho = new Aparelho();
+            aparelho.Entrar();
+            var venda = VendaAPrazo("Fernanda Costa", "00011", FormaDePagamentoEnum.Boleto, (Hoje.AddMonths(1), 100m), (Hoje.AddMonths(2), 80m));
+            Receber(venda, 1, 40m);
+            Receber(venda, 1, 60m);
+            Receber(venda, 2, 25m);
+            var recebíveis = Resolver<IRecebíveisRepositório>();
+            Task.Run(async () =>
+            {
+                var segunda = await recebíveis.ObterRecebível(venda.Parcelas[1].Id);
+                await recebíveis.InativarRecebido(segunda, segunda.Recebidos.Single());
+            }).Wait();
+
+            using var banco = aparelho.Banco();
+            var (primeira, segunda) = (banco.Find<VendaRecebível>(venda.Parcelas[0].Id), banco.Find<VendaRecebível>(venda.Parcelas[1].Id));
+            Assert.Equal((false, 60m, true, 80m), (primeira.Ativo, primeira.ValorRecebível, segunda.Ativo, segunda.ValorRecebível));
+            var recebidos = banco.Table<VendaRecebido>().ToList().OrderBy(r => r.ValorRecebido).Select(r => (r.ValorRecebido, r.Ativo));
+            Assert.Equal(new[] { (25m, false), (40m, true), (60m, true) }, recebidos);
         }
     }
 }
