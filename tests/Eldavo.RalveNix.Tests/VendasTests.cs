@@ -105,7 +105,8 @@ namespace Eldavo.RalveNix.Tests
             var parcelas = aparelho.Tela.Render();
             aparelho.Tela.Back();
             aparelho.Tocar("Finalizar venda");
-            var primeira = aparelho.Tocar("Finalizar");
+            aparelho.Tocar("Finalizar");
+            var primeira = aparelho.Esperar("Cód: 00011");
             AbrirVendas(aparelho, "Registro de Vendas");
             AdicionarProduto(aparelho, "101005");
             aparelho.Tocar("Próximo");
@@ -117,7 +118,8 @@ namespace Eldavo.RalveNix.Tests
             Escolher(aparelho, "Selecione um", "Link de Pagamento Crédito");
             Escolher(aparelho, "Selecione um", "2x de R$ 64,95 (" + DateTime.UtcNow.AddMonths(2).ToString("dd/MM/yyyy") + ")");
             aparelho.Tocar("Finalizar venda");
-            var segunda = aparelho.Tocar("Finalizar");
+            aparelho.Tocar("Finalizar");
+            var segunda = aparelho.Esperar("Cód: 00012");
             var link = Compartilhado(aparelho, "Compartilhar");
 
             Assert.Contains("R$ 299,70", carrinho);
