@@ -57,12 +57,15 @@ namespace Eldavo.RalveNix.Tests
         }
 
         // Toca no elemento e devolve o que o app imprimiu fora da tela ([navegador], [compartilhar]…).
-        public string Impresso(string texto)
+        public string Impresso(string texto) => Impresso(() => Tocar(texto));
+
+        // O que o app imprimiu fora da tela enquanto a ação corria.
+        public static string Impresso(Action ação)
         {
             var saída = new StringWriter();
             var console = Console.Out;
             Console.SetOut(saída);
-            try { Tocar(texto); }
+            try { ação(); }
             finally { Console.SetOut(console); }
             return saída.ToString();
         }

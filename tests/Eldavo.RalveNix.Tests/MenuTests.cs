@@ -39,17 +39,6 @@ namespace Eldavo.RalveNix.Tests
             return aparelho.Esperar(esperado);
         }
 
-        // O que o app imprimiu no console (navegador, loja) enquanto a ação corria.
-        static string Impresso(Action ação)
-        {
-            var antes = Console.Out;
-            var saída = new StringWriter();
-            Console.SetOut(saída);
-            try { ação(); }
-            finally { Console.SetOut(antes); }
-            return saída.ToString();
-        }
-
         // Roda um método do app na thread principal, como a tela faria.
         static void NaThreadPrincipal(Aparelho aparelho, Func<Task> ação)
         {
@@ -104,7 +93,7 @@ namespace Eldavo.RalveNix.Tests
             var deixarVenda = aparelho.Tocar("Início");
             var início = aparelho.Tocar("Sair");
             aparelho.Tocar("menu");
-            var navegador = Impresso(() => aparelho.Tocar("Sair"));
+            var navegador = aparelho.Impresso("Sair");
 
             Assert.Contains("MARI", menu);
             Assert.Contains("Centro - Campinas", menu);
@@ -129,7 +118,7 @@ namespace Eldavo.RalveNix.Tests
         {
             using var aparelho = NaTelaInicial();
             aparelho.Tocar("menu");
-            var impresso = Impresso(() =>
+            var impresso = Aparelho.Impresso(() =>
             {
                 foreach (var link in new[] { "Academia", "RalveNix Web", "Loja virtual", "Site da consultora", "Configurações", "Entrar em Contato" })
                     aparelho.Tocar(link);
@@ -146,7 +135,7 @@ namespace Eldavo.RalveNix.Tests
             using var aparelho = NaTelaInicial(comPesquisa: true);
             var pesquisa = aparelho.DadosDoServidor.Lista("pesquisas").First();
             var popup = Reabrir(aparelho, "[RESPONDER AGORA]");
-            var impresso = Impresso(() => aparelho.Tocar("RESPONDER AGORA"));
+            var impresso = aparelho.Impresso("RESPONDER AGORA");
 
             Assert.StartsWith("== popup ==", popup);
             Assert.Contains((string)pesquisa["titulo"], popup);
@@ -217,7 +206,7 @@ namespace Eldavo.RalveNix.Tests
             {
                 NaThreadPrincipal(aparelho, loja.MostrarPopUpAtualizacaoOuPesquisa);
                 var atualização = aparelho.Esperar("[ATUALIZAR AGORA]");
-                var impresso = Impresso(() => aparelho.Tocar("ATUALIZAR AGORA"));
+                var impresso = aparelho.Impresso("ATUALIZAR AGORA");
                 NaThreadPrincipal(aparelho, loja.MostrarPopUpAtualizacaoOuPesquisa);
 
                 Assert.Contains("Atualize o Aplicativo", atualização);
@@ -270,7 +259,7 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tocar("menu");
             aparelho.Tocar("Início");
             aparelho.Tocar("menu");
-            var impresso = Impresso(() => aparelho.Tocar("Loja virtual"));
+            var impresso = aparelho.Impresso("Loja virtual");
 
             Assert.False(americana);
             Assert.False(guardada);

@@ -56,17 +56,6 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tela.Type(1, data.ToString("dd/MM/yyyy"));
         }
 
-        // O que o app manda ao compartilhador (o stand-in imprime no console).
-        static string Compartilhado(Aparelho aparelho, string toque)
-        {
-            var saída = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(saída);
-            try { aparelho.Tocar(toque); }
-            finally { Console.SetOut(console); }
-            return saída.ToString();
-        }
-
         static Venda Registrar(Venda venda, params VendaProduto[] produtos)
         {
             venda.AdicionarProdutos(produtos);
@@ -120,7 +109,7 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tocar("Finalizar venda");
             aparelho.Tocar("Finalizar");
             var segunda = aparelho.Esperar("Cód: 00012");
-            var link = Compartilhado(aparelho, "Compartilhar");
+            var link = aparelho.Impresso("Compartilhar");
 
             Assert.Contains("R$ 299,70", carrinho);
             Assert.Contains("R$ 275,23", preçoFinal);
@@ -168,8 +157,8 @@ namespace Eldavo.RalveNix.Tests
             Data(aparelho, "até", DateTime.UtcNow.Date);
             aparelho.Tocar("Cód: 00011");
             var detalhes = aparelho.Tela.Render();
-            var imagem = Compartilhado(aparelho, "Exportar imagem");
-            var link = Compartilhado(aparelho, "Compartilhar link de pagamento");
+            var imagem = aparelho.Impresso("Exportar imagem");
+            var link = aparelho.Impresso("Compartilhar link de pagamento");
             var recebimento = aparelho.Tocar("1x - " + DateTime.UtcNow.Date.AddMonths(1).ToString("dd/MM/yyyy"));
             aparelho.Tela.Type("Valor recebido", "100.00");
             aparelho.Tocar("Salvar");
