@@ -141,8 +141,9 @@ namespace Eldavo.RalveNix.Tests
             var vazia = aparelho.Tocar("Quais produtos você está vendendo?");
             aparelho.Tela.Type("Procure por nome ou código", "1010011401");
             var tamanhos = aparelho.Tocar("Cód. 101001");
-            TocarAbaixo(aparelho, "Tamanho 14", 2);
-            var umAnel = TocarAbaixo(aparelho, "Tamanho 14", 2);
+            foreach (var vez in Enumerable.Range(0, 3))
+                TocarAbaixo(aparelho, "Tamanho 14", 2);
+            var umAnel = TocarAbaixo(aparelho, "Tamanho 14", 1); // três para cima, um para baixo
             aparelho.Tocar("Adicionar à maleta");
             aparelho.Tocar("menu");
             aparelho.Tocar("Catálogo");

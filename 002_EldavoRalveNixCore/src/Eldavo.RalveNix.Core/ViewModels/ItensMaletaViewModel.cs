@@ -105,7 +105,10 @@ namespace Eldavo.RalveNix.Core.ViewModels
         }
         public void DiminuirQuantidadeCarrinho(int quantidadeMinima = 0)
         {
-            Quantidade = Quantidade - quantidadeMinima;
+            if (Quantidade > quantidadeMinima)
+            {
+                Quantidade = Quantidade - 1;
+            }
         }
 
         internal void AtualizarQuantidade(int quantidade)
