@@ -206,13 +206,28 @@ namespace Eldavo.RalveNix.Tests
                 new VendaProduto { CódigoProduto = 101001, Tamanho = 16, CódigoCor = 1, TítuloProduto = "Anel Solitário Zircônia", Quantidade = 2, ValorProduto = 89.9m });
             AbrirVendas(aparelho, "Vendas Simplificadas");
             var lista = aparelho.Tela.Render();
+            Data(aparelho, "até", DateTime.UtcNow.Date.AddDays(-1));
+            var semVendas = aparelho.Tela.Render();
+            Data(aparelho, "até", DateTime.UtcNow.Date);
             var detalhes = aparelho.Tocar("Cód: 00012");
+            aparelho.Tocar("Editar venda");
+            aparelho.Tocar("Continuar");
+            Escolher(aparelho, "Selecione um", "Dinheiro");
+            aparelho.Tocar("Finalizar venda");
+            aparelho.Tocar("Alterar");
+            AbrirVendas(aparelho, "Vendas Simplificadas");
+            var editada = aparelho.Tela.Render();
 
             Assert.Contains("- Cód: 00012 | Qtde: 1 | R$ 179,80", lista);
             Assert.DoesNotContain("00011", lista);
             Assert.Contains("Venda Simplificada", detalhes);
             Assert.Contains("- Anel Solitário Zircônia | Cód. 101001 | 2x | R$ 89,90", detalhes);
             Assert.Contains("Total R$ 179,80", detalhes);
+            Assert.Contains("Nenhuma venda encontrada", semVendas);
+            Assert.DoesNotContain("Total vendas", semVendas);
+            Assert.Contains("- Cód: 00012", editada);
+            using var banco = aparelho.Banco();
+            Assert.Equal(TipoVendaEnum.VendaSimplificada, banco.Table<Venda>().Single(v => v.IdVenda == "00012").TipoVenda);
             Assert.Empty(aparelho.Tela.Errors);
         }
 

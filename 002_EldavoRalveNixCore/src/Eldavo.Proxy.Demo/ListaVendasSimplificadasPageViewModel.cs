@@ -359,6 +359,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             var vendasDoBanco = await _vendasRepositório.ObterVendasNoPeríodo(DataInicioPeríodoFiltro, DataFimPeríodoFiltro, TipoVendaEnum.VendaSimplificada);
             AtualizarVendasEDisparaPropertyChanged(vendasDoBanco);
+            VisualizarTotais = vendasDoBanco.Any();
+            AtualizarTotaisDaVenda(vendasDoBanco);
         }
     }
 }

@@ -531,7 +531,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 return;
             }
 
-            VendaEdicao.TipoVenda = Venda.IdCliente == Guid.Empty ? TipoVendaEnum.VendaSimplificada : TipoVendaEnum.VendaCompleta;
+            VendaEdicao.TipoVenda = Venda.IdCliente.GetValueOrDefault() == Guid.Empty ? TipoVendaEnum.VendaSimplificada : TipoVendaEnum.VendaCompleta;
             VendaEdicao.PercentualDesconto = Venda.PercentualDesconto;
             VendaEdicao.ValorDesconto = Venda.ValorDesconto;
             VendaEdicao.ValorAcréscimo = Venda.ValorAcréscimo;
