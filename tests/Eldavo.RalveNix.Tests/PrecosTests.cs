@@ -104,7 +104,11 @@ namespace Eldavo.RalveNix.Tests
             var rascunho = BuscarAnel(aparelho, "101003");
             aparelho.Tocar("Salvar configuração");
             var lista = aparelho.Tocar("Salvar");
-            ClientesTests.Até(aparelho, () => NoServidor(aparelho, "configuracoesPrecoProdutos").Count == 1);
+            var reaberta = aparelho.Tocar("Cód. 101003");
+            var alterada = Digitar(aparelho, 9, "3,00");
+            aparelho.Tocar("Salvar configuração");
+            var listaAlterada = aparelho.Tocar("Salvar");
+            ClientesTests.Até(aparelho, () => NoServidor(aparelho, "configuracoesPrecoProdutos").Values.Any(c => c.Valor<decimal>("descontoEmReais") == 3));
             var catálogo = Abrir(aparelho, "Catálogo");
             Abrir(aparelho, "Configurações", "Configurar preço do Produto", "Excluir configuração preço do produto");
             var excluída = aparelho.Tocar("Excluir");
@@ -114,7 +118,11 @@ namespace Eldavo.RalveNix.Tests
             Assert.Contains("<0,0: 2,00>", rascunho);
             Assert.Contains("R$ 56,41", rascunho); // 64,90 - 10 % - 2,00
             Assert.Contains("Cód. 101003 | De : R$ 64,90 | Por : | R$ 56,41", lista);
-            Assert.Contains("- Cód. 101003 | Disponível | R$ 56,41", catálogo);
+            Assert.Contains("R$ 64,90", reaberta); // o preço sem a configuração do produto, que a página aplica uma vez só
+            Assert.Contains("R$ 56,41", reaberta);
+            Assert.Contains("R$ 55,41", alterada); // 64,90 - 10 % - 3,00
+            Assert.Contains("Cód. 101003 | De : R$ 64,90 | Por : | R$ 55,41", listaAlterada);
+            Assert.Contains("- Cód. 101003 | Disponível | R$ 55,41", catálogo);
             Assert.Contains("Você ainda não criou nenhuma configuração de preço de produto.", excluída);
             var noServidor = NoServidor(aparelho, "configuracoesPrecoProdutos").Values.Single();
             Assert.Equal((101003, 3), (noServidor.Valor<int>("codigoProduto"), noServidor.Valor<int>("codigoCor")));
@@ -178,7 +186,9 @@ namespace Eldavo.RalveNix.Tests
             var preços = CatalogoTests.Repositório(r => r.ObterProdutos(1, 50)).ToDictionary(p => p.Id, p => p.PreçoFinalCalculado);
             // Um grupo zerado na página de grupos é inativado.
             Task.Run(() => PrismContainerExtension.Current.Resolve<IConfiguraçõesRepositório>().InativarConfiguraçãoPreçoPorGrupoEFamilia(15, 8)).Wait();
-            var zerado = CatalogoTests.Repositório(r => r.ObterProdutos(1, 50)).Single(p => p.Id == 10200202).PreçoFinalCalculado;
+            // O repositório grava as linhas depois de devolver a tarefa: espera o preço sem o grupo.
+            decimal? zerado = null;
+            ClientesTests.Até(aparelho, () => (zerado = CatalogoTests.Repositório(r => r.ObterProdutos(1, 50)).Single(p => p.Id == 10200202).PreçoFinalCalculado) == 34.90m * 1.1m - 5);
 
             Assert.Equal((89.90m * 1.1m - 5) * 1.2m, preços[10100101]); // aplicativo e grupo
             Assert.Equal(54.90m * 1.1m - 5, preços[10200101]); // grupo inativo

@@ -205,7 +205,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
         private async Task ObterValorDoProdutoComConfiguraçãoDePreçoAplicada(ProdutoViewModel produto)
         {
-            PreçoComConfiguraçãoDePreçoAplicada = produto.Preço;
+            PreçoComConfiguraçãoDePreçoAplicada = produto.PreçoComConfiguraçãoGeral;
         }
 
         private async Task ConsultarConfiguraçãoPreçoProduto(ProdutoViewModel produto)

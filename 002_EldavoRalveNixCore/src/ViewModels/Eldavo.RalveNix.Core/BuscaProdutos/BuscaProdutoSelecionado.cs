@@ -7,6 +7,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         public int CódigoProduto { get; set; }
         public decimal Preço { get; set; }
         public decimal PreçoOriginal { get; set; }
+        public decimal PreçoComConfiguraçãoGeral { get; set; }
         public int? CódigoCor { get; set; }
         public int? CódigoCampanha { get; set; }
         public bool Catálogo { get; set; }
