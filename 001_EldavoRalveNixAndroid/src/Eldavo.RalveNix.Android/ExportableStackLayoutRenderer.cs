@@ -40,7 +40,7 @@ namespace Eldavo.RalveNix.Droid
 
         static IEnumerable<string> Textos(Element e) =>
             e is VisualElement { IsVisible: false } ? Enumerable.Empty<string>()
-            : e is Label l ? new[] { l.FormattedText?.ToString() ?? l.Text }
+            : e is Label l ? new[] { l.FormattedText?.ToString() ?? l.Text ?? string.Empty }
             : e.LogicalChildren.SelectMany(Textos);
     }
 }
