@@ -24,6 +24,7 @@ namespace Eldavo.RalveNix.Core.Utils
                 SKRect viewRect = new SKRect(0, 0, 600, 600);
 
                 SKRect imgRect = BitmapHelpers.ObterImagemRect(imgOriginal, viewRect, Models.Enums.BitmapStretch.Uniform, Models.Enums.BitmapAlignment.Center, Models.Enums.BitmapAlignment.Start);
+                imgRect.Offset(-imgRect.Left, 0);
                 float tamanho = Math.Min(600, imgRect.Width);
                 float altura = Math.Min(600, imgRect.Height);
                 float smallestSide = Math.Min(tamanho, altura);
