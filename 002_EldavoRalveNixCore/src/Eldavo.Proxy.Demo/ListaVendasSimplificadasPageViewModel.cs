@@ -300,6 +300,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             if (parâmetros.ContainsKey("IdÚltimaVenda"))
             {
                 IdVendaLinkDePagamento = (Guid)parâmetros["IdÚltimaVenda"];
+                LinkDePagamento = null;
 
                 TextoToast = AppResources.NãoFoiPossívelGerarLink;
                 TextoBotãoToast = AppResources.TentarNovamente;
