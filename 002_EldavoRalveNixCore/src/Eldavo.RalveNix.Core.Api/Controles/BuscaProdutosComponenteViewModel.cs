@@ -747,7 +747,7 @@ namespace Eldavo.RalveNix.Core.Controles
         {
             ÚltimaPáginaNavegação = "PopupFiltroEstoquesPage";
 
-            if (FiltrosEstoque != null && FiltrosEstoque.Any())
+            if (FiltrosEstoque != null && FiltrosEstoque.Any(x => x.EstáSelecionado))
             {
                 await _navigationService.NavigateAsync(
                     "PopupFiltroEstoquesPage",
@@ -782,7 +782,7 @@ namespace Eldavo.RalveNix.Core.Controles
         {
             ÚltimaPáginaNavegação = "PopupFiltroStatusPage";
 
-            if (FiltrosStatus.Any())
+            if (FiltrosStatus.Any(x => x.EstáSelecionado))
             {
                 await _navigationService.NavigateAsync(
                     "PopupFiltroStatusPage",
