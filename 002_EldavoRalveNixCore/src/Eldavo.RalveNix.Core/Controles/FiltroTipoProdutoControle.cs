@@ -28,13 +28,20 @@ namespace Eldavo.RalveNix.Core.Controles
             Content = nome;
         }
 
+        private FiltroTipoProdutoViewModel _filtroAtual;
+        private System.ComponentModel.PropertyChangedEventHandler _manipuladorAtual;
+
         // O nome, marcado quando o filtro está selecionado, como em FiltroOpçõesControle.
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
+            if (_filtroAtual != null) _filtroAtual.PropertyChanged -= _manipuladorAtual;
+            _filtroAtual = null;
             if (!(BindingContext is FiltroTipoProdutoViewModel filtro)) return;
             void Atualizar() => ((Label)Content).Text = (filtro.FiltroSelecionado ? "[x] " : "") + filtro.Nome;
-            filtro.PropertyChanged += (s, e) => Atualizar();
+            _manipuladorAtual = (s, e) => Atualizar();
+            filtro.PropertyChanged += _manipuladorAtual;
+            _filtroAtual = filtro;
             Atualizar();
         }
     }
