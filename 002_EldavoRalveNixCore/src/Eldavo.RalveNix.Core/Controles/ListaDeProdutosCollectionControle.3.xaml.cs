@@ -72,15 +72,15 @@ namespace Eldavo.RalveNix.Core.Controles
         private static float proximityThreshold { get; set; } = 0.2f;
 
         private static ScrolledToBottomEventArgs processScrolledToBottomArgs(float normalizedScrollProximity) {
-            previousProximity = currentProximity;
-            currentProximity = normalizedScrollProximity;
-
-            ScrolledToBottomEventArgs args = new(currentProximity, previousProximity, proximityThreshold);
+            ScrolledToBottomEventArgs args = new(normalizedScrollProximity, currentProximity, proximityThreshold);
 
             // Ignores changes of less than 5% since the last proximity.
             if (Math.Abs(lastProximityEventArgs.CurrentProximity - args.CurrentProximity) < 0.05f) {
                 return null;
             }
+
+            previousProximity = currentProximity;
+            currentProximity = normalizedScrollProximity;
 
             lastProximityEventArgs = args;
             return args;
