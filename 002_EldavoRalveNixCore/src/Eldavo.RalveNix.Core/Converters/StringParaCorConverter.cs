@@ -8,7 +8,7 @@ namespace Eldavo.RalveNix.Core.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            switch (value.ToString())
+            switch (value?.ToString() ?? "")
             {
                 case "":
                     return Color.Default;
