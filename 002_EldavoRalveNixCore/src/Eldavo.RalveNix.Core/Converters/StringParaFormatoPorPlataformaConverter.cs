@@ -19,10 +19,10 @@ namespace Eldavo.RalveNix.Core.Converters
         {
             if (_deviceService.RuntimePlatform != RuntimePlatform.Android)
             {
-                return value.ToString();
+                return value?.ToString();
             }
 
-            return value.ToString().ToUpperInvariant(); 
+            return value?.ToString()?.ToUpperInvariant(); 
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
