@@ -38,7 +38,7 @@ namespace Eldavo.RalveNix.Core.Migrations
 
             var conn = _eldavoDb.ObterAsyncConnection();
 
-            await conn.RunInTransactionAsync(async (conn) =>
+            await conn.RunInTransactionAsync((conn) =>
             {
                 var migrationsAplicadas = conn.Table<HistóricoMigration>().ToList();
 
