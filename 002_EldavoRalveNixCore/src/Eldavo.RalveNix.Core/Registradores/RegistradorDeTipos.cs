@@ -35,7 +35,7 @@ namespace Eldavo.RalveNix.Core.Registradores
 {
     public static class RegistradorDeTipos
     {
-        public static async void RegistrarTipos(IContainerExtension container)
+        public static void RegistrarTipos(IContainerExtension container)
         {
             container.RegisterSingleton<IEldavoAuthenticatorFactory, EldavoAuthenticatorFactory>();
             container.RegisterSingleton<IInstalacaoService, InstalacaoService>();
@@ -120,7 +120,7 @@ namespace Eldavo.RalveNix.Core.Registradores
 
             container.RegisterSingleton<IUserSession, UserSession>();
 
-            await RegistrarAgendador(container);
+            RegistrarAgendador(container).GetAwaiter().GetResult();
 
             var containerProvider = container.GetContainer();
             containerProvider.RegisterMany<EldavoAppCenterLogger>(Reuse.Singleton,
@@ -138,7 +138,7 @@ namespace Eldavo.RalveNix.Core.Registradores
             ResetarArquivoDeConfiguraçãoParaAndroid();
 
             var factory = new StdSchedulerFactory();
-            var scheduler = await factory.GetScheduler();
+            var scheduler = await factory.GetScheduler().ConfigureAwait(false);
             var jobFactory = container.Resolve<DryIoCJobFactory>();
             scheduler.JobFactory = jobFactory;
 
