@@ -94,7 +94,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
 
                     var produto = await _eldavoDb.ObterAsyncConnection()
                                                           .Table<Produto>()
-                                                          .FirstOrDefaultAsync(a => a.Id == produtoCatálogo.CódigoProduto);
+                                                          .FirstOrDefaultAsync(a => a.Id == produtoCatálogo.IdProduto);
 
                     if (produto != null)
                     {
