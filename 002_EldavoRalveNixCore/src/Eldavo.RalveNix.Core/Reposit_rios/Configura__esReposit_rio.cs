@@ -195,14 +195,14 @@ namespace Eldavo.RalveNix.Core.Repositórios
 
             
 
-            configs.ForEach(async x =>
+            foreach (var x in configs)
             {
                 x.ValorReajuste = 0;
                 x.PercentualReajuste = 0;
                 x.Inativar();
                 await _eldavoDb.ObterAsyncConnection().UpdateAsync(x);
                 
-            });
+            }
         }
 
         public async Task<string> ObterMaiorRowVersionDaEntidadeParaUsuárioLogado()
@@ -263,14 +263,14 @@ namespace Eldavo.RalveNix.Core.Repositórios
                 .Where(a => a.CodigoFamilia == IdFamilia)
                 .ToListAsync();
 
-            configuracoes.ForEach(async x =>
+            foreach (var x in configuracoes)
             {
                 x.ValorReajuste = 0;
                 x.PercentualReajuste = 0;
                 x.Inativar();
                 await conexao.UpdateAsync(x);
 
-            });
+            }
         }
 
         public async Task InativarConfiguraçãoPreçoPorGrupoEFamilia(int IdGrupo, int idFamilia)
@@ -282,14 +282,14 @@ namespace Eldavo.RalveNix.Core.Repositórios
                 .Where(a => a.CodigoGrupo == IdGrupo && a.CodigoFamilia == idFamilia)
                 .ToListAsync();
 
-            configuracoes.ForEach(async x =>
+            foreach (var x in configuracoes)
             {
                 x.ValorReajuste = 0;
                 x.PercentualReajuste = 0;
                 x.Inativar();
                 await conexao.UpdateAsync(x);
 
-            });
+            }
         }
 
         public async Task<List<ConfiguraçãoPreço>> ObterConfiguraçãoDePreçosSemFiltro()
