@@ -940,19 +940,22 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 .ContinueWith(async (resultadoConsulta) =>
                 {
                     var result = await resultadoConsulta;
-                    if (result != null && result.Any())
+                    _deviceService.BeginInvokeOnMainThread(() =>
                     {
-                        foreach (var estoque in result)
+                        if (result != null && result.Any())
                         {
-                            var produto = Produtos.FirstOrDefault(x => x.IdProduto == estoque.ProdutoId);
-                            if (produto != null)
-                                produto.DadosEstoque = estoque;
-                        }
+                            foreach (var estoque in result)
+                            {
+                                var produto = Produtos.FirstOrDefault(x => x.IdProduto == estoque.ProdutoId);
+                                if (produto != null)
+                                    produto.DadosEstoque = estoque;
+                            }
 
-                        consultandoEstoque = false;
-                        RaisePropertyChanged(nameof(Produtos));
-                        CarregarDadosDoEstoquePendentes();
-                    }
+                            consultandoEstoque = false;
+                            RaisePropertyChanged(nameof(Produtos));
+                            CarregarDadosDoEstoquePendentes();
+                        }
+                    });
                 }, cancellationToken, TaskContinuationOptions.None, _taskScheduler);
         }
         
