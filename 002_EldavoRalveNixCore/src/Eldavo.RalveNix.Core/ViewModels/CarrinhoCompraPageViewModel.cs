@@ -69,28 +69,38 @@ namespace Eldavo.RalveNix.Core.ViewModels
         private async Task ReservarPedido()
         {
             DesbloquearBotaoReserva = false;
-            var distribuidor = await _consultoraAPIService.ObterDistribuidor();
-            if (await _pageDialogService.DisplayAlertAsync(AppResources.Atenção, "Seu pedido de reserva será encaminhado para a Loja " + distribuidor.Loja + "!\n                                                                                             Tem certeza que deseja continuar com a reserva?", AppResources.Sim, AppResources.Não))
+            try
             {
-                var observacao = await _pageDialogService.DisplayPromptAsync(AppResources.Atenção, "Digite sua observação", "OK", "Cancel");
-                var pedidoReserva = new PedidoReserva { CNPJ = distribuidor.CNPJ, RazaoSocial = distribuidor.RazaoSocial, Observacao = observacao, InfoLoja = distribuidor.Loja };
-                pedidoReserva.Itens = new List<PedidoReservaItem>();
-                foreach (var item in Carrinho)
+                var distribuidor = await _consultoraAPIService.ObterDistribuidor();
+                if (await _pageDialogService.DisplayAlertAsync(AppResources.Atenção, "Seu pedido de reserva será encaminhado para a Loja " + distribuidor.Loja + "!\n                                                                                             Tem certeza que deseja continuar com a reserva?", AppResources.Sim, AppResources.Não))
                 {
-                    pedidoReserva.Itens.Add(new PedidoReservaItem { CodigoProdutoCompleto = long.Parse(item.CódigoCompletoProduto), PrecoSugerido = item.Carrinho.PreçoUnitário, Quantidade = item.Carrinho.Quantidade });
-                }
-                if (await _eldavoAPIService.CriarPedidoReservaConsultora(pedidoReserva))
-                {
-                    await _pageDialogService.DisplayAlertAsync(AppResources.Atenção, "Sua reserva foi enviada com sucesso para a loja Eldavo " + distribuidor.Loja + ".\n                                                                                        Você receberá uma cópia pelo e-mail " + await _userSession.ObterEmail() + ". Em breve nossa equipe entrará em contato para finalizar seu pedido.", AppResources.Ok);
-                    await RemoverTodosItens();
-                    await _navigationService.GoBackToRootAsync();
-                }
-                else
-                {
-                    await _pageDialogService.DisplayAlertAsync(AppResources.Atenção, "Ops! Tivemos algum problema no envio da sua reserva!\n                                                                                             Não se preocupe você pode tentar mais tarde.", AppResources.Ok);
+                    var observacao = await _pageDialogService.DisplayPromptAsync(AppResources.Atenção, "Digite sua observação", "OK", "Cancel");
+                    var pedidoReserva = new PedidoReserva { CNPJ = distribuidor.CNPJ, RazaoSocial = distribuidor.RazaoSocial, Observacao = observacao, InfoLoja = distribuidor.Loja };
+                    pedidoReserva.Itens = new List<PedidoReservaItem>();
+                    foreach (var item in Carrinho)
+                    {
+                        pedidoReserva.Itens.Add(new PedidoReservaItem { CodigoProdutoCompleto = long.Parse(item.CódigoCompletoProduto), PrecoSugerido = item.Carrinho.PreçoUnitário, Quantidade = item.Carrinho.Quantidade });
+                    }
+                    if (await _eldavoAPIService.CriarPedidoReservaConsultora(pedidoReserva))
+                    {
+                        await _pageDialogService.DisplayAlertAsync(AppResources.Atenção, "Sua reserva foi enviada com sucesso para a loja Eldavo " + distribuidor.Loja + ".\n                                                                                        Você receberá uma cópia pelo e-mail " + await _userSession.ObterEmail() + ". Em breve nossa equipe entrará em contato para finalizar seu pedido.", AppResources.Ok);
+                        await RemoverTodosItens();
+                        await _navigationService.GoBackToRootAsync();
+                    }
+                    else
+                    {
+                        await _pageDialogService.DisplayAlertAsync(AppResources.Atenção, "Ops! Tivemos algum problema no envio da sua reserva!\n                                                                                             Não se preocupe você pode tentar mais tarde.", AppResources.Ok);
+                    }
                 }
             }
-            DesbloquearBotaoReserva = true;
+            catch (Exception)
+            {
+                await _pageDialogService.DisplayAlertAsync(AppResources.Atenção, "Ops! Tivemos algum problema no envio da sua reserva!\n                                                                                             Não se preocupe você pode tentar mais tarde.", AppResources.Ok);
+            }
+            finally
+            {
+                DesbloquearBotaoReserva = true;
+            }
         }
 
         private async Task ConsultaPermissãoReservaPedido()
