@@ -338,6 +338,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             await SincronizarCatálogoPersonalizado();
             
             Produtos.Remove(produto);
+            OnPropertyChanged(nameof(PodeMostrarBotãoCompartilhar));
         }
         
         private async Task AbrirBuscaDeProdutos()
