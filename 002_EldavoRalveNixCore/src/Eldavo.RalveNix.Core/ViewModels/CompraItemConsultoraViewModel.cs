@@ -43,7 +43,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             get
             {
-                if (this.CódigoCompletoProduto.Length < 6)
+                if (this.CódigoCompletoProduto == null || this.CódigoCompletoProduto.Length < 6)
                 {
                     return "0";
                 }
@@ -207,7 +207,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
         public string ObterTamanho(string codigoProdutoCompleto)
         {
-            return this.Produto.Tamanhos?.FirstOrDefault(x => x.CódigoCompletoProduto == codigoProdutoCompleto)?.Tamanho.ToString() ?? "0";
+            return this.Produto?.Tamanhos?.FirstOrDefault(x => x.CódigoCompletoProduto == codigoProdutoCompleto)?.Tamanho.ToString() ?? "0";
         }
 
         public bool MovimentacaoEnviada
