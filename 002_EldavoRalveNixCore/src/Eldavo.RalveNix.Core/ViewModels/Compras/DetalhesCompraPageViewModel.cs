@@ -46,6 +46,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         private ICommand _salvarAlteracoesCommand;
         private bool _habilitarSelecaoDeProdutos = true;
         private bool _podeAdicionarNaMaleta = true;
+        private INavigationParameters _parametrosInicializacao;
 
         public CompraDetalheConsultoraViewModel DetalheCompra
         {
@@ -255,6 +256,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             if (parameters?.ContainsKey("IdCompraSelecionada") ?? false)
             {
+                _parametrosInicializacao = parameters;
                 var id = parameters.GetValueOrDefault<string>("IdCompraSelecionada");
                 var dto = await _distribuidorService.ObterDetalhesDaCompraPeloId(id);
                 var compraDetalhe = _mapper.Map<CompraDetalheConsultoraViewModel>(dto);
@@ -357,12 +359,13 @@ namespace Eldavo.RalveNix.Core.ViewModels
         private async Task CancelarEdição()
         {
             ContemItens = true;
-            await InitializeAsync(new NavigationParameters());
+            await InitializeAsync(_parametrosInicializacao ?? new NavigationParameters());
         }
 
         private async Task SelecionarTodosItens()
         {
-            ItensSelecionados.AddRange(DetalheCompra.Itens);
+            ItensSelecionados.Clear();
+            ItensSelecionados.AddRange(DetalheCompra.Itens.Where(x => x.Selecionavel && !x.MovimentacaoEnviada));
         }
 
         private async Task SalvarAlteracoesMaleta()
