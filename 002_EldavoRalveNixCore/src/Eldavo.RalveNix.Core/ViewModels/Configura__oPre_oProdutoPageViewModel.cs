@@ -261,6 +261,9 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
             _configuraçãoSalva = await _configuraçõesPreçoProdutosRepositório.InserirOuAtualizarConfiguraçãoPreçoProduto(novaConfiguraçãoPreçoProduto);
 
+            if (!_configuraçãoSalva)
+                return;
+
             _preferences.Remove("ConfiguraçãoPreçoProdutoEmAndamento");
 
             Produto.Preço = ValorFinalConfiguraçãoDePreço;
