@@ -52,7 +52,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 var subprodutoSelecionado = EstoqueDistribuidorSubproduto?.FirstOrDefault(x => x.SubProduto == códigoprodutoCompleto);
                 if (subprodutoSelecionado != null)
                 {
-                    subprodutoSelecionado.EstoqueMinhaMaleta = quantidade;
+                    subprodutoSelecionado.EstoqueMinhaMaleta += quantidade;
                     return;
                 }
                 else
