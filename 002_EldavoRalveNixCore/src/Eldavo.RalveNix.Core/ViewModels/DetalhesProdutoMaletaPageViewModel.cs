@@ -325,16 +325,17 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
                 if (existeProdutoNaMaleta)
                 {
+                    var quantidadeAnterior = (await _minhaMaletaRepositório.ObterProdutoDaMaleta(item.CódigoCompletoProduto)).QuantidadeProduto;
 
                     if (item.Quantidade == 0)
                     {
                         await _minhaMaletaRepositório.ExcluirProdutoDaMinhaMaleta(item.CódigoCompletoProduto);
-                        await SalvarMovimentoMaleta(item, MinhaMaletaTipoMovimentoEnum.AlterarEstoque);
+                        await SalvarMovimentoMaleta(item, MinhaMaletaTipoMovimentoEnum.AlterarEstoque, quantidadeAnterior);
                     }
                     else
                     {
                         _ = await _minhaMaletaRepositório.AtualizarEstoqueNoProdutoDaMaleta(item.CódigoCompletoProduto, item.Quantidade);
-                        await SalvarMovimentoMaleta(item, MinhaMaletaTipoMovimentoEnum.AlterarEstoque);
+                        await SalvarMovimentoMaleta(item, MinhaMaletaTipoMovimentoEnum.AlterarEstoque, quantidadeAnterior);
                     }
                 }
                 else
@@ -493,7 +494,14 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 _dadosEstoqueService.ObterDadosDoEstoque(Produto, true)
                     .ContinueWith(async (produtoVmComDadosEstoque) =>
                     {
-                        Produto = await produtoVmComDadosEstoque;
+                        try
+                        {
+                            Produto = await produtoVmComDadosEstoque;
+                        }
+                        catch (Exception ex)
+                        {
+                            Crashes.TrackError(ex);
+                        }
 
                         CarregandoDadosEstoque = false;
 
@@ -503,7 +511,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             }
         }
 
-        public async Task SalvarMovimentoMaleta(ItensMaletaViewModel item, MinhaMaletaTipoMovimentoEnum tipoMovimento)
+        public async Task SalvarMovimentoMaleta(ItensMaletaViewModel item, MinhaMaletaTipoMovimentoEnum tipoMovimento, int? quantidadeAnterior = null)
         {
 
             var movimento = await this._minhaMaletaMovimentoRepositório.ObterMovimentos();
@@ -513,14 +521,14 @@ namespace Eldavo.RalveNix.Core.ViewModels
             }
 
 
-            var movimentoAdicionado = movimento.Exists(x => x.CodigoProdutoCompleto == item.CódigoCompletoProduto && x.QuantidadeNova != item.Quantidade);
+            var movimentoAdicionado = movimento.Exists(x => x.CodigoProdutoCompleto == item.CódigoCompletoProduto && x.QuantidadeNova == item.Quantidade);
             
             if(!movimentoAdicionado)
             {
                 movimento.Add(new MinhaMaletaMovimento()
                 {
                     CodigoProdutoCompleto = item.CódigoCompletoProduto,
-                    QuantidadeAnterior = item.Quantidade,
+                    QuantidadeAnterior = quantidadeAnterior ?? item.Quantidade,
                     QuantidadeNova = item.Quantidade,
                     TipoMovimento = tipoMovimento,
                     DataMovimento = DateTime.Now.ToString("yyyy-MM-dd")
