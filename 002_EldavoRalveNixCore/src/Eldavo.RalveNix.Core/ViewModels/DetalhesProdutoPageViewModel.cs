@@ -335,7 +335,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             _compartilhadorProduto = compartilhadorProduto;
             _eventAggregator = eventAggregator;
             _dadosEstoqueService = dadosEstoqueService;
-            _taskScheduler = TaskScheduler.Current;
+            _taskScheduler = TaskScheduler.FromCurrentSynchronizationContext();
             _appStoreLogger = appStoreLogger;
 
             EscolherProdutoCommand = new Command<ProdutoViewModel>(async (produto) =>
