@@ -302,7 +302,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             foreach (var produto in MaletaProdutos)
             {
                 int codigoAsInt = string.IsNullOrEmpty(produto.CódigoCompletoProduto) ? 0 : int.Parse(produto.CódigoCompletoProduto.Substring(0, 6) + produto.CódigoCompletoProduto.Substring(8, 2));
-                int codigoProdutoSemSfx = int.Parse(codigoAsInt.ToString().Length >= 6 ? codigoAsInt.ToString().Substring(0, 6) : codigoAsInt.ToString());
+                int codigoProdutoSemSfx = string.IsNullOrEmpty(produto.CódigoCompletoProduto) ? codigoAsInt : int.Parse(produto.CódigoCompletoProduto.Substring(0, 6));
                 vendaProduto.Add(new VendaProduto
                 {
                     Quantidade = produto.Quantidade,
