@@ -317,7 +317,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                         }
                     }
                     else
-                        CatálogosPersonalizados = null;
+                        CatálogosPersonalizados.Clear();
                 }
                 else
                 {
@@ -339,7 +339,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                         }
                     }
                     else
-                        CatálogosPersonalizados = null;
+                        CatálogosPersonalizados.Clear();
                 }
 
                 BuscandoCatalogos = false;
