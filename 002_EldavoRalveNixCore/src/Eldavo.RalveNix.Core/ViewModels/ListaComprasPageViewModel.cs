@@ -339,9 +339,18 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 return;
             BuscandoCompras = true;
             _deviceService.BeginInvokeOnMainThread(() => BuscandoMaisCompras = true);
-            await BuscarComprasComParametros();
-            BuscandoCompras = false;
-            _deviceService.BeginInvokeOnMainThread(() => BuscandoMaisCompras = false);
+            try
+            {
+                await BuscarComprasComParametros();
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                BuscandoCompras = false;
+                _deviceService.BeginInvokeOnMainThread(() => BuscandoMaisCompras = false);
+            }
         }
         private void AtualizarCompraConsultorasEDisparaPropertyChanged(List<CompraConsultora> ComprasConsultora)
         {
@@ -392,7 +401,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             if (novasListaCompra is not null && novasListaCompra.Any())
             {
                 novasListaCompra.AddRange(Compras, System.Collections.Specialized.NotifyCollectionChangedAction.Add);
-                AtualizarComprasEDisparaPropertyChanged(novasListaCompra);
+                AtualizarComprasOrdernarPorDataEDisparaPropertyChanged(novasListaCompra);
                 _páginaAtual = infoPaginacao.Page;
                 VisualizarTotais = novasListaCompra.Any();
                 AtualizarTotaisDaCompraConsultora(novasListaCompra);
