@@ -147,14 +147,13 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
         private async Task AtualizarListaDeMensagens()
         {
-            _páginaAtual++;
-
-            var listaMensagens = await _consultoraAPIService.ObterListaMensagens(_páginaAtual, 10);
+            var listaMensagens = await _consultoraAPIService.ObterListaMensagens(_páginaAtual + 1, 10);
 
             if (listaMensagens != null)
             {
                 if (listaMensagens.Messages?.Any() == true)
                 {
+                    _páginaAtual++;
                     Mensagens.AddRange(listaMensagens.Messages, NotifyCollectionChangedAction.Add);
                     RaisePropertyChanged(nameof(Mensagens));
                 }
