@@ -216,6 +216,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
                             CodigoGrupo = grupo.CodigoGrupo,
                             Valor = item.Valor,
                             Percentual = item.Percentual,
+                            ValorAnteriorReajusteAbsoluto = item.ValorAnteriorReajusteAbsoluto,
+                            PercentualAnteriorReajusteAbsoluto = item.PercentualAnteriorReajusteAbsoluto,
                             OperadorSelecionadoPercentual = item.OperadorSelecionadoPercentual,
                             OperadorSelecionadoValorMonetario = item.OperadorSelecionadoValorMonetario
                         });
