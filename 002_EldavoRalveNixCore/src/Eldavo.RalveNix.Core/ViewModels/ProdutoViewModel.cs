@@ -480,7 +480,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
         public List<string> TrocarImagensDosProdutosParaAltaQualidade()
         {
-            if (_connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet)
+            if (_connectivity?.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet)
                 return ImagensAltaResolução;
 
             return Imagens;
