@@ -230,7 +230,6 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 return;
 
             ObterPromoçãoSalvaNoBanco(Produto);
-            RecuperarPromoçãoEmAndamento(Produto.CódigoProduto, Produto.CódigoCor);
         }
 
         void ObterPromoçãoSalvaNoBanco(ProdutoViewModel produto)
@@ -239,7 +238,11 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
             if (produto != null)
             {
-                _ = Task.Run(async () => await ConsultarPromoção(produto));
+                _ = Task.Run(async () =>
+                {
+                    await ConsultarPromoção(produto);
+                    RecuperarPromoçãoEmAndamento(produto.CódigoProduto, produto.CódigoCor);
+                });
             }
         }
 
