@@ -137,7 +137,7 @@ namespace Eldavo.RalveNix.Core.Views
             Grid.SetRow(preco, 2);
             Grid.SetColumnSpan(preco, 2);
             preco.SetBinding(VisualElement.IsVisibleProperty, new Binding("NãoÉPromoção"));
-            preco.SetBinding(Label.TextProperty, new Binding("Preço", converter: (IValueConverter)ObterRecurso("decimalParaMoedaConverter")));
+            preco.SetBinding(Label.TextProperty, new Binding("Preço", converter: (IValueConverter)ObterRecurso("DecimalParaMoedaConverter")));
             painelPrecos.Children.Add(preco);
 
             painelDetalhes.Children.Add(painelPrecos);
