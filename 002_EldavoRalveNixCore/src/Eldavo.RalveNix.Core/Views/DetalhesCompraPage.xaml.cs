@@ -52,7 +52,10 @@ namespace Eldavo.RalveNix.Core.Views
             base.OnDisappearing();
 
             if (_toastSubscriptionToken != null)
+            {
                 _eventAggregator.GetEvent<ExibirToastEvent>().Unsubscribe(_toastSubscriptionToken);
+                _toastSubscriptionToken = null;
+            }
 
             if (_pageAppearingToken != null)
                 _eventAggregator.GetEvent<ExibirToastEvent>().Unsubscribe(_pageAppearingToken);
