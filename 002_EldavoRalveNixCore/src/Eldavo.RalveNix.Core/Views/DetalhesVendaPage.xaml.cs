@@ -51,12 +51,15 @@ namespace Eldavo.RalveNix.Core.Views
         protected override void OnAppearing()
         {
             gesture.Tapped += OnVendaTapped;
+            if (_subscriptionToken == null)
+                _subscriptionToken = _eventAggregator.GetEvent<ExibirToastEvent>().Subscribe(async () => await Mostrar(), true);
         }
 
         protected override void OnDisappearing()
         {
             gesture.Tapped -= OnVendaTapped;
             _eventAggregator.GetEvent<ExibirToastEvent>().Unsubscribe(_subscriptionToken);
+            _subscriptionToken = null;
         }
 
         private void OnVendaTapped(object sender, EventArgs e)
