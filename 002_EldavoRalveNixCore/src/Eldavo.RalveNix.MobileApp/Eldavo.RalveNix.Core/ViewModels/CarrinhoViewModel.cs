@@ -177,6 +177,9 @@ namespace Eldavo.RalveNix.Core.ViewModels
             }
             else
                 produtoJáAdicionado.Quantidade++;
+
+            OnPropertyChanged(nameof(ValorOriginalVenda));
+            OnPropertyChanged(nameof(ValorFinalVenda));
         }
 
         public void DiminuirQuantidade(VendaProdutoViewModel produto)
@@ -185,6 +188,9 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
             if (produtoJáAdicionado?.Quantidade > 1)
                 produtoJáAdicionado.Quantidade--;
+
+            OnPropertyChanged(nameof(ValorOriginalVenda));
+            OnPropertyChanged(nameof(ValorFinalVenda));
         }
 
         public void AumentarQuantidade(VendaProdutoViewModel produto)
@@ -193,11 +199,16 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
             if (produtoJáAdicionado != null)
                 produtoJáAdicionado.Quantidade++;
+
+            OnPropertyChanged(nameof(ValorOriginalVenda));
+            OnPropertyChanged(nameof(ValorFinalVenda));
         }
 
         public void RemoverProduto(VendaProdutoViewModel produto)
         {
             Produtos.Remove(produto);
+            OnPropertyChanged(nameof(ValorOriginalVenda));
+            OnPropertyChanged(nameof(ValorFinalVenda));
         }
 
         private decimal AplicarDescontos()
@@ -262,7 +273,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 var restoParaDistribuir = ValorFinalVenda - última.Valor;
                 var parcelasRestantes = Parcelas.Take(Parcelas.Count - 1).ToList();
 
-                DistribuirValorNasParcelasRestantes(restoParaDistribuir, 1, parcelasRestantes);
+                if (parcelasRestantes.Any())
+                    DistribuirValorNasParcelasRestantes(restoParaDistribuir, 1, parcelasRestantes);
             }
         }
 
