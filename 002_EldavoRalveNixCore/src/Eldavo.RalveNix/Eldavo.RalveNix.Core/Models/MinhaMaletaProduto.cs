@@ -83,7 +83,7 @@ namespace Eldavo.RalveNix.Core.Models
 
         internal void DiminuirEstoqueMaleta(int quantidadeADiminuir)
         {
-            if (quantidadeADiminuir == 0)
+            if (QuantidadeProduto - quantidadeADiminuir == 0)
             {
                 Inativar();
                 return;
