@@ -53,6 +53,10 @@ namespace Eldavo.RalveNix.Core.Repositórios
                 {
                     await this.AtualizarProdutoResumido(produtoResumido);
                 }
+                else
+                {
+                    throw;
+                }
             }
         }
 
