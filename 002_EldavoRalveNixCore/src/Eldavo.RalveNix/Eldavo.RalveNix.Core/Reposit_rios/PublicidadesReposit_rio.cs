@@ -51,7 +51,6 @@ namespace Eldavo.RalveNix.Core.Repositórios
         {
             if (_applicationStore == null ||
                 _applicationStore.Properties == null ||
-                _applicationStore.Properties.IsNullOrEmpty() ||
                 publicidades == null ||
                 publicidades.IsNullOrEmpty())
             {
