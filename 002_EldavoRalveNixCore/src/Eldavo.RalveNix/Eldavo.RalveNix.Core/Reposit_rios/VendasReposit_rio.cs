@@ -112,6 +112,9 @@ namespace Eldavo.RalveNix.Core.Repositórios
             var jaExisteParcelas =  await connection.Table<VendaParcela>()
                                                     .Where(a => a.IdVenda == venda.Id)
                                                     .ToListAsync();
+            var jaExisteRecebidos = await connection.Table<VendaRecebido>()
+                                                    .Where(a => a.IdVenda == venda.Id)
+                                                    .ToListAsync();
             venda.SincronizaçãoPendente = true;
             venda.DataÚltimaAtualização = DateTimeOffset.UtcNow;
 
@@ -119,7 +122,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
             {
                 conn.Update(venda);
 
-                if (EstaEditando && !jaExisteParcelas.Any())
+                if (EstaEditando && !jaExisteParcelas.Any() && !jaExisteRecebidos.Any())
                 {
                     if (venda.CondiçãoDePagamento == CondiçãoDePagamentoEnum.ÀVista)
                     {
@@ -155,6 +158,8 @@ namespace Eldavo.RalveNix.Core.Repositórios
         public async Task<Venda> ObterVenda(Guid idVenda)
         {
             var venda = await _eldavoDb.ObterAsyncConnection().FindAsync<Venda>(idVenda);
+            if (venda == null)
+                return null;
 
             await CarregarParcelasEProdutos(venda);
             venda.Recebidos = (await ObterRecebidosVenda(venda.Id)).ToList();
@@ -479,9 +484,10 @@ namespace Eldavo.RalveNix.Core.Repositórios
 
             builder.Where("v.IdVenda = ?", codigoVenda);
 
-            var venda = conn.QueryAsync<Venda>(template.RawSql, template.ToSqliteNetParameters())
-                            .Result
+            var venda = (await conn.QueryAsync<Venda>(template.RawSql, template.ToSqliteNetParameters()))
                             .FirstOrDefault();
+            if (venda == null)
+                return null;
 
             await CarregarParcelasEProdutos(venda);
             venda.Recebidos = (await ObterRecebidosVenda(venda.Id)).ToList();
