@@ -823,19 +823,7 @@ namespace Eldavo.RalveNix.Core.Services
                     return pesquisas;
                 }
 
-                var pesquisasTeste = new List<PesquisaDTO>();
-
-                pesquisasTeste.Add(new PesquisaDTO()
-                {
-                    Titulo = "Teste Pesquisa sobre o App",
-                    Descricao = "Responda a pesquisa para nos ajudar na melhoria do aplicativo.",
-                    DataInicio = DateTime.Now,
-                    DataAlteracao = DateTime.Now,
-                    DataFim = DateTime.Now.AddDays(20),
-                    Link = "https://pesquisa.example/app"
-                });
-
-                return pesquisasTeste;
+                return new List<PesquisaDTO>();
             }
             catch (Exception e)
             {
