@@ -193,6 +193,8 @@ namespace Eldavo.RalveNix.Core.Services.Sincronizacao
                         {
                             if (!ex.Message.Contains("Response status code does not indicate success: 404 (Not Found)"))
                                 throw ex;
+
+                            await _produtoImagemSyncRepositório.RemoverPendentes(imagemPendente);
                         }
                     }
 
