@@ -29,7 +29,6 @@ namespace Eldavo.RalveNix.Core.Repositórios
         public async Task SalvarMovimento(List<MinhaMaletaMovimento> movimentos)
         {
             if (_applicationStore.Properties is null
-                    || _applicationStore.Properties.IsNullOrEmpty()
                     || movimentos is null
                     || movimentos.IsNullOrEmpty()) return;
           
