@@ -387,7 +387,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 Carrinho.IdCliente = clienteSelecionado.Id;
             }
 
-            PreencherVenda(Carrinho.FormaDePagamentoSelecionada, Carrinho.CondiçãoDePagamentoSelecionada, Carrinho.QuantidadeDeParcelasSelecionada);
+            await PreencherVenda(Carrinho.FormaDePagamentoSelecionada, Carrinho.CondiçãoDePagamentoSelecionada, Carrinho.QuantidadeDeParcelasSelecionada);
             RaisePropertyChanged(nameof(PodeSelecionarNumeroDeParcelas));
             RaisePropertyChanged(nameof(PodePersonalizarParcelas));
         }
@@ -457,7 +457,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             {
                 if (await _pageDialogService.DisplayAlertAsync("Deseja alterar a venda?", "O resumo da venda estará em \"Lista de Vendas\"", "Alterar", "Voltar"))
                 {
-                    PreencherVendaEdicao(Carrinho.FormaDePagamentoSelecionada, Carrinho.CondiçãoDePagamentoSelecionada, Carrinho.QuantidadeDeParcelasSelecionada);
+                    await PreencherVendaEdicao(Carrinho.FormaDePagamentoSelecionada, Carrinho.CondiçãoDePagamentoSelecionada, Carrinho.QuantidadeDeParcelasSelecionada);
                     await _vendasRepositório.AtualizarVenda(VendaEdicao, true);
                     await _scheduler.TriggerSincronizadoresVenda();
 
@@ -470,7 +470,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 return;
             }
 
-            PreencherVenda(Carrinho.FormaDePagamentoSelecionada, Carrinho.CondiçãoDePagamentoSelecionada, Carrinho.QuantidadeDeParcelasSelecionada);
+            await PreencherVenda(Carrinho.FormaDePagamentoSelecionada, Carrinho.CondiçãoDePagamentoSelecionada, Carrinho.QuantidadeDeParcelasSelecionada);
 
             if (_vendaValidador.Validate(Venda).IsValid)
             {
@@ -521,7 +521,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             return null;
         }
 
-        private async void PreencherVendaEdicao(OpçãoSeleçãoÚnica<FormaDePagamentoEnum> formaPagamentoSelecionada,
+        private async Task PreencherVendaEdicao(OpçãoSeleçãoÚnica<FormaDePagamentoEnum> formaPagamentoSelecionada,
             OpçãoSeleçãoÚnica<CondiçãoDePagamentoEnum> condiçãoPagamentoSelecionada,
             OpçãoSeleçãoÚnica<int> quantidadeParcelasSelecionada)
         {
@@ -577,7 +577,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             RaisePropertyChanged(nameof(PossuiParcelasSelecionadas));
         }
 
-        private async void PreencherVenda(OpçãoSeleçãoÚnica<FormaDePagamentoEnum> formaPagamentoSelecionada,
+        private async Task PreencherVenda(OpçãoSeleçãoÚnica<FormaDePagamentoEnum> formaPagamentoSelecionada,
             OpçãoSeleçãoÚnica<CondiçãoDePagamentoEnum> condiçãoPagamentoSelecionada,
             OpçãoSeleçãoÚnica<int> quantidadeParcelasSelecionada)
         {
