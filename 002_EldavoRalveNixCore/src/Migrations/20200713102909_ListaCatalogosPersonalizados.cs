@@ -12,9 +12,9 @@ namespace Eldavo.RalveNix.Core.Migrations
     {
         public ListaCatalogosPersonalizados() : base(20200713102909) { }
 
-        public async override void ExecutarMigration(SQLiteConnection connection, IUserSession userSession)
+        public override void ExecutarMigration(SQLiteConnection connection, IUserSession userSession)
         {
-            var usuário = await userSession.ObterSub();
+            var usuário = userSession.ObterSub().GetAwaiter().GetResult();
             var colunas = connection.GetTableInfo("CatalogoPersonalizadoUnicoProdutos");
             if (!colunas.Any()) return;
 
