@@ -12,9 +12,9 @@ namespace Eldavo.RalveNix.Core.Migrations
     {
         public RemoverMinhaMaleta() : base(20220721132000) { }
 
-        public async override void ExecutarMigration(SQLiteConnection connection, IUserSession userSession)
+        public override void ExecutarMigration(SQLiteConnection connection, IUserSession userSession)
         {
-            var usuário = await userSession.ObterSub();
+            var usuário = userSession.ObterSub().GetAwaiter().GetResult();
             var colunas = connection.GetTableInfo("MinhaMaleta");
             if (!colunas.Any()) return;
 
