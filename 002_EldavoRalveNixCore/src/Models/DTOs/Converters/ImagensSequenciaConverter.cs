@@ -39,7 +39,7 @@ namespace Eldavo.RalveNix.Core.Models.DTOs.Converters
             }
 
             string value = (string)untypedValue;
-            var splited = value.Split(',');
+            var splited = value.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
             serializer.Serialize(writer, splited.Select(x => int.Parse(x)));
         }
     }
