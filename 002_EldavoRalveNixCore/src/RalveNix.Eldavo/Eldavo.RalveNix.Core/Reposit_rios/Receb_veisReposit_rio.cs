@@ -118,7 +118,14 @@ namespace Eldavo.RalveNix.Core.Repositórios
 
             await conn.RunInTransactionAsync(conn =>
             {
-                vendaRecebível.ValorRecebível += vendaRecebido.ValorRecebido;
+                if (vendaRecebível.Ativo)
+                {
+                    vendaRecebível.ValorRecebível += vendaRecebido.ValorRecebido;
+                }
+                else
+                {
+                    vendaRecebível.Ativo = true;
+                }
 
                 vendaRecebido.Ativo = false;
 
