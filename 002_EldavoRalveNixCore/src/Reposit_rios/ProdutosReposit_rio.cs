@@ -279,8 +279,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
 
             if (maisFiltros?.Any(x => x.Chave == TipoMaisFiltros.Masculino) == true)
             {
-                sb.OrWhere($"p.Sexo IN ({2})");
-                sb.OrWhere($"p.Sexo IN ({3})");
+                sb.Where($"p.Sexo IN ({2},{3})");
             }
 
             if (maisFiltros?.Any(x => x.Chave == TipoMaisFiltros.Religioso) == true)
@@ -700,7 +699,7 @@ namespace Eldavo.RalveNix.Core.Repositórios
             var configuraçãoPreçoBase = todasConfiguracoesDePrecoSemFiltro?.FirstOrDefault(a =>
                             !(a.CodigoGrupo.HasValue || a.CodigoFamilia.HasValue));
 
-            if (todasConfiguracoesDePrecoSemFiltro is not null)
+            if (produto is not null && todasConfiguracoesDePrecoSemFiltro is not null)
             {
                 produto.DefinirConfiguraçãoPreço(configuraçãoPreçoBase);
 
