@@ -135,6 +135,8 @@ namespace Eldavo.RalveNix.Core.Repositórios
         {
             var conn = _eldavoDb.ObterAsyncConnection();
             var configuraçãoPreçoProduto = await ObterConfiguraçãoPreçoProduto(códigoDoProduto, códigoDaCor);
+            if (configuraçãoPreçoProduto is null)
+                return;
             configuraçãoPreçoProduto.Inativar();
             await conn.UpdateAsync(configuraçãoPreçoProduto);
         }
