@@ -9,14 +9,14 @@ namespace Eldavo.RalveNix.Core.Utils
 
         public static DateTime ParseUserInfoDate(string dateText)
         {
-            if (DateTime.TryParseExact(dateText, "dd/MM/yyyy hh:mm:ss", PtBrCulture, DateTimeStyles.None, out var result))
+            if (DateTime.TryParseExact(dateText, "dd/MM/yyyy HH:mm:ss", PtBrCulture, DateTimeStyles.None, out var result))
                 return result;
 
             return DateTime.MinValue;
         }
         public static string TransformarUserInfoDate(DateTime date)
         {
-            return date.ToString("dd/MM/yyyy hh:mm:ss");
+            return date.ToString("dd/MM/yyyy HH:mm:ss", PtBrCulture);
         }
     }
 }
