@@ -22,18 +22,18 @@ namespace Eldavo.RalveNix.Core.Utils
 
         private GrupoRecebíveisViewModel FiltrarRecebíveisVencidos(IEnumerable<Venda> vendas, IEnumerable<VendaRecebível> recebíveis)
         {
-            var recebíveisVencidos = recebíveis.Where(x => x.DataRecebimento.Date < DateTime.UtcNow.Date).ToList();
+            var recebíveisVencidos = recebíveis.Where(x => x.DataRecebimento.Date < DateTime.Today).ToList();
             return GerarGrupo("Vencidos", vendas, recebíveisVencidos);
         }
 
         private GrupoRecebíveisViewModel FiltrarRecebíveisParaHoje(IEnumerable<Venda> vendas, IEnumerable<VendaRecebível> recebíveis)
         {
-            var recebíveisParaHoje = recebíveis.Where(x => x.DataRecebimento.Date == DateTime.UtcNow.Date).ToList();
+            var recebíveisParaHoje = recebíveis.Where(x => x.DataRecebimento.Date == DateTime.Today).ToList();
             return GerarGrupo("Hoje", vendas, recebíveisParaHoje);
         }
         private GrupoRecebíveisViewModel FiltrarRecebíveisParaEsseMês(IEnumerable<Venda> vendas, IEnumerable<VendaRecebível> recebíveis)
         {
-            var recebíveisParaEsseMês = recebíveis.Where(x => x.DataRecebimento.Date.Year == DateTime.UtcNow.Date.Year && x.DataRecebimento.Date.Month == DateTime.UtcNow.Date.Month).ToList();
+            var recebíveisParaEsseMês = recebíveis.Where(x => x.DataRecebimento.Date.Year == DateTime.Today.Year && x.DataRecebimento.Date.Month == DateTime.Today.Month).ToList();
             return GerarGrupo("Esse mês", vendas, recebíveisParaEsseMês);
         }
 
