@@ -167,6 +167,8 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 GrupoSelecionado.OperadorSelecionadoValorMonetario = ConfiguraçãoPreçoBanco.ValorReajuste > 0 ? OperadorDeAlteracaoPreco.Positivo : OperadorDeAlteracaoPreco.Negativo;
                 GrupoSelecionado.OperadorSelecionadoPercentual = ConfiguraçãoPreçoBanco.PercentualReajuste > 0 ? OperadorDeAlteracaoPreco.Positivo : OperadorDeAlteracaoPreco.Negativo;
                 GrupoSelecionado.Percentual = Math.Abs(ConfiguraçãoPreçoBanco.PercentualReajuste);
+                GrupoSelecionado.ValorAnteriorReajusteAbsoluto = GrupoSelecionado.Valor;
+                GrupoSelecionado.PercentualAnteriorReajusteAbsoluto = GrupoSelecionado.Percentual;
             }
         }
 
