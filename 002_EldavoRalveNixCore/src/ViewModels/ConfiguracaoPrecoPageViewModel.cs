@@ -96,10 +96,10 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             var listaDeFamiliasDoBanco = await _famíliasRepositório.ObterFamíliasComPreco();
             var formasDeEntregaViewModel = _mapper.Map<List<FamiliaAlteracaoPrecoViewModel>>(listaDeFamiliasDoBanco);
-            AgrupaFamiliasParaMelhorExibicao(formasDeEntregaViewModel);
+            await AgrupaFamiliasParaMelhorExibicao(formasDeEntregaViewModel);
         }
 
-        private async void AgrupaFamiliasParaMelhorExibicao(List<FamiliaAlteracaoPrecoViewModel> listaDeFamiliasDoBanco)
+        private async Task AgrupaFamiliasParaMelhorExibicao(List<FamiliaAlteracaoPrecoViewModel> listaDeFamiliasDoBanco)
         {
             var agrupamentoFamilia = new AgrupamentoDeFamiliaViewModel();
             agrupamentoFamilia.Titulo = "";
