@@ -593,7 +593,7 @@ namespace Eldavo.RalveNix.Core.Controles
             _taskScheduler = taskScheduler;
 
             Produtos = new ObservableRangeCollection<ProdutoViewModel>();
-            _taskScheduler = taskScheduler ?? TaskScheduler.Current;
+            _taskScheduler = taskScheduler ?? TaskScheduler.FromCurrentSynchronizationContext();
             ProdutosSelecionados = new List<ProdutoViewModel>();
 
             FinalizarSeleçãoDeProdutosCommand = new Command(async () =>

@@ -667,7 +667,7 @@ namespace Eldavo.RalveNix.Core.Controles
             });
 
             Produtos = new ObservableRangeCollection<ProdutoViewModel>();
-            _taskScheduler = taskScheduler ?? TaskScheduler.Current;
+            _taskScheduler = taskScheduler ?? TaskScheduler.FromCurrentSynchronizationContext();
 
             ProdutosSelecionados = new List<ProdutoViewModel>();
             _cancellationTokenSource = new CancellationTokenSource();

@@ -254,7 +254,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             _compartilhadorProduto = compartilhadorProduto;
             _eventAggregator = eventAggregator;
             _dadosEstoqueService = dadosEstoqueService;
-            _taskScheduler = taskScheduler ?? TaskScheduler.Current;
+            _taskScheduler = taskScheduler ?? TaskScheduler.FromCurrentSynchronizationContext();
             _appStoreLogger = appStoreLogger;
             _minhaMaletaRepositório = minhaMaletaRepositório;
             _minhaMaletaMovimentoRepositório = minhaMaletaMovimentoRepositório;
