@@ -24,6 +24,7 @@ using Xamarin.Forms;
 using Xamarin.Essentials.Interfaces;
 using System.Collections.Specialized;
 using Eldavo.RalveNix.Core.Seguranca;
+using Microsoft.AppCenter.Crashes;
 
 namespace Eldavo.RalveNix.Core.ViewModels
 {
@@ -722,7 +723,14 @@ namespace Eldavo.RalveNix.Core.ViewModels
 
             _dadosEstoqueService.ObterDadosDoEstoque(Produto, true)
                 .ContinueWith(async produtoVmComDadosEstoque => {
-                    Produto = await produtoVmComDadosEstoque;
+                    try
+                    {
+                        Produto = await produtoVmComDadosEstoque;
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
+                    }
                     CarregandoDadosEstoque = false;
 
                     RaisePropertyChanged(nameof(CarregandoDadosEstoque));
