@@ -77,6 +77,25 @@ namespace Eldavo.RalveNix.Tests
             Assert.Equal(DateTime.Now.ToString("ddMM"), Preferences.Get("PrimeiraExecuçao", ""));
         }
 
+        // A foto que o servidor não tem (404) sai da fila: a sincronização termina com as outras.
+        [Fact]
+        public void Foto_que_falta_no_servidor_nao_prende_a_primeira_sincronizacao()
+        {
+            using var aparelho = new Aparelho(servidor => servidor.Use(async (contexto, próximo) =>
+            {
+                if (contexto.Request.Path.Value.StartsWith("/api-imagens/baixa/102002"))
+                    contexto.Response.StatusCode = StatusCodes.Status404NotFound;
+                else
+                    await próximo();
+            }));
+            var tela = aparelho.Entrar();
+
+            Assert.Contains("[PULAR]", tela);
+            using var banco = aparelho.Banco();
+            Assert.Equal(0, banco.ExecuteScalar<int>("select count(*) from ProdutoImagemSync"));
+            Assert.Equal(aparelho.DadosDoServidor.Produtos.Count() - 1, Directory.GetFiles(Path.Combine(aparelho.Pasta, "Imagens", "catalogo")).Length);
+        }
+
         [Fact]
         public void Tutorial_leva_a_tela_inicial_e_o_banner_abre_o_catalogo_filtrado()
         {
