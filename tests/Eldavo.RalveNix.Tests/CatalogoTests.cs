@@ -9,6 +9,7 @@ using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Repositórios;
 using Eldavo.RalveNix.Core.ViewModels;
+using Eldavo.RalveNix.Core.ViewModels.Filtros;
 using EldavoApi;
 using Prism.DryIoc;
 using Prism.Ioc;
@@ -145,7 +146,7 @@ namespace Eldavo.RalveNix.Tests
             Assert.Empty(aparelho.Tela.Errors);
         }
 
-        // Os filtros de categoria e estilo se somam (OR); família, ordem e página restringem o resultado.
+        // Os filtros de categoria e estilo se somam (OR); gênero, família, ordem e página restringem o resultado.
         [Fact]
         public void Consulta_offline_combina_categoria_ou_estilo_e_filtra_familia_ordena_e_pagina()
         {
@@ -155,11 +156,15 @@ namespace Eldavo.RalveNix.Tests
             var brincos = aparelho.DadosDoServidor.Lista("grupos").Where(g => (int)g["categoria"] == 2).Select(g => (int)g["codigoGrupo"]).ToList();
 
             var brincosOuSolitários = Repositório(r => r.ObterProdutos(1, 50, filtroTiposProduto: brincos, filtroEstilo: new int?[] { 48 }));
+            var masculinos = Repositório(r => r.ObterProdutos(1, 50, filtroTiposProduto: new[] { 3 }, filtroEstilo: new int?[] { 2 },
+                maisFiltros: new[] { new FiltroMaisFiltrosViewModel(TipoMaisFiltros.Masculino, "Masculino") }));
             var rhodiumPorPreço = Repositório(r => r.ObterProdutos(1, 3, filtroFamílias: new[] { 8 }, tipoOrdenação: TipoOrdenaçãoEnum.PreçoDecrescente));
             var segundaPágina = Repositório(r => r.ObterProdutos(2, 3, filtroFamílias: new[] { 8 }, tipoOrdenação: TipoOrdenaçãoEnum.PreçoDecrescente));
 
             Assert.Equal(servidor.Where(p => brincos.Contains((int)p["codigoGrupo"]) || (int?)p["codigoEstilo"] == 48).Select(p => (long)p["produtoId"]).Order(),
                 brincosOuSolitários.Select(p => p.Id).Order());
+            Assert.Equal(servidor.Where(p => ((int)p["codigoGrupo"] == 3 || (int?)p["codigoEstilo"] == 2) && (string)p["sexo"] != "F").Select(p => (long)p["produtoId"]).Order(),
+                masculinos.Select(p => p.Id).Order());
             var rhodium = servidor.Where(p => (int)p["codigoFamilia"] == 8).OrderByDescending(p => (decimal)p["preco"]).ThenByDescending(p => (DateTimeOffset)p["dataEntradaLinha"])
                 .Select(p => (long)p["produtoId"]).ToList();
             Assert.Equal(rhodium.Take(3), rhodiumPorPreço.Select(p => p.Id));
