@@ -217,6 +217,11 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tocar("Alterar");
             AbrirVendas(aparelho, "Vendas Simplificadas");
             var editada = aparelho.Tela.Render();
+            aparelho.Tocar("Cód: 00012");
+            aparelho.Tocar("Editar venda");
+            aparelho.Tocar("Continuar");
+            aparelho.Tocar("Finalizar venda");
+            aparelho.Tocar("Alterar");
 
             Assert.Contains("- Cód: 00012 | Qtde: 1 | R$ 179,80", lista);
             Assert.DoesNotContain("00011", lista);
@@ -227,7 +232,9 @@ namespace Eldavo.RalveNix.Tests
             Assert.DoesNotContain("Total vendas", semVendas);
             Assert.Contains("- Cód: 00012", editada);
             using var banco = aparelho.Banco();
-            Assert.Equal(TipoVendaEnum.VendaSimplificada, banco.Table<Venda>().Single(v => v.IdVenda == "00012").TipoVenda);
+            var simplificada = banco.Table<Venda>().Single(v => v.IdVenda == "00012");
+            Assert.Equal(TipoVendaEnum.VendaSimplificada, simplificada.TipoVenda);
+            Assert.Equal(179.8m, banco.Table<VendaRecebido>().Where(r => r.IdVenda == simplificada.Id).ToList().Single().ValorRecebido); // editada duas vezes, recebida uma
             Assert.Empty(aparelho.Tela.Errors);
         }
 
