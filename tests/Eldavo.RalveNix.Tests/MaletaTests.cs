@@ -165,6 +165,16 @@ namespace Eldavo.RalveNix.Tests
             Assert.Equal(new[] { ("1010011401", 2, 2, MinhaMaletaTipoMovimentoEnum.InserirEstoque, (string)null), ("1020030001", 1, 1, MinhaMaletaTipoMovimentoEnum.InserirEstoque, null) }, Movimentos(aparelho, 2));
             ClientesTests.Até(aparelho, () => MaletaNoServidor(aparelho).Count == 2);
             Assert.Equal(new[] { 2, 1 }, new[] { "1010011401", "1020030001" }.Select(c => MaletaNoServidor(aparelho)[c].Valor<int>("quantidadeProduto")));
+
+            // Um tamanho que já está na maleta, mudado pelos detalhes: o movimento guarda a quantidade de antes e a nova.
+            aparelho.Tocar("Quais produtos você está vendendo?");
+            aparelho.Tela.Type("Procure por nome ou código", "1010011401");
+            aparelho.Tocar("Cód. 101001");
+            TocarAbaixo(aparelho, "Tamanho 14", 2);
+            aparelho.Tocar("Adicionar à maleta");
+            aparelho.Tocar("menu");
+            aparelho.Tocar("Minha maleta");
+            Assert.Equal(("1010011401", 2, 3, MinhaMaletaTipoMovimentoEnum.AlterarEstoque, (string)null), Movimentos(aparelho, 3)[2]);
             Assert.Empty(aparelho.Tela.Errors);
         }
 
