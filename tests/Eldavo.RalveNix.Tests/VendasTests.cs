@@ -205,7 +205,7 @@ namespace Eldavo.RalveNix.Tests
             Registrar(new Venda { NomeCliente = "Venda Simplificada", IdVenda = "00012", TipoVenda = TipoVendaEnum.VendaSimplificada, ValorTotal = 179.8m, QuantidadeProdutos = 1 },
                 new VendaProduto { CódigoProduto = 101001, Tamanho = 16, CódigoCor = 1, TítuloProduto = "Anel Solitário Zircônia", Quantidade = 2, ValorProduto = 89.9m });
             AbrirVendas(aparelho, "Vendas Simplificadas");
-            var lista = aparelho.Tela.Render();
+            var lista = aparelho.Esperar("Cód: 00012");
             Data(aparelho, "até", DateTime.UtcNow.Date.AddDays(-1));
             var semVendas = aparelho.Tela.Render();
             Data(aparelho, "até", DateTime.UtcNow.Date);
@@ -216,7 +216,7 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tocar("Finalizar venda");
             aparelho.Tocar("Alterar");
             AbrirVendas(aparelho, "Vendas Simplificadas");
-            var editada = aparelho.Tela.Render();
+            var editada = aparelho.Esperar("Cód: 00012");
             aparelho.Tocar("Cód: 00012");
             aparelho.Tocar("Editar venda");
             aparelho.Tocar("Continuar");
