@@ -1,331 +1,408 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using Prism.Behaviors;
-using Eldavo.RalveNix.Core.Converters;
-using Eldavo.RalveNix.Core.Models;
-using Eldavo.RalveNix.Core.Services;
-using Eldavo.RalveNix.Core.Utils;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Controles
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ListaDeProdutosCollectionControle : ContentView
     {
-        private ListaDeProdutosCollectionControle catalogoView;
-        private CustomCollectionView ProdutosCollection;
-        private StackLayout containerListView;
-        private FiltroOpçõesControle filtroTodos;
-        private FiltroOpçõesControle filtroEstoque;
-        private FiltroOpçõesControle filtroStatus;
-        private FiltroOpçõesControle filtroFamilia;
-        private FiltroOpçõesControle filtroCatálogo;
-        private FiltroOpçõesControle filtroColeção;
-        private FiltroOpçõesControle filtroMaisFiltros;
-        private FiltroOpçõesControle filtroOrdenacao;
-        private Label títuloHeader;
-        private EventToCommandBehavior SelectionItemBehavior;
-        private EventToCommandBehavior RemainingItemsThresholdReachedBehavior;
-        private Label mensagemListaVazia;
-        private TapGestureRecognizer gestoAbrirPesquisa;
+        #region [Dependency Properties]
 
-        private object CriarTemplateFiltroTipoProduto()
+        /// <summary>
+        /// FILTRO STATUS
+        /// </summary>
+        public Command FiltrarPorStatusCommand
         {
-            var controle = new FiltroTipoProdutoControle();
-            controle.SetBinding(FiltroTipoProdutoControle.FiltroSelecionadoCommandProperty, new Binding("BindingContext.FiltroTipoProdutoSelecionadoCommand", source: catalogoView));
-            return controle;
+            get { return GetValue(FiltrarPorStatusCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(FiltrarPorStatusCommand, value)) return;
+                SetValue(FiltrarPorStatusCommandProperty, value);
+                OnPropertyChanged();
+            }
         }
 
-        private void InitializeComponent()
+        /// <summary>
+        /// FILTRO ESTOQUE
+        /// </summary>
+        public Command FiltrarPorEstoqueCommand
         {
-            catalogoView = this;
-
-            var booleanInvertidoConverter = new BooleanInvertidoConverter();
-            var decimalParaMoedaConverter = new DecimalParaMoedaConverter();
-            var filtrosFamíliaConverter = new FiltroFamíliaSelecionadoConverter();
-            var filtrosEstoqueConverter = new FiltroEstoqueSelecionadoConverter();
-            var filtrosTodosConverter = new FiltroTodosSelecionadoConverter();
-            var filtrosStatusConverter = new FiltroStatusSelecionadoConverter();
-            var filtroOrdenacaoSelecionadoConverter = new FiltroOrdenacaoSelecionadoConverter();
-            var inteiroParaDisponibilidadeEstoqueConverter = new InteiroParaDisponibilidadeEstoqueConverter();
-            var selectionChangedEventArgsConverter = new SelectionChangedEventArgsConverter();
-
-            var recursos = new ResourceDictionary
+            get { return GetValue(FiltrarPorEstoqueCommandProperty) as Command; }
+            set
             {
-                { "booleanInvertidoConverter", booleanInvertidoConverter },
-                { "DecimalParaMoedaConverter", decimalParaMoedaConverter },
-                { "FiltrosFamíliaConverter", filtrosFamíliaConverter },
-                { "FiltrosEstoqueConverter", filtrosEstoqueConverter },
-                { "FiltrosTodosConverter", filtrosTodosConverter },
-                { "FiltrosStatusConverter", filtrosStatusConverter },
-                { "FiltroOrdenacaoSelecionadoConverter", filtroOrdenacaoSelecionadoConverter },
-                { "InteiroParaDisponibilidadeEstoqueConverter", inteiroParaDisponibilidadeEstoqueConverter },
-                { "SelectionChangedEventArgsConverter", selectionChangedEventArgsConverter }
-            };
-            Resources.Add(recursos);
-
-            var templateListaProdutos = new DataTemplate(new bbs { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
-            Resources.Add("ListaProdutos", templateListaProdutos);
-
-            var templateGridProdutos = new DataTemplate(LoadDataTemplate);
-            Resources.Add("GridProdutos", templateGridProdutos);
-
-            var gridProdutosSelector = new ProdutosCollectionTemplateSelector
-            {
-                ListaProdutos = templateListaProdutos,
-                GridProdutos = templateGridProdutos
-            };
-            Resources.Add("GridProdutosSelector", gridProdutosSelector);
-
-            var corTextoEscuro = (Color)Application.Current.Resources["CorTextoEscuro"];
-
-            ProdutosCollection = new CustomCollectionView
-            {
-                Margin = new Thickness(0, 0, 0, 0),
-                AutomationId = "Lista de Produtos e Preços",
-                ItemTemplate = gridProdutosSelector,
-                SelectionMode = SelectionMode.Single
-            };
-            ProdutosCollection.SetBinding(ItemsView.ItemsSourceProperty, "Produtos");
-            ProdutosCollection.SetBinding(SelectableItemsView.SelectedItemProperty, "ProdutoSelecionado", BindingMode.TwoWay);
-
-            // Cabeçalho
-            containerListView = new StackLayout();
-            CompressedLayout.SetIsHeadless(containerListView, true);
-
-            var triggerVisivel = new Trigger(typeof(StackLayout))
-            {
-                Property = VisualElement.IsVisibleProperty,
-                Value = true
-            };
-            triggerVisivel.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = -1d });
-            containerListView.Triggers.Add(triggerVisivel);
-
-            var triggerInvisivel = new Trigger(typeof(StackLayout))
-            {
-                Property = VisualElement.IsVisibleProperty,
-                Value = false
-            };
-            triggerInvisivel.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = 0d });
-            containerListView.Triggers.Add(triggerInvisivel);
-
-            var scrollTiposProduto = new ScrollView
-            {
-                HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
-                Orientation = ScrollOrientation.Horizontal,
-                VerticalOptions = LayoutOptions.StartAndExpand,
-                VerticalScrollBarVisibility = ScrollBarVisibility.Never,
-                Padding = CriarPaddingFiltros()
-            };
-
-            var stackTiposProduto = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                Spacing = 15d,
-                VerticalOptions = LayoutOptions.StartAndExpand
-            };
-            stackTiposProduto.SetBinding(BindableLayout.ItemsSourceProperty, "FiltrosTipoProduto");
-            BindableLayout.SetItemTemplate(stackTiposProduto, new DataTemplate(CriarTemplateFiltroTipoProduto));
-            scrollTiposProduto.Content = stackTiposProduto;
-            containerListView.Children.Add(scrollTiposProduto);
-
-            var separador = new BoxView
-            {
-                Margin = new Thickness(0),
-                BackgroundColor = new Color(0d, 0d, 0d, 0.11764705926179886),
-                HeightRequest = 1d,
-                MinimumHeightRequest = 1d
-            };
-            containerListView.Children.Add(separador);
-
-            var scrollFiltros = new ScrollView
-            {
-                HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
-                Orientation = ScrollOrientation.Horizontal,
-                VerticalOptions = LayoutOptions.Center,
-                VerticalScrollBarVisibility = ScrollBarVisibility.Never,
-                Padding = CriarPaddingFiltros()
-            };
-
-            var stackFiltros = new StackLayout
-            {
-                HorizontalOptions = LayoutOptions.Start,
-                Orientation = StackOrientation.Horizontal,
-                Spacing = 20d
-            };
-
-            filtroTodos = new FiltroOpçõesControle { HorizontalOptions = LayoutOptions.Start };
-            filtroTodos.SetValue(FiltroOpçõesControle.NomeDoFiltroProperty, "Filtros");
-            filtroTodos.SetBinding(FiltroOpçõesControle.SelecionadoProperty, new Binding("FiltrosTodos", converter: filtrosTodosConverter));
-            stackFiltros.Children.Add(filtroTodos);
-
-            filtroEstoque = new FiltroOpçõesControle { HorizontalOptions = LayoutOptions.Start };
-            filtroEstoque.SetValue(FiltroOpçõesControle.NomeDoFiltroProperty, "Estoque");
-            filtroEstoque.SetBinding(FiltroOpçõesControle.SelecionadoProperty, new Binding("FiltrosEstoque", converter: filtrosEstoqueConverter));
-            stackFiltros.Children.Add(filtroEstoque);
-
-            filtroStatus = new FiltroOpçõesControle { HorizontalOptions = LayoutOptions.Start };
-            filtroStatus.SetValue(FiltroOpçõesControle.NomeDoFiltroProperty, "Status");
-            filtroStatus.SetBinding(FiltroOpçõesControle.SelecionadoProperty, new Binding("FiltrosStatus", converter: filtrosStatusConverter));
-            stackFiltros.Children.Add(filtroStatus);
-
-            filtroFamilia = new FiltroOpçõesControle { IsVisible = false, HorizontalOptions = LayoutOptions.Start };
-            filtroFamilia.SetValue(FiltroOpçõesControle.NomeDoFiltroProperty, "Família");
-            filtroFamilia.SetBinding(FiltroOpçõesControle.SelecionadoProperty, new Binding("FiltrosFamília", converter: filtrosFamíliaConverter));
-            stackFiltros.Children.Add(filtroFamilia);
-
-            filtroCatálogo = new FiltroOpçõesControle { IsVisible = false, HorizontalOptions = LayoutOptions.Start };
-            filtroCatálogo.SetValue(FiltroOpçõesControle.EscondeSetaProperty, true);
-            filtroCatálogo.SetValue(FiltroOpçõesControle.NomeDoFiltroProperty, "Catálogo");
-            stackFiltros.Children.Add(filtroCatálogo);
-
-            filtroColeção = new FiltroOpçõesControle { IsVisible = false, HorizontalOptions = LayoutOptions.Start };
-            filtroColeção.SetValue(FiltroOpçõesControle.NomeDoFiltroProperty, "Coleções");
-            stackFiltros.Children.Add(filtroColeção);
-
-            filtroMaisFiltros = new FiltroOpçõesControle { IsVisible = false, HorizontalOptions = LayoutOptions.Start };
-            filtroMaisFiltros.SetValue(FiltroOpçõesControle.NomeDoFiltroProperty, "Mais Filtros");
-            stackFiltros.Children.Add(filtroMaisFiltros);
-
-            filtroOrdenacao = new FiltroOpçõesControle { HorizontalOptions = LayoutOptions.Start };
-            filtroOrdenacao.SetValue(FiltroOpçõesControle.NomeDoFiltroProperty, "Ordenar");
-            filtroOrdenacao.SetBinding(FiltroOpçõesControle.SelecionadoProperty, new Binding("OrdenaçãoListaDeProdutos", converter: filtroOrdenacaoSelecionadoConverter));
-            stackFiltros.Children.Add(filtroOrdenacao);
-
-            scrollFiltros.Content = stackFiltros;
-            containerListView.Children.Add(scrollFiltros);
-
-            var header = new StackLayout();
-            header.Children.Add(containerListView);
-
-            var stackTitulo = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                HorizontalOptions = LayoutOptions.FillAndExpand
-            };
-
-            títuloHeader = new Label
-            {
-                Margin = new Thickness(16, 10, 0, 10),
-                IsVisible = false,
-                TextColor = corTextoEscuro,
-                HorizontalOptions = LayoutOptions.Start
-            };
-            stackTitulo.Children.Add(títuloHeader);
-
-            var menuLayout = new MenuControle
-            {
-                Margin = new Thickness(0),
-                WidthRequest = 50d,
-                HorizontalOptions = LayoutOptions.EndAndExpand
-            };
-            menuLayout.SetValue(Layout.PaddingProperty, new Thickness(0));
-            menuLayout.SetValue(MenuControle.IconLabelProperty, "\uF0C9");
-            menuLayout.SetValue(TouchEffect.AnimationDurationProperty, 250);
-            menuLayout.SetValue(TouchEffect.PressedScaleProperty, 0.9);
-            menuLayout.SetValue(TouchEffect.PressedOpacityProperty, 0.6);
-            menuLayout.SetBinding(TouchEffect.CommandProperty, "AlterarlayoutCommand");
-            stackTitulo.Children.Add(menuLayout);
-
-            header.Children.Add(stackTitulo);
-            ProdutosCollection.Header = header;
-
-            // Comportamentos
-            SelectionItemBehavior = new EventToCommandBehavior { EventName = "SelectionChanged" };
-            SelectionItemBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "SelectionChangedCommand");
-            ProdutosCollection.Behaviors.Add(SelectionItemBehavior);
-
-            RemainingItemsThresholdReachedBehavior = new EventToCommandBehavior { EventName = "RemainingItemsThresholdReached" };
-            RemainingItemsThresholdReachedBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "RemainingItemsThresholdReachedCommand");
-            ProdutosCollection.Behaviors.Add(RemainingItemsThresholdReachedBehavior);
-
-            // Rodapé
-            var footer = new AbsoluteLayout();
-
-            var stackMensagens = new StackLayout { Padding = new Thickness(16) };
-            AbsoluteLayout.SetLayoutBounds(stackMensagens, new Rectangle(0, 0, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(stackMensagens, AbsoluteLayoutFlags.All);
-
-            mensagemListaVazia = new Label
-            {
-                Margin = new Thickness(0, 5, 0, 0),
-                FontFamily = (string)Application.Current.Resources["OpenSansItalic"],
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                IsVisible = false,
-                LineBreakMode = LineBreakMode.WordWrap,
-                TextColor = corTextoEscuro
-            };
-            stackMensagens.Children.Add(mensagemListaVazia);
-
-            gestoAbrirPesquisa = new TapGestureRecognizer();
-
-            var spanIcone = new Span
-            {
-                FontFamily = (string)Application.Current.Resources["EldavoFontIcon"],
-                Text = "\uE800"
-            };
-            spanIcone.GestureRecognizers.Add(gestoAbrirPesquisa);
-
-            var textoPesquisa = new FormattedString();
-            textoPesquisa.Spans.Add(new Span { Text = "Pesquise para ver mais produtos   " });
-            textoPesquisa.Spans.Add(spanIcone);
-
-            var mensagemPesquisa = new Label
-            {
-                Margin = new Thickness(0, 5, 0, 20),
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                HorizontalTextAlignment = TextAlignment.Center,
-                IsVisible = false,
-                TextColor = corTextoEscuro,
-                VerticalTextAlignment = TextAlignment.Center,
-                FormattedText = textoPesquisa
-            };
-
-            var triggerPesquisa = new MultiTrigger(typeof(Label));
-            triggerPesquisa.Conditions.Add(new BindingCondition { Binding = new Binding("BuscandoMaisProdutos"), Value = false });
-            triggerPesquisa.Conditions.Add(new BindingCondition { Binding = new Binding("ListaVazia"), Value = false });
-            triggerPesquisa.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
-            mensagemPesquisa.Triggers.Add(triggerPesquisa);
-            stackMensagens.Children.Add(mensagemPesquisa);
-
-            footer.Children.Add(stackMensagens);
-
-            var stackCarregando = new StackLayout { Margin = new Thickness(0, 10, 0, 10) };
-            AbsoluteLayout.SetLayoutBounds(stackCarregando, new Rectangle(0, 0, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(stackCarregando, AbsoluteLayoutFlags.All);
-            stackCarregando.SetBinding(VisualElement.IsVisibleProperty, "BuscandoMaisProdutos");
-
-            var carregando = new ActivityIndicator
-            {
-                HeightRequest = 40d,
-                IsRunning = true,
-                WidthRequest = 40d,
-                Color = (Color)Application.Current.Resources["CorPrincipal"]
-            };
-            stackCarregando.Children.Add(carregando);
-
-            footer.Children.Add(stackCarregando);
-            ProdutosCollection.Footer = footer;
-
-            Content = ProdutosCollection;
+                if (Object.Equals(FiltrarPorEstoqueCommand, value)) return;
+                SetValue(FiltrarPorEstoqueCommandProperty, value);
+                OnPropertyChanged();
+            }
         }
 
-        private static OnPlatform<Thickness> CriarPaddingFiltros()
+        /// <summary>
+        /// FILTRO TODOS
+        /// </summary>
+        public Command FiltrarPorTodosCommand
         {
-            return new OnPlatform<Thickness>
+            get { return GetValue(FiltrarPorTodosCommandProperty) as Command; }
+            set
             {
-                Default = new Thickness(16, 16, 16, 0),
-                Platforms =
+                if (Object.Equals(FiltrarPorTodosCommand, value)) return;
+                SetValue(FiltrarPorTodosCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// FILTRO FAMILIA
+        /// </summary>
+        public Command FiltrarPorFamíliaCommand
+        {
+            get { return GetValue(FiltrarPorFamíliaCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(FiltrarPorFamíliaCommand, value)) return;
+                SetValue(FiltrarPorFamíliaCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// FILTRO COLEÇÕES
+        /// </summary>
+        public Command FiltrarPorColeçãoCommand
+        {
+            get { return GetValue(FiltrarPorColeçãoCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(FiltrarPorColeçãoCommand, value)) return;
+                SetValue(FiltrarPorColeçãoCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// FILTRO MAIS FILTROS
+        /// </summary>
+        public Command FiltrarPorMaisFiltrosCommand
+        {
+            get { return GetValue(FiltrarPorMaisFiltrosCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(FiltrarPorMaisFiltrosCommand, value)) return;
+                SetValue(FiltrarPorMaisFiltrosCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// FILTRO ORDENAR PRODUTOS
+        /// </summary>
+        public Command OrdenarProdutosCommand
+        {
+            get { return GetValue(OrdenarProdutosCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(OrdenarProdutosCommand, value)) return;
+                SetValue(OrdenarProdutosCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public bool? ExibirFiltros
+        {
+            get { return (bool?)GetValue(ExibirFiltrosProperty); }
+            set
+            {
+                if (Nullable.Equals(ExibirFiltros, value)) return;
+                SetValue(ExibirFiltrosProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public ListaDeProdutosCollectionControle()
+        {
+            InitializeComponent();
+
+            if (ExibirFiltros != null)
+            {
+                containerListView.IsVisible = (bool)ExibirFiltros;
+            }
+        }
+
+
+        public string MensagemListaVazia
+        {
+            get { return GetValue(MensagemListaVaziaProperty) as string; }
+            set
+            {
+                if (string.Equals(MensagemListaVazia, value, StringComparison.Ordinal)) return;
+                SetValue(MensagemListaVaziaProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public bool ExibirMensagemListaVazia
+        {
+            get { return (bool)GetValue(ExibirMensagemListaVaziaProperty); }
+            set
+            {
+                if (ExibirMensagemListaVazia == value) return;
+                SetValue(ExibirMensagemListaVaziaProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public string TítuloHeader
+        {
+            get { return GetValue(TítuloHeaderProperty) as string; }
+            set
+            {
+                if (string.Equals(TítuloHeader, value, StringComparison.Ordinal)) return;
+                SetValue(TítuloHeaderProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public bool CatálogoSelecionado
+        {
+            get { return (bool)GetValue(CatálogoSelecionadoProperty); }
+            set
+            {
+                if (CatálogoSelecionado == value) return;
+                SetValue(CatálogoSelecionadoProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public Command CatálogoCommand
+        {
+            get { return GetValue(CatálogoCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(CatálogoCommand, value)) return;
+                SetValue(CatálogoCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public bool FiltroColeçãoSelecionado
+        {
+            get { return (bool)GetValue(FiltroColeçãoSelecionadoProperty); }
+            set
+            {
+                if (FiltroColeçãoSelecionado == value) return;
+                SetValue(FiltroColeçãoSelecionadoProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public bool FiltroMaisFiltrosSelecionado
+        {
+            get { return (bool)GetValue(FiltroMaisFiltrosSelecionadoProperty); }
+            set
+            {
+                if (FiltroMaisFiltrosSelecionado == value) return;
+                SetValue(FiltroMaisFiltrosSelecionadoProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public Command AbrirPesquisaCommand
+        {
+            get { return GetValue(AbrirPesquisaCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(AbrirPesquisaCommand, value)) return;
+                SetValue(AbrirPesquisaCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public bool ExibirTítuloHeader
+        {
+            get { return (bool)GetValue(ExibirTítuloHeaderProperty); }
+            set
+            {
+                if (ExibirTítuloHeader == value) return;
+                SetValue(ExibirTítuloHeaderProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public bool ExibirDadosDoEstoque
+        {
+            get { return (bool)GetValue(ExibirDadosDoEstoqueProperty); }
+            set
+            {
+                if (ExibirDadosDoEstoque == value) return;
+                SetValue(ExibirDadosDoEstoqueProperty, value);
+                OnPropertyChanged();
+            }
+        }
+                
+
+        protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+
+            if (propertyName == MensagemListaVaziaProperty.PropertyName)
+            {
+                mensagemListaVazia.Text = MensagemListaVazia;
+            }
+
+            if (propertyName == ExibirFiltrosProperty.PropertyName)
+            {
+                if (ExibirFiltros != null)
                 {
-                    new On
-                    {
-                        Platform = new List<string> { "iOS" },
-                        Value = new Thickness(16, 16, -16, 0)
-                    }
+                    containerListView.IsVisible = (bool)ExibirFiltros;
                 }
-            };
+            }
+
+            if (propertyName == TítuloHeaderProperty.PropertyName)
+            {
+                títuloHeader.Text = TítuloHeader;
+            }
+
+            if (propertyName == FiltrarPorEstoqueCommandProperty.PropertyName && FiltrarPorEstoqueCommand != null)
+            {
+                filtroEstoque.AlteraçãoSelecionadoCommand = FiltrarPorEstoqueCommand;
+            }
+
+            if (propertyName == FiltrarPorTodosCommandProperty.PropertyName && FiltrarPorTodosCommand != null)
+            {
+                filtroTodos.AlteraçãoSelecionadoCommand = FiltrarPorTodosCommand;
+            }
+
+            if (propertyName == FiltrarPorStatusCommandProperty.PropertyName && FiltrarPorStatusCommand != null)
+            {
+                filtroStatus.AlteraçãoSelecionadoCommand = FiltrarPorStatusCommand;
+            }
+
+            if (propertyName == FiltrarPorFamíliaCommandProperty.PropertyName && FiltrarPorFamíliaCommand != null)
+            {
+                filtroFamilia.AlteraçãoSelecionadoCommand = FiltrarPorFamíliaCommand;
+            }
+
+            if (propertyName == FiltrarPorColeçãoCommandProperty.PropertyName && FiltrarPorColeçãoCommand != null)
+            {
+                filtroColeção.AlteraçãoSelecionadoCommand = FiltrarPorColeçãoCommand;
+            }
+
+            if (propertyName == OrdenarProdutosCommandProperty.PropertyName && OrdenarProdutosCommand != null)
+            {
+                filtroOrdenacao.AlteraçãoSelecionadoCommand = OrdenarProdutosCommand;
+            }
+
+            if (propertyName == CatálogoSelecionadoProperty.PropertyName)
+            {
+                filtroCatálogo.Selecionado = CatálogoSelecionado;
+            }
+
+            if (propertyName == FiltroColeçãoSelecionadoProperty.PropertyName)
+            {
+                filtroColeção.Selecionado = FiltroColeçãoSelecionado;
+            }
+
+            if (propertyName == CatálogoCommandProperty.PropertyName && CatálogoCommand != null)
+            {
+                filtroCatálogo.AlteraçãoSelecionadoCommand = CatálogoCommand;
+            }
+
+
+            if (propertyName == FiltrarPorMaisFiltrosCommandProperty.PropertyName && FiltrarPorMaisFiltrosCommand != null)
+            {
+                filtroMaisFiltros.AlteraçãoSelecionadoCommand = FiltrarPorMaisFiltrosCommand;
+            }
+
+            if (propertyName == FiltroMaisFiltrosSelecionadoProperty.PropertyName)
+            {
+                filtroMaisFiltros.Selecionado = FiltroMaisFiltrosSelecionado;
+            }
+
+            if (propertyName == AbrirPesquisaCommandProperty.PropertyName && AbrirPesquisaCommand != null)
+            {
+                gestoAbrirPesquisa.Command = AbrirPesquisaCommand;
+            }
+
+            if (propertyName == ExibirMensagemListaVaziaProperty.PropertyName)
+            {
+                mensagemListaVazia.IsVisible = ExibirMensagemListaVazia;
+            }
+
+            if (propertyName == ExibirTítuloHeaderProperty.PropertyName)
+            {
+                títuloHeader.IsVisible = ExibirTítuloHeader;
+            }
+            
+            if (propertyName == SelectionChangedCommandProperty.PropertyName && SelectionChangedCommand != null)
+            {
+                SelectionItemBehavior.Command = SelectionChangedCommand;
+            }
+
+            if (propertyName == ItensRestantesScrollProperty.PropertyName && ItensRestantesScroll != 0)
+            {
+                ProdutosCollection.RemainingItemsThreshold = ItensRestantesScroll;
+            }
+
+            if (propertyName == RemainingItemsThresholdReachedCommandProperty.PropertyName && RemainingItemsThresholdReachedCommand != null)
+            {
+                RemainingItemsThresholdReachedBehavior.Command = RemainingItemsThresholdReachedCommand;
+            }
+
+            if (propertyName == ColunasLayoutProperty.PropertyName)
+            {
+                ProdutosCollection.ColunasLayout = ColunasLayout;                
+                ProdutosCollection.ItemsLayout = new Xamarin.Forms.GridItemsLayout(ColunasLayout, ItemsLayoutOrientation.Vertical);
+            }
         }
+
+        public Command SelectionChangedCommand
+        {
+            get { return GetValue(SelectionChangedCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(SelectionChangedCommand, value)) return;
+                SetValue(SelectionChangedCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public Command RemainingItemsThresholdReachedCommand
+        {
+            get { return GetValue(RemainingItemsThresholdReachedCommandProperty) as Command; }
+            set
+            {
+                if (Object.Equals(RemainingItemsThresholdReachedCommand, value)) return;
+                SetValue(RemainingItemsThresholdReachedCommandProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public int ItensRestantesScroll
+        {
+            get { return (int)GetValue(ItensRestantesScrollProperty); }
+            set
+            {
+                if (ItensRestantesScroll == value) return;
+                SetValue(ItensRestantesScrollProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+        public int ColunasLayout
+        {
+            get { return (int)GetValue(ColunasLayoutProperty); }
+            set
+            {
+                if (ColunasLayout == value) return;
+                SetValue(ColunasLayoutProperty, value);
+                OnPropertyChanged();
+            }
+        }
+
+
+
+
+        #endregion
+
     }
 }

@@ -1,31 +1,56 @@
-using Eldavo.RalveNix.Core.Services;
-using Eldavo.RalveNix.Core.ViewModels;
+using Eldavo.RalveNix.Core.Adapters;
+using Eldavo.RalveNix.Core.Models.Config;
+using Xamarin.Essentials.Interfaces;
+using System.IO;
 
 namespace Eldavo.RalveNix.Core.Utils
 {
-    public interface IGeradorDeImagensDoProduto
+    public class GeradorDeImagensDoProduto : IGeradorDeImagensDoProduto
     {
-        /// <summary>
-        /// Constrói a url para obter as imagens no site.
-        /// Caso tenha algum código errado, retorna null
-        /// altaResolução padrão false mantém as imagens com a resolução menor. 
-        /// true obtém a imagem em alta resolção
-        /// </summary>
-        string ConstruirUrlOnline(
-            long códigoDoProduto, 
-            int? códigoCor = null, 
-            string sequência = "1", 
-            bool altaResolução = false,
-            bool imagemSeisDigitos = false);
+        private readonly IFileAdapter _fileAdapter;
+        private readonly IFileSystem _fileSystem;
+        private readonly IConfigFile _configFile;
 
-        public string ObterEndereçoDaImagem(
-            int? códigoCampanha,
-            bool catálogo,
-            long códigoProduto,
-            int? códigoCor,
-            string imagemSequência,
-            bool imagemSeisDigitos = false);
+        public GeradorDeImagensDoProduto(IFileAdapter fileAdapter,
+                                         IFileSystem fileSystem,
+                                         IConfigFile configFile)
+        {
+            _fileAdapter = fileAdapter;
+            _fileSystem = fileSystem;
+            _configFile = configFile;
+        }
 
-        public string ObterEndereçoDaImagem(long produtoId, string imagemSequência, bool altaResolução = false);
+        public string ConstruirUrlOnline(long códigoDoProduto, int? códigoCor = null, string sequência = "1", bool altaResolução = false, bool imagemSeisDigitos = false)
+        {
+            var link = Obterlink(altaResolução);
+            return link + GerarNomeImagem(códigoDoProduto, códigoCor, sequência, imagemSeisDigitos);
+        }
+        private string GerarNomeImagem(long códigoDoProduto, int? códigoCor = null, string sequência = "1", bool imagemSeisDigitos = false)
+        {
+            if (!imagemSeisDigitos)
+                return $"{códigoDoProduto}{códigoCor.GetValueOrDefault().ToString().PadLeft(2, '0')}_{sequência}.jpg";
+            else
+                return $"{códigoDoProduto}.jpg";
+        }
+        private string Obterlink(bool altaResolução = false)
+        {
+            var resolução = altaResolução ? "alta" : "baixa";
+            return $"{_configFile.ConfigRoot.Api.ImagensUrl}{resolução}/";
+        }
+
+        public string ObterEndereçoDaImagem(int? códigoCampanha, bool catálogo, long códigoProduto, int? códigoCor, string imagemSequência, bool imagemSeisDigitos = false)
+        {
+            string endereçoDaImagemDoAparelho = Path.Combine(_fileAdapter.ObterDiretórioParaImagemDoProduto(_fileSystem, códigoCampanha, catálogo), $"{códigoProduto}_{imagemSequência}_{códigoCor.GetValueOrDefault()}.jpg");
+
+            if (_fileAdapter.Exists(endereçoDaImagemDoAparelho))
+                return endereçoDaImagemDoAparelho;
+
+            return ConstruirUrlOnline(códigoProduto, códigoCor, imagemSequência, false, imagemSeisDigitos);
+        }
+
+        public string ObterEndereçoDaImagem(long produtoId, string imagemSequência, bool altaResolução = false)
+        {
+            return $"{Obterlink(altaResolução)}{produtoId}_{imagemSequência}.jpg";
+        }
     }
 }

@@ -1,30 +1,33 @@
+using System.Text.RegularExpressions;
+
 namespace Eldavo.RalveNix.Core.Validadores
 {
-    public interface IFormatoValidador
+    public class FormatoValidador : IFormatoValidador
     {
-        /// <summary>
-        /// Verifica se o texto informado foi digitado como telefone residencial
-        /// O resultado será verdadeiro se o último caractere for número
-        /// </summary>
-        bool TelefoneResidencialVálido(string texto);
+        public bool TelefoneResidencialVálido(string texto)
+        {
+            var padrão = new Regex("^\\(\\d{2}\\)\\d{4}-\\d{4}$");
 
-        /// <summary>
-        /// Verifica se o texto informado foi digitado como telefone celular
-        /// O resultado será verdadeiro se o último caractere for número
-        /// </summary>
-        bool TelefoneCelularVálido(string texto);
+            return padrão.IsMatch(texto);
+        }
+        public bool TelefoneCelularVálido(string texto)
+        {
+            var padrão = new Regex("^\\(\\d{2}\\)\\d{5}-\\d{4}$");
 
-        /// <summary>
-        /// Verifica o padrão da string enviada.
-        /// Somente verdadeiro se for um email válido
-        /// </summary>
-        bool EmailVálido(string texto);
+            return padrão.IsMatch(texto);
+        }
+        public bool EmailVálido(string texto)
+        {
+            var padrão = new Regex("^.*@.*");
+            var emailPossuiEspaços = texto.Contains(" ");
 
-        /// <summary>
-        /// Verifica se o CEP é válido.
-        /// Somente CEPs que possuem a estrutura numérica 00000000
-        /// serão considerados válidos
-        /// </summary>
-        bool CEPVálido(string texto);
+            return !emailPossuiEspaços && padrão.IsMatch(texto);
+        }
+        public bool CEPVálido(string texto)
+        {
+            var padrão = new Regex("^\\d{5}-\\d{3}$");
+
+            return padrão.IsMatch(texto);
+        }
     }
 }

@@ -1,48 +1,55 @@
-using FFImageLoading.Forms;
-using Eldavo.RalveNix.Core.ViewModels;
+using Prism.Events;
+using Eldavo.RalveNix.Core.PubSubEvents;
 using System;
-using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
-using Xamarin.Forms.StateSquid;
 using Xamarin.Forms.Xaml;
 
 namespace Eldavo.RalveNix.Core.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetalhesProdutoMaletaPage : ContentPage
     {
-        private static DataTemplate CriarTemplateImagem()
-        {
-            return new DataTemplate(() =>
-            {
-                var imagem = new CachedImage
-                {
-                    WidthRequest = 360,
-                    HeightRequest = 340,
-                    Aspect = Aspect.Fill,
-                    CacheDuration = TimeSpan.FromDays(1),
-                    ErrorPlaceholder = ImageSource.FromFile("semimagem.png"),
-                    VerticalOptions = LayoutOptions.Start
-                };
-                AbsoluteLayout.SetLayoutBounds(imagem, new Rectangle(0, 0, 1, 1));
-                AbsoluteLayout.SetLayoutFlags(imagem, AbsoluteLayoutFlags.All);
-                imagem.SetBinding(CachedImage.SourceProperty, new Binding("."));
-
-                var layout = new AbsoluteLayout();
-                layout.Children.Add(imagem);
-                return layout;
-            });
+        private readonly IEventAggregator _eventAggregator;
+        private SubscriptionToken _subscriptionToken;
+        public DetalhesProdutoMaletaPage(IEventAggregator eventAggregator)
+        {            
+            _eventAggregator = eventAggregator;            
+            InitializeComponent();
+            ConfigurarTemplates();
         }
 
-        private static DataTemplate CriarTemplateCarregando()
+        // The photo and size rows are built in C# (CriarTemplateImagem, ItemMaletaDataTemplate).
+        private void ConfigurarTemplates()
         {
-            return new DataTemplate(() => new SkeletonView
-            {
-                CornerRadius = 2,
-                HeightRequest = 20,
-                BackgroundColor = new Color(0.8, 0.8, 0.8, 1),
-                HorizontalOptions = LayoutOptions.StartAndExpand,
-                WidthRequest = 200
-            });
+            carouselImagens.ItemTemplate = CriarTemplateImagem();
+            BindableLayout.SetItemTemplate(listaItensMaleta, new DataTemplate(() => new ItemMaletaDataTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
         }
+
+        private sealed partial class ItemMaletaDataTemplate
+        {
+            internal object[] parentValues;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _subscriptionToken = _eventAggregator.GetEvent<ExibirToastEvent>().Subscribe(async () => await Mostrar());
+
+        }
+
+        private async Task Mostrar()
+        {
+            await toastView.Mostrar();
+
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _eventAggregator.GetEvent<ExibirToastEvent>().Unsubscribe(_subscriptionToken);
+        }
+
+       
     }
 }

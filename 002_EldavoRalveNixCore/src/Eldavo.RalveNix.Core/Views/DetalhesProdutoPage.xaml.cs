@@ -1,53 +1,52 @@
-using System;
-
+using Prism.Events;
+using Eldavo.RalveNix.Core.Controles;
+using Eldavo.RalveNix.Core.PubSubEvents;
+using System.Threading.Tasks;
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.Extensions;
-
-using Prism.Navigation;
-
-using Eldavo.RalveNix.Core.ViewModels;
-using Eldavo.RalveNix.Core.Services;
-using System.Net.Http;
-using SkiaSharp;
 
 namespace Eldavo.RalveNix.Core.Views
 {
-	public partial class DetalhesProdutoPage : ContentPage
-	{
-		private DataTemplate CriarTemplateTamanhoEstoqueFisico()
-		{
-			return new DataTemplate(() =>
-			{
-				var grid = new Grid
-				{
-					Margin = new Thickness(10, 5, 10, 0),
-					ColumnSpacing = 0
-				};
-				grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+    public partial class DetalhesProdutoPage : ContentPage
+    {
 
-				var spanTamanho = new Span();
-				spanTamanho.SetBinding(Span.TextProperty, new Binding(nameof(SubprodutoViewModel.Tamanho), stringFormat: "Tamanho {0}"));
+        private readonly IEventAggregator _eventAggregator;
+        private SubscriptionToken _subscriptionToken;
+        public DetalhesProdutoPage(IEventAggregator eventAggregator)
+        {
+            _eventAggregator = eventAggregator;
+            InitializeComponent();
+            ConfigurarTemplates();
+        }
 
-				var spanSeparador = new Span { Text = " - " };
+        // The rows and cards are built in C#: photos (bh), sizes (CriarTemplateSubproduto), bought together
+        // (PrimeiraImagemProdutoTemplate), other colours, similar and
+        // related sets (SegundaImagemProdutoTemplate), bought also (bl).
+        private void ConfigurarTemplates()
+        {
+            var pais = new object[] { this };
+            carouselImagens.ItemTemplate = new DataTemplate(() => new bh { parentValues = pais }.LoadDataTemplate());
+            BindableLayout.SetItemTemplate(listaSubprodutos, new DataTemplate(CriarTemplateSubproduto));
+            BindableLayout.SetItemTemplate(listaCompradoJunto, new DataTemplate(() => new PrimeiraImagemProdutoTemplate { parentValues = pais, root = this }.LoadDataTemplate()));
+            var outroProduto = new DataTemplate(() => new SegundaImagemProdutoTemplate { parentValues = pais, root = this }.LoadDataTemplate());
+            BindableLayout.SetItemTemplate(listaCores, outroProduto);
+            BindableLayout.SetItemTemplate(listaSimilares, outroProduto);
+            BindableLayout.SetItemTemplate(listaConjuntos, outroProduto);
+            carouselCard.ItemTemplate = new DataTemplate(() => new bl { parentValues = pais }.LoadDataTemplate());
+        }
 
-				var spanEstoque = new Span();
-				spanEstoque.SetBinding(Span.TextProperty, new Binding("Estoque.QuantidadePeçasEstoqueFisico"));
-
-				var texto = new FormattedString();
-				texto.Spans.Add(spanTamanho);
-				texto.Spans.Add(spanSeparador);
-				texto.Spans.Add(spanEstoque);
-
-				var stack = new StackLayout { Orientation = StackOrientation.Horizontal };
-				Grid.SetRow(stack, 0);
-				Grid.SetColumn(stack, 0);
-				stack.Children.Add(new Label { FormattedText = texto });
-
-				grid.Children.Add(stack);
-				return grid;
-			});
-		}
-	}
+        private sealed partial class bh { internal object[] parentValues; }
+        private sealed partial class bl { internal object[] parentValues; }
+        private sealed partial class PrimeiraImagemProdutoTemplate { internal object[] parentValues; internal DetalhesProdutoPage root; }
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _subscriptionToken = _eventAggregator.GetEvent<ExibirToastEvent>().Subscribe(async () => await Mostrar(), false);
+        }
+        private async Task Mostrar() => await toastView.Mostrar();
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _eventAggregator.GetEvent<ExibirToastEvent>().Unsubscribe(_subscriptionToken);
+        }
+    }
 }
