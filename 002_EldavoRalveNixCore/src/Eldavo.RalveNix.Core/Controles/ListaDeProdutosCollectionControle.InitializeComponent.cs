@@ -66,7 +66,7 @@ namespace Eldavo.RalveNix.Core.Controles
             };
             Resources.Add(recursos);
 
-            var templateListaProdutos = new DataTemplate(new bbs { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
+            var templateListaProdutos = new DataTemplate(new ProdutoEmListaTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
             Resources.Add("ListaProdutos", templateListaProdutos);
 
             var templateGridProdutos = new DataTemplate(LoadDataTemplate);

@@ -7,7 +7,7 @@ namespace Eldavo.RalveNix.Core.Controles {
     
     public partial class ListaDeProdutosCollectionControle : global::Xamarin.Forms.ContentView {
         
-        private sealed partial class bbs {
+        private sealed partial class ProdutoEmListaTemplate {
             internal object[] parentValues;
             internal ListaDeProdutosCollectionControle root;
             

@@ -8,7 +8,7 @@ namespace Eldavo.RalveNix.Core.Controles
 {
     public partial class ListaDeProdutosFiltrosCollectionControle : ContentView
     {
-        private sealed partial class bby
+        private sealed partial class ProdutoEmListaTemplate
         {
             internal object[] parentValues;
             internal ListaDeProdutosFiltrosCollectionControle root;

@@ -62,9 +62,9 @@ namespace Eldavo.RalveNix.Core.Controles
             };
             Resources.Add(conversores);
 
-            var templateListaProdutos = new DataTemplate(new bby { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
+            var templateListaProdutos = new DataTemplate(new ProdutoEmListaTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
             Resources.Add("ListaProdutos", templateListaProdutos);
-            var templateGridProdutos = new DataTemplate(new bby { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
+            var templateGridProdutos = new DataTemplate(new ProdutoEmListaTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
             Resources.Add("GridProdutos", templateGridProdutos);
             var seletorProdutos = new ProdutosCollectionTemplateSelector
             {

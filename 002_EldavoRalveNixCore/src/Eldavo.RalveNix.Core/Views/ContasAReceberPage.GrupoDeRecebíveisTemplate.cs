@@ -5,7 +5,7 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class ContasAReceberPage : ContentPage
     {
-        private sealed partial class ag
+        private sealed partial class GrupoDeRecebíveisTemplate
         {
             internal object[] parentValues;
             internal ContasAReceberPage root;

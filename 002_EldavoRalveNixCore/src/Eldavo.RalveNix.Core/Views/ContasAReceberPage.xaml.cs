@@ -16,7 +16,7 @@ namespace Eldavo.RalveNix.Core.Views
         {
             InitializeComponent();
             tabs.ItemTemplate = CriarTemplateTítuloDoGrupo();
-            carousel.ItemTemplate = new DataTemplate(new ag { parentValues = new object[] { carousel, this }, root = this }.LoadDataTemplate);
+            carousel.ItemTemplate = new DataTemplate(new GrupoDeRecebíveisTemplate { parentValues = new object[] { carousel, this }, root = this }.LoadDataTemplate);
         }
 
         protected override void OnAppearing()

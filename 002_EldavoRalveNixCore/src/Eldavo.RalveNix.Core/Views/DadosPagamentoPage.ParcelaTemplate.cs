@@ -7,7 +7,7 @@ namespace Eldavo.RalveNix.Core.Views
 {
   public partial class DadosPagamentoPage : ContentPage
   {
-    private sealed partial class ak
+    private sealed partial class ParcelaTemplate
     {
       internal object LoadDataTemplate()
       {

@@ -8,7 +8,7 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class DadosRecebimentoPage : ContentPage
     {
-        private sealed partial class ao
+        private sealed partial class RecebidoParcialTemplate
         {
             internal object LoadDataTemplate()
             {

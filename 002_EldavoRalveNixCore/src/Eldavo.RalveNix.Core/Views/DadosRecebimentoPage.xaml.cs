@@ -15,10 +15,10 @@ namespace Eldavo.RalveNix.Core.Views
         {
             InitializeComponent();
             AplicarVínculos();
-            BindableLayout.SetItemTemplate(listaRecebidosParciais, new DataTemplate(() => new ao { parentValues = new object[] { this } }.LoadDataTemplate()));
+            BindableLayout.SetItemTemplate(listaRecebidosParciais, new DataTemplate(() => new RecebidoParcialTemplate { parentValues = new object[] { this } }.LoadDataTemplate()));
         }
 
-        private sealed partial class ao
+        private sealed partial class RecebidoParcialTemplate
         {
             internal object[] parentValues;
         }

@@ -7,7 +7,7 @@ namespace Eldavo.RalveNix.Core.Views
 {
 	public partial class DetalhesProdutoPage : global::Xamarin.Forms.ContentPage
     {
-		private sealed partial class bl
+		private sealed partial class CompradoTambémTemplate
 		{
 			internal object LoadDataTemplate()
 			{

@@ -7,7 +7,7 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class DetalhesProdutoPage : ContentPage
     {
-        private sealed partial class bh
+        private sealed partial class ImagemDoProdutoTemplate
         {
             internal object LoadDataTemplate()
             {

@@ -18,24 +18,24 @@ namespace Eldavo.RalveNix.Core.Views
             ConfigurarTemplates();
         }
 
-        // The rows and cards are built in C#: photos (bh), sizes (CriarTemplateSubproduto), bought together
+        // The rows and cards are built in C#: photos (ImagemDoProdutoTemplate), sizes (CriarTemplateSubproduto), bought together
         // (PrimeiraImagemProdutoTemplate), other colours, similar and
-        // related sets (SegundaImagemProdutoTemplate), bought also (bl).
+        // related sets (SegundaImagemProdutoTemplate), bought also (CompradoTambémTemplate).
         private void ConfigurarTemplates()
         {
             var pais = new object[] { this };
-            carouselImagens.ItemTemplate = new DataTemplate(() => new bh { parentValues = pais }.LoadDataTemplate());
+            carouselImagens.ItemTemplate = new DataTemplate(() => new ImagemDoProdutoTemplate { parentValues = pais }.LoadDataTemplate());
             BindableLayout.SetItemTemplate(listaSubprodutos, new DataTemplate(CriarTemplateSubproduto));
             BindableLayout.SetItemTemplate(listaCompradoJunto, new DataTemplate(() => new PrimeiraImagemProdutoTemplate { parentValues = pais, root = this }.LoadDataTemplate()));
             var outroProduto = new DataTemplate(() => new SegundaImagemProdutoTemplate { parentValues = pais, root = this }.LoadDataTemplate());
             BindableLayout.SetItemTemplate(listaCores, outroProduto);
             BindableLayout.SetItemTemplate(listaSimilares, outroProduto);
             BindableLayout.SetItemTemplate(listaConjuntos, outroProduto);
-            carouselCard.ItemTemplate = new DataTemplate(() => new bl { parentValues = pais }.LoadDataTemplate());
+            carouselCard.ItemTemplate = new DataTemplate(() => new CompradoTambémTemplate { parentValues = pais }.LoadDataTemplate());
         }
 
-        private sealed partial class bh { internal object[] parentValues; }
-        private sealed partial class bl { internal object[] parentValues; }
+        private sealed partial class ImagemDoProdutoTemplate { internal object[] parentValues; }
+        private sealed partial class CompradoTambémTemplate { internal object[] parentValues; }
         private sealed partial class PrimeiraImagemProdutoTemplate { internal object[] parentValues; internal DetalhesProdutoPage root; }
         protected override void OnAppearing()
         {

@@ -5,7 +5,7 @@ using FFImageLoading.Forms;
 
 namespace Eldavo.RalveNix.Core.Views {
 	public partial class DetalhesVendaPage : global::Xamarin.Forms.ContentPage {
-		private sealed partial class bu {
+		private sealed partial class ProdutoDaVendaTemplate {
 			internal global::System.Object LoadDataTemplate() {
 				var grid = new Grid
 				{

@@ -24,13 +24,13 @@ namespace Eldavo.RalveNix.Core.Views
             _subscriptionToken = _eventAggregator.GetEvent<ExibirToastEvent>().Subscribe(async () => await Mostrar(), true);
         }
 
-        // The product and instalment rows are built in C# (bu, CriarTemplateParcela).
+        // The product and instalment rows are built in C# (ProdutoDaVendaTemplate, CriarTemplateParcela).
         private void ConfigurarTemplates()
         {
             BindableLayout.SetItemTemplate(listaProdutos, new DataTemplate(() =>
             {
                 GarantirConversorDeImagem();
-                return new bu { parentValues = new object[] { this } }.LoadDataTemplate();
+                return new ProdutoDaVendaTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
             }));
             BindableLayout.SetItemTemplate(listaParcelas, CriarTemplateParcela());
         }
@@ -43,7 +43,7 @@ namespace Eldavo.RalveNix.Core.Views
                     Prism.DryIoc.PrismContainerExtension.Current.Resolve<Eldavo.RalveNix.Core.Utils.IGeradorDeImagensDoProduto>()));
         }
 
-        private sealed partial class bu
+        private sealed partial class ProdutoDaVendaTemplate
         {
             internal object[] parentValues;
         }

@@ -7,7 +7,7 @@ namespace Eldavo.RalveNix.Core.Views
 {
 	public partial class ListarGruposAlteracaoDePreco : ContentPage
 	{
-		private sealed partial class cf
+		private sealed partial class GrupoTemplate
 		{
 			internal object[] parentValues;
 			internal ListarGruposAlteracaoDePreco root;

@@ -40,7 +40,7 @@ namespace Eldavo.RalveNix.Core.Views {
 			BackgroundColor = (Color)Recurso("BackgroundColorPage");
 			Resources.Add(recursos);
 
-			var templatePadrao = new DataTemplate(new cf { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
+			var templatePadrao = new DataTemplate(new GrupoTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate);
 			Resources.Add("TemplatePadrao", templatePadrao);
 
 			var grid = new Grid {

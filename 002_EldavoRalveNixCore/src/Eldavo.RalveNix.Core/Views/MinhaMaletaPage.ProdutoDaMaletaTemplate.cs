@@ -8,7 +8,7 @@ namespace Eldavo.RalveNix.Core.Views
 
     public partial class MinhaMaletaPage : ContentPage
     {
-        private sealed partial class cn
+        private sealed partial class ProdutoDaMaletaTemplate
         {
             internal object[] parentValues;
             internal MinhaMaletaPage root;

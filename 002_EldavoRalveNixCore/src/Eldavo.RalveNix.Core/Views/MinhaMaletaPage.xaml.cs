@@ -124,7 +124,7 @@ namespace Eldavo.RalveNix.Core.Views
             listaProdutos.Header = cabecalho;
 
             var templateProduto = new DataTemplate();
-            var carregadorTemplate = new cn();
+            var carregadorTemplate = new ProdutoDaMaletaTemplate();
             carregadorTemplate.parentValues = new object[] { templateProduto, listaProdutos, layoutPrincipal, this };
             carregadorTemplate.root = this;
             ((Xamarin.Forms.Internals.IDataTemplate)templateProduto).LoadTemplate = carregadorTemplate.LoadDataTemplate;

@@ -6,7 +6,7 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class MinhaMaletaVendaPage : ContentPage
     {
-        private sealed partial class co
+        private sealed partial class ProdutoDaMaletaTemplate
         {
             internal object[] parentValues;
             internal MinhaMaletaVendaPage root;

@@ -87,7 +87,7 @@ namespace Eldavo.RalveNix.Core.Views
       colecaoProdutos.SetValue(CustomCollectionView.ColunasLayoutProperty, 1);
       colecaoProdutos.SetBinding(ItemsView.ItemsSourceProperty, new Binding("MaletaProdutos", BindingMode.TwoWay));
       colecaoProdutos.SetValue(StructuredItemsView.FooterProperty, "");
-      var carregadorTemplate = new co
+      var carregadorTemplate = new ProdutoDaMaletaTemplate
       {
         root = this,
         parentValues = new object[] { templateProduto, colecaoProdutos, grid, this }

@@ -70,7 +70,7 @@ namespace Eldavo.RalveNix.Core.Views {
 
             parcelasLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Carrinho.Parcelas"));
             var parcelaTemplate = new DataTemplate();
-            var templateLoader = new cp {
+            var templateLoader = new ParcelaTemplate {
                 parentValues = new object[] { parcelaTemplate, parcelasLayout, conteudoLayout, scrollView, this },
                 root = this,
             };

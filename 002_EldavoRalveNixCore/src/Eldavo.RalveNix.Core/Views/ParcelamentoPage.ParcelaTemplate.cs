@@ -6,7 +6,7 @@ namespace Eldavo.RalveNix.Core.Views
 {
     public partial class ParcelamentoPage : ContentPage
     {
-        private sealed class cp
+        private sealed class ParcelaTemplate
         {
             internal object[] parentValues;
             internal ParcelamentoPage root;
