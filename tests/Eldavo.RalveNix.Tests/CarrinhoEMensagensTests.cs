@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J10 carrinho e pedido ao distribuidor, J11 mensagens, e as regras em que se apoiam.
+    // Carrinho e pedido ao distribuidor, mensagens, e as regras em que se apoiam.
     public class CarrinhoEMensagensTests
     {
         // Toca no botão `botão` da linha que mostra `linha` (os botões da linha vêm logo abaixo dela, em ordem).

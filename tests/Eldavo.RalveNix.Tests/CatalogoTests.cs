@@ -19,7 +19,7 @@ using ZXing.Net.Mobile.Forms;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J7 catálogo, J8 busca de produtos e J9 detalhes do produto, e as regras em que se apoiam.
+    // Catálogo, busca de produtos e detalhes do produto, e as regras em que se apoiam.
     public class CatalogoTests
     {
         static List<string> Códigos(string tela) => Regex.Matches(tela, @"Cód\. (\d+)").Select(m => m.Groups[1].Value).ToList();

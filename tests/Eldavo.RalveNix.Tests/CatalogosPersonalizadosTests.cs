@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J17 lista de catálogos personalizados e J18 edição e compartilhamento, e as regras em que se apoiam.
+    // Lista de catálogos personalizados, edição e compartilhamento, e as regras em que se apoiam.
     public class CatalogosPersonalizadosTests
     {
         static Dictionary<string, JsonObject> NoServidor(Aparelho aparelho, string recurso) =>

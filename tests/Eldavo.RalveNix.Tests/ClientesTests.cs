@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J25 clientes e J26 importação de contatos, e as regras em que se apoiam.
+    // Clientes e importação de contatos, e as regras em que se apoiam.
     public class ClientesTests
     {
         // Os campos do cadastro não têm placeholder: digita no campo logo abaixo do rótulo.

@@ -12,7 +12,7 @@ using static Eldavo.RalveNix.Tests.VendasTests;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J22 contas a receber, J23 recebimento de uma parcela, J24 contas recebidas, e as regras em que se apoiam.
+    // Contas a receber, recebimento de uma parcela, contas recebidas, e as regras em que se apoiam.
     public class DinheiroTests
     {
         static readonly DateTime Hoje = DateTime.UtcNow.Date;

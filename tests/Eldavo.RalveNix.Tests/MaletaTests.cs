@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J12 compras do distribuidor, J13 a J16 minha maleta, e as regras em que se apoiam.
+    // Compras do distribuidor, minha maleta, e as regras em que se apoiam.
     public class MaletaTests
     {
         static string Sub(Aparelho aparelho) => (string)aparelho.DadosDoServidor.Consultora["sub"];

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J4 publicidade, J6 menu, J32 links, J33 avaliação/atualização/pesquisa, J34 notificações, e as regras em que se apoiam.
+    // Publicidade, menu, links, avaliação/atualização/pesquisa, notificações, e as regras em que se apoiam.
     public class MenuTests
     {
         // Entra, passa o tutorial e fica na tela inicial; sem a pesquisa do servidor, salvo quando o teste a quer.

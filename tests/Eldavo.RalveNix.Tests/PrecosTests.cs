@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J27 preço do aplicativo, por família e grupo, J28 preço de um produto, J29 promoção própria, e as regras do preço.
+    // Preço do aplicativo, por família e grupo, preço de um produto, promoção própria, e as regras do preço.
     public class PrecosTests
     {
         static Dictionary<string, JsonObject> NoServidor(Aparelho aparelho, string recurso) =>

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J1, J2, J3, J5 da primeira vez que a consultora abre o app, e as regras em que se apoiam.
+    // Login, primeira sincronização, tutorial e tela inicial da primeira vez que a consultora abre o app, e as regras em que se apoiam.
     public class PrimeiroAcessoTests
     {
         [Fact]

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J30 forçar a sincronização, J31 produtos só no Wi-Fi, J35 sincronização em segundo plano.
+    // Forçar a sincronização, produtos só no Wi-Fi, sincronização em segundo plano.
     public class SincronizacaoTests
     {
         static double PreçoNoBanco(Aparelho aparelho, long id)

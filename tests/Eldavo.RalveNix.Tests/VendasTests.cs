@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Eldavo.RalveNix.Tests
 {
-    // J19 registro de venda, J20 lista e gestão das vendas, J21 vendas simplificadas, e as regras em que se apoiam.
+    // Registro de venda, lista e gestão das vendas, vendas simplificadas, e as regras em que se apoiam.
     public class VendasTests
     {
         static readonly Guid Fernanda = Guid.Parse("3b0c5e1a-7d2f-4c8e-9a61-2f4d8b7c1e90");
