@@ -37,7 +37,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         public int Quantidade { get; set; }
         public int QuantidadeLimite { get; set; }
         public decimal ValorTotalLimite => ObterValorLimite();
-        public bool QuantidadeDaVendaMenorDoQueEstoque()
+        public bool QuantidadeDaVendaEsgotaOEstoque()
         {
             return QuantidadeLimite - Quantidade <= 0;
         }

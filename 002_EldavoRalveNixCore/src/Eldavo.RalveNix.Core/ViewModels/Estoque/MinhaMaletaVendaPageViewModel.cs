@@ -263,7 +263,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             foreach (var produto in MaletaProdutos)
             {
-                if (produto.QuantidadeDaVendaMenorDoQueEstoque())
+                if (produto.QuantidadeDaVendaEsgotaOEstoque())
                 {
                     await _minhaMaletaRepositório.ExcluirProdutoDaMinhaMaleta(produto.CódigoCompletoProduto);
                     continue;
