@@ -29,20 +29,19 @@ namespace Eldavo.RalveNix.Core.Controles
         }
 
         private FiltroTipoProdutoViewModel _filtroAtual;
-        private System.ComponentModel.PropertyChangedEventHandler _manipuladorAtual;
 
         // O nome, marcado quando o filtro está selecionado, como em FiltroOpçõesControle.
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            if (_filtroAtual != null) _filtroAtual.PropertyChanged -= _manipuladorAtual;
-            _filtroAtual = null;
-            if (!(BindingContext is FiltroTipoProdutoViewModel filtro)) return;
-            void Atualizar() => ((Label)Content).Text = (filtro.FiltroSelecionado ? "[x] " : "") + filtro.Nome;
-            _manipuladorAtual = (s, e) => Atualizar();
-            filtro.PropertyChanged += _manipuladorAtual;
-            _filtroAtual = filtro;
-            Atualizar();
+            if (_filtroAtual != null) _filtroAtual.PropertyChanged -= Atualizar;
+            _filtroAtual = BindingContext as FiltroTipoProdutoViewModel;
+            if (_filtroAtual == null) return;
+            _filtroAtual.PropertyChanged += Atualizar;
+            Atualizar(_filtroAtual, null);
         }
+
+        private void Atualizar(object sender, System.ComponentModel.PropertyChangedEventArgs e) =>
+            ((Label)Content).Text = (_filtroAtual.FiltroSelecionado ? "[x] " : "") + _filtroAtual.Nome;
     }
 }
