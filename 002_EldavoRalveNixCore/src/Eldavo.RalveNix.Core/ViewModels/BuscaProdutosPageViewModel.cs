@@ -515,7 +515,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             ControladorFiltroColeção = controladorFiltroColeção;
             ControladorFiltroMaisFiltros = controladorFiltroMaisFiltros;
             Produtos = new ObservableRangeCollection<ProdutoViewModel>();
-            _taskScheduler = taskScheduler ?? TaskScheduler.Current;
+            _taskScheduler = taskScheduler ?? TaskScheduler.FromCurrentSynchronizationContext();
             _userSession = userSession;
             _cancellationTokenSource = new CancellationTokenSource();
             _logger = logger;
@@ -940,22 +940,19 @@ namespace Eldavo.RalveNix.Core.ViewModels
                 .ContinueWith(async (resultadoConsulta) =>
                 {
                     var result = await resultadoConsulta;
-                    _deviceService.BeginInvokeOnMainThread(() =>
+                    if (result != null && result.Any())
                     {
-                        if (result != null && result.Any())
+                        foreach (var estoque in result)
                         {
-                            foreach (var estoque in result)
-                            {
-                                var produto = Produtos.FirstOrDefault(x => x.IdProduto == estoque.ProdutoId);
-                                if (produto != null)
-                                    produto.DadosEstoque = estoque;
-                            }
-
-                            consultandoEstoque = false;
-                            RaisePropertyChanged(nameof(Produtos));
-                            CarregarDadosDoEstoquePendentes();
+                            var produto = Produtos.FirstOrDefault(x => x.IdProduto == estoque.ProdutoId);
+                            if (produto != null)
+                                produto.DadosEstoque = estoque;
                         }
-                    });
+
+                        consultandoEstoque = false;
+                        RaisePropertyChanged(nameof(Produtos));
+                        CarregarDadosDoEstoquePendentes();
+                    }
                 }, cancellationToken, TaskContinuationOptions.None, _taskScheduler);
         }
         
