@@ -31,11 +31,12 @@ namespace Eldavo.RalveNix.Core.Controles
         public FiltroPorPeriodoControle()
         {
             var início = new DatePicker { Format = "dd/MM/yyyy" };
-            início.SetBinding(DatePicker.DateProperty, new Binding(nameof(DataInicioPeríodoFiltro), source: this));
+            início.SetBinding(DatePicker.DateProperty, new Binding(nameof(DataInicioPeríodoFiltro), BindingMode.OneWay, source: this));
             var fim = new DatePicker { Format = "dd/MM/yyyy" };
-            fim.SetBinding(DatePicker.DateProperty, new Binding(nameof(DataFimPeríodoFiltro), source: this));
-            início.DateSelected += (s, e) => Filtrar();
-            fim.DateSelected += (s, e) => Filtrar();
+            fim.SetBinding(DatePicker.DateProperty, new Binding(nameof(DataFimPeríodoFiltro), BindingMode.OneWay, source: this));
+            // Só a data escolhida na tela filtra; a que o view model põe ao abrir a página não (ele mesmo carrega a lista).
+            início.DateSelected += (s, e) => { if (e.NewDate != DataInicioPeríodoFiltro) { DataInicioPeríodoFiltro = e.NewDate; Filtrar(); } };
+            fim.DateSelected += (s, e) => { if (e.NewDate != DataFimPeríodoFiltro) { DataFimPeríodoFiltro = e.NewDate; Filtrar(); } };
 
             Content = new StackLayout
             {
