@@ -3,13 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Repositórios;
+using Eldavo.RalveNix.Core.ServicoEmSegundoPlano;
 using Eldavo.RalveNix.Core.Services;
 using Eldavo.RalveNix.Core.ViewModels;
 using EldavoApi;
+using Microsoft.AspNetCore.Builder;
 using Prism.DryIoc;
 using Prism.Ioc;
 using Xunit;
@@ -278,6 +281,37 @@ namespace Eldavo.RalveNix.Tests
 
             Assert.Equal((1, 1, "1", "2"), (instalação, denovo, primeira, segunda));
             Assert.Equal(2, aparelho.DadosDoServidor.ProximaInstalacao());
+        }
+
+        // Só os movimentos que o servidor aceitou saem da lista: um gravado enquanto o envio está a caminho fica para o próximo.
+        [Fact]
+        public void Movimento_gravado_durante_o_envio_fica_pendente()
+        {
+            var envioLivre = new ManualResetEventSlim(true);
+            using var aparelho = new Aparelho(servidor => servidor.Use(async (contexto, próximo) =>
+            {
+                if (contexto.Request.Path == "/api/sincronizacao/minhaMaletaMovimento")
+                    await Task.Run(() => envioLivre.Wait(TimeSpan.FromSeconds(30)));
+                await próximo();
+            }));
+            aparelho.Entrar();
+            var repositório = PrismContainerExtension.Current.Resolve<IMinhaMaletaMovimentoRepositório>();
+            MinhaMaletaMovimento Movimento(string código) => new MinhaMaletaMovimento(null, código, 2, 1, "2026-12-17", MinhaMaletaTipoMovimentoEnum.AlterarEstoque, 0);
+            var pendentes = Task.Run(async () =>
+            {
+                await repositório.SalvarMovimento(new List<MinhaMaletaMovimento> { Movimento("1010011401") });
+                envioLivre.Reset();
+                var envio = new MinhaMaletaMovimentoService().StartJob();
+                var movimentos = await repositório.ObterMovimentos();
+                movimentos.Add(Movimento("1020020002"));
+                await repositório.SalvarMovimento(movimentos);
+                envioLivre.Set();
+                await envio;
+                return await repositório.ObterMovimentos();
+            }).Result;
+
+            Assert.Equal(new[] { "1020020002" }, pendentes.Select(m => m.CodigoProdutoCompleto));
+            Assert.Equal(new[] { ("1010011401", 2, 1, MinhaMaletaTipoMovimentoEnum.AlterarEstoque, (string)null) }, Movimentos(aparelho, 1));
         }
     }
 }

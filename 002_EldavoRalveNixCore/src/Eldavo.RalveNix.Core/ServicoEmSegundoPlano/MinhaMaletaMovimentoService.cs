@@ -10,6 +10,8 @@ using System;
 using System.Threading.Tasks;
 using AutoMapper;
 using System.Linq;
+using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Eldavo.RalveNix.Core.ServicoEmSegundoPlano
 {
@@ -44,7 +46,11 @@ namespace Eldavo.RalveNix.Core.ServicoEmSegundoPlano
             var movimentosEnviadosAPI = await _ralveNixEldavoService.EnviarDadosParaSincronização(movimentos);
             if (movimentosEnviadosAPI != null && movimentosEnviadosAPI.Any())
             {
+                // Só os movimentos que a API aceitou saem; os gravados durante o envio continuam pendentes.
+                var enviados = _mapper.Map<List<MinhaMaletaMovimentoDTO>>(movimentosEnviadosAPI).Select(m => JsonConvert.SerializeObject(m)).ToList();
+                var pendentes = (await _minhaMaletaMovimentoRepositório.ObterMovimentos()).Where(m => !enviados.Remove(JsonConvert.SerializeObject(_mapper.Map<MinhaMaletaMovimentoDTO>(m)))).ToList();
                 _minhaMaletaMovimentoRepositório.RemoverMovimentos();
+                await _minhaMaletaMovimentoRepositório.SalvarMovimento(pendentes);
             }
         }
     }
