@@ -405,7 +405,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
         {
             ControladorFormaPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(TipoControladorSeleçãoÚnicaEnum.FormaPagamento);
             ControladorCondiçãoPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(TipoControladorSeleçãoÚnicaEnum.CondiçãoPagamento);
-            ControladorParcelasPagamento = _controladorSeleçãoÚnicaFactory.CriarControlador(TipoControladorSeleçãoÚnicaEnum.CondiçãoPagamento);
+            ControladorParcelasPagamento = _controladorSeleçãoÚnicaFactory.CriarControladorDeParcelamento(Venda.ValorTotal);
 
             var produtos = _mapper.Map<List<VendaProdutoViewModel>>(Venda.Produtos);
             Carrinho = new CarrinhoViewModel();
