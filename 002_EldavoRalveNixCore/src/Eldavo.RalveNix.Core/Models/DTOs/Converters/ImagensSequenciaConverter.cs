@@ -6,7 +6,7 @@ namespace Eldavo.RalveNix.Core.Models.DTOs.Converters
 {
     public class ImagensSequenciaConverter : JsonConverter
     {
-        public static readonly SexoConverter Singleton = new SexoConverter();
+        public static readonly ImagensSequenciaConverter Singleton = new ImagensSequenciaConverter();
 
         public override bool CanConvert(System.Type t)
         {
