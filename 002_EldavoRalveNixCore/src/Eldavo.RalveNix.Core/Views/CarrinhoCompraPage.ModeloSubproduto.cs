@@ -40,15 +40,18 @@ namespace Eldavo.RalveNix.Core.Views
                 precoUnitario.SetBinding(Label.TextProperty, "Carrinho.PreçoUnitário");
 
                 var diminuir = new Button { Text = "-" };
+                diminuir.SetBinding(Button.CommandProperty, new Binding("BindingContext.DiminuirProdutoDoCarrinhoCommand", source: this));
                 diminuir.SetBinding(Button.CommandParameterProperty, ".");
 
                 var aumentar = new Button { Text = "+" };
+                aumentar.SetBinding(Button.CommandProperty, new Binding("BindingContext.AumentarProdutoDoCarrinhoCommand", source: this));
                 aumentar.SetBinding(Button.CommandParameterProperty, ".");
 
                 var quantidade = new Entry { Keyboard = Keyboard.Numeric };
                 quantidade.SetBinding(Entry.TextProperty, "Carrinho.Quantidade");
 
                 var remover = new Button { Text = "X" };
+                remover.SetBinding(Button.CommandProperty, new Binding("BindingContext.RemoverProdutoDoCarrinhoCommand", source: this));
                 remover.SetBinding(Button.CommandParameterProperty, ".");
 
                 return new StackLayout
