@@ -222,14 +222,14 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Tocar("Continuar");
             aparelho.Tocar("Finalizar venda");
             aparelho.Tocar("Alterar");
-            // Uma venda simplificada já a prazo volta à edição com as suas parcelas escolhidas.
-            var aPrazo = new Venda { NomeCliente = "Venda Simplificada", IdVenda = "00013", TipoVenda = TipoVendaEnum.VendaSimplificada, ValorTotal = 89.9m, QuantidadeProdutos = 1, CondiçãoDePagamento = CondiçãoDePagamentoEnum.APrazo, FormaDePagamento = FormaDePagamentoEnum.CartãoCrédito };
-            aPrazo.AtualizarParcelas(new[] { Parcela(1, 44.95m), Parcela(2, 44.95m) });
+            // Uma venda simplificada já a prazo e com desconto em reais volta à edição com o seu desconto e as suas parcelas.
+            var aPrazo = new Venda { NomeCliente = "Venda Simplificada", IdVenda = "00013", TipoVenda = TipoVendaEnum.VendaSimplificada, ValorDesconto = 9.9m, ValorTotal = 80m, QuantidadeProdutos = 1, CondiçãoDePagamento = CondiçãoDePagamentoEnum.APrazo, FormaDePagamento = FormaDePagamentoEnum.CartãoCrédito };
+            aPrazo.AtualizarParcelas(new[] { Parcela(1, 40m), Parcela(2, 40m) });
             Registrar(aPrazo, new VendaProduto { CódigoProduto = 101001, Tamanho = 14, CódigoCor = 1, TítuloProduto = "Anel Solitário Zircônia", Quantidade = 1, ValorProduto = 89.9m });
             AbrirVendas(aparelho, "Vendas Simplificadas");
             aparelho.Esperar("Cód: 00013");
             aparelho.Tocar("Cód: 00013");
-            aparelho.Tocar("Editar venda");
+            var preçoFinal = aparelho.Tocar("Editar venda");
             var pagamento = aparelho.Tocar("Continuar");
 
             Assert.Contains("- Cód: 00012 | Qtde: 1 | R$ 179,80", lista);
@@ -237,7 +237,8 @@ namespace Eldavo.RalveNix.Tests
             Assert.Contains("Venda Simplificada", detalhes);
             Assert.Contains("- Anel Solitário Zircônia | Cód. 101001 | 2x | R$ 89,90", detalhes);
             Assert.Contains("Total R$ 179,80", detalhes);
-            Assert.Contains("[2x de R$ 44,95", pagamento);
+            Assert.Contains("R$ 80,00", preçoFinal);
+            Assert.Contains("[2x de R$ 40,00", pagamento);
             Assert.Contains("Nenhuma venda encontrada", semVendas);
             Assert.DoesNotContain("Total vendas", semVendas);
             Assert.Contains("- Cód: 00012", editada);

@@ -415,7 +415,7 @@ namespace Eldavo.RalveNix.Core.ViewModels
             Carrinho.NomeCliente = Venda.NomeCliente;
             Carrinho.Parcelas = _mapper.Map<List<ParcelamentoViewModel>>(Venda.Parcelas);
             Carrinho.ValorAcréscimo = Venda.ValorAcréscimo;
-            Carrinho.ValorDescontoEmPorcentagem = Venda.ValorDesconto;
+            Carrinho.ValorDescontoEmPorcentagem = Venda.PercentualDesconto;
             Carrinho.ValorDescontoEmReais = Venda.ValorDesconto ;
 
             if (Venda.CondiçãoDePagamento != CondiçãoDePagamentoEnum.Inválida)
