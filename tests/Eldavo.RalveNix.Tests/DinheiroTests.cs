@@ -25,6 +25,7 @@ namespace Eldavo.RalveNix.Tests
             var venda = new Venda { NomeCliente = cliente, IdVenda = código, TipoVenda = TipoVendaEnum.VendaCompleta, ValorTotal = parcelas.Sum(p => p.Valor), CondiçãoDePagamento = CondiçãoDePagamentoEnum.APrazo, FormaDePagamento = forma };
             venda.AtualizarParcelas(parcelas.Select((p, i) => new VendaParcela { NúmeroParcela = i + 1, ValorParcela = p.Valor, DataRecebimento = p.Data, FormaDePagamento = forma }).ToList());
             Task.Run(() => Resolver<IVendasRepositório>().InserirVenda(venda)).Wait();
+            SincronizarVendas();
             return venda;
         }
 

@@ -9,11 +9,14 @@ using Eldavo.RalveNix.Core.Models;
 using Eldavo.RalveNix.Core.Models.Enums;
 using Eldavo.RalveNix.Core.Repositórios;
 using Eldavo.RalveNix.Core.Services;
+using Eldavo.RalveNix.Core.Utils;
 using Eldavo.RalveNix.Core.ViewModels;
 using Eldavo.RalveNix.Core.ViewModels.Filtros;
 using EldavoApi;
 using Prism.DryIoc;
 using Prism.Ioc;
+using Quartz;
+using Quartz.Impl.Matchers;
 using Xunit;
 
 namespace Eldavo.RalveNix.Tests
@@ -24,6 +27,19 @@ namespace Eldavo.RalveNix.Tests
         static readonly Guid Fernanda = Guid.Parse("3b0c5e1a-7d2f-4c8e-9a61-2f4d8b7c1e90");
 
         internal static T Resolver<T>() => PrismContainerExtension.Current.Resolve<T>();
+
+        // Como o pagamento faz depois de gravar a venda: dispara a sincronização das vendas, e espera os seus jobs terminarem
+        // (o envio grava por cima o que o servidor devolve, e o que o teste fizer depois pela tela não deve cruzar com ele).
+        internal static void SincronizarVendas() => Task.Run(async () =>
+        {
+            var scheduler = Resolver<IScheduler>();
+            await scheduler.TriggerSincronizadoresVenda();
+            var jobs = await scheduler.GetJobKeys(GroupMatcher<JobKey>.GroupEquals("SincronizadoresGrupo.Venda"));
+            for (var fim = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < fim; await Task.Delay(50))
+                if (!(await scheduler.GetCurrentlyExecutingJobs()).Any(j => jobs.Contains(j.JobDetail.Key))
+                    && (await Task.WhenAll(jobs.Select(j => scheduler.GetTriggersOfJob(j)))).All(t => t.Count == 0))
+                    return;
+        }).Wait();
 
         internal static Dictionary<string, JsonObject> NoServidor(Aparelho aparelho, string recurso) =>
             aparelho.DadosDoServidor.Linhas((string)aparelho.DadosDoServidor.Consultora["sub"], recurso);
@@ -60,6 +76,7 @@ namespace Eldavo.RalveNix.Tests
         {
             venda.AdicionarProdutos(produtos);
             Task.Run(() => Resolver<IVendasRepositório>().InserirVenda(venda)).Wait();
+            SincronizarVendas();
             return venda;
         }
 
