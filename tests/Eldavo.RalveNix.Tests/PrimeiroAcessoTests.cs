@@ -125,7 +125,8 @@ namespace Eldavo.RalveNix.Tests
             aparelho.Fechar();
 
             aparelho.Abrir();
-            var comTokenVálido = aparelho.Tela.Render();
+            // A abertura termina com a pesquisa na tela; fechar antes deixaria esse passo cair na abertura seguinte.
+            var comTokenVálido = aparelho.Esperar("O que você acha do aplicativo?");
             aparelho.Fechar();
             var espera = new JsonWebToken(token).ValidTo - DateTime.UtcNow;
             if (espera > TimeSpan.Zero)
